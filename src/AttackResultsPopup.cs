@@ -1,0 +1,232 @@
+using System;
+using System.Collections;
+using MelriLor.Core;
+using MelriLor.Localisation;
+using MelriLor.PCubed.Services;
+using MelriLor.UI;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class AttackResultsPopup : Popup
+{
+	[Serializable]
+	private class PlayerNameGroup
+	{
+		public Text playerName;
+
+		public GameObject subsIcon;
+	}
+
+	[SerializeField]
+	private Text m_versusText;
+
+	[SerializeField]
+	private PlayerNameGroup m_player;
+
+	[SerializeField]
+	private PlayerNameGroup m_opponent;
+
+	[SerializeField]
+	private Text m_resultTitle;
+
+	[SerializeField]
+	private MonsterCollectionDungeonBanner m_locationBanner;
+
+	[SerializeField]
+	private GameObject m_winParent;
+
+	[SerializeField]
+	private GameObject m_loseParent;
+
+	[SerializeField]
+	private GameObject m_drawParent;
+
+	[SerializeField]
+	private GameObject m_prestigeEarnedParent;
+
+	[SerializeField]
+	private GameObject m_payoffParent;
+
+	[SerializeField]
+	private SmartText m_prestigeGainedText;
+
+	[SerializeField]
+	private Text m_keysEarnedText;
+
+	[SerializeField]
+	private Text m_pointsText;
+
+	[SerializeField]
+	private Text m_pointsLostText;
+
+	[SerializeField]
+	private GameObject m_continueWithoutKeysButton;
+
+	[SerializeField]
+	private GameObject m_continueWithKeysButton;
+
+	[SerializeField]
+	private GameObject m_withKeysParent;
+
+	[SerializeField]
+	private GameObject m_pointsOnlyParent;
+
+	[SerializeField]
+	private Text[] m_employeesSurvived;
+
+	[SerializeField]
+	private GameObject[] m_employeesSurvivedParents;
+
+	/// <summary>
+	/// Both scores are expected to sum to MaxGeneratorsPerGroup, as set by
+	/// PvPAttackResult.GetPlayerResults.
+	/// </summary>
+	public void Populate(PVPResultPlayerPopulator.Result local, PVPResultPlayerPopulator.Result remote)
+	{
+		UserService pCubedService = ManagerCollection.Get<OnlineServiceManager>().GetPCubedService<UserService>();
+		// The signed-in user's alias replaces any name passed in; the manager label is used only
+		// when that alias is empty.
+		if (pCubedService != null && pCubedService.CurrentUser != null)
+		{
+			local.Name = pCubedService.CurrentUser.Alias;
+		}
+		if (string.IsNullOrEmpty(local.Name))
+		{
+			local.Name = MelriLor.Core.Singleton<Localisation>.Instance.Translate("NAME_MANAGER");
+		}
+		this.SetLocalisedTextParams(m_versusText, local.Name, remote.Name);
+		m_player.playerName.text = local.Name;
+		m_player.subsIcon.SetActive(local.IsSubscribed);
+		m_opponent.playerName.text = remote.Name;
+		m_opponent.subsIcon.SetActive(remote.IsSubscribed);
+		Clicker.Core.CurrencyGeneratorManager currencyGeneratorManager = ManagerCollection.Get<Clicker.Core.CurrencyGeneratorManager>();
+		int maxGeneratorsPerGroup = currencyGeneratorManager.MaxGeneratorsPerGroup;
+		// Integer halving: with an odd maximum such as 9, the midpoint is 4, and a score of
+		// exactly 4 picks the midpoint title.
+		int num = maxGeneratorsPerGroup / 2;
+		string empty = string.Empty;
+		// The order matters: a full score is checked before "above half", and zero before the
+		// remaining "below half" case.
+		if (local.Score == maxGeneratorsPerGroup)
+		{
+			empty = "PVP_ATTACK_RESULT_1";
+		}
+		else if (local.Score == num)
+		{
+			empty = "PVP_ATTACK_RESULT_3";
+		}
+		else if (local.Score > num)
+		{
+			empty = "PVP_ATTACK_RESULT_2";
+		}
+		else if (local.Score == 0)
+		{
+			empty = "PVP_ATTACK_RESULT_5";
+		}
+		else
+		{
+			empty = "PVP_ATTACK_RESULT_4";
+		}
+		this.SetLocalisedText(m_resultTitle, empty);
+		int location = remote.Location;
+		m_locationBanner.Initialise(location);
+		// A draw uses the defeat sound as well, so only a win plays the victory sound.
+		if (local.Score == remote.Score)
+		{
+			this.Hide(m_winParent);
+			this.Hide(m_loseParent);
+			this.Show(m_drawParent);
+			StartCoroutine(PlaySounds(SFXAudioKey.RaidAIDefeat));
+		}
+		else if (local.Score > remote.Score)
+		{
+			this.Show(m_winParent);
+			this.Hide(m_loseParent);
+			this.Hide(m_drawParent);
+			StartCoroutine(PlaySounds(SFXAudioKey.RaidAIVictory));
+		}
+		else
+		{
+			this.Hide(m_winParent);
+			this.Show(m_loseParent);
+			this.Hide(m_drawParent);
+			StartCoroutine(PlaySounds(SFXAudioKey.RaidAIDefeat));
+		}
+		bool num2 = ManagerCollection.Get<EnergyManager>().CanEarnMoreKeys();
+		this.SetVisible(m_withKeysParent, num2);
+		m_pointsOnlyParent.SetActive(!num2);
+		bool flag = local.Score > 0;
+		this.SetVisible(m_continueWithoutKeysButton, !flag);
+		this.SetVisible(m_continueWithKeysButton, flag);
+		double lastPVPRaidPrestigeEarnAmount = ManagerCollection.Get<PrestigeManager>().GetLastPVPRaidPrestigeEarnAmount();
+		// Prestige is shown only for a win that earned at least 1 prestige while more keys could
+		// still be earned; otherwise the payoff panel is shown.
+		if (local.Score <= remote.Score || lastPVPRaidPrestigeEarnAmount < 1.0 || !num2)
+		{
+			this.Hide(m_prestigeGainedText);
+			this.Hide(m_prestigeEarnedParent);
+			this.Show(m_payoffParent);
+		}
+		else
+		{
+			this.Show(m_prestigeEarnedParent);
+			this.Show(m_prestigeGainedText);
+			this.Hide(m_payoffParent);
+			this.SetText(m_prestigeGainedText, "<img=prestige/> " + NumberFormatterExtensions.CurrencyToString(lastPVPRaidPrestigeEarnAmount));
+		}
+		this.SetText(m_keysEarnedText, "+" + local.Score.ToStringStandard());
+		// Earned and lost labels both show the local score; only the singular or plural key
+		// changes.
+		if (local.Score == 1)
+		{
+			this.SetText(m_pointsText, MelriLor.Core.Singleton<Localisation>.Instance.TranslateWithParameter("PVP_POINT_SINGULAR", local.Score.ToStringStandard()));
+			this.SetText(m_pointsLostText, MelriLor.Core.Singleton<Localisation>.Instance.TranslateWithParameter("PVP_POINT_SINGULAR", local.Score.ToStringStandard()));
+		}
+		else
+		{
+			this.SetText(m_pointsText, MelriLor.Core.Singleton<Localisation>.Instance.TranslateWithParameter("PVP_POINT_MULTIPLE", local.Score.ToStringStandard()));
+			this.SetText(m_pointsLostText, MelriLor.Core.Singleton<Localisation>.Instance.TranslateWithParameter("PVP_POINT_MULTIPLE", local.Score.ToStringStandard()));
+		}
+		// Without survivor labels, the survivor parents are left untouched as well.
+		if (m_employeesSurvived == null || m_employeesSurvived.Length <= 0)
+		{
+			return;
+		}
+		int num3 = local.TotalSent - local.Casualties;
+		// Zero survivors hides the survivor rows only when parent objects are set; otherwise the
+		// labels read "0" with the plural key.
+		if (num3 == 0 && m_employeesSurvivedParents != null && m_employeesSurvivedParents.Length > 0)
+		{
+			for (int i = 0; i < m_employeesSurvivedParents.Length; i++)
+			{
+				this.Hide(m_employeesSurvivedParents[i]);
+			}
+			return;
+		}
+		string stringStandard = num3.ToStringStandard();
+		string key = (num3 != 1) ? "PVP_POINT_MULTIPLE" : "PVP_POINT_SINGULAR";
+		string text = MelriLor.Core.Singleton<Localisation>.Instance.TranslateWithParameter(key, stringStandard);
+		for (int j = 0; j < m_employeesSurvived.Length; j++)
+		{
+			this.SetText(m_employeesSurvived[j], text);
+		}
+	}
+
+	/// <summary>
+	/// Real time is used so the two-second wait still passes if the game's time scale is paused or
+	/// slowed.
+	/// </summary>
+	private IEnumerator PlaySounds(SFXAudioKey summarySound)
+	{
+		ManagerCollection.Get<MusicManager>().StopCurrentSong();
+		ManagerCollection.Get<SoundManager>().PlaySoundType(summarySound);
+		// The music resumes only after the summary sound has had time to play.
+		yield return new WaitForSecondsRealtime(2f);
+		ManagerCollection.Get<MusicManager>().PlayMusic(MusicKey.PVPPopup, 0f, MusicKey.NotPlaying);
+	}
+
+	public void OkayButtonPressed()
+	{
+		Close();
+	}
+}

@@ -1,0 +1,9 @@
+using MelriLor;
+using UnityEngine;
+
+/// <summary>
+/// Empty component with no fields or behaviour of its own.
+/// </summary>
+public class CourierErrorMenu : MonoBehaviour
+{
+}

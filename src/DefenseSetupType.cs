@@ -1,0 +1,23 @@
+public enum DefenseSetupType
+{
+    OwnPvEDungeon = 0,
+    OpponentPvPDefense = 1,
+    OwnPvPDefense = 2
+}
+
+public static class DefenseSetupTypeExtensions
+{
+    /// <summary>
+    /// Both PvE and PvP own setups count as the player's own, so only OpponentPvPDefense is the
+    /// opponent's.
+    /// </summary>
+    public static bool IsOwnDungeon(this DefenseSetupType type)
+    {
+        return type == DefenseSetupType.OwnPvEDungeon || type == DefenseSetupType.OwnPvPDefense;
+    }
+
+    public static bool IsOpponentDungeon(this DefenseSetupType type)
+    {
+        return type == DefenseSetupType.OpponentPvPDefense;
+    }
+}

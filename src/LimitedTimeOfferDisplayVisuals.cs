@@ -1,0 +1,20 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Plain references that LimitedTimeOfferDisplay reads when its Visuals is assigned.
+/// </summary>
+public class LimitedTimeOfferDisplayVisuals : MonoBehaviour
+{
+    [SerializeField]
+    public Text m_timerText;
+
+    [SerializeField]
+    public GameObject m_timerParent;
+
+    [SerializeField]
+    public Image m_icon;
+
+    [SerializeField]
+    public Clickable m_button;
+}

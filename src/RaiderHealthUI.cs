@@ -1,0 +1,61 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Health bar made of two fills: green at 25 percent and above, red below.
+/// </summary>
+public sealed class RaiderHealthUI : MonoBehaviour
+{
+    [SerializeField] private Image m_healthBarGreen        = null;
+    [SerializeField] private GameObject m_healthBarGreenContainer = null;
+    [SerializeField] private Image m_healthBarRed          = null;
+    [SerializeField] private GameObject m_healthBarRedContainer   = null;
+    [SerializeField] private Text m_valueText        = null;
+
+    public void Reset()
+    {
+        SetValue(1f);
+    }
+
+    /// <summary>
+    /// The value is a fraction where 1 means full. For example, 0.2 shows only the red bar, at 20
+    /// percent fill.
+    /// </summary>
+    public void SetValue(float value)
+    {
+        m_healthBarGreen.fillAmount = value;
+        m_healthBarRed.fillAmount = value;
+
+        m_healthBarGreenContainer.SetActive(value >= 0.25f);
+        m_healthBarRedContainer.SetActive(value < 0.25f);
+
+        if (m_valueText != null)
+            m_valueText.text = value.ToString();
+    }
+
+    public void SetValue(float current, float max)
+    {
+        // The fraction is computed safely, so a zero max does not divide by zero. The text shows
+        // the raw current value, not the fraction.
+        float value = MathsUtils.SafeDivideOr1(current, max);
+
+        m_healthBarGreen.fillAmount = value;
+        m_healthBarRed.fillAmount = value;
+
+        m_healthBarGreenContainer.SetActive(value >= 0.25f);
+        m_healthBarRedContainer.SetActive(value < 0.25f);
+
+        if (m_valueText != null)
+            m_valueText.text = current.ToString();
+    }
+
+    public void Show()
+    {
+        gameObject.SetActive(true);
+    }
+
+    public void Hide()
+    {
+        gameObject.SetActive(false);
+    }
+}

@@ -1,0 +1,19 @@
+using UnityEngine;
+
+/// <summary>
+/// Met when at least this many relics are owned.
+/// </summary>
+public class RelicCountCondition : TutorialCondition
+{
+    int m_count = -1;
+
+    public RelicCountCondition(int count)
+    {
+        m_count = count;
+    }
+
+    public override bool IsConditionMet()
+    {
+        return ManagerCollection.Get<ArtifactManager>().OwnedArtifacts.Count >= m_count;
+    }
+}

@@ -1,0 +1,12 @@
+/// <summary>
+/// Spell that performs no activation and holds no level multipliers.
+/// </summary>
+public class StubSpell : ASpell
+{
+    public StubSpell(ISpellCaster caster, SpellDefinition definition)
+            : base(caster, definition)
+    { }
+
+    protected override void ActivateSpell(ISpellTarget target, double initialElapsedTime) { }
+    public override void RecalculateLevelMultipliers() { }
+}
