@@ -1,6 +1,5 @@
 using UnityEngine;
 
-#nullable disable
 namespace MelriLor.Core.Platform
 {
   public class ParametersPlaform_Android : ParametersPlatform
