@@ -5,16 +5,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-/// <summary>
-/// The display types of the chest cost.
-/// </summary>
-public enum ChestInfoDisplayType
-{
-	Reward,
-	Purchasing,
-	GuildCrypt,
-}
-
 public class ChestInfoPopup : Popup
 {
 	#region Variables

@@ -1,10 +1,3 @@
-public enum DefenseSetupType
-{
-    OwnPvEDungeon = 0,
-    OpponentPvPDefense = 1,
-    OwnPvPDefense = 2
-}
-
 public static class DefenseSetupTypeExtensions
 {
     /// <summary>
@@ -13,7 +6,7 @@ public static class DefenseSetupTypeExtensions
     /// </summary>
     public static bool IsOwnDungeon(this DefenseSetupType type)
     {
-        return type == DefenseSetupType.OwnPvEDungeon || type == DefenseSetupType.OwnPvPDefense;
+        return type == DefenseSetupType.OwnAuditDefense || type == DefenseSetupType.OwnPvPDefense;
     }
 
     public static bool IsOpponentDungeon(this DefenseSetupType type)

@@ -7,11 +7,6 @@ using UnityEngine.Assertions;
 using UnityEngine.UI;
 
 /// <summary>
-/// Count is a sentinel for the number of real tabs, and None marks that no tab has been chosen yet.
-/// </summary>
-public enum TabState { None = -1, Staff, Traps, Spells, Count }
-
-/// <summary>
 /// Shows monsters, traps and spells grouped by dungeon, with tab badges for new and ready-to-level
 /// items.
 /// </summary>

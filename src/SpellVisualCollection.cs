@@ -2,22 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-public enum SpellVisualTriggers
-{
-    Invalid,
-    OnCast,
-    OnResolution
-}
-
-/// <summary>
-/// Chooses which character the visual is attached to.
-/// </summary>
-public enum SpellVisualTargets
-{
-    Source, // SpellVisual is parented to spell caster
-    Targets // SpellVisual is parented to target character
-}
-
 [Serializable]
 public class SpellVisualCollection : Database<SpellVisualsData>
 {

@@ -49,8 +49,15 @@ namespace UnityEngine
             protected override System.Collections.Generic.List<MemberInfo> GetSerializableMembers(Type objectType)
             {
                 return Object.SerializedFields(objectType).Reverse()
-                    .Where(f => !(typeof(IDictionary).IsAssignableFrom(f.FieldType)) && !f.IsDefined(typeof(CompilerGeneratedAttribute), false))
+                    .Where(f => (!typeof(IDictionary).IsAssignableFrom(f.FieldType) || typeof(ISerializationCallbackReceiver).IsAssignableFrom(f.FieldType)) && !f.IsDefined(typeof(CompilerGeneratedAttribute), false))
                     .Cast<MemberInfo>().ToList();
+            }
+
+            protected override JsonContract CreateContract(Type objectType)
+            {
+                // A dictionary that serializes itself through its own fields is written as an object.
+                if (typeof(ISerializationCallbackReceiver).IsAssignableFrom(objectType)) return CreateObjectContract(objectType);
+                return base.CreateContract(objectType);
             }
 
             protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
