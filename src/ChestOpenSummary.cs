@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using NGUI.Template.Code.Decorations;
 using MelriLor;
 using MelriLor.UI;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using NGUI.Template.Code.Decorations;
 using MelriLor;
 using MelriLor.Core;
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using KS.Unboxing;
-using NGUI.Template.Code.Decorations;
 using MelriLor;
 using MelriLor.Core;
 using MelriLor.CloudSave;

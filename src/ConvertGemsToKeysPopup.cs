@@ -1,5 +1,4 @@
 using System.Collections;
-using InControl;
 using UnityEngine;
 using UnityEngine.UI;
 using MelriLor.Core;

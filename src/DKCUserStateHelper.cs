@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using MiniJSON;
 using MelriLor.Core;
 using MelriLor.Core.Storage;
 

@@ -8,7 +8,6 @@ using MelriLor.Localisation;
 using Clicker.Core;
 using MelriLor.Core.Storage;
 using Random = UnityEngine.Random;
-using TriInspector;
 using MelriLor.Core;
 using GameplayLogic;
 using MelriLor.Core.ABTests;

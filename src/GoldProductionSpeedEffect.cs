@@ -1,4 +1,3 @@
-using ModelShark;
 using System;
 using UnityEngine;
 using Clicker.Core;

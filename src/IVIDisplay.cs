@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Clicker.Core;
-using I2.Loc;
 using UnityEngine;
 using UnityEngine.UI;
 

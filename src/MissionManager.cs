@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using SimpleJSON;
 
 /// <summary>
 /// Owns the used missions from the database, keeps the missions menu badge current and pays out

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using I2.Loc;
 using Clicker.Core;
 
 public class MultiplierButton : MonoBehaviour

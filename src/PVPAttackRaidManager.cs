@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Fabric.Answers;
 using MelriLor.Core;
 using Clicker.Core;
 using UnityEngine;

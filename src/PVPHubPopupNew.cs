@@ -1,4 +1,3 @@
-using FullSerializer;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using MelriLor.Core.Storage;
 using System;
-using ModelShark;
 
 /// <summary>
 /// Holds the player's gift spells, at most MAX_SPELLS at once, and persists them to the profile

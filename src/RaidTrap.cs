@@ -1,4 +1,3 @@
-using DarkTonic.MasterAudio;
 
 public sealed class RaidTrap : RaidCharacter
 {

@@ -1,4 +1,3 @@
-using FullInspector;
 using MelriLor.Core;
 using MelriLor.Core.Storage;
 using System;

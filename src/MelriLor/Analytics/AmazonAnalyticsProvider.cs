@@ -1,13 +1,11 @@
 using UnityEngine;
 using Amazon;
-using Amazon.Runtime;
 using Amazon.CognitoIdentity;
 using Amazon.MobileAnalytics;
 using Amazon.MobileAnalytics.MobileAnalyticsManager;
 using UnityEngine.Networking;
 using System;
 using System.Collections.Generic;
-using ThirdParty.Json.LitJson;
 using MelriLor.Core;
 
 namespace MelriLor.Analytics

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Facebook.Unity;
 using MelriLor.Core;
 
 namespace MelriLor.Analytics

@@ -1,0 +1,83 @@
+// Stand-in for the ironSource ads SDK entry point (IronSource, IronSource.Agent): no ads are shown.
+
+/// <summary>
+/// The ironSource calls the game makes, reached through <see cref="Agent"/>. No ad is ever
+/// loaded or shown. Rewarded video and offerwall report not available unless a test sets
+/// <see cref="RewardedVideoAvailable"/> or <see cref="OfferwallAvailable"/>; the SDK's callbacks
+/// are raised only by a test, through <see cref="IronSourceEvents"/>.
+/// </summary>
+public class IronSource
+{
+    private static readonly IronSource s_agent = new IronSource();
+
+    private IronSource()
+    {
+    }
+
+    public static IronSource Agent
+    {
+        get { return s_agent; }
+    }
+
+    public static string pluginVersion()
+    {
+        return "0.0.0-stand-in";
+    }
+
+    /// <summary>Set by a test only: what isRewardedVideoAvailable answers. False by default.</summary>
+    public bool RewardedVideoAvailable { get; set; }
+
+    /// <summary>Set by a test only: what isOfferwallAvailable answers. False by default.</summary>
+    public bool OfferwallAvailable { get; set; }
+
+    public void init(string appKey, params string[] adUnits)
+    {
+    }
+
+    public void onApplicationPause(bool isPaused)
+    {
+    }
+
+    public void setSegment(IronSourceSegment segment)
+    {
+    }
+
+    public void setUserId(string userId)
+    {
+    }
+
+    public bool isRewardedVideoAvailable()
+    {
+        return RewardedVideoAvailable;
+    }
+
+    public bool isRewardedVideoPlacementCapped(string placementName)
+    {
+        return false;
+    }
+
+    /// <summary>Shows nothing; any outcome is for a test to raise through IronSourceEvents.</summary>
+    public void showRewardedVideo(string placementName)
+    {
+    }
+
+    public bool isOfferwallAvailable()
+    {
+        return OfferwallAvailable;
+    }
+
+    /// <summary>Shows nothing.</summary>
+    public void showOfferwall()
+    {
+    }
+
+    /// <summary>Shows nothing.</summary>
+    public void showOfferwall(string placementName)
+    {
+    }
+
+    /// <summary>Asks for nothing; credits arrive only if a test raises onOfferwallAdCreditedEvent.</summary>
+    public void getOfferwallCredits()
+    {
+    }
+}
