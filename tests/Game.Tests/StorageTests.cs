@@ -15,9 +15,11 @@ namespace Game.Tests
             var rooms = KeyValueStorage.SetList("rooms", 1, 2, 3);
             rooms.Add(4);
             rooms.RemoveAt(0);
-            var heroes = KeyValueStorage.SetDictionary("heroes");
-            heroes["orc"] = 3;
-            heroes["imp"] = 1;
+            var heroes = KeyValueStorage.GrabDictionary("heroes");
+            heroes.BulkClear();
+            heroes.BulkSet("orc", 3);
+            heroes.BulkSet("imp", 1);
+            heroes.FinishBulk();
             heroes.Remove("imp");
             KeyValueStorage.SetValue("gone", true);
             KeyValueStorage.Remove("gone");

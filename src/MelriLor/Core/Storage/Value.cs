@@ -129,7 +129,7 @@ namespace MelriLor.Core.Storage
 
 		public static implicit operator string(Value value) { return value == null || value.m_data == null ? null : value.ToString(); }
 		public static implicit operator DateTime(Value value) { return value.ToType<DateTime>(); }
-		public static explicit operator bool(Value value) { return value.ToType<bool>(); }
+		public static implicit operator bool(Value value) { return value.ToType<bool>(); }
 		public static explicit operator char(Value value) { return value.ToType<char>(); }
 		public static explicit operator sbyte(Value value) { return value.ToType<sbyte>(); }
 		public static explicit operator byte(Value value) { return value.ToType<byte>(); }
