@@ -4,7 +4,6 @@ using MelriLor.Analytics;
 using MelriLor.Core;
 using MelriLor.Store;
 using UnityEngine;
-using SavedStorableFormat;
 
 using Chest = Definitions.Chest;
 using RewardDefinition = Definitions.RewardDefinition;

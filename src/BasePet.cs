@@ -1,4 +1,3 @@
-using MelriLor.Ntropy;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

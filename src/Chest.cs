@@ -6,7 +6,6 @@ using UnityEngine;
 
 using Clicker.Core;
 using MelriLor;
-using MelriLor.DKC;
 using MelriLor.PCubed.Services;
 
 // Represents a chest the user is carrying

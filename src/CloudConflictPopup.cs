@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using KS.Unboxing;
 using MelriLor;
 using MelriLor.Core;
 using MelriLor.CloudSave;

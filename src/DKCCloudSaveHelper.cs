@@ -1,5 +1,4 @@
 using System.Collections;
-using Analytics;
 using MelriLor.CloudSave;
 using MelriLor.Core;
 using MelriLor.Core.Storage;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using MelriLor.CloudSave;
 using MelriLor.Core.Storage;
 using MelriLor.Core;
-using MelriLor.MaterialManagers;
 
 /// <summary>
 /// Summary of a save used to rank two cloud saves when they conflict.

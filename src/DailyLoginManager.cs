@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System;
 using System.Collections;
 using AppServer;
-using CCC.Analytics;
-using CCC.Manager;
 using MelriLor.Core.Storage;
 using UnityEngine;
 

@@ -9,8 +9,6 @@ using Clicker.Core;
 using MelriLor.Core.Storage;
 using Random = UnityEngine.Random;
 using MelriLor.Core;
-using GameplayLogic;
-using MelriLor.Core.ABTests;
 
 /// <summary>
 /// Debug tab for editing wallets, previewing generator output and showing the last recorded offline

@@ -1,4 +1,3 @@
-using Melrilor;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,5 +1,4 @@
 using Clicker.Core;
-using Melrilor;
 using MelriLor.Localisation;
 using MelriLor.UI;
 using System;

@@ -1,4 +1,3 @@
-using New.PVPRaid.Audio;
 using System.Collections;
 using UnityEngine;
 

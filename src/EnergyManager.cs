@@ -6,7 +6,6 @@ using MelriLor.PCubed.Services;
 using MelriLor.Core.Storage;
 using MelriLor.Core;
 
-using UsefulUtils.Linq;
 using System.Collections;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using System;
-using MelriLor.Profiles;
 using UnityEngine;
 using MelriLor.Core;
 

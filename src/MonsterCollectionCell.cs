@@ -1,6 +1,5 @@
 using System;
 using MelriLor.Core;
-using MelriLor.Core.Dispatcher;
 using UnityEngine;
 using UnityEngine.UI;
 

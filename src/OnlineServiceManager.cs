@@ -8,7 +8,6 @@ using MelriLor.Core;
 
 using MelriLor.Core.Storage;
 
-using MelriLor.Core.Crypto;
 
 using MelriLor.PCubed;
 using PCubed = MelriLor.PCubed;
@@ -18,7 +17,6 @@ using MelriLor.Notifications;
 using UserService = AppServer.UserService;
 using EventService = AppServer.EventService;
 
-using AppServer.Data;
 using Data = MelriLor.PCubed.Data;
 
 using MelriLor.PCubed.Services;

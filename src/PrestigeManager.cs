@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using MelriLor.Core;
 using MelriLor.Core.Storage;
-using Raidmans;
 
 public class PrestigeManager : MonoBehaviour, IDataLoadable
 {

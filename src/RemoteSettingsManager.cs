@@ -1,5 +1,4 @@
 using MelriLor.Core.Storage;
-using CCC.Manager;
 using UnityEngine;
 
 /*!

@@ -6,9 +6,7 @@ using MelriLor;
 using MelriLor.Core;
 using MelriLor.Store;
 
-using MelriLor.Ads;
 
-using PP.Config;
 
 /// <summary>
 /// Holds the active restrictions definition and whether Google Play game services were found on the

@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using MelriLor.UI;
 using MelriLor.Core;
 using MelriLor.Localisation;
-using MelriLor.Framework.UI;
 
 public class SettingsPopup : Popup {
 

@@ -3,7 +3,6 @@ using Core;
 using MelriLor.Core.Storage;
 using UnityEngine;
 using System.Diagnostics;
-using New.PVPRaid.Audio;
 using Fabric.Crashlytics;
 
 /// <summary>

@@ -1,5 +1,3 @@
-using Surge.Currency;
-using Surge.Powers;
 using UnityEngine;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using Fabric.Crashlytics;
 using MelriLor;
 using MelriLor.Analytics;
-using MelriLor.Analytics.Ubiquity;
 using MelriLor.Core;
 using MelriLor.Store;
 using System;

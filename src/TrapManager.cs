@@ -1,11 +1,5 @@
 using Clicker.Core;
 using Clicker.Data;
-using Clicker.Data.DialogMessages;
-using Clicker.Scripting.CustomDebug.CustomDebug_Player;
-using Clicker.View.SceneSystem;
-using Clicker.View.SpecialEvents;
-using Clicker.View.SpecialEvents.Content;
-using NorsaRioCommon;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using Clicker.Core;
-using Clicker.Trophy;
 using UnityEngine;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using MelriLor.Core.Extensions.UnityEngine.UI;
 
 
 public class TutorialDarkenator : ATutorialView

@@ -4,7 +4,6 @@ using MelriLor.Core;
 using MelriLor.Core.Collections;
 using UnityEngine;
 using UnityEngine.UI;
-using MelriLor.Core.Extensions.UnityEngine.UI;
 using MelriLor.UI;
 using Object = UnityEngine.Object;
 

@@ -1,4 +1,3 @@
-using AssetAccess;
 using MelriLor.Core.Collections;
 using MelriLor.Core;
 using UnityEngine.SceneManagement;

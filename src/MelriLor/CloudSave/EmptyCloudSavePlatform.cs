@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using MelriLor.Core;
-using MelriLor.Core.AWS;
 using MelriLor.Core.Storage;
 
 using Debug = UnityEngine.Debug;

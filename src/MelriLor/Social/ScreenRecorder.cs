@@ -1,6 +1,4 @@
 using MelriLor.Core;
-using MelriLor.Core.AttributeExtensions;
-using MelriLor.CrazyAds;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
