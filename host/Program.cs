@@ -1,0 +1,101 @@
+// The engine's part, for running the game here: sets the data folder, the save folder and the
+// server address, puts App on a GameObject, runs frames in real time, and passes typed input to
+// a named handler on a component, as an inspector-bound button would. The log goes to the console.
+//
+//   dotnet run --project host -- [--data DIR] [--save DIR] [--server URL] [--seconds N] [--fps N]
+//
+// Input, one command a line on stdin:
+//   call <GameObject> <Component> <Method> [argument]   invoke a handler (argument: int, float, bool or text)
+//   pause | resume                                       the OS sending the app to the background and back
+//   quit
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+
+static class Program
+{
+    static int Main(string[] args)
+    {
+        string data = null, save = Path.Combine(Directory.GetCurrentDirectory(), ".run", "save"), server = null;
+        float seconds = float.PositiveInfinity, fps = 30f;
+        for (int i = 0; i + 1 < args.Length; i += 2)
+        {
+            switch (args[i])
+            {
+                case "--data": data = args[i + 1]; break;
+                case "--save": save = args[i + 1]; break;
+                case "--server": server = args[i + 1]; break;
+                case "--seconds": seconds = float.Parse(args[i + 1], System.Globalization.CultureInfo.InvariantCulture); break;
+                case "--fps": fps = float.Parse(args[i + 1], System.Globalization.CultureInfo.InvariantCulture); break;
+                default: Console.Error.WriteLine("unknown option " + args[i]); return 2;
+            }
+        }
+        if (data != null) Resources.RootPath = Path.GetFullPath(data);
+        UnityEngine.Application.persistentDataPath = Path.GetFullPath(save);
+        if (server != null) Environment.SetEnvironmentVariable(ServerSetting, server);
+
+        var input = new ConcurrentQueue<string>();
+        new Thread(() => { string line; while ((line = Console.ReadLine()) != null) input.Enqueue(line); }) { IsBackground = true }.Start();
+
+        var app = new GameObject("App");
+        app.AddComponent<App>();
+
+        float frame = 1f / fps;
+        var clock = Stopwatch.StartNew();
+        for (long n = 1; n * frame <= seconds && !FrameLoop.QuitRequested; n++)
+        {
+            string line;
+            while (input.TryDequeue(out line)) Handle(line.Trim());
+            FrameLoop.Step(frame);
+            var wait = TimeSpan.FromSeconds(n * frame) - clock.Elapsed;
+            if (wait > TimeSpan.Zero) Thread.Sleep(wait);
+        }
+        FrameLoop.SendApplicationPause(true);
+        return 0;
+    }
+
+    /// <summary>The environment setting that the game's connection settings read the server address from.</summary>
+    const string ServerSetting = "GAME_SERVER_URL";
+
+    static void Handle(string line)
+    {
+        var words = line.Split(new[] { ' ' }, 5, StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0) return;
+        switch (words[0])
+        {
+            case "quit": UnityEngine.Application.Quit(); return;
+            case "pause": FrameLoop.SendApplicationPause(true); return;
+            case "resume": FrameLoop.SendApplicationPause(false); return;
+            case "call":
+                if (words.Length < 4) break;
+                Call(words[1], words[2], words[3], words.Length > 4 ? words[4] : null);
+                return;
+        }
+        Console.WriteLine("? " + line);
+    }
+
+    static void Call(string objectName, string componentName, string methodName, string argument)
+    {
+        var target = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>()
+            .FirstOrDefault(c => c.gameObject.name == objectName && c.GetType().Name == componentName);
+        if (target == null) { Console.WriteLine("no " + componentName + " on " + objectName); return; }
+        var method = target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+            .FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == (argument == null ? 0 : 1));
+        if (method == null) { Console.WriteLine("no " + methodName + " on " + componentName); return; }
+        var parameters = method.GetParameters();
+        var values = parameters.Length == 0 ? null : new[] { Convert(argument, parameters[0].ParameterType) };
+        try { method.Invoke(target, values); }
+        catch (TargetInvocationException e) { UnityEngine.Debug.LogException(e.InnerException); }
+    }
+
+    static object Convert(string text, Type type)
+    {
+        if (type.IsEnum) return Enum.Parse(type, text);
+        return System.Convert.ChangeType(text, type, System.Globalization.CultureInfo.InvariantCulture);
+    }
+}
