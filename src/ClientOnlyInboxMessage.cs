@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using MelriLor.PCubed.Services.Message;
+using static MelriLor.PCubed.Services.Message;
 
 /// <summary>
 /// A message that is only created and consumed on the client operating system

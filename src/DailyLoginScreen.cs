@@ -82,8 +82,8 @@ public class DailyLoginScreen : MonoBehaviour
         if (m_nextIndex >= DailyLoginManager.MAX_REWARD_DAYS)
         {
             // Relies on the OnlineState values being ordered, treating any state before
-            // JoiningCircle as offline.
-            if (m_onlineServiceManager.State < OnlineServiceManager.OnlineState.JoiningCircle)
+            // Online as offline.
+            if (m_onlineServiceManager.State < OnlineServiceManager.OnlineState.Online)
             {
                 m_titleTimerText.SetLocalisedText("DAILY_LOGIN_MESSAGE_OFFLINE");
             }

@@ -253,7 +253,7 @@ public class FomoStoreManager : MonoBehaviour, IInitialised, IProfileDelegate, I
     #endregion
 
     #region RECEIVE RESPONSES
-    public void ProcessStoreResponse(Request request)
+    public void ProcessStoreResponse(AppServer.Request request)
     {
         long seed = 0;
         long endTimestamp = 0;

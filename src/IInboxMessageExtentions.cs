@@ -21,7 +21,7 @@ public static class IInboxMessageExtentions
         }
     }
 
-    public static bool IsBoolToggled(this IInboxMessage message, string key, bool defaultValue)
+    public static bool IsBoolToggled(this IInboxMessage message, string key, bool defaultValue = false)
     {
         string defaultString = defaultValue ? InboxManager.Fields.ToggleOn : InboxManager.Fields.ToggleOff;
         string result = message.Get(key, defaultString);

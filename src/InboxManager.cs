@@ -185,7 +185,7 @@ public class InboxManager : MonoBehaviour, IProfileDelegate,IInitialised
 
 						// A global message that has vanished from the server no longer needs its
 						// read GUID kept.
-						if (localMessage.RecipientType == MelriLor.PCubed.Services.Message.MessageRecipientType.All) {
+						if (localMessage.RecipientType == MelriLor.PCubed.Services.Message.MessageRecipientType.App) {
 							if (m_globallyReadMessages.Contains(localMessage.GUID)) {
 								m_globallyReadMessages.Remove(localMessage.GUID);
 							}
@@ -269,7 +269,7 @@ public class InboxManager : MonoBehaviour, IProfileDelegate,IInitialised
 					// If we've read the message locally, we need to 'flag' the update for the server so we know we've already chosen to delete it.
 					serverMessage.MarkMessageRead();
 
-					if (serverMessage.RecipientType == MelriLor.PCubed.Services.Message.MessageRecipientType.All) {
+					if (serverMessage.RecipientType == MelriLor.PCubed.Services.Message.MessageRecipientType.App) {
 						// 'flag' as read globally so we don't add it if we log back in and it's re-obtained from the web
 						DKCLog.Log("Adding GUID " + serverMessage.GUID + " " + serverMessage.GetOrNull(InboxManager.Fields.Title));
 						AddGlobalReadGUID(serverMessageGUID);
@@ -290,7 +290,7 @@ public class InboxManager : MonoBehaviour, IProfileDelegate,IInitialised
 		}
 
 		// if we've already seen it globally, ignore this message.
-		if (serverMessage.RecipientType == MelriLor.PCubed.Services.Message.MessageRecipientType.All) {
+		if (serverMessage.RecipientType == MelriLor.PCubed.Services.Message.MessageRecipientType.App) {
 			if (m_globallyReadMessages.Contains(serverMessage.GUID)) {
 				return;
 			}
@@ -432,7 +432,7 @@ public class InboxManager : MonoBehaviour, IProfileDelegate,IInitialised
 		if (message.Data.TryGetValue(Fields.DeepLink, out oDeeplink)) {
 			RestrictionsManager restrictionManager = ManagerCollection.Get<RestrictionsManager>();
 			if (restrictionManager.Restrictions.EnableExternalLinks) {
-				Application.OpenURL(oDeeplink as string);
+				UnityEngine.Application.OpenURL(oDeeplink as string);
 			}
 		}
 		// Always false, so a deeplink message stays in the inbox after it is opened.
@@ -447,7 +447,7 @@ public class InboxManager : MonoBehaviour, IProfileDelegate,IInitialised
 		message.MarkMessageRead();
 
 		// We need to handle read user messages now
-		if (message.RecipientType == MelriLor.PCubed.Services.Message.MessageRecipientType.All) {
+		if (message.RecipientType == MelriLor.PCubed.Services.Message.MessageRecipientType.App) {
 			AddGlobalReadGUID(message.GUID);
 		} else if (message.RecipientType == MelriLor.PCubed.Services.Message.MessageRecipientType.ClientOnly) {
 			m_messages.Remove(message);
@@ -458,7 +458,7 @@ public class InboxManager : MonoBehaviour, IProfileDelegate,IInitialised
 		UpdateInboxBadging();
 		// Forces a local save straight away, without a cloud save, so a claimed reward cannot be
 		// claimed again after a crash.
-		Profile.Instance.ProcessSaveQueueNow(now:true, saveCloud:false);
+		Profile.Instance.ProcessSaveQueueNow(cloudSaveToo:false, flushStorage:true);
 	}
 
 	private bool ProcessCommandMessage(IInboxMessage message)

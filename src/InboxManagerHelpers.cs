@@ -10,7 +10,7 @@ using MelriLor.Core.Collections;
 using MelriLor.Core.Storage;
 using MelriLor.Localisation;
 using MelriLor.PCubed.Services;
-using MelriLor.PCubed.Services.Message;
+using static MelriLor.PCubed.Services.Message;
 using UnityEngine;
 
 /// <summary>

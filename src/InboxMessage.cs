@@ -1,5 +1,5 @@
 using MelriLor.Core.Storage;
-using MelriLor.PCubed.Services.Message;
+using static MelriLor.PCubed.Services.Message;
 
 /// <summary>
 /// Values start at 1, so a default 0 matches neither member.

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using MelriLor.PCubed.Services.Message;
+using static MelriLor.PCubed.Services.Message;
 
 /// <summary>
 /// An in-memory message; GUID, recipient and expiry are unset until assigned after construction.

@@ -8,16 +8,12 @@ using MelriLor.Core;
 
 using MelriLor.Core.Storage;
 
-
 using MelriLor.PCubed;
 using PCubed = MelriLor.PCubed;
 
 using MelriLor.Notifications;
 
 using UserService = AppServer.UserService;
-using EventService = AppServer.EventService;
-
-using Data = MelriLor.PCubed.Data;
 
 using MelriLor.PCubed.Services;
 using TimeService = MelriLor.PCubed.Services.TimeService;
@@ -25,9 +21,6 @@ using TimeService = MelriLor.PCubed.Services.TimeService;
 using Core = MelriLor.Core;
 
 using Localisation = MelriLor.Localisation;
-
-using Community = MelriLor.Community;
-using Job = MelriLor.Community.Job;
 
 /// <summary>
 /// Owns the link to both back ends (the PCubed service and the app server) and turns their

@@ -9,10 +9,10 @@ public class RequestErrorHandler : BaseRequestErrorHandler
 
         // Only expired sessions get custom handling; every other error is left to the base
         // handler.
-        AddErrorHandler(Error.ExpiredSession, OnSessionExpired);
+        AddErrorHandler(AppServer.Error.ExpiredSession, OnSessionExpired);
     }
 
-    private void OnSessionExpired(Request request)
+    private void OnSessionExpired(AppServer.Request request)
     {
         // Both the error name and its numeric code are recorded, as context and in the log.
         SetDefaultServerErrorContext(request.Status.Error.ToString(),

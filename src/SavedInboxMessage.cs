@@ -1,4 +1,4 @@
-using MelriLor.PCubed.Services.Message;
+using static MelriLor.PCubed.Services.Message;
 using System;
 using System.Collections.Generic;
 

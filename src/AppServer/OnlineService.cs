@@ -5,7 +5,7 @@ namespace AppServer
 	public abstract class OnlineService
 	{
 		protected RequestManager m_requestManager;
-		protected UserService m_userService;
+		protected MelriLor.PCubed.Services.UserService m_userService;
 		
 		/// <summary>
 		/// Called after construction; subclasses overriding this need to call base to get the
@@ -14,7 +14,7 @@ namespace AppServer
 		public virtual void Start(RequestManager requestManager, OnlineServiceManager serviceManager)
 		{
 			m_requestManager = requestManager;
-			m_userService = serviceManager.GetPCubedService<UserService>();
+			m_userService = serviceManager.GetPCubedService<MelriLor.PCubed.Services.UserService>();
 		}
 	}
 }

@@ -104,7 +104,7 @@ namespace AppServer
 						bool handlerAuthenticated = false;
 						string handlerToken = string.Empty;
 
-						handler.AuthenticateUser(forceSilent:true, onAuthenticated:(success, token) =>
+						handler.AuthenticateUser(presentUi:false, onAuth:(success, token) =>
 						{
 							handlerSuccess = success && !string.IsNullOrEmpty(token);
 							handlerToken = token;
@@ -175,7 +175,7 @@ namespace AppServer
 				entries["guid:id"] = guidAuthService.ID;
 			}
 
-			MelriLor.Core.Storage.KeyValueStorage.SetDictionary<MelriLor.Core.Storage.Value>("PCubedUser", entries);
+			MelriLor.Core.Storage.KeyValueStorage.SetDictionary("PCubedUser", entries);
 			// Flushed immediately so the login persists even if the app exits right after.
 			MelriLor.Core.Storage.KeyValueStorage.Flush();
 
