@@ -35,16 +35,14 @@ namespace AppServer
 		public RequestStatus(IDictionary<string, object> dict)
 		{	
 			int pcubedErrorCode;
-			if(PCubed.Helpers.TryGetTypedValue(dict, "code", 1000, out pcubedErrorCode))
+			PCubed.Helpers.TryGetTypedValue(dict, "code", 1000, out pcubedErrorCode);
+			if (System.Enum.IsDefined(typeof(Error), pcubedErrorCode))
 			{
-				if (System.Enum.IsDefined(typeof(Error), pcubedErrorCode))
-				{
-					Error = (Error)pcubedErrorCode;	
-				}
-				else
-				{
-					Error = Error.UnknownError;
-				}
+				Error = (Error)pcubedErrorCode;	
+			}
+			else
+			{
+				Error = Error.UnknownError;
 			}
 			
 			PCubed.Helpers.TryGetTypedValue(dict, "message", out Description);
