@@ -196,14 +196,14 @@ public sealed class DefenderSelection : Popup
 		Localisation.OnLanguageChangedEvent += Refresh;
 		// Room objects stay hidden for as long as this popup is enabled and are restored in
 		// OnDisable.
-		ManagerCollection.Get<EnvironmentManager>().ConcealRoomObjects(hide: true);
+		ManagerCollection.Get<EnvironmentManager>().ConcealRoomObjects(isHidden: true);
 	}
 
 	private void OnDisable()
 	{
 		m_state = DefenderState.Hidden;
 		Localisation.OnLanguageChangedEvent -= Refresh;
-		ManagerCollection.Get<EnvironmentManager>().ConcealRoomObjects(hide: false);
+		ManagerCollection.Get<EnvironmentManager>().ConcealRoomObjects(isHidden: false);
 	}
 
 	public void Initialize(int environment, CurrencyGenerator currencyGenerator)

@@ -64,6 +64,6 @@ public class EnvironmentFloor : AFloor
 	/// </summary>
 	public override bool TapRaiders(Vector3 tappedScreenPosition)
     {
-        return ManagerCollection.Get<TapDamageManager>().TryTap(tappedScreenPosition, RaidLocators);
+        return ManagerCollection.Get<TapDamageManager>().TryTap(tappedScreenPosition, RaidLocators, -1);
     }
 }

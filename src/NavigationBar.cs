@@ -1,7 +1,6 @@
 using Clicker.Core;
 using Clicker.Customisation;
 using Clicker.Reward;
-using Clicker.Trophy;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

@@ -310,7 +310,7 @@ public class PrestigeMenuScreen : Popup
         {
             int currencyAmount = ManagerCollection.Get<ArtifactManager>().NextArtifactCost;
 
-            string costString = currencyAmount.CurrencyToString<int>();
+            string costString = currencyAmount.CurrencyToString();
             m_conjureCost.SetText(costString);
 
             for (int i = 0; i < m_conjureButtonCosts.Length; i++)

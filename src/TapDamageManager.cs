@@ -148,7 +148,7 @@ public class TapDamageManager : MonoBehaviour, IInitialised
         }
         else
         {
-            PvPRaid currentPvPRaid = m_raidManager.GetCurrentPvPRaid();
+            PVPRaid currentPvPRaid = m_raidManager.GetCurrentPvPRaid();
 
             // Rooms beyond the furthest one reached in the PvP raid cannot be damaged.
             if(roomIndex > currentPvPRaid.RoomIndexReached)

@@ -1,5 +1,4 @@
 using Clicker.Core;
-using Clicker.Trophy;
 using UnityEngine;
 
 /// <summary>
@@ -63,7 +62,7 @@ public class TrophyEarnedDisplay : MonoBehaviour, IInitialised, IAnimationStateC
             m_trophiesAnimator.SetTrigger(m_trophyAnimationIds[animationRarityIndex]);
             // Relies on the trophy sound keys being consecutive from Silver: Silver (1) gives the
             // Silver key, Gold (2) the next key, Platinum (3) the one after.
-            int trophySound = (int)SFXAudioKey.UI010303_UI_Trophy_earned_Silver + animationRarityIndex - 1;
+            int trophySound = (int)SFXAudioKey.Trophies_Silver + animationRarityIndex - 1;
             ManagerCollection.Get<SoundManager>().PlaySoundType((SFXAudioKey)trophySound);
             // Remembered so that changing to another location cancels the display while staying in
             // this one keeps it.
