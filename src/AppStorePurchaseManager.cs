@@ -5,9 +5,6 @@ using MelriLor.Core;
 using MelriLor.Store;
 using UnityEngine;
 
-using Chest = Definitions.Chest;
-using RewardDefinition = Definitions.RewardDefinition;
-
 /// <summary>
 /// Bridges app-store-initiated purchases to the game's purchase flow. A product id arrives from the
 /// store callback, and the purchase waits until promoted-product visibility has been pushed once.

@@ -61,7 +61,7 @@ public class ChestInfoPopup : Popup
 	/// inside the popup.
 	/// The chest purchased callback need only be filled in if this pop up will be purchasing the chest.
 	/// </summary>
-	public static void ShowPopup(MonoBehaviour coroutineRunner, Chest chest, ChestInfoDisplayType displayType, Action purchasedCallback, ICollectable collectable = null)
+	public static void ShowPopup(MonoBehaviour coroutineRunner, Chest chest, ChestInfoDisplayType displayType, Action purchasedCallback = null, ICollectable collectable = null)
 	{
 		coroutineRunner.StartCoroutine( ShowCoroutine( coroutineRunner, chest,displayType, purchasedCallback, collectable ) );
 	}
@@ -172,7 +172,7 @@ public class ChestInfoPopup : Popup
 		// Show nothing
 		// Show chest purchase gem button
 		// Show chest purchase raid key button
-		if ( m_displayType == ChestInfoDisplayType.Reward )
+		if ( m_displayType == ChestInfoDisplayType.InfoOnly )
 		{
 			m_gemBuyButton.gameObject.SetActive( false );
 			m_keyBuyButton.gameObject.SetActive( false );

@@ -211,6 +211,16 @@ public partial class CourierPopup : Popup
     }
 
     /// <summary>
+    /// Only Offline has a menu of its own, the error menu; every other state keeps the choices on
+    /// screen.
+    /// </summary>
+    private void RefreshState(State state)
+    {
+        m_errorMenu.SetVisible(state == State.Offline);
+        m_spellMenu.SetVisible(state != State.Offline);
+    }
+
+    /// <summary>
     /// Returns true while no choice has been made; the name reads as the wait condition for
     /// WaitWhile.
     /// </summary>

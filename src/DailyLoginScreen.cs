@@ -81,9 +81,9 @@ public class DailyLoginScreen : MonoBehaviour
         // or the time until the calendar refreshes.
         if (m_nextIndex >= DailyLoginManager.MAX_REWARD_DAYS)
         {
-            // Relies on the OnlineState values being ordered, treating any state before
-            // JoiningCircle as offline.
-            if (m_onlineServiceManager.State < OnlineServiceManager.OnlineState.JoiningCircle)
+            // Relies on the OnlineState values being ordered, treating any state before Online
+            // as offline.
+            if (m_onlineServiceManager.State < OnlineServiceManager.OnlineState.Online)
             {
                 m_titleTimerText.SetLocalisedText("DAILY_LOGIN_MESSAGE_OFFLINE");
             }

@@ -236,7 +236,7 @@ public class FomoStoreManager : MonoBehaviour, IInitialised, IProfileDelegate, I
         {
             // Collectables are looked up from the stored type and id. Slots with type NONE or no
             // id stay without a collectable.
-            if(m_offers[i].Type != FomoOfferType.NONE && !string.IsNullOrEmpty(m_offers[i].Id))
+            if(m_offers[i].Type != FomoOfferType.None && !string.IsNullOrEmpty(m_offers[i].Id))
             {
                 m_offers[i].Collectable = GetColletableFromId(m_offers[i].Type, m_offers[i].Id);
             }
@@ -427,7 +427,7 @@ public class FomoStoreManager : MonoBehaviour, IInitialised, IProfileDelegate, I
             {
                 // Other types are tried from MAX-1 down to just above NONE. Type is overwritten on
                 // each try, so on total failure it ends as the last type tried.
-                for (FomoOfferType type = FomoOfferType.MAX - 1; type > FomoOfferType.NONE; --type)
+                for (FomoOfferType type = FomoOfferType.MAX - 1; type > FomoOfferType.None; --type)
                 {
                     if (metaData.Type == type)
                     {

@@ -32,8 +32,9 @@ public class MissionDefinition : DatabaseDefinition, System.IComparable<MissionD
 	}
 
 	/// <summary>
-	/// Each type is a single bit of a uint, so types can be combined as flags; bit 29 is the
-	/// highest used.
+	/// Each type is a single bit of a uint, so types can be combined as flags; bit 31 is the
+	/// highest used. The names after DojoCustomConditions are the ones MissionTracker counts
+	/// with: each shares the bit of the type it counts, except the two with bits of their own.
 	/// </summary>
 	public enum Type : uint
 	{
@@ -67,7 +68,40 @@ public class MissionDefinition : DatabaseDefinition, System.IComparable<MissionD
 		LeaderboardsCompetedIn = 1 << 26,
 		CompletedMastersOfArea = 1 << 27,
 		RoomsOccupied = 1 << 28,
-        DojoCustomConditions = 1 << 29
+        DojoCustomConditions = 1 << 29,
+
+		RaidKeysCollected = TotalKeysCollected,
+		CompetedInLeaderBoard = LeaderboardsCompetedIn,
+		CompleteMastersOfArea = CompletedMastersOfArea,
+		/// <summary> Custom conditions told apart by the parameter, such as "JoinedFaction". </summary>
+		CharacterTacticsUsed = DojoCustomConditions,
+		LocationUnlocked = UnlockLocation,
+		TappedNewRaider = TapRaiders,
+		SpellCardUpgraded = UpgradeSpellCardsToLevel,
+		TrapUpgraded = UpgradeTrapsToLevel,
+		DefenderUpgraded = UpgradeMonstersToLevel,
+		SpellCardUnlocked = TotalSpellCardsCollected,
+		TrapUnlocked = TotalTrapsCollected,
+		DefenderUnlocked = TotalMonstersCollected,
+		RelicUpgraded = UpgradeRelics,
+		RelicBought = ConjureRelics,
+		PrestigedTheBase = TotalPrestiges,
+		OpenedChest = TotalChestsOpened,
+		/// <summary> Parameter is the room rarity reached. </summary>
+		RoomUpgraded = UpgradeRoomsTo,
+		SuperChargedARoom = TotalMaxBoostWheelSpins,
+		/// <summary> Every PvP raid. </summary>
+		DefendedDirectly = TotalOpponentsRaided,
+		/// <summary> Both count the monsters taken into a PvP attack, won or lost. </summary>
+		PVPWin = TotalMonstersRaidedWith,
+		PVPLose = TotalMonstersRaidedWith,
+		TotalPvPWins = TotalRaidsWon,
+		LoseDefence = TotalRaidsLost,
+		TotalTapsMade = TotalTaps,
+		/// <summary> Defenders killed in PvP; parameter is the monster type. </summary>
+		EnemiesKilled = 1u << 30,
+		/// <summary> Room count changes. </summary>
+		CharacterUnlocked = 1u << 31
 	}
 
 	[SerializeField] private string m_missionID;

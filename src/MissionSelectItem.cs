@@ -1,4 +1,5 @@
 using MelriLor.Core;
+using MelriLor.UI;
 using UnityEngine;
 using UnityEngine.UI;
 
