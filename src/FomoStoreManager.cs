@@ -234,7 +234,7 @@ public class FomoStoreManager : MonoBehaviour, IInitialised, IProfileDelegate, I
     {
         for(int i = 0; i < OFFER_COUNT; ++i)
         {
-            // Collectables are looked up from the stored type and id. Slots with type NONE or no
+            // Collectables are looked up from the stored type and id. Slots with type None or no
             // id stay without a collectable.
             if(m_offers[i].Type != FomoOfferType.None && !string.IsNullOrEmpty(m_offers[i].Id))
             {
@@ -425,7 +425,7 @@ public class FomoStoreManager : MonoBehaviour, IInitialised, IProfileDelegate, I
             //If we still cant find one then lets try other none specified types
             if (metaData.Collectable == null)
             {
-                // Other types are tried from MAX-1 down to just above NONE. Type is overwritten on
+                // Other types are tried from MAX-1 down to just above None. Type is overwritten on
                 // each try, so on total failure it ends as the last type tried.
                 for (FomoOfferType type = FomoOfferType.MAX - 1; type > FomoOfferType.None; --type)
                 {
@@ -580,7 +580,7 @@ public class FomoStoreManager : MonoBehaviour, IInitialised, IProfileDelegate, I
 
     private ICollectableManager GetColletableManagerFromType(FomoOfferType type)
     {
-        // Any type other than these three, including NONE, yields null. Callers use the result
+        // Any type other than these three, including None, yields null. Callers use the result
         // without a null check.
         ICollectableManager collectableManager = null;
         if (type == FomoOfferType.Character)
