@@ -28,6 +28,8 @@ namespace UnityEngine
         public static ILocalUser localUser { get { return s_localUser; } }
         public static void ReportScore(long score, string board, Action<bool> callback) { if (callback != null) callback(false); }
         public static void ShowLeaderboardUI() { }
+        public static void ReportProgress(string achievementID, double progress, Action<bool> callback) { if (callback != null) callback(false); }
+        public static void ShowAchievementsUI() { }
 
         sealed class LocalUser : ILocalUser
         {
