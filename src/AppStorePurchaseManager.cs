@@ -1,13 +1,8 @@
 using System.Collections.Generic;
-using DKCAnalytics;
 using MelriLor.Analytics;
 using MelriLor.Core;
 using MelriLor.Store;
 using UnityEngine;
-using SavedStorableFormat;
-
-using Chest = Definitions.Chest;
-using RewardDefinition = Definitions.RewardDefinition;
 
 /// <summary>
 /// Bridges app-store-initiated purchases to the game's purchase flow. A product id arrives from the

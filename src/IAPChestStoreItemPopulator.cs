@@ -14,7 +14,7 @@ using UnityEngine.UI;
 public class IAPChestStoreItemPopulator : MonoBehaviour
 {
     [SerializeField]
-    private LimitedTimeOfferPopup.Origin m_defaultPurchaseOrigin = LimitedTimeOfferPopup.Origin.Store;
+    private LimitedTimeOfferPopup.Origin m_defaultPurchaseOrigin = LimitedTimeOfferPopup.Origin.store;
     [SerializeField]
     private OfferCharacterPopulator m_characterPopulator = null;
     [SerializeField]
@@ -388,7 +388,7 @@ public class IAPChestStoreItemPopulator : MonoBehaviour
         }
 
         // The origin is passed only when it is not Store; a store purchase sends null.
-        string originString = origin != LimitedTimeOfferPopup.Origin.Store ? origin.ToString() : null;
+        string originString = origin != LimitedTimeOfferPopup.Origin.store ? origin.ToString() : null;
         if (m_offer == null)
         {
             m_store.PurchaseProductWithChest(m_product, null, null, originString);

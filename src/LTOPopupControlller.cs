@@ -273,7 +273,7 @@ public class LTOPopupControlller : MonoBehaviour, IProfileDelegate
 		{
 			foreach(string key in loadedDictionary.Keys)
 			{
-				m_lastShowTimes.Add(key, loadedDictionary[key]);
+				m_lastShowTimes.Add(key, (double)loadedDictionary[key]);
 			}
 		}
 	}

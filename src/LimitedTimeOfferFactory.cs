@@ -145,19 +145,19 @@ public class LimitedTimeOfferFactory : MonoBehaviour, IProfileDelegate
         Versions minVersion = def.EventData.VersionMin;
         Versions maxVersion = def.EventData.VersionMax;
 
-        // Versions.Unknown means no bound. CompareApplicationVersion < 0 rejects builds older than
+        // Versions.ALL means no bound. CompareApplicationVersion < 0 rejects builds older than
         // the minimum, and > 0 rejects builds newer than the maximum.
-        if(minVersion != Versions.Unknown) {
+        if(minVersion != Versions.ALL) {
 
-            int minCompare = SingletonBehaviour<Application>.Instance.CompareApplicationVersion(minVersion.ToDescriptionString());
+            int minCompare = SingletonBehaviour<MelriLor.Core.Application>.Instance.CompareApplicationVersion(minVersion.ToDescriptionString());
             if(minCompare < 0) {
                 return false;
             }
         }
 
-        if(maxVersion != Versions.Unknown) {
+        if(maxVersion != Versions.ALL) {
 
-            int maxCompare = SingletonBehaviour<Application>.Instance.CompareApplicationVersion(maxVersion.ToDescriptionString());
+            int maxCompare = SingletonBehaviour<MelriLor.Core.Application>.Instance.CompareApplicationVersion(maxVersion.ToDescriptionString());
             if(maxCompare > 0) {
                 return false;
             }
@@ -777,7 +777,7 @@ public class LimitedTimeOfferFactory : MonoBehaviour, IProfileDelegate
 
         // Only the first offer's FomoData decides the overrides.
         LimitedTimeOffer offer = offers[0];
-        if(offer.FomoData == null || offer.FomoData.OverrideType == LimitedTimeOfferDefinition.FomoOverrideType.None) {
+        if(offer.FomoData == null || offer.FomoData.OverrideType == LimitedTimeOfferDefinition.FomoOverrideType.Normal) {
             return null;
         }
 

@@ -178,7 +178,7 @@ public class LimitedTimeOfferManager : MonoBehaviour, IProfileDelegate, IInitial
         // tutorial, raid or defense setup is in progress.
         if (m_transitionManager.CurrentPopupOrSectionType == PopupType.None && ManagerCollection.Get<GameAreaManager>().GetArea(GameAreas.IAPStore).IsAvailable
             && !ManagerCollection.Get<TutorialManager>().IsTutorialActive() && !ManagerCollection.Get<RaidManager>().IsInRaid()
-            && ManagerCollection.Get<DefenseSetupManager>().SetupType == DefenseSetupType.None)
+            && ManagerCollection.Get<DefenseSetupManager>().SetupType == DefenseSetupType.OwnAuditDefense)
         {
             StartCoroutine(DisplayLimitedTimeOfferPopupsCoroutine());
         }

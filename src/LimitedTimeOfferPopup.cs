@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections;
+using MelriLor.Core;
 
 /// <summary>
 /// Popup for one limited time offer; the offer, origin and optional visuals prefab are set by

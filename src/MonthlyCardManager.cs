@@ -4,9 +4,7 @@ using MelriLor.Core;
 using MelriLor.Core.Storage;
 using MelriLor.Store;
 using MelriLor.Analytics;
-using DKCAnalytics;
 using Clicker.Core;
-using Definitions;
 /// <summary>
 /// Tracks purchased monthly cards by ProductID. It grants due daily chests and drops a card once
 /// its daily rewards reach zero.

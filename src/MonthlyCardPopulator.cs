@@ -247,7 +247,7 @@ public class MonthlyCardPopulator : MonoBehaviour
 		List<IInboxMessage> subMessages = inbox.GetMessages(InboxMessageType.CustomerSupport);
 		for(int i = 0; i < subMessages.Count; i++)
 		{
-			bool isMonthlyCardReward = subMessages[i].IsBoolToggled(InboxManager.Fields.MonthlyCardReward);
+			bool isMonthlyCardReward = subMessages[i].IsBoolToggled(InboxManager.Fields.MonthlyCardReward, false);
 			if(isMonthlyCardReward)
 			{
 				return true;
@@ -259,7 +259,7 @@ public class MonthlyCardPopulator : MonoBehaviour
 	public void Purchase()
 	{
 		ManagerCollection.Get<PurchaseManager>().PurchaseProduct(m_product);
-		Core.Singleton<Tracking>.Instance.SendButtonActionEvent(FunnelData.FunnelType.Monetization, Tracking.Button.PressesButton);
+		Singleton<Tracking>.Instance.SendButtonActionEvent(FunnelData.FunnelType.Monetization, Tracking.Button.PressesButton);
 	}
 
 	public void Collect()

@@ -365,9 +365,9 @@ public class StorePopup : Popup
         if (todaysOffers.Count == 0)
         {
             // No LTOs to present, so reset the top height to avoid a stupid amount of space
-            Vector2 size = m_topSection.sizeDelta;
-            size.y = m_topSectionDefaultHeight;
-            m_topSection.sizeDelta = size;
+            Vector2 defaultSize = m_topSection.sizeDelta;
+            defaultSize.y = m_topSectionDefaultHeight;
+            m_topSection.sizeDelta = defaultSize;
             return;
         }
 

@@ -79,6 +79,7 @@ namespace MelriLor.Store
 
             m_waitingOnCatalogue = true;
             Catalogue = (ProductCatalogue)Instantiate(Catalogue);
+            m_iapManager.Catalogue = Catalogue;
             Catalogue.CatalogueUpdated += OnCatalogueUpdated;
             Catalogue.CatalogueUpdateFailed += OnCatalogueUpdateFailed;
             Catalogue.Start();
