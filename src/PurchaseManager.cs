@@ -333,7 +333,12 @@ public class PurchaseManager : MonoBehaviour, IInitialised, IDataLoadable, IProf
         }
         else if (product.Consumable)
         {
-            m_incompleteTransactions.Add(transaction);
+            // The store reports an ungranted purchase again on every query until it is consumed,
+            // so it is queued once.
+            if (!m_incompleteTransactions.Exists(queued => queued.TransactionId == transaction.TransactionId))
+            {
+                m_incompleteTransactions.Add(transaction);
+            }
         }
         else
         {
