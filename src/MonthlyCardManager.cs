@@ -4,7 +4,6 @@ using MelriLor.Core;
 using MelriLor.Core.Storage;
 using MelriLor.Store;
 using MelriLor.Analytics;
-using DKCAnalytics;
 using Clicker.Core;
 /// <summary>
 /// Tracks purchased monthly cards by ProductID. It grants due daily chests and drops a card once
