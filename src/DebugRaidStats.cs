@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using MelriLor.Core.Extensions;
 
 public class DebugRaidStats : MonoBehaviour
 {

@@ -2,7 +2,6 @@ using Clicker.Core;
 
 using MelriLor.CloudSave;
 using MelriLor.Core;
-using MelriLor.Core.Extensions;
 using MelriLor.Core.Storage;
 using MelriLor.PCubed.Services;
 

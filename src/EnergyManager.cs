@@ -6,7 +6,6 @@ using MelriLor.PCubed.Services;
 using MelriLor.Core.Storage;
 using MelriLor.Core;
 
-using UsefulUtils.Linq;
 using System.Collections;
 
 /// <summary>
@@ -349,7 +348,7 @@ public class EnergyManager : MonoBehaviour, IInitialised, IProfileDelegate, IDat
         if (request.ResponseData.ContainsKey("energy"))
         {
             var energyData = request.ResponseData["energy"] as IDictionary<string, object>;
-            energyData.TryGetTypedValue("ts", -1d, out timestamp);
+            Helpers.TryGetTypedValue(energyData, "ts", -1d, out timestamp);
         }
 
         if (timestamp != -1)

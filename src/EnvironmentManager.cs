@@ -7,6 +7,11 @@ using UnityEngine.UI;
 public class EnvironmentManager : SingletonInstance<EnvironmentManager>, IInitialised, IProfileDelegate
 {
     /// <summary>
+    /// Marks no environment (or, as a room index, the top floor above the rooms).
+    /// </summary>
+    public const int INVALID_ENVIRONMENT = -1;
+
+    /// <summary>
     /// -1 means no environment has been built yet, so the first ChangeEnvironment(0) always counts
     /// as a change and builds.
     /// </summary>

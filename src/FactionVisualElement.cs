@@ -31,7 +31,7 @@ public class FactionVisualElement : MonoBehaviour
         ManagerCollection.Get<FactionsManager>().UpdateRoomFaction += UpdateVisual;
         // During an attack raid the raid's faction is shown instead of the player's own.
         if (ManagerCollection.Get<OnlineServiceManager>().AttackRaidManager.CurrentState ==
-            AttackRaidManager.AttackRaidState.None)
+            PVPAttackRaidManager.State.Nothing)
         {
             UpdateVisual(ManagerCollection.Get<FactionsManager>().GetFaction()); 
         }

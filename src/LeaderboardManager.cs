@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
 using MelriLor.Core;
-using Clicker.PhotonMultiplayer.Photon;
 
 public class LeaderboardManager : MonoBehaviour {
     [SerializeField] private LeaderboardDatabase m_database;

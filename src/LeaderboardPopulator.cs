@@ -12,7 +12,7 @@ public class LeaderboardPopulator : MonoBehaviour
 	[SerializeField] GameObject m_topPadding;
 	[SerializeField] GameObject m_bottomPadding;
 
-	[SerializeField, Range(-3, 3)] float m_scrollOffsetPercent = 0.2f;
+	[SerializeField, UnityEngine.Range(-3, 3)] float m_scrollOffsetPercent = 0.2f;
 
 	[SerializeField] private int m_bottomScrollIndexThreshhold = 5;
 

@@ -598,7 +598,7 @@ public sealed class PVPAttackRaidManager : MonoBehaviour, IProfileDelegate, IDat
             Character character = selectedMonsters[i];
             float hitPointPercentage = raiderHPPercent[i];
             int damage = character.Health - Mathf.FloorToInt(character.MaxHealth * hitPointPercentage);
-            character.Damage(new DamageInfo(damage));
+            character.Damage(new DamageInfo(damage, DamageType.None));
         }
     }
 
@@ -964,7 +964,7 @@ public sealed class PVPAttackRaidManager : MonoBehaviour, IProfileDelegate, IDat
             // Room 0 is left out of the shuffle, so it always stays at index 0. Only rooms 1 to
             // maxRooms - 1 change order. With 5 rooms, the first monster still goes in room 0 and
             // the rest go to a shuffle of 1..4.
-            roomIndices.Shuffle(start: 1, end: maxRooms - 1);
+            ArrayExtensions.Shuffle(roomIndices, 1, maxRooms - 1);
 
             for (int i = 0; i < numMonsters; ++i)
             {

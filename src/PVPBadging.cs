@@ -1,4 +1,3 @@
-using Clicker.LeaderboardEvents;
 using UnityEngine;
 
 [RequireComponent(typeof(BadgeUI))]

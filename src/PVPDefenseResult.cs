@@ -1,4 +1,3 @@
-using MelriLor.PCubed.Services.Message;
 using System;
 
 /// <summary>

@@ -260,7 +260,7 @@ public class PVPHubRaidingTab : PVPTabContent, IAnimationStateCompleteListener
 
                 // Closing the purchase popup or being unable to afford the purchase ends the
                 // attempt without starting a raid.
-                if(popup.PopupResult == EnergyPurchasePopup.Result.ClosePopup)
+                if(popup.PopupResult == EnergyPurchasePopup.Result.Back)
                 {
                     yield break;
                 }

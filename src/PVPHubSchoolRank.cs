@@ -209,7 +209,7 @@ public class PVPHubSchoolRank : PVPTabContent
         // Ids outside 1 to 3 pass an empty chest type.
         Chest chest = ManagerCollection.Get<ChestManager>().MakeChest(chestType);
 
-        ChestInfoPopup.ShowPopup(this, chest, ChestInfoDisplayType.InfoOnly);
+        ChestInfoPopup.ShowPopup(this, chest, ChestInfoDisplayType.InfoOnly, null);
     }
 
     public IEnumerator ShowPrizeContents(int id)

@@ -68,8 +68,8 @@ public class PVPMatchmakingPopup : Popup, IAnimationStateCompleteListener
 	/// </summary>
 	public void OnEnable()
 	{
-		this.Show(m_searchingPage);
-		this.Hide(m_matchupPage);
+		m_searchingPage.Show();
+		m_matchupPage.Hide();
 	}
 
 	public void Populate(PvPRaidSetup setup, LeaderboardEntry opponent)
@@ -82,13 +82,13 @@ public class PVPMatchmakingPopup : Popup, IAnimationStateCompleteListener
 		int localPlayerCurrentRank = LeaderboardEventManagerUtilities.GetLocalPlayerCurrentRank();
 		if (string.IsNullOrEmpty(opponent.alias))
 		{
-			this.SetText(this.opponent.nameText, MelriLor.Core.Singleton<Localisation>.Instance.Translate("PVP_ANONYMOUS"));
+			this.opponent.nameText.SetText(MelriLor.Core.Singleton<Localisation>.Instance.Translate("PVP_ANONYMOUS"));
 		}
 		else
 		{
-			this.SetText(this.opponent.nameText, opponent.alias);
+			this.opponent.nameText.SetText(opponent.alias);
 		}
-		this.SetText(player.nameText, KeyValueStorage.GetValue("dojo.pvp.name", MelriLor.Core.Singleton<Localisation>.Instance.Translate("NAME_MANAGER")));
+		player.nameText.SetText(KeyValueStorage.GetValue("dojo.pvp.name", MelriLor.Core.Singleton<Localisation>.Instance.Translate("NAME_MANAGER")));
 		long num = App.LoadedPCubedID;
 		if (num > 0)
 		{
@@ -141,7 +141,7 @@ public class PVPMatchmakingPopup : Popup, IAnimationStateCompleteListener
 		// found.
 		m_searchingPage.SetSpeed(3f);
 		yield return new WaitUntil(() => m_searchingPage.IsComplete);
-		this.Show(m_matchupPage);
+		m_matchupPage.Show();
 	}
 
 	public void OkayButtonPressed()

@@ -58,19 +58,19 @@ public class PVPResultPlayerPopulator : MonoBehaviour
 			{
 				// The local player shows the stored PvP name, falling back to the localised "you"
 				// label.
-				this.SetText(m_nameText, KeyValueStorage.GetValue("dojo.pvp.name", MelriLor.Core.Singleton<Localisation>.Instance.Translate("PVP_DEFENSE_RESULTS_YOU")));
+				m_nameText.SetText(KeyValueStorage.GetValue("dojo.pvp.name", MelriLor.Core.Singleton<Localisation>.Instance.Translate("PVP_DEFENSE_RESULTS_YOU")));
 			}
 			else if (string.IsNullOrEmpty(entry.Name))
 			{
-				this.SetText(m_nameText, MelriLor.Core.Singleton<Localisation>.Instance.Translate("PVP_ANONYMOUS"));
+				m_nameText.SetText(MelriLor.Core.Singleton<Localisation>.Instance.Translate("PVP_ANONYMOUS"));
 			}
 			else
 			{
-				this.SetText(m_nameText, entry.Name);
+				m_nameText.SetText(entry.Name);
 			}
 		}
-		this.SetText(m_powerLevelText, string.Format("<img=power_level/> {0}", entry.PowerLevel.ToStringStandard()));
-		this.SetText(m_scoreText, entry.Score.ToString());
+		m_powerLevelText.SetText(string.Format("<img=power_level/> {0}", entry.PowerLevel.ToStringStandard()));
+		m_scoreText.SetText(entry.Score.ToString());
 		// PlayerLevel counts from 1 and is clamped to the emblem range; a default 0 shows the
 		// first emblem.
 		int num = Mathf.Clamp(entry.PlayerLevel - 1, 0, m_levelEmblems.Length - 1);

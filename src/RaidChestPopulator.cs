@@ -115,7 +115,7 @@ public class RaidChestPopulator : MonoBehaviour
         // While the timer runs, the popup is information only and offers no purchase callback.
         if (m_raidChestManager.IsTimerActive)
         {
-            ChestInfoPopup.ShowPopup(this, m_raidChestManager.CurrentChest, ChestInfoDisplayType.InfoOnly);
+            ChestInfoPopup.ShowPopup(this, m_raidChestManager.CurrentChest, ChestInfoDisplayType.InfoOnly, null);
         }
         else
         {

@@ -1,4 +1,3 @@
-using MelriLor.Core.Messaging;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -772,8 +772,8 @@ public class RaidManager : MonoBehaviour, IInitialised, IUpdatable, IProfileDele
 
     public void LoadProfile()
     {
-        m_pvpRaidsWonThisPrestige = KeyValueStorage.GetValue("RaidManager_PVPRaidsWonThisPrestige", 0);
-        m_auditRaidsWonThisPrestige = KeyValueStorage.GetValue("RaidManager_RaidsWonThisPrestige", 0);
+        m_pvpRaidsWonThisPrestige = (int)KeyValueStorage.GetValue("RaidManager_PVPRaidsWonThisPrestige", 0);
+        m_auditRaidsWonThisPrestige = (int)KeyValueStorage.GetValue("RaidManager_RaidsWonThisPrestige", 0);
     }
 
     public void PostLoadProfile()

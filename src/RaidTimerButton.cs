@@ -279,7 +279,7 @@ public class RaidTimerButton : MonoBehaviour, IInitialised
         Ray ray = environmentCamera.ScreenPointToRay(tappedScreenPosition);
         // Hits the UI plane so the tap lines up with the button even when it sits in front of the
         // character plane; if the ray misses, the button's own position is used.
-        Transform floor = EnvironmentManager.GetFloor().RoomUIContainer;
+        Transform floor = EnvironmentManager.GetFloor(-1).RoomUIContainer;
         Plane plane = new Plane(floor.forward, floor.position);
         if (plane.Raycast(ray, out float distance))
         {

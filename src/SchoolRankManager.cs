@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using AppServer;
-using UI;
 using UnityEngine;
 using UnityEngine.UI;
 using ContextMenu = UnityEngine.ContextMenu;

@@ -44,7 +44,7 @@ public class TopEmployeeEvent
 		ID = lte.ID;
 		PCubedName = lte.Leaderboards[0].Name;
 		string nameOverride = string.Empty;
-		bool nameExists = lte.Data.TryGetTypedValue<string>("name", out nameOverride);
+		bool nameExists = Helpers.TryGetTypedValue<string>(lte.Data, "name", out nameOverride);
 
 		if (!nameExists || string.IsNullOrEmpty(nameOverride))
 		{

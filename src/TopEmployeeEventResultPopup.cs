@@ -1,4 +1,3 @@
-using PhysicsUtils;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 using MelriLor.PCubed.Services;
-using MelriLor.PCubed.Services.LimitedTimeEventService;
+using static MelriLor.PCubed.Services.LimitedTimeEventService;
 using System.Collections.Generic;
 
 public class TopEmployeeResult

@@ -18,13 +18,13 @@ public class TopEmployeeReward
         {
             var rewardData = JSON.Deserialise(data) as Dictionary<string, object>;
             int softCurrency = 0;
-            rewardData.TryGetNumericValue("SoftCurrency", 0, out softCurrency);
+            Helpers.TryGetTypedValue(rewardData, "SoftCurrency", 0, out softCurrency);
             SoftCurrency = softCurrency;
             // The softCurrency local is reused as the output for the premium value.
-            rewardData.TryGetNumericValue("PremiumCurrency", 0, out softCurrency);
+            Helpers.TryGetTypedValue(rewardData, "PremiumCurrency", 0, out softCurrency);
             PremiumCurrency = softCurrency;
             string chestReward;
-            rewardData.TryGetTypedValue("ChestReward", string.Empty, out chestReward);
+            Helpers.TryGetTypedValue(rewardData, "ChestReward", string.Empty, out chestReward);
             ChestReward = chestReward;
         }
     }
