@@ -54,7 +54,7 @@ public class PetVisualDefinition : ACollectableVisualDefinition
     }
 
     /// <summary>
-    /// An Undefined faction falls back to the shared prefab; any other faction reads the faction
+    /// No faction (Null) falls back to the shared prefab; any other faction reads the faction
     /// array, which must be long enough for every faction.
     /// </summary>
     public override GameObject Template
@@ -63,7 +63,7 @@ public class PetVisualDefinition : ACollectableVisualDefinition
         {
             Faction faction = ManagerCollection.Get<FactionsManager>().GetFaction();
             ResourcesObject resourcesObject;
-            if (faction != Faction.Undefined)
+            if (faction != Faction.Null)
             {
                 resourcesObject = m_factionSpecificTemplates[(int)(faction - 1)];
             }
