@@ -1,4 +1,3 @@
-using static MelriLor.PCubed.Services.Message;
 using System;
 
 /// <summary>
