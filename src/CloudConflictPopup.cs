@@ -39,7 +39,7 @@ public class CloudConflictPopup : Popup
         // Closes at once without a conflict, as every later step dereferences m_conflict.
         if(m_conflict == null)
         {
-            Debug.LogError("CloudConflictPopup opened with no active conflict!");
+            UnityEngine.Debug.LogError("CloudConflictPopup opened with no active conflict!");
             Close();
             return;
         }

@@ -95,11 +95,11 @@ public class CurrencyDisplayEntry
             // included, uses the short form.
             if (m_suffixType == SuffixMode.WithSuffix || m_suffixType == SuffixMode.WithSuffixSeparate)
             {
-                newCurrencyFormatted = newCurrency.GetNumberComponents(m_precision, allowNegative: false);
+                newCurrencyFormatted = newCurrency.GetNumberComponents(m_precision);
             }
             else
             {
-                newCurrencyFormatted = newCurrency.GetNumberComponents(m_precision, displayShortForm: true, allowNegative: false);
+                newCurrencyFormatted = newCurrency.GetNumberComponents(m_precision, shortSuffix: true);
             }
 
             // The Separate modes need m_currencySuffixText assigned; the other modes never touch

@@ -432,7 +432,7 @@ public class InboxManager : MonoBehaviour, IProfileDelegate,IInitialised
 		if (message.Data.TryGetValue(Fields.DeepLink, out oDeeplink)) {
 			RestrictionsManager restrictionManager = ManagerCollection.Get<RestrictionsManager>();
 			if (restrictionManager.Restrictions.EnableExternalLinks) {
-				Application.OpenURL(oDeeplink as string);
+				UnityEngine.Application.OpenURL(oDeeplink as string);
 			}
 		}
 		// Always false, so a deeplink message stays in the inbox after it is opened.

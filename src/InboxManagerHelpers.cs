@@ -146,7 +146,7 @@ public class InboxManagerHelpers
 		// The text is encoded as ASCII, so any non-ASCII characters in the names become '?'.
 		byte[] bytes = Encoding.ASCII.GetBytes(JsonUtility.ToJson(currentGeneratorInfo));
 		File.WriteAllBytes(text, bytes);
-		Debug.Log("Exported Generator Info to " + text);
+		UnityEngine.Debug.Log("Exported Generator Info to " + text);
 	}
 
 	public static string GeneratorInfoSavePath(string fileName)

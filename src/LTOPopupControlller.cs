@@ -2,8 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-using DKCTime = MelriLor.PCubed.Services.TimeService;
-
 
 /// <summary>
 /// Queues offer popups, shows them one at a time and persists the last server time each product was

@@ -27,7 +27,7 @@ public class LeaderboardManager : MonoBehaviour {
     /// The result is only logged, and only in debug builds; failed reports are not retried.
     /// </summary>
     public void HandleScoreReported(bool success) {
-        if(Debug.isDebugBuild) {
+        if(UnityEngine.Debug.isDebugBuild) {
             DKCLog.Log("HandleScoreReported: success = " + success);
         }
     }

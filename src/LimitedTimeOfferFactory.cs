@@ -149,7 +149,7 @@ public class LimitedTimeOfferFactory : MonoBehaviour, IProfileDelegate
         // the minimum, and > 0 rejects builds newer than the maximum.
         if(minVersion != Versions.Unknown) {
 
-            int minCompare = SingletonBehaviour<Application>.Instance.CompareApplicationVersion(minVersion.ToDescriptionString());
+            int minCompare = SingletonBehaviour<MelriLor.Core.Application>.Instance.CompareApplicationVersion(minVersion.ToDescriptionString());
             if(minCompare < 0) {
                 return false;
             }
@@ -157,7 +157,7 @@ public class LimitedTimeOfferFactory : MonoBehaviour, IProfileDelegate
 
         if(maxVersion != Versions.Unknown) {
 
-            int maxCompare = SingletonBehaviour<Application>.Instance.CompareApplicationVersion(maxVersion.ToDescriptionString());
+            int maxCompare = SingletonBehaviour<MelriLor.Core.Application>.Instance.CompareApplicationVersion(maxVersion.ToDescriptionString());
             if(maxCompare > 0) {
                 return false;
             }

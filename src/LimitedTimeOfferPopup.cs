@@ -1,3 +1,4 @@
+using MelriLor.Core;
 using UnityEngine;
 using System.Collections;
 

@@ -259,7 +259,7 @@ public class MonthlyCardPopulator : MonoBehaviour
 	public void Purchase()
 	{
 		ManagerCollection.Get<PurchaseManager>().PurchaseProduct(m_product);
-		Core.Singleton<Tracking>.Instance.SendButtonActionEvent(FunnelData.FunnelType.Monetization, Tracking.Button.PressesButton);
+		Singleton<Tracking>.Instance.SendButtonActionEvent(FunnelData.FunnelType.Monetization, Tracking.Button.PressesButton);
 	}
 
 	public void Collect()

@@ -33,7 +33,7 @@ public class ObfuscatedWallet : Wallet
             m_currentObfuscatedValue = (ObfuscatedDouble)value;
 
             // Soft currency changes are not queued for saving on each set.
-            if (Currency != Currency.Soft)
+            if (Currency != Currency.SoftCurrency)
             {
                 Profile.QueueSave(this);
             }

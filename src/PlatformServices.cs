@@ -91,6 +91,6 @@ public class PlatformServices : Singleton<PlatformServices>
             yield return new WaitUntil(() => OnQuittingGame.GetInvocationList().Length == 0);
         }
 
-        Application.Quit();
+        UnityEngine.Application.Quit();
     }
 }

@@ -310,7 +310,7 @@ public class PrestigeMenuScreen : Popup
         {
             int currencyAmount = ManagerCollection.Get<ArtifactManager>().NextArtifactCost;
 
-            string costString = currencyAmount.CurrencyToString<int>();
+            string costString = currencyAmount.CurrencyToString();
             m_conjureCost.SetText(costString);
 
             for (int i = 0; i < m_conjureButtonCosts.Length; i++)
@@ -678,7 +678,7 @@ public class PrestigeMenuScreen : Popup
             // A nonpositive frame count would produce a divide by zero in the normalisation below.
             if (maxFrame <= 0f && prestige.SkipTimeFrames.Count > 0)
             {
-                Debug.LogError("MaxFrames needs to be positive");
+                UnityEngine.Debug.LogError("MaxFrames needs to be positive");
                 return;
             }
 

@@ -78,7 +78,7 @@ public class RateGamePopup : Popup
         appLaunchUrl += string.Format("&currentid={0}",
         userRef);
 
-        Application.OpenURL(appLaunchUrl);
+        UnityEngine.Application.OpenURL(appLaunchUrl);
 
         // Triggers are turned off only after the store link has been opened.
         ManagerCollection.Get<RateGameTrigger>().DisableTriggers();
@@ -110,7 +110,7 @@ public class RateGamePopup : Popup
          userRef, unknown, unknown, unknown,
          Convert.ToInt64(Time.realtimeSinceStartup));
 
-        Application.OpenURL(appLaunchUrl);
+        UnityEngine.Application.OpenURL(appLaunchUrl);
 
         Close();
     }

@@ -78,7 +78,7 @@ public class RestrictionsManager : MonoBehaviour, IInitialised, IDataLoadable, I
 
         string language = Parameters.Language;
         string locale = Parameters.Locale;
-        bool languageCheck = Application.systemLanguage == SystemLanguage.ChineseSimplified;
+        bool languageCheck = UnityEngine.Application.systemLanguage == SystemLanguage.ChineseSimplified;
 
         bool localeCheck = locale.Equals("CN", StringComparison.InvariantCultureIgnoreCase) || locale.Equals("HK", StringComparison.InvariantCultureIgnoreCase);
         bool currencyCheck = false;
@@ -104,7 +104,7 @@ public class RestrictionsManager : MonoBehaviour, IInitialised, IDataLoadable, I
 
         currencyCheck = nzd.ToUpperInvariant() == "CNY";
 
-        DKCLog.Log( string.Format( "RestrictionsManager::IsChinese | Language: {0}, SystemLanguage {3}, Locale: {1}, Currency: {4}, Region is China: {2}", language, locale, localeCheck, Application.systemLanguage, nzd), new object[ 0 ] );
+        DKCLog.Log( string.Format( "RestrictionsManager::IsChinese | Language: {0}, SystemLanguage {3}, Locale: {1}, Currency: {4}, Region is China: {2}", language, locale, localeCheck, UnityEngine.Application.systemLanguage, nzd), new object[ 0 ] );
         return (languageCheck || localeCheck || currencyCheck || m_hasChineseToggled);
     }
 

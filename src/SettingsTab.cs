@@ -33,7 +33,7 @@ public class SettingsTab : MonoBehaviour
         int configVersion = remoteConfig.RemoteConfigManager.ConfigVersion;
 
         m_showedThankYou = false;
-        m_versionText.SetLocalisedText(LocalisationStrings.Version, string.Format("{0} ({1})", Application.version, configVersion));
+        m_versionText.SetLocalisedText(LocalisationStrings.Version, string.Format("{0} ({1})", UnityEngine.Application.version, configVersion));
 
         // An ID of zero or below counts as not loaded, so the field is left blank.
         long pid = App.LoadedPCubedID;
@@ -118,17 +118,17 @@ public class SettingsTab : MonoBehaviour
                             Parameters.AdvertisingID
         );
 
-        Application.OpenURL(url);
+        UnityEngine.Application.OpenURL(url);
     }
 
     public void OnFAQ()
     {
-        Application.OpenURL("http://links.example/dojo/faq");
+        UnityEngine.Application.OpenURL("http://links.example/dojo/faq");
     }
 
     public void OnTermsAndServices()
     {
-        Application.OpenURL("http://links.example/dojo/terms");
+        UnityEngine.Application.OpenURL("http://links.example/dojo/terms");
     }
 
     public void OnCredits()
@@ -139,7 +139,7 @@ public class SettingsTab : MonoBehaviour
     public void OnManage()
     {
         string url = "https://links.example/play/dojo";
-        Application.OpenURL(url);
+        UnityEngine.Application.OpenURL(url);
     }
 
     public void OnRestore()
@@ -206,18 +206,18 @@ public class SettingsTab : MonoBehaviour
 
     public void OnFacebook()
     {
-        Application.OpenURL("http://links.example/dojo/facebook");
+        UnityEngine.Application.OpenURL("http://links.example/dojo/facebook");
     }
 
     public void OnTwitter()
     {
-        Application.OpenURL("http://links.example/dojo/twitter");
+        UnityEngine.Application.OpenURL("http://links.example/dojo/twitter");
     }
 
     public void OnMore()
     {
         string url = Links.MoreGames();
-        Application.OpenURL(url);
+        UnityEngine.Application.OpenURL(url);
     }
 
     private void HandleWebViewLoaded(bool success)

@@ -145,16 +145,16 @@ public class SubscriptionPopulator : MonoBehaviour
     public void Purchase()
     {
         ManagerCollection.Get<PurchaseManager>().PurchaseProduct(m_product);
-        Core.Singleton<Tracking>.Instance.SendButtonActionEvent(FunnelData.FunnelType.Monetization, Tracking.Button.PressesButton);
+        Singleton<Tracking>.Instance.SendButtonActionEvent(FunnelData.FunnelType.Monetization, Tracking.Button.PressesButton);
     }
 
     public void PrivacyPolicyOnClick()
     {
-        Application.OpenURL("http://studio.example/privacy-policy/");
+        UnityEngine.Application.OpenURL("http://studio.example/privacy-policy/");
     }
 
     public void TermsOfUseOnClick()
     {
-        Application.OpenURL("http://studio.example/terms-of-use/");
+        UnityEngine.Application.OpenURL("http://studio.example/terms-of-use/");
     }
 }

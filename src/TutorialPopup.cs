@@ -179,7 +179,7 @@ public sealed class TutorialPopup : MonoBehaviour, IAnimationStateCompleteListen
 
 		m_withoutCharacter.SetActive (showNoCharacterText);
 
-		Debug.LogFormat ("result {0}; set {1}", showNoCharacterText, m_withoutCharacter.activeSelf);
+		UnityEngine.Debug.LogFormat ("result {0}; set {1}", showNoCharacterText, m_withoutCharacter.activeSelf);
 
 		m_darkenator.enabled = !tutorialCharacter.InEnvironment && !tutorialCharacter.ShowOutsideBox;
 		

@@ -32,7 +32,7 @@ namespace MelriLor.Advertising
             // or Initialise.
             this.Providers.RemoveAll(entry => !entry.IsAvailable());
 
-            Log.Debug(string.Format("Platform is {0}, num providers = {1}", Application.platform, this.Providers.Count));
+            Log.Debug(string.Format("Platform is {0}, num providers = {1}", UnityEngine.Application.platform, this.Providers.Count));
             // Sessions start before any provider is initialised.
             StartSession();
             

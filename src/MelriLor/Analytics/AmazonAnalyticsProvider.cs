@@ -36,7 +36,7 @@ namespace MelriLor.Analytics
             // below are constructed.
             if (UnityInitializer.Instance == null)
             {
-                Debug.LogWarning("Adding amazon web services UnityInitializer component");
+                UnityEngine.Debug.LogWarning("Adding amazon web services UnityInitializer component");
                 Analytics.Instance.gameObject.AddComponent<UnityInitializer>();
             }
 

@@ -21,7 +21,7 @@ namespace MelriLor.CrossPromo
 		{
 			// Language is resolved once and cached; SetLanguage replaces it.
 			if (string.IsNullOrEmpty (this.m_currentLanguage)) {
-				this.m_currentLanguage = SystemLanguageHeaderMappings.GetCodeFromSystemLanguage (Application.systemLanguage).ToLower ();
+				this.m_currentLanguage = SystemLanguageHeaderMappings.GetCodeFromSystemLanguage (UnityEngine.Application.systemLanguage).ToLower ();
 			}
 
 			// UrlBase ends with the games parameter, so the app short name becomes its value

@@ -103,7 +103,7 @@ namespace MelriLor.Social
                     float new_height = save_width / newShareInfo.ConstrainAspectRatio;
                     screenRect.y += (save_height - new_height) * 0.5f;
                     screenRect.height = screenRect.y + new_height;
-                    Debug.Log($"Constrain ratio from {save_ratio} to {newShareInfo.ConstrainAspectRatio} : height {save_height} to {new_height}");
+                    UnityEngine.Debug.Log($"Constrain ratio from {save_ratio} to {newShareInfo.ConstrainAspectRatio} : height {save_height} to {new_height}");
                     save_height = new_height;
                 }
                 else if (newShareInfo.ConstrainAspectRatio < save_ratio)
@@ -111,12 +111,12 @@ namespace MelriLor.Social
                     float new_width = save_height * newShareInfo.ConstrainAspectRatio;
                     screenRect.x += (save_width - new_width) * 0.5f;
                     screenRect.width = screenRect.x + new_width;
-                    Debug.Log($"Constrain ratio from {save_ratio} to {newShareInfo.ConstrainAspectRatio} : width {save_width} to {new_width}");
+                    UnityEngine.Debug.Log($"Constrain ratio from {save_ratio} to {newShareInfo.ConstrainAspectRatio} : width {save_width} to {new_width}");
                     save_width = new_width;
                 }
             }
 
-            Debug.Log($"DoScreenShot captures pixels... x: {screenRect.x} to {screenRect.width}, y: {screenRect.y} to {screenRect.height}\n -> Texture size is {save_width} by {save_height}");
+            UnityEngine.Debug.Log($"DoScreenShot captures pixels... x: {screenRect.x} to {screenRect.width}, y: {screenRect.y} to {screenRect.height}\n -> Texture size is {save_width} by {save_height}");
 
             //Get the screenshot texture
             Texture2D tex = new Texture2D((int)save_width, (int)save_height, TextureFormat.RGB24, false);
@@ -145,7 +145,7 @@ namespace MelriLor.Social
             // app may still be reading.
             string randomStringGuid = System.Guid.NewGuid().ToString();
             string png_name = newShareInfo.LocalStorageName + "_ScreenShot_" + randomStringGuid + ".png";
-            string png_full_path = Application.temporaryCachePath + "/" + png_name;
+            string png_full_path = UnityEngine.Application.temporaryCachePath + "/" + png_name;
 
             string facebook_share_message = newShareInfo.FacebookShareText + " " + newShareInfo.ShareLink;
             string twitter_share_message = newShareInfo.TwitterShareText + " " + newShareInfo.ShareLink;

@@ -50,7 +50,7 @@ namespace MelriLor.Notifications.Component {
 		private void OnPushNotificationsDeviceRegistrationError( String error ) {
 			
 			// The error is logged even when nobody subscribes.
-			Debug.Log("PUSH ERROR: " + error);
+			UnityEngine.Debug.Log("PUSH ERROR: " + error);
 
 
 			if(DeviceRegistrationError != null) {
