@@ -33,7 +33,8 @@ public static class NumberFormatter
 
 	private static readonly string[] s_shortSuffixes = { "", "K", "M", "B", "T" };
 
-	private static readonly string[] s_longSuffixes = { "", "Thousand", "Million", "Billion", "Trillion", "Quadrillion", "Quintillion", "Sextillion", "Septillion", "Octillion", "Nonillion", "Decillion" };
+	// The long form has no word for thousands: they are written in full.
+	private static readonly string[] s_longSuffixes = { "", "", "Million", "Billion", "Trillion", "Quadrillion", "Quintillion", "Sextillion", "Septillion", "Octillion", "Nonillion", "Decillion" };
 
 	public static string NumberToString(double value, int precision = 3, bool shortSuffix = false, bool removeTrailingZeroes = false)
 	{
