@@ -10,43 +10,6 @@ public partial class PrefabPool<T> : MonoBehaviour where T : Component {
     //All the objects. Mostly to check if an object belongs to a pool.
     private Dictionary<string, List<T>> m_allObjects = new Dictionary<string, List<T>>();
 
-    /// <summary>
-    /// Reuses a pooled instance of the template, or makes one, and puts it under parent; without a
-    /// parent it stays under the pool.
-    /// </summary>
-    public T Spawn(T template, Transform parent = null, bool startActive = true) {
-        string prefabName = PrefabPool<T>.GetPrefabName(template);
-        Stack<T> pool = null;
-        if (!m_pooledObjects.TryGetValue(prefabName, out pool))
-        {
-            pool = new Stack<T>();
-            m_pooledObjects.Add(prefabName, pool);
-            m_allObjects.Add(prefabName, new List<T>());
-        }
-
-        Transform newParent = parent != null ? parent : transform;
-        T instance;
-        if (pool.Count > 0)
-        {
-            instance = pool.Pop();
-            instance.transform.SetParent(newParent, false);
-        }
-        else
-        {
-            instance = Instantiate(template, newParent, false);
-            // Named like the template, so Despawn finds this template's stack for it.
-            instance.name = prefabName;
-            m_allObjects[prefabName].Add(instance);
-            OnInstantiateNew(instance);
-        }
-        instance.gameObject.SetActive(startActive);
-        return instance;
-    }
-
-    private static string GetPrefabName(T instance) {
-        return instance.name;
-    }
-
     public void Despawn(T instance, float delay) {
 		StartCoroutine(DespawnDelayCoroutine(instance, delay));
 	}
