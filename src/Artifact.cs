@@ -66,7 +66,7 @@ public sealed class Artifact : NonCharacterCaster, IWeighted
     public int ItemWeight() { return Definition.UnlockWeight; }
     public ushort ItemPlayCount() { return 0; }
 
-    public override Teams Team { get { return m_ownedByPlayer ? Teams.Defenders : Teams.Attackers; } }
+    public override Teams Team { get { return m_ownedByPlayer ? Teams.Player : Teams.Enemy; } }
     
 
     public void StopAllEffects()

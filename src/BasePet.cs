@@ -1,4 +1,3 @@
-using MelriLor.Ntropy;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -190,7 +189,7 @@ public class BasePet : MonoBehaviour
     /// </summary>
     public void UpdateTime(double deltaTime)
     {
-        if (ManagerCollection.Get<SceneTransitionManager>().CurrentPopupOrSectionType != PopupBackgroundPanel.PopupOrSectionType.None)
+        if (ManagerCollection.Get<SceneTransitionManager>().CurrentPopupOrSectionType != PopupType.None)
         {
             return;
         }
@@ -399,7 +398,7 @@ public class BasePet : MonoBehaviour
                 continue;
             }
 
-            if (Definition.Environment == present.EnvironmentIndex && Definition.Environment == EnvironmentManager.CurrentEnvironmentIndex)
+            if ((int)Definition.Environment == present.EnvironmentIndex && (int)Definition.Environment == EnvironmentManager.CurrentEnvironmentIndex)
             {
                 m_currentTarget = present;
                 break;

@@ -111,7 +111,7 @@ public class CharacterEffectManager : MonoBehaviour
             if (effect != null)
             {
                 SpellTargetLocation type = effect.SpellDefinition.TargetLocation;
-                SpellTargetLocation playerType = isDefense ? SpellTargetLocation.PlayersDefense : SpellTargetLocation.PlayersDungeon;
+                SpellTargetLocation playerType = isDefense ? SpellTargetLocation.PlayersDungeon : SpellTargetLocation.EnemyDungeon;
                 // Artifact-cast effects are ignored here. GlobalTapDamageMultiplier still adds
                 // them, so the two can disagree.
                 bool isArtifact = effect.Caster as Artifact != null;
@@ -145,7 +145,7 @@ public class CharacterEffectManager : MonoBehaviour
             if (effect != null)
             {
                 SpellTargetLocation type = effect.SpellDefinition.TargetLocation;
-                SpellTargetLocation playerType = isDefense ? SpellTargetLocation.PlayersDefense : SpellTargetLocation.PlayersDungeon;
+                SpellTargetLocation playerType = isDefense ? SpellTargetLocation.PlayersDungeon : SpellTargetLocation.EnemyDungeon;
                 
                 if (type == SpellTargetLocation.Global || type == playerType)
                 {
@@ -199,7 +199,7 @@ public class CharacterEffectManager : MonoBehaviour
 				}
 
                 SpellTargetLocation type = effect.SpellDefinition.TargetLocation;
-                SpellTargetLocation playerType = isDefense ? SpellTargetLocation.PlayersDefense : SpellTargetLocation.PlayersDungeon;
+                SpellTargetLocation playerType = isDefense ? SpellTargetLocation.PlayersDungeon : SpellTargetLocation.EnemyDungeon;
                 if (type == SpellTargetLocation.Global || type == playerType)
                 {
                     float healthMultiplier = effect.LevelledMultiply(effect.Definition.BaseHealthMultiplier);

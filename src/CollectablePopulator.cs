@@ -144,7 +144,7 @@ public class CollectablePopulator : MonoBehaviour
         {
             if (m_collectable is Defender)
             {
-                infoPopup.PopulateDefender(null, m_collectable as Defender, SelectMenu.FomoStore);
+                infoPopup.PopulateDefender(null, m_collectable as Defender, SelectMenu.FomoStore, null);
             }
             else if (m_collectable is SpellCard)
             {
@@ -152,7 +152,7 @@ public class CollectablePopulator : MonoBehaviour
             }
             else if (m_collectable is Trap)
             {
-                infoPopup.PopulateTrap(null, m_collectable as Trap, SelectMenu.FomoStore);
+                infoPopup.PopulateTrap(null, m_collectable as Trap, SelectMenu.FomoStore, null);
             }
         }
     }

@@ -2,7 +2,6 @@ using System;
 using MelriLor;
 using UnityEngine;
 using UnityEngine.UI;
-using SpellEffects;
 using MelriLor.UI;
 using MelriLor.Localisation;
 using Clicker.Core;

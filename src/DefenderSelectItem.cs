@@ -147,7 +147,7 @@ public class DefenderSelectItem : MonoBehaviour
 	{
 		if (m_owned.m_frameDisplay != null && m_defender != null)
 		{
-			m_owned.m_frameDisplay.SetDefender(m_defender, m_defender.Level, debug: false);
+			m_owned.m_frameDisplay.SetDefender(m_defender, m_defender.Level, isLevelUp: false);
 		}
 	}
 

@@ -196,19 +196,19 @@ public class DefenseSetupManager : MonoBehaviour, IInitialised, IDataLoadable, I
 
         m_ownCharacterCollection = new CharacterCollection(
             characterManager,
-            includeDefenders: true);
+            ownDungeon: true);
 
         CharacterCollection opponentCollection = new CharacterCollection(
             characterManager,
-            includeDefenders: false);
+            ownDungeon: false);
 
         TrapCollection trapCollection = new TrapCollection(
             trapManager,
-            includeDefenders: true);
+            ownDungeon: true);
 
         TrapCollection opponentTrapCollection = new TrapCollection(
             trapManager,
-            includeDefenders: false);
+            ownDungeon: false);
 
         m_ownCharacterCollection.LoadData(loader);
         trapCollection.LoadData(loader);

@@ -16,7 +16,7 @@ public static class GenerateGoldEffect
 
 	public static void TryApplyEffect(OngoingEffect effect, SpellTargetingLogic targets)
 	{
-		if (effect.Definition.GenerateGoldSeconds > 0 && effect.Caster.Team == Team.Player)
+		if (effect.Definition.GenerateGoldSeconds > 0 && effect.Caster.Team == Teams.Player)
 		{
 			GenerateGoldEffect.ApplyEffect(effect, targets);
 		}

@@ -11,7 +11,7 @@ public static class GoldProductionSpeedEffect
     public static void TryApplyEffect(OngoingEffect effect, SpellEffects parent)
     {
         if (SpellHelper.IsValidMultiplier(effect.Definition.GoldProductionSpeedMultiplier)
-            && effect.Caster.Team == PartyTeam.Player
+            && effect.Caster.Team == Teams.Player
             && !(effect.Caster is Raider))
         {
             ApplyEffect(effect, parent);
@@ -85,8 +85,8 @@ public static class GoldProductionSpeedEffect
                  new object[0]);
 
         MultiplierTypes presentSpeedMultiplierType = effect.Caster is PresentSpells.PresentSpellCaster
-            ? MultiplierTypes.SpeedPresentItem
-            : MultiplierTypes.Timed;
+            ? MultiplierTypes.Present
+            : MultiplierTypes.Spell;
 
         CurrencyGeneratorMultiplier multiplier = null;
         // Durations at or near int.MaxValue seconds count as permanent and get a min-to-max time

@@ -127,7 +127,7 @@ public class MonsterCollectionDungeon : MonoBehaviour
 		{
 			return;
 		}
-		if (m_parentPopup.TabState == TabState.Monsters)
+		if (m_parentPopup.TabState == TabState.Staff)
 		{
 			DisplayMonsterCards();
 		}

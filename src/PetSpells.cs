@@ -1,5 +1,4 @@
 using MelriLor.Core;
-using MelriLor.Ntropy;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -9,7 +9,7 @@ public class PetVisualDefinition : ACollectableVisualDefinition
 {
     /// <summary>
     /// Indexed by faction value minus one, so the entries must follow the Faction enum order after
-    /// Undefined.
+    /// Null.
     /// </summary>
     [SerializeField]
     private ResourcesObject[] m_factionSpecificTemplates;
@@ -27,13 +27,13 @@ public class PetVisualDefinition : ACollectableVisualDefinition
     private SFXAudioKey m_attackFinishedSound;
 
     /// <summary>
-    /// Sound getters warn on Invalid but still return it, so playback code must cope with Invalid.
+    /// Sound getters warn on None but still return it, so playback code must cope with None.
     /// </summary>
     public SFXAudioKey AttackSound
     {
         get
         {
-            if (m_attackSound == SFXAudioKey.Invalid)
+            if (m_attackSound == SFXAudioKey.None)
             {
                 DKCLog.Warning("Missing Attack sound for visual definition {0}", ID);
             }
@@ -45,7 +45,7 @@ public class PetVisualDefinition : ACollectableVisualDefinition
     {
         get
         {
-            if (m_pokeSound == SFXAudioKey.Invalid)
+            if (m_pokeSound == SFXAudioKey.None)
             {
                 DKCLog.Warning("Missing Poke sound for visual definition {0}", ID);
             }
@@ -54,7 +54,7 @@ public class PetVisualDefinition : ACollectableVisualDefinition
     }
 
     /// <summary>
-    /// An Undefined faction falls back to the shared prefab; any other faction reads the faction
+    /// A Null faction falls back to the shared prefab; any other faction reads the faction
     /// array, which must be long enough for every faction.
     /// </summary>
     public override GameObject Template
@@ -63,7 +63,7 @@ public class PetVisualDefinition : ACollectableVisualDefinition
         {
             Faction faction = ManagerCollection.Get<FactionsManager>().GetFaction();
             ResourcesObject resourcesObject;
-            if (faction != Faction.Undefined)
+            if (faction != Faction.Null)
             {
                 resourcesObject = m_factionSpecificTemplates[(int)(faction - 1)];
             }
@@ -84,7 +84,7 @@ public class PetVisualDefinition : ACollectableVisualDefinition
     {
         get
         {
-            if (m_spellSound == SFXAudioKey.Invalid)
+            if (m_spellSound == SFXAudioKey.None)
             {
                 DKCLog.Warning("Missing Spell sound for visual definition {0}", ID);
             }
@@ -96,7 +96,7 @@ public class PetVisualDefinition : ACollectableVisualDefinition
     {
         get
         {
-            if (m_attackFinishedSound == SFXAudioKey.Invalid)
+            if (m_attackFinishedSound == SFXAudioKey.None)
             {
                 DKCLog.Warning("Missing Attack Finished sound for visual definition {0}", ID);
             }

@@ -224,7 +224,7 @@ public sealed class RaidProjectile : RaidCharacter, IAnimationStateCompleteListe
             // For a defender target the attacker is cast to Raider, so an attacker of another type
             // would fail this cast.
             Range range = m_projectile.Target is Raider ? ((Raider)m_projectile.Target).SlotRangeBand : ((Raider)m_projectile.Attacker).SlotRangeBand;
-            if (range <= Range.Middle)
+            if (range <= Range.Ranged)
             {
                 gameObject.SetActive(false);
             }

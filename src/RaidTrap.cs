@@ -55,7 +55,7 @@ public sealed class RaidTrap : RaidCharacter
 		m_raidManager.OnRaidStarted += RaidStarted;
 		m_raidManager.OnRaidEnded += RaidEnded;
 		m_raidManager.OnRaidStatusUpdated += RaidStatusUpdated;
-		float roomPosition = m_room.RaidLocators.GetLogicalPosition(room.RaidLocators.TrapLocator.localPosition, flip: false);
+		float roomPosition = m_room.RaidLocators.GetLogicalPosition(room.RaidLocators.TrapLocator.localPosition, forRaider: false);
 		m_trap.RoomPosition = roomPosition;
 		// Runs once now so charges, health state and animation match the trap before any change
 		// event arrives.

@@ -421,7 +421,7 @@ public class SpellCard : ISpellCaster, IProfileDelegate, ICollectable, ISpellLoc
     {
         // Evaluated on every access, so the team follows whichever dungeon is current at cast
         // time.
-        get { return ManagerCollection.Get<CharacterManager>().InOwnDungeon ? Teams.Player : Teams.Opponent; }
+        get { return ManagerCollection.Get<CharacterManager>().InOwnDungeon ? Teams.Player : Teams.Enemy; }
     }
 
     public bool IsAllowedToCastSpells()

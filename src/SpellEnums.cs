@@ -45,6 +45,12 @@ public enum SpellTargetType : int
     Allies = 2,
     AllCharacters = 3,
     Mines = 4,
+    /// <summary>
+    /// PVP and PVE pick which raids a dungeon dollar bonus counts for: player-versus-player raids
+    /// or audits.
+    /// </summary>
+    PVP = 5,
+    PVE = 6,
 }
 
 public enum SpellTargeting : int

@@ -89,7 +89,7 @@ public class Trap : IAnimatedUnit, IProfileDelegate, ICollectable, ISpellTarget,
 	/// The team is taken from whose dungeon is being viewed, so the same trap object is friendly at
 	/// home and opposing when visiting.
 	/// </summary>
-	public Teams Team => (!ManagerCollection.Get<CharacterManager>().InOwnDungeon) ? Teams.OpposingTeam : Teams.YourTeam;
+	public Teams Team => (!ManagerCollection.Get<CharacterManager>().InOwnDungeon) ? Teams.Enemy : Teams.Player;
 
 	public TrapVisualDefinition Visuals => m_visualsDefinition;
 
@@ -513,7 +513,7 @@ public class Trap : IAnimatedUnit, IProfileDelegate, ICollectable, ISpellTarget,
 	{
 		// Only the player's own traps are saved. Values seen while visiting another dungeon must
 		// not overwrite the local profile.
-		if (Team == Teams.YourTeam)
+		if (Team == Teams.Player)
 		{
 			DictionaryValue dictionaryValue = KeyValueStorage.GrabDictionary(m_profileKey);
 			// The dictionary is cleared before rewriting, so keys that are no longer set do not

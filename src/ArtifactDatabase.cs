@@ -1,0 +1,7 @@
+public class ArtifactDatabase : SerializableDatabase<ArtifactDefinition>
+{
+	/// <summary>
+	/// Path under a Resources folder, without extension.
+	/// </summary>
+	public const string	ResourcesDataFile = "Data/ArtifactDatabase";
+}
