@@ -293,7 +293,7 @@ public class PlayerLevel : MonoBehaviour, IInitialised, IProfileDelegate, IDataL
                 if (perk.RequiredLevel <= level)
                 {
                     // attack damage multiplier effect needs to be handled separately
-                    if (((Spell)perk.Spell).SpellEffectDefinition1.ID == "player_level_attack_dmg_pvp_effect_1")
+                    if (perk.Spell.Definition.Effect1 == "player_level_attack_dmg_pvp_effect_1")
                     {
                         AttackDamageMultiplier++;
                     }
