@@ -1,5 +1,4 @@
 using System;
-using Core;
 using MelriLor.Core.Storage;
 using UnityEngine;
 using System.Diagnostics;
