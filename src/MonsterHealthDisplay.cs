@@ -2,8 +2,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// Defender counterpart of TrapHealthDisplay: the health bar and, while the defender is down,
-/// the time and premium cost to revive it.
+/// Character counterpart of TrapHealthDisplay: the health bar and, while a defender is down, the
+/// time and premium cost to revive it.
 /// </summary>
 public class MonsterHealthDisplay : MonoBehaviour
 {
@@ -14,7 +14,7 @@ public class MonsterHealthDisplay : MonoBehaviour
 	[SerializeField] private Text          m_reviveTimeText;
 	[SerializeField] private Text          m_reviveCostText;
 
-	private Defender m_defender;
+	private Character m_character;
 
 	private bool m_cachingMaxHP;
 	private int  m_cachedMaxHealth;
@@ -23,19 +23,19 @@ public class MonsterHealthDisplay : MonoBehaviour
 	/// With cacheMaxHealth, MaxHealth is read once here and used as the bar's maximum from then
 	/// on, so a stat animation can count the shown health up to a new maximum.
 	/// </summary>
-	public void SetDefender(Defender defender, bool cacheMaxHealth = false)
+	public void SetDefender(Character character, bool cacheMaxHealth = false)
 	{
-		m_defender     = defender;
+		m_character    = character;
 		m_cachingMaxHP = cacheMaxHealth;
 		if (m_cachingMaxHP)
-			m_cachedMaxHealth = m_defender.MaxHealth;
+			m_cachedMaxHealth = m_character.MaxHealth;
 
 		UpdateHealth();
 	}
 
 	public void Update()
 	{
-		if (m_defender == null)
+		if (m_character == null)
 			return;
 
 		UpdateHealth();
@@ -43,8 +43,8 @@ public class MonsterHealthDisplay : MonoBehaviour
 
 	private void UpdateHealth()
 	{
-		int health    = m_defender.Health;
-		int maxHealth = m_defender.MaxHealth;
+		int health    = m_character.Health;
+		int maxHealth = m_character.MaxHealth;
 
 		if (m_cachingMaxHP)
 		{
@@ -75,15 +75,17 @@ public class MonsterHealthDisplay : MonoBehaviour
 
 		if (m_reviveContainer != null)
 		{
-			if (!m_defender.IsAlive())
+			// Only defenders are revived; any other character keeps the container hidden.
+			Defender defender = m_character as Defender;
+			if (defender != null && !defender.IsAlive())
 			{
 				if (!m_reviveContainer.activeSelf)
 				{
 					m_reviveContainer.SetActive(true);
 				}
 
-				m_reviveTimeText.text = TimeFormatter.TimeToString(m_defender.DetermineTimeToRevive(), 0);
-				int cost = Mathf.RoundToInt((float)m_defender.DetermineCostToReviveNow());
+				m_reviveTimeText.text = TimeFormatter.TimeToString(defender.DetermineTimeToRevive(), 0);
+				int cost = Mathf.RoundToInt((float)defender.DetermineCostToReviveNow());
 				m_reviveCostText.text = cost.ToString();
 			}
 			else if (m_reviveContainer.activeSelf)
