@@ -1,5 +1,4 @@
 using System;
-using Core;
 using MelriLor.Core.Storage;
 using UnityEngine;
 using System.Diagnostics;
@@ -420,7 +419,7 @@ public class SpellCard : ISpellCaster, IProfileDelegate, ICollectable, ISpellLoc
     {
         // Evaluated on every access, so the team follows whichever dungeon is current at cast
         // time.
-        get { return ManagerCollection.Get<CharacterManager>().InOwnDungeon ? Teams.Player : Teams.Opponent; }
+        get { return ManagerCollection.Get<CharacterManager>().InOwnDungeon ? Teams.Player : Teams.Enemy; }
     }
 
     public bool IsAllowedToCastSpells()
