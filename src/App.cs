@@ -1,0 +1,248 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using Clicker.Core;
+using MelriLor.Core.Storage;
+using MelriLor.PCubed;
+using UnityEngine;
+
+/// <summary>
+/// The start of the game: builds the managers under its own GameObject, hands them to
+/// ManagerCollection, then runs the load steps: the save store, the data, each manager's
+/// Initialise, the online connection, the profile, and the update loop.
+/// </summary>
+public class App : MonoBehaviour, IManagerCollection
+{
+    /// <summary>
+    /// In the order they run; the loading screen shows the step out of Done.
+    /// </summary>
+    public enum LoadStep
+    {
+        None = 0,
+        CreateManagers = 1,
+        OpenStorage = 2,
+        LoadData = 3,
+        InitialiseManagers = 4,
+        PCubedInit = 5,
+        ConnectToRemoteConfig = 6,
+        LoadProfile = 7,
+        InitialisePlatformServices = 8,
+        StartUpdating = 9,
+        Done = 14,
+    }
+
+    /// <summary>
+    /// Seconds the start waits for the remote config before going on offline.
+    /// </summary>
+    private const float REMOTE_CONFIG_TIMEOUT = 10f;
+
+    /// <summary>
+    /// Seconds a reconnect waits for the app server.
+    /// </summary>
+    private const float RECONNECT_TIMEOUT = 10f;
+
+    private static App s_instance;
+
+    private readonly Dictionary<Type, MonoBehaviour> m_managers = new Dictionary<Type, MonoBehaviour>();
+    private readonly List<MonoBehaviour> m_managerList = new List<MonoBehaviour>();
+
+    public static LoadStep CurrentLoadStep { get; private set; }
+    public static bool HasInitialized { get { return CurrentLoadStep == LoadStep.Done; } }
+    public static long LoadedPCubedID { get; private set; }
+
+    public static T Get<T>() where T : MonoBehaviour
+    {
+        return ManagerCollection.Get<T>();
+    }
+
+    public T GetManager<T>() where T : MonoBehaviour
+    {
+        MonoBehaviour manager;
+        m_managers.TryGetValue(typeof(T), out manager);
+        return manager as T;
+    }
+
+    /// <summary>
+    /// Keeps LoadedPCubedID in step with the PCubed user saved by the last login.
+    /// </summary>
+    public static void SetPCubedIdTracker()
+    {
+        LoadedPCubedID = AppServer.PCubedLoginRequest.LoadPCubedId(AppServer.PCubedLoginRequest.PCubedIDSource.KVS);
+    }
+
+    /// <summary>
+    /// Connects again and logs in to both servers; yields until the app server is connected or the
+    /// wait runs out.
+    /// </summary>
+    public static IEnumerator AttemptReconnect()
+    {
+        OnlineServiceManager online = ManagerCollection.Get<OnlineServiceManager>();
+        online.ForceNewLogin();
+
+        float endTime = Time.realtimeSinceStartup + RECONNECT_TIMEOUT;
+        while (!online.IsDedicatedServerConnected() && Time.realtimeSinceStartup < endTime)
+        {
+            yield return null;
+        }
+    }
+
+    private void Awake()
+    {
+        s_instance = this;
+        CurrentLoadStep = LoadStep.None;
+        DontDestroyOnLoad(gameObject);
+        ManagerCollection.SetCollection(this);
+        CreateManagers();
+        CurrentLoadStep = LoadStep.CreateManagers;
+    }
+
+    private IEnumerator Start()
+    {
+        KeyValueStorage storage = KeyValueStorage.Instance;
+        SetPCubedIdTracker();
+        CurrentLoadStep = LoadStep.OpenStorage;
+        yield return null;
+
+        DataManager dataManager = GetManager<DataManager>();
+        Profile profile = GetManager<Profile>();
+        UpdatableManager updatableManager = GetManager<UpdatableManager>();
+        foreach (MonoBehaviour manager in m_managerList)
+        {
+            if (manager is IDataLoadable) dataManager.Register((IDataLoadable)manager);
+            if (manager is IProfileDelegate) profile.Register((IProfileDelegate)manager);
+            if (manager is IUpdatable) updatableManager.Register((IUpdatable)manager);
+        }
+        dataManager.LoadData(new ResourceDataLoader());
+        CurrentLoadStep = LoadStep.LoadData;
+        yield return null;
+
+        foreach (MonoBehaviour manager in m_managerList)
+        {
+            if (manager is IInitialised)
+            {
+                ((IInitialised)manager).Initialise();
+            }
+        }
+        CurrentLoadStep = LoadStep.InitialiseManagers;
+        yield return null;
+
+        OnlineServiceManager online = GetManager<OnlineServiceManager>();
+        online.ConnectToPCubed();
+        CurrentLoadStep = LoadStep.PCubedInit;
+
+        float endTime = Time.realtimeSinceStartup + REMOTE_CONFIG_TIMEOUT;
+        while (online.State == OnlineServiceManager.OnlineState.GoingOnline && Time.realtimeSinceStartup < endTime)
+        {
+            yield return null;
+        }
+        CurrentLoadStep = LoadStep.ConnectToRemoteConfig;
+        yield return null;
+
+        profile.Load();
+        CurrentLoadStep = LoadStep.LoadProfile;
+        yield return null;
+
+        CurrentLoadStep = LoadStep.InitialisePlatformServices;
+        yield return null;
+
+        updatableManager.StartUpdating();
+        CurrentLoadStep = LoadStep.StartUpdating;
+        yield return null;
+
+        CurrentLoadStep = LoadStep.Done;
+        Debug.Log("App: started");
+    }
+
+    private void OnApplicationQuit()
+    {
+        GetManager<Profile>().SaveAll();
+        KeyValueStorage.Flush();
+    }
+
+    /// <summary>
+    /// Builds the managers under an inactive parent, joins the references that the scene would
+    /// hold between them, then wakes them together so that each Awake finds the others.
+    /// </summary>
+    private void CreateManagers()
+    {
+        GameObject root = new GameObject("Managers");
+        root.SetActive(false);
+        root.transform.SetParent(transform, false);
+
+        GameObject online = Add(root, "Online", typeof(OnlineServiceManager), typeof(RemoteConfigManager), typeof(OnlineServiceRefresher));
+        Add(online, "PCubed", typeof(PCubedManager));
+        Add(online, "AppServer", typeof(ServerManager), typeof(RequestErrorHandler));
+        Add(root, "Chests", typeof(ChestManager), typeof(ChestVisualsDatabase));
+        Add(root, "Environment", typeof(EnvironmentManager), typeof(EnvironmentConstructor), typeof(RoomCollection));
+
+        Type[] managers =
+        {
+            typeof(Profile), typeof(DataManager), typeof(UpdatableManager), typeof(TimeManager),
+            typeof(RemoteSettingsManager), typeof(RestrictionsManager), typeof(DatabaseManager), typeof(MiscValuesManager),
+            typeof(CurrencyGeneratorManager), typeof(TapDamageManager), typeof(PrestigeManager), typeof(TrophyManager),
+            typeof(SuperChargerManager), typeof(CharacterManager), typeof(CharacterAssignmentManager), typeof(CharacterEffectManager),
+            typeof(DefenseSetupManager), typeof(TrapManager), typeof(SpellCardManager), typeof(PetManager), typeof(ArtifactManager),
+            typeof(RaidManager), typeof(AuditManager), typeof(RaidChestManager), typeof(PVPAttackRaidManager),
+            typeof(LeaderboardEventManager), typeof(LeaderboardManager), typeof(EnergyManager), typeof(StarManager),
+            typeof(FactionsManager), typeof(SchoolRankManager), typeof(RewardManager), typeof(ChestRewardManager),
+            typeof(FreeChestManager), typeof(DailyLoginManager), typeof(MissionManager), typeof(PlayerLevel), typeof(PresentManager),
+            typeof(FomoStoreManager), typeof(AchievementManager), typeof(PurchaseManager), typeof(ChestCapManager),
+            typeof(LimitedTimeOfferManager), typeof(SubscriptionManager), typeof(MonthlyCardManager), typeof(MonthlyGemCardManager),
+            typeof(InvestorManager), typeof(AdvertisingManager), typeof(InboxManager), typeof(NotificationsManager),
+            typeof(EnableNotificationsTrigger), typeof(RateGameTrigger), typeof(DKCShareManager), typeof(DKCCloudSaveHelper),
+            typeof(LifetimeStats), typeof(SessionStats), typeof(SecurityScoreManager), typeof(CreditsManager),
+            typeof(SceneTransitionManager), typeof(UserInterfaceManager), typeof(GameAreaManager), typeof(TutorialManager),
+            typeof(InputManager), typeof(AudioManager), typeof(SoundManager), typeof(MusicManager), typeof(CharacterSoundManager),
+            typeof(CollectionSoundManager), typeof(SpellVisualsManager), typeof(CollectableVisualsManager), typeof(PoolManager),
+            typeof(FullScreenDarkenator), typeof(DamageNumberUI.DamageNumbersManager),
+        };
+        foreach (Type type in managers)
+        {
+            Add(root, type.Name, type);
+        }
+
+        foreach (MonoBehaviour component in root.GetComponentsInChildren<MonoBehaviour>(true))
+        {
+            m_managers[component.GetType()] = component;
+            m_managerList.Add(component);
+        }
+        foreach (MonoBehaviour component in m_managerList)
+        {
+            JoinReferences(component);
+        }
+        root.SetActive(true);
+    }
+
+    private static GameObject Add(GameObject parent, string name, params Type[] components)
+    {
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(parent.transform, false);
+        foreach (Type type in components)
+        {
+            go.AddComponent(type);
+        }
+        return go;
+    }
+
+    /// <summary>
+    /// Fills each empty serialized field that holds a manager with the one the App built, as the
+    /// scene's references would.
+    /// </summary>
+    private void JoinReferences(MonoBehaviour component)
+    {
+        for (Type type = component.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
+        {
+            foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                MonoBehaviour manager;
+                if ((field.IsPublic || field.IsDefined(typeof(SerializeField), false))
+                    && m_managers.TryGetValue(field.FieldType, out manager)
+                    && (UnityEngine.Object)field.GetValue(component) == null)
+                {
+                    field.SetValue(component, manager);
+                }
+            }
+        }
+    }
+}
