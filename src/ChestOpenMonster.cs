@@ -35,9 +35,9 @@ public class ChestOpenMonster : MonoBehaviour
         }
         m_quantityText.text = "x" + reward.Duplicates;
 
-        // Levels rewards carry a level gain already; otherwise Levels is a target level, so the
+        // Add rewards carry a level gain already; otherwise Levels is a target level, so the
         // current level is subtracted. Example: Levels 5 on a level 3 defender shows a gain of 2.
-        if (reward.Type == CharacterRewardType.Levels)
+        if (reward.Type == CharacterReward.RewardType.Add)
         {
             m_monsterCell.Initialise(defender, reward.Duplicates, reward.Levels);
         }

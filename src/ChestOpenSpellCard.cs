@@ -33,9 +33,9 @@ public class ChestOpenSpellCard : MonoBehaviour
         }
         m_quantityText.text = "x" + reward.Duplicates;
 
-        // A Levels reward is a gain; otherwise Levels is a target and the current level is
+        // An Add reward is a level gain; otherwise Levels is a target and the current level is
         // subtracted.
-        if (reward.Type == CharacterRewardType.Levels)
+        if (reward.Type == CharacterReward.RewardType.Add)
         {
             m_monsterCell.Initialise(spellCard, reward.Duplicates, reward.Levels);
         }

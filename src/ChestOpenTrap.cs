@@ -33,9 +33,9 @@ public class ChestOpenTrap : MonoBehaviour
         }
         m_quantityText.text = "x" + reward.Duplicates;
 
-        // A Levels reward is a gain; otherwise Levels is a target, so the current level is
+        // An Add reward is a level gain; otherwise Levels is a target, so the current level is
         // subtracted.
-        if (reward.Type == CharacterRewardType.Levels)
+        if (reward.Type == CharacterReward.RewardType.Add)
         {
             m_monsterCell.Initialise(trap, reward.Duplicates, reward.Levels);
         }

@@ -196,11 +196,11 @@ public class DefenseSetupManager : MonoBehaviour, IInitialised, IDataLoadable, I
 
         m_ownCharacterCollection = new CharacterCollection(
             characterManager,
-            includeDefenders: true);
+            ownDungeon: true);
 
         CharacterCollection opponentCollection = new CharacterCollection(
             characterManager,
-            includeDefenders: false);
+            ownDungeon: false);
 
         TrapCollection trapCollection = new TrapCollection(
             trapManager,

@@ -103,8 +103,8 @@ public sealed class Projectile : Character
         float attackerModifiedDamage = attacker.ModifyAttackDamage(modifiedDamage);
 
         int damage = Mathf.FloorToInt(attackerModifiedDamage);
-        // Defender shots deal Span damage, and all other shots deal Vyper damage.
-        m_damageInfo = new DamageInfo(damage, (attacker is Defender) ? DamageType.Span : DamageType.Vyper);
+        // Defender shots deal Defender damage, and all other shots deal Raider damage.
+        m_damageInfo = new DamageInfo(damage, (attacker is Defender) ? DamageType.Defender : DamageType.Raider);
     }
 
     public void Update(double deltatime)

@@ -60,7 +60,7 @@ public sealed class Raider : Character
 		SetState(State.WaitingForSpawn);
 	}
 
-	public override Teams Team { get { return m_manager.InOwnDungeon ? Teams.Defender : Teams.Player; } }
+	public override Teams Team { get { return m_manager.InOwnDungeon ? Teams.Enemy : Teams.Player; } }
 	public bool HasReachedAttackSlot { get { return m_currentState == State.Attacking; } }
 	public bool HasStolenCurrency { get; set; }
 	public State CurrentState { get { return m_currentState; } }
@@ -268,7 +268,7 @@ public sealed class Raider : Character
 		if (defender != null)
 		{
 			// Mid and longer ranges fire a projectile; only melee deals damage right here.
-			if (m_definition.AttackRange >= Range.Mid)
+			if (m_definition.AttackRange >= Range.Ranged)
 			{
 				FireProjectile(defender);
 			}
