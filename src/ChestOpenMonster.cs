@@ -35,7 +35,7 @@ public class ChestOpenMonster : MonoBehaviour
         }
         m_quantityText.text = "x" + reward.Duplicates;
 
-        // Add rewards carry a level gain already; otherwise Levels is a target level, so the
+        // Add rewards carry a level gain already; for Set rewards Levels is a target level, so the
         // current level is subtracted. Example: Levels 5 on a level 3 defender shows a gain of 2.
         if (reward.Type == CharacterReward.RewardType.Add)
         {

@@ -33,7 +33,7 @@ public class ChestOpenTrap : MonoBehaviour
         }
         m_quantityText.text = "x" + reward.Duplicates;
 
-        // An Add reward is a level gain; otherwise Levels is a target, so the current level is
+        // An Add reward is a gain; for Set rewards Levels is a target, so the current level is
         // subtracted.
         if (reward.Type == CharacterReward.RewardType.Add)
         {

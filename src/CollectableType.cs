@@ -1,11 +1,12 @@
 /// <summary>
-/// Kind of reward a collection icon stands for. Types before Spell are matched on type alone;
-/// Spell and after are also matched on rarity.
+/// What a reward mainly gives. The currencies come before Spell; Spell and the later types are
+/// collectables, which also have a rarity.
 /// </summary>
 public enum CollectableType
 {
-    Currency,
-    Spell,
-    Trap,
-    Monster
+	SoftCurrency,
+	PremiumCurrency,
+	Spell,
+	Trap,
+	Monster
 }

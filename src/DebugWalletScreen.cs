@@ -2,15 +2,12 @@ using System;
 using MelriLor;
 using UnityEngine;
 using UnityEngine.UI;
-using SpellEffects;
 using MelriLor.UI;
 using MelriLor.Localisation;
 using Clicker.Core;
 using MelriLor.Core.Storage;
 using Random = UnityEngine.Random;
 using MelriLor.Core;
-using GameplayLogic;
-using MelriLor.Core.ABTests;
 
 /// <summary>
 /// Debug tab for editing wallets, previewing generator output and showing the last recorded offline

@@ -204,11 +204,11 @@ public class DefenseSetupManager : MonoBehaviour, IInitialised, IDataLoadable, I
 
         TrapCollection trapCollection = new TrapCollection(
             trapManager,
-            includeDefenders: true);
+            ownDungeon: true);
 
         TrapCollection opponentTrapCollection = new TrapCollection(
             trapManager,
-            includeDefenders: false);
+            ownDungeon: false);
 
         m_ownCharacterCollection.LoadData(loader);
         trapCollection.LoadData(loader);

@@ -2,8 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-using DKCTime = MelriLor.PCubed.Services.TimeService;
-
 
 /// <summary>
 /// Queues offer popups, shows them one at a time and persists the last server time each product was
@@ -273,7 +271,7 @@ public class LTOPopupControlller : MonoBehaviour, IProfileDelegate
 		{
 			foreach(string key in loadedDictionary.Keys)
 			{
-				m_lastShowTimes.Add(key, loadedDictionary[key]);
+				m_lastShowTimes.Add(key, (double)loadedDictionary[key]);
 			}
 		}
 	}

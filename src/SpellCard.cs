@@ -1,9 +1,7 @@
 using System;
-using Core;
 using MelriLor.Core.Storage;
 using UnityEngine;
 using System.Diagnostics;
-using New.PVPRaid.Audio;
 using Fabric.Crashlytics;
 
 /// <summary>
@@ -421,7 +419,7 @@ public class SpellCard : ISpellCaster, IProfileDelegate, ICollectable, ISpellLoc
     {
         // Evaluated on every access, so the team follows whichever dungeon is current at cast
         // time.
-        get { return ManagerCollection.Get<CharacterManager>().InOwnDungeon ? Teams.Player : Teams.Opponent; }
+        get { return ManagerCollection.Get<CharacterManager>().InOwnDungeon ? Teams.Player : Teams.Enemy; }
     }
 
     public bool IsAllowedToCastSpells()
