@@ -94,7 +94,7 @@ public class AttackResultsPopup : Popup
 		{
 			local.Name = MelriLor.Core.Singleton<Localisation>.Instance.Translate("NAME_MANAGER");
 		}
-		this.SetLocalisedTextParams(m_versusText, local.Name, remote.Name);
+		m_versusText.SetLocalisedTextParams(local.Name, remote.Name);
 		m_player.playerName.text = local.Name;
 		m_player.subsIcon.SetActive(local.IsSubscribed);
 		m_opponent.playerName.text = remote.Name;
@@ -127,65 +127,65 @@ public class AttackResultsPopup : Popup
 		{
 			empty = "PVP_ATTACK_RESULT_4";
 		}
-		this.SetLocalisedText(m_resultTitle, empty);
+		m_resultTitle.SetLocalisedText(empty);
 		int location = remote.Location;
 		m_locationBanner.Initialise(location);
 		// A draw uses the defeat sound as well, so only a win plays the victory sound.
 		if (local.Score == remote.Score)
 		{
-			this.Hide(m_winParent);
-			this.Hide(m_loseParent);
-			this.Show(m_drawParent);
+			m_winParent.Hide();
+			m_loseParent.Hide();
+			m_drawParent.Show();
 			StartCoroutine(PlaySounds(SFXAudioKey.RaidAIDefeat));
 		}
 		else if (local.Score > remote.Score)
 		{
-			this.Show(m_winParent);
-			this.Hide(m_loseParent);
-			this.Hide(m_drawParent);
+			m_winParent.Show();
+			m_loseParent.Hide();
+			m_drawParent.Hide();
 			StartCoroutine(PlaySounds(SFXAudioKey.RaidAIVictory));
 		}
 		else
 		{
-			this.Hide(m_winParent);
-			this.Show(m_loseParent);
-			this.Hide(m_drawParent);
+			m_winParent.Hide();
+			m_loseParent.Show();
+			m_drawParent.Hide();
 			StartCoroutine(PlaySounds(SFXAudioKey.RaidAIDefeat));
 		}
 		bool num2 = ManagerCollection.Get<EnergyManager>().CanEarnMoreKeys();
-		this.SetVisible(m_withKeysParent, num2);
+		m_withKeysParent.SetVisible(num2);
 		m_pointsOnlyParent.SetActive(!num2);
 		bool flag = local.Score > 0;
-		this.SetVisible(m_continueWithoutKeysButton, !flag);
-		this.SetVisible(m_continueWithKeysButton, flag);
+		m_continueWithoutKeysButton.SetVisible(!flag);
+		m_continueWithKeysButton.SetVisible(flag);
 		double lastPVPRaidPrestigeEarnAmount = ManagerCollection.Get<PrestigeManager>().GetLastPVPRaidPrestigeEarnAmount();
 		// Prestige is shown only for a win that earned at least 1 prestige while more keys could
 		// still be earned; otherwise the payoff panel is shown.
 		if (local.Score <= remote.Score || lastPVPRaidPrestigeEarnAmount < 1.0 || !num2)
 		{
-			this.Hide(m_prestigeGainedText);
-			this.Hide(m_prestigeEarnedParent);
-			this.Show(m_payoffParent);
+			m_prestigeGainedText.Hide();
+			m_prestigeEarnedParent.Hide();
+			m_payoffParent.Show();
 		}
 		else
 		{
-			this.Show(m_prestigeEarnedParent);
-			this.Show(m_prestigeGainedText);
-			this.Hide(m_payoffParent);
-			this.SetText(m_prestigeGainedText, "<img=prestige/> " + NumberFormatterExtensions.CurrencyToString(lastPVPRaidPrestigeEarnAmount));
+			m_prestigeEarnedParent.Show();
+			m_prestigeGainedText.Show();
+			m_payoffParent.Hide();
+			m_prestigeGainedText.SetText("<img=prestige/> " + NumberFormatterExtensions.CurrencyToString(lastPVPRaidPrestigeEarnAmount));
 		}
-		this.SetText(m_keysEarnedText, "+" + local.Score.ToStringStandard());
+		m_keysEarnedText.SetText("+" + local.Score.ToStringStandard());
 		// Earned and lost labels both show the local score; only the singular or plural key
 		// changes.
 		if (local.Score == 1)
 		{
-			this.SetText(m_pointsText, MelriLor.Core.Singleton<Localisation>.Instance.TranslateWithParameter("PVP_POINT_SINGULAR", local.Score.ToStringStandard()));
-			this.SetText(m_pointsLostText, MelriLor.Core.Singleton<Localisation>.Instance.TranslateWithParameter("PVP_POINT_SINGULAR", local.Score.ToStringStandard()));
+			m_pointsText.SetText(MelriLor.Core.Singleton<Localisation>.Instance.TranslateWithParameter("PVP_POINT_SINGULAR", local.Score.ToStringStandard()));
+			m_pointsLostText.SetText(MelriLor.Core.Singleton<Localisation>.Instance.TranslateWithParameter("PVP_POINT_SINGULAR", local.Score.ToStringStandard()));
 		}
 		else
 		{
-			this.SetText(m_pointsText, MelriLor.Core.Singleton<Localisation>.Instance.TranslateWithParameter("PVP_POINT_MULTIPLE", local.Score.ToStringStandard()));
-			this.SetText(m_pointsLostText, MelriLor.Core.Singleton<Localisation>.Instance.TranslateWithParameter("PVP_POINT_MULTIPLE", local.Score.ToStringStandard()));
+			m_pointsText.SetText(MelriLor.Core.Singleton<Localisation>.Instance.TranslateWithParameter("PVP_POINT_MULTIPLE", local.Score.ToStringStandard()));
+			m_pointsLostText.SetText(MelriLor.Core.Singleton<Localisation>.Instance.TranslateWithParameter("PVP_POINT_MULTIPLE", local.Score.ToStringStandard()));
 		}
 		// Without survivor labels, the survivor parents are left untouched as well.
 		if (m_employeesSurvived == null || m_employeesSurvived.Length <= 0)
@@ -199,7 +199,7 @@ public class AttackResultsPopup : Popup
 		{
 			for (int i = 0; i < m_employeesSurvivedParents.Length; i++)
 			{
-				this.Hide(m_employeesSurvivedParents[i]);
+				m_employeesSurvivedParents[i].Hide();
 			}
 			return;
 		}
@@ -208,7 +208,7 @@ public class AttackResultsPopup : Popup
 		string text = MelriLor.Core.Singleton<Localisation>.Instance.TranslateWithParameter(key, stringStandard);
 		for (int j = 0; j < m_employeesSurvived.Length; j++)
 		{
-			this.SetText(m_employeesSurvived[j], text);
+			m_employeesSurvived[j].SetText(text);
 		}
 	}
 

@@ -19,6 +19,6 @@ public class ConnectivityTracker : MonoBehaviour
 		}
 
 		// Runs every frame and forces an internet check each time.
-		UIExtensions.SetText(m_text, string.Format("Internet: {0}\nAppServer: {1}\nPCubed {2}", ManagerCollection.Get<OnlineServiceManager>().IsInternetConnected(forceCheck: true), ManagerCollection.Get<OnlineServiceManager>().IsDedicatedServerConnected(), ManagerCollection.Get<OnlineServiceManager>().IsPCubedConnected()));
+		UIExtensions.SetText(m_text, string.Format("Internet: {0}\nAppServer: {1}\nPCubed {2}", ManagerCollection.Get<OnlineServiceManager>().IsInternetConnected(useCachedValue: false), ManagerCollection.Get<OnlineServiceManager>().IsDedicatedServerConnected(), ManagerCollection.Get<OnlineServiceManager>().IsPCubedConnected()));
 	}
 }

@@ -49,6 +49,11 @@ public static class DKCTime
 		return UnixEpoch.AddSeconds(timestamp);
 	}
 
+	public static DateTime ToDateTime(this long timestamp)
+	{
+		return ToDateTime((double)timestamp);
+	}
+
 	/// <summary>
 	/// Server time as computed by the TimeService. Before the online services exist this is the
 	/// device time; check ShouldTrustServerTime before relying on it.

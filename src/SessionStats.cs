@@ -70,7 +70,7 @@ public class SessionStats : SingletonInstance<SessionStats>, IInitialised
 	{
 		// Counts only in the default setup, and only when the defender's own indices are
 		// non-negative. The event's index arguments are not used.
-		if ( ManagerCollection.Get<DefenseSetupManager>().SetupType == DefenseSetupManager.Type.Default && d.EnvironmentIndex >= 0 && d.RoomIndex >= 0 )
+		if ( ManagerCollection.Get<DefenseSetupManager>().SetupType == DefenseSetupType.OwnAuditDefense && d.EnvironmentIndex >= 0 && d.RoomIndex >= 0 )
 		{
 			m_monstersAssigned++;
 		}

@@ -18,7 +18,7 @@ namespace MelriLor.PCubed
 		/// <summary>
 		/// Converts seconds past the epoch to a UTC time, e.g. 86400 gives 2 January 1970 00:00 UTC.
 		/// </summary>
-		public static DateTime EpochTimeToUTCTime(long epochSeconds)
+		public static DateTime EpochTimeToUTCTime(this long epochSeconds)
 		{
 			return EpochTimeStamp.AddSeconds(epochSeconds);
 		}
