@@ -71,8 +71,9 @@ public class BackButtonManager : MonoBehaviour
                 }
             }
 
-            //In this function we should be sure to leave out anything that was handled already by the tutorial, such as pvp setup
-            if(sceneTransitionManager.BackPressed() != StandardPopup.StandardPopupResponse.ClosePopup)
+            // A press that a popup or section took is done; only an unhandled one goes on to the
+            // raid pause, defense setup and exit checks below.
+            if(sceneTransitionManager.BackPressed() != BackPressedResult.NotHandled)
             {
                 return;
             }

@@ -189,7 +189,7 @@ public class BasePet : MonoBehaviour
     /// </summary>
     public void UpdateTime(double deltaTime)
     {
-        if (ManagerCollection.Get<SceneTransitionManager>().CurrentPopupOrSectionType != PopupBackgroundPanel.PopupOrSectionType.None)
+        if (ManagerCollection.Get<SceneTransitionManager>().CurrentPopupOrSectionType != PopupType.None)
         {
             return;
         }

@@ -123,8 +123,8 @@ public class CourierPresent : BasePresent
 
     public override void PresentTapped()
     {
-        // Taps only count while the forge section is shown
-        if(ManagerCollection.Get<SceneTransitionManager>().CurrentPopupOrSectionType != SceneTransitionManager.SectionOrPopupType.Forge)
+        // Taps only count on the dungeon itself, with no popup or section open
+        if(ManagerCollection.Get<SceneTransitionManager>().CurrentPopupOrSectionType != PopupType.None)
         {
             return;
         }

@@ -103,9 +103,9 @@ public class DebugTrapsScreen : DebugMenuTab
 
         m_spellIDText.text = trap2.Definition.SpellID;
         SpellDefinition spellDef = ManagerCollection.Get<CharacterManager>().SpellDatabase.GetDefinitionByStringId(trap2.Definition.SpellID, true);
-        // Description uses fixed preview arguments (-1, Arch, no trait) so the text does not
-        // depend on any particular hero.
-        m_spellDescText.text = LocalisationStrings.GetFullSpellDescription(trap2, spellDef, -1, (int)HeroClass.Arch, (int)HeroTrait.None);
+        // Description uses fixed preview arguments (-1, class 3 = Arch, trait 0 = none), as the
+        // other debug screens do, so the text does not depend on any particular hero.
+        m_spellDescText.text = LocalisationStrings.GetFullSpellDescription(trap2, spellDef, -1, 3, 0);
     }
 
     public void RandomAssignTrap()

@@ -14,9 +14,9 @@ public class DungeonMusicPlayer : MusicPlayer
 
     protected override void SongFinished()
     {
-        // Only Key tracks defer the normal song-finished handling until the announcement sequence
-        // ends.
-        if (m_controller.CurrentTrackType == MusicTypes.Key)
+        // Only dungeon tracks defer the normal song-finished handling until the announcement
+        // sequence ends.
+        if (m_controller.CurrentTrackType == MusicKey.Dungeon)
         {
             m_playingPSA = true;
             StartCoroutine(ProcessPSA());
@@ -54,7 +54,7 @@ public class DungeonMusicPlayer : MusicPlayer
         base.SongFinished();
 
         //Fallback in case the mute wasn't cancelled.
-        if (m_controller.CurrentTrackType == MusicTypes.Key && m_currentState == PlayerState.Muted)
+        if (m_controller.CurrentTrackType == MusicKey.Dungeon && m_currentState == PlayerState.Muted)
         {
             UnMute();
         }

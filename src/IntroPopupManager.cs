@@ -240,7 +240,7 @@ public class IntroPopupManager : MonoBehaviour, IProfileDelegate, IInitialised
         // Offers are shown only when no popup or section is open, the player is not in a raid and
         // the store area is available.
         if (ManagerCollection.Get<SceneTransitionManager>().CurrentPopupOrSectionType ==
-            SceneTransitionManager.PopupOrSectionType.None
+            PopupType.None
             && !ManagerCollection.Get<RaidManager>().IsInRaid()
             && ManagerCollection.Get<GameAreaManager>().GetArea(GameAreas.IAPStore).IsAvailable)
         {

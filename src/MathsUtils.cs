@@ -85,7 +85,7 @@ public static class MathsUtils
         return value;
     }
 
-    public static double Truncate(double value, int precision)
+    public static double Truncate(this double value, int precision = 0)
     {
         // With precision 2, 3.14159 becomes 314.159, truncates to 314, and gives 3.14. Truncation
         // goes toward zero, so -3.149 becomes -3.14.

@@ -35,12 +35,12 @@ public class MissionButton : MonoBehaviour
     {
         if (state.GameArea == GameAreas.Missions)
         {
-            m_isMissionsBadged = (state.BadgeType > GameAreaBadgeType.None);
+            m_isMissionsBadged = (state.BadgeType > BadgeTypes.None);
         }
 
         if (state.GameArea == GameAreas.DailyLogin)
         {
-            m_isDailyLoginBadged = (state.BadgeType > GameAreaBadgeType.None);
+            m_isDailyLoginBadged = (state.BadgeType > BadgeTypes.None);
         }
 
         RefreshAreas();

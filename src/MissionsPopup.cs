@@ -37,9 +37,9 @@ public class MissionsPopup : Popup
 		var gameAreaManager = ManagerCollection.Get<GameAreaManager>();
 		var dailyLoginArea = gameAreaManager.GetArea(GameAreas.DailyLogin);
 		// A badge above New means that area has something waiting.
-		var dailyRewardsActive = dailyLoginArea.BadgeType > IconBadgeType.New;
+		var dailyRewardsActive = dailyLoginArea.BadgeType > BadgeTypes.New;
 		var missionsArea = gameAreaManager.GetArea(GameAreas.Missions);
-		var missionsActive = missionsArea.BadgeType > IconBadgeType.New;
+		var missionsActive = missionsArea.BadgeType > BadgeTypes.New;
 		// The missions tab opens when only missions has something waiting, or when daily login is
 		// unavailable; otherwise daily login opens. Index 1 assumes m_tabs lists daily login
 		// first, then missions.

@@ -24,7 +24,7 @@ public class MonthlySubUpsellPopup : Popup
         SceneTransitionManager sceneManager = ManagerCollection.Get<SceneTransitionManager>();
 
         // Waits for the popup scene to load before looking up its instance.
-        yield return coroutineRunner.StartCoroutine(sceneManager.LoadPopupAysnc(Popup.PopupType.MonthlySubUpsell));
+        yield return coroutineRunner.StartCoroutine(sceneManager.LoadPopupAysnc(PopupType.MonthlySubUpsell));
 
         MonthlySubUpsellPopup popup = sceneManager.GetCurrentPopup<MonthlySubUpsellPopup>();
         // When the popup failed to load, the coroutine ends without waiting.

@@ -169,7 +169,7 @@ public class MusicManager : MonoBehaviour, IInitialised
 		// With another popup still open, the music is left as is.
 		PopupType currentType = m_sceneTransitionManager.CurrentPopupType;
 		
-		if( currentType == PopupType.NONE )
+		if( currentType == PopupType.None )
 		{
 			PlayDungeonMusic();
 		}
@@ -204,7 +204,7 @@ public class MusicManager : MonoBehaviour, IInitialised
 	private void PlayPopupMusic(PopupType type)
 	{
 		// Entering no popup or section falls back to the music for the current raid state.
-		if (type == PopupType.NONE)
+		if (type == PopupType.None)
 		{
 			PlayDungeonMusic();
 			return;

@@ -1,6 +1,7 @@
 using MelriLor.Core;
 using MelriLor.PCubed.Services;
 using UnityEngine;
+using Application = UnityEngine.Application;
 using UnityEngine.UI;
 using System;
 

@@ -1,5 +1,6 @@
 using System.Collections;
 using UnityEngine;
+using Application = UnityEngine.Application;
 using UnityEngine.UI;
 
 using MelriLor.UI;

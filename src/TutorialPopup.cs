@@ -197,9 +197,9 @@ public sealed class TutorialPopup : MonoBehaviour, IAnimationStateCompleteListen
 		
 		// Every portrait is hidden first, so at most one image is visible. If neither key matches,
 		// no portrait is shown.
-		for (int i = 0; i < m_characters.Values.Count; i++)
+		foreach (Image character in m_characters.Values)
 		{
-			m_characters.Values[i].gameObject.SetActive(false);
+			character.gameObject.SetActive(false);
 		}
 		
 		// A face-specific key such as "Hero:Angry" is tried before the plain character identifier.

@@ -523,8 +523,9 @@ public class SetMinimumCurrencyAction : InstantTutorialAction
 
     protected override void PerformInstant()
     {
-        // Rejects values outside 0 up to Max before looking up the wallet, logging instead.
-        if (m_currencyType < Currency.Max && m_currencyType >= 0)
+        // Rejects values outside 0 up to NumCurrencies before looking up the wallet, logging
+        // instead.
+        if (m_currencyType < Currency.NumCurrencies && m_currencyType >= 0)
         {
             Wallet currencyWallet = SingletonInstance<Profile>.Instance.GetWallet(m_currencyType);
             // Raises only; a balance already at or above the amount is left as is.

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Audio;
-using static DKCUtilities;
 
 /// <summary>
 /// Wraps one exposed AudioMixer parameter named exactly after the channel. Its starting value is

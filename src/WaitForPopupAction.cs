@@ -1,12 +1,12 @@
 using UnityEngine;
 
 /// <summary>
-/// With Undefined, waits until no popup or section is current. Otherwise waits for the given popup
+/// With None, waits until no popup or section is current. Otherwise waits for the given popup
 /// or section to appear.
 /// </summary>
 public class WaitForPopupAction : TutorialAction
 {
-    private PopupType m_popupType = PopupType.Undefined;
+    private PopupType m_popupType = PopupType.None;
 
     public WaitForPopupAction(PopupType popupType)
     {
@@ -15,7 +15,7 @@ public class WaitForPopupAction : TutorialAction
 
     public override void Perform()
     {
-        if (m_popupType == PopupType.Undefined)
+        if (m_popupType == PopupType.None)
         {
             ManagerCollection.Get<SceneTransitionManager>().OnPopupClosed += OnPopupClosed;
             ManagerCollection.Get<SceneTransitionManager>().OnSectionExited += OnPopupClosed;

@@ -4,7 +4,7 @@
 /// </summary>
 public class WaitForPopupCloseAction : TutorialAction
 {
-    private PopupType m_popupType = PopupType.Undefined;
+    private PopupType m_popupType = PopupType.None;
 
     public WaitForPopupCloseAction(PopupType popupType)
     {
