@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DKCAnalytics;
 using MelriLor.Analytics;
 using MelriLor.Core;
 using MelriLor.Store;

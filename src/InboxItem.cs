@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
+using static MelriLor.PCubed.Services.Message;
 
 public class InboxItem : MonoBehaviour
 {
@@ -79,11 +80,11 @@ public class InboxItem : MonoBehaviour
         {
             show = false;
         }
-        else if (m_message.RecipientType != InboxMessage.Recipient.Global && m_message.MessageType != InboxMessageType.ExternalDeeplink)
+        else if (m_message.RecipientType != MessageRecipientType.App && m_message.MessageType != InboxMessageType.ExternalDeeplink)
         {
             show = true;
         }
-        else if (m_message.RecipientType == InboxMessage.Recipient.Global && m_message.MessageType == InboxMessageType.GlobalGift)
+        else if (m_message.RecipientType == MessageRecipientType.App && m_message.MessageType == InboxMessageType.GlobalGift)
         {
             show = true;
         }

@@ -4,7 +4,6 @@ using MelriLor.Core;
 using MelriLor.Core.Storage;
 using MelriLor.Store;
 using MelriLor.Analytics;
-using DKCAnalytics;
 using Clicker.Core;
 using Definitions;
 /// <summary>

@@ -241,7 +241,7 @@ public class Profile : ObservableManager<Profile, IProfileDelegate>, IInitialise
             m_queuedCloudSave = false;
             // Cloud save is deferred to Update, so it runs at most once per frame however many
             // requests were made.
-            VALVANIACloudSaveHelper.Instance.AttemptSaveNow(true);
+            DKCCloudSaveHelper.Instance.AttemptSaveNow(true);
 
             ConsiderSubmittingProfileData();
         }

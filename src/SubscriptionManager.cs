@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using DKCAnalytics;
 using MelriLor.Analytics;
 using MelriLor.Core;
 using MelriLor.Core.Storage;

@@ -684,7 +684,7 @@ public class Tracking : Singleton<Tracking>, IInitialised
 		this.m_funnelData.LoadPrefs();
 		for (int i = 0; i < this.m_funnelData.FunnelDefinitions.Length; i++)
 		{
-			this.SendFunnelEvent(this.m_funnelData.FunnelDefinitions[i].Type, 0, 0, (this.m_funnelData.FunnelDefinitions[i].Type != FunnelData.FunnelType.FirstAppStart) ? string.Empty : "APP_START", -1);
+			this.SendFunnelEvent(this.m_funnelData.FunnelDefinitions[i].Type, 0, 0, (this.m_funnelData.FunnelDefinitions[i].Type != FunnelData.FunnelType.Boot) ? string.Empty : "APP_START", -1);
 		}
 	}
 

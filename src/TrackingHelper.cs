@@ -122,14 +122,14 @@ public static class TrackingHelper
     }
 
     /// <summary>
-    /// Only Eu and Rooms progress are deduplicated: a value not above the stored max counts as a
+    /// Only Environments and Rooms progress are deduplicated: a value not above the stored max counts as a
     /// repeat. With no stored max (-1) any value from 0 up is new.
     /// </summary>
     public static bool IsRepeatProgressEventAndThisMatters(Tracking.ProgressionType type, int value)
     {
-        if(type == Tracking.ProgressionType.Eu || type == Tracking.ProgressionType.Rooms)
+        if(type == Tracking.ProgressionType.Environments || type == Tracking.ProgressionType.Rooms)
         {
-            string storeKey = type == Tracking.ProgressionType.Eu ? "eu:max" : "ru:max";
+            string storeKey = type == Tracking.ProgressionType.Environments ? "eu:max" : "ru:max";
 
             int storedMax = TrackingStorage.GetInt(storeKey, -1);
             return value <= storedMax;
@@ -144,9 +144,9 @@ public static class TrackingHelper
     /// </summary>
     public static void StoreProgressEvent(Tracking.ProgressionType type, int value)
     {
-        if(type == Tracking.ProgressionType.Eu || type == Tracking.ProgressionType.Rooms)
+        if(type == Tracking.ProgressionType.Environments || type == Tracking.ProgressionType.Rooms)
         {
-            string storeKey = type == Tracking.ProgressionType.Eu ? "eu:max" : "ru:max";
+            string storeKey = type == Tracking.ProgressionType.Environments ? "eu:max" : "ru:max";
 
             TrackingStorage.SetInt(storeKey, value);
             TrackingStorage.Flush();
@@ -154,12 +154,12 @@ public static class TrackingHelper
     }
 
     /// <summary>
-    /// Eu and Rooms always report "None" as sub-type; other types fall back to "None" when the id
+    /// Environments and Rooms always report "None" as sub-type; other types fall back to "None" when the id
     /// is null.
     /// </summary>
     public static string GetValidProgressSubType(Tracking.ProgressionType type, string progressId, int value)
     {
-        if(type == Tracking.ProgressionType.Eu || type == Tracking.ProgressionType.Rooms)
+        if(type == Tracking.ProgressionType.Environments || type == Tracking.ProgressionType.Rooms)
         {
             return "None";
         }

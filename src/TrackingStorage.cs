@@ -34,6 +34,8 @@ public static class TrackingStorage
 		LevelEnds = 40,
 		LevelStarts = 50,
         RaidStartsThisEnvironment = 55,
+		NumRaids = 56,
+		NumPvPRaids = 57,
 		
 		// session stats
 		Playtime = 60,

@@ -1,6 +1,8 @@
-// Stand-in for Google Play Games' platform entry point (GooglePlayGames.PlayGamesPlatform): never signed in.
+// Stand-in for Google Play Games' platform entry point (GooglePlayGames.PlayGamesPlatform): never signed in;
+// its saved games are kept in a folder (see SavedGame.cs).
 using System;
 using GooglePlayGames.BasicApi;
+using GooglePlayGames.BasicApi.SavedGame;
 
 namespace GooglePlayGames
 {
@@ -50,5 +52,13 @@ namespace GooglePlayGames
         {
             return false;
         }
+
+        /// <summary>The saved games, kept in a folder under Application.persistentDataPath.</summary>
+        public ISavedGameClient SavedGame
+        {
+            get { return m_savedGameClient; }
+        }
+
+        private readonly ISavedGameClient m_savedGameClient = new FolderSavedGameClient();
     }
 }
