@@ -1,33 +1,28 @@
-using UnityEngine;
-
 /// <summary>
-/// Web links opened from the settings and rate-game screens. Each already carries a query string
-/// naming the platform, so callers append their own parameters with '&amp;'.
+/// Addresses of the game's pages outside the app. Each already carries a query, so callers
+/// append their own "&amp;name=value" pairs.
 /// </summary>
 public static class Links
 {
     private const string BASE_URL = "http://links.example/dojo/";
 
-    private static string Platform
-    {
-        get { return UnityEngine.Application.platform == RuntimePlatform.IPhonePlayer ? "ios" : "android"; }
-    }
-
-    /// <summary>
-    /// The game's page in the platform's store.
-    /// </summary>
     public static string RateGame()
     {
-        return BASE_URL + "rate?platform=" + Platform;
+        return PageUrl("rate");
     }
 
     public static string CustomerSupport()
     {
-        return BASE_URL + "support?platform=" + Platform;
+        return PageUrl("support");
     }
 
     public static string MoreGames()
     {
-        return BASE_URL + "more?platform=" + Platform;
+        return PageUrl("more");
+    }
+
+    private static string PageUrl(string page)
+    {
+        return BASE_URL + page + "?version=" + System.Uri.EscapeDataString(UnityEngine.Application.version);
     }
 }

@@ -1,7 +1,5 @@
-using UnityEngine;
-
 /// <summary>
-/// Thanks the player once restored purchases have come back; its button closes it.
+/// Thanks the player once restored purchases have been handed back.
 /// </summary>
 public class ThankYouPopup : Popup
 {
