@@ -37,15 +37,6 @@ public static class NumberFormatterExtensions
 		return value.ToString(format, LocalisationCultureInfo.EnglishCultureInfo).LocaliseNumberMarkings();
 	}
 
-	/// <summary>
-	/// Cuts the value down to the given number of decimals, without rounding up.
-	/// </summary>
-	public static double Truncate(this double value, int decimals = 0)
-	{
-		double scale = System.Math.Pow(10, decimals);
-		return System.Math.Truncate(value * scale) / scale;
-	}
-
 	public static string CurrencyToString(this int currency, int precision = 0, bool shortSuffix = false, bool removeTrailingZeroes = false)
 	{
 		return NumberFormatter.NumberToString((double)currency, precision, shortSuffix, removeTrailingZeroes);

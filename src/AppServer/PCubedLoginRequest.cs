@@ -175,7 +175,7 @@ namespace AppServer
 				entries["guid:id"] = guidAuthService.ID;
 			}
 
-			MelriLor.Core.Storage.KeyValueStorage.SetDictionary("PCubedUser", entries);
+			MelriLor.Core.Storage.KeyValueStorage.SetDictionary<MelriLor.Core.Storage.Value>("PCubedUser", entries);
 			// Flushed immediately so the login persists even if the app exits right after.
 			MelriLor.Core.Storage.KeyValueStorage.Flush();
 

@@ -5,9 +5,10 @@ namespace MelriLor.Core.Storage
 {
 	/// <summary>
 	/// One stored primitive (bool, numbers, char, DateTime or string) and its TypeCode. It is its
-	/// own journal argument. Primitives convert to it implicitly; it converts back by cast.
+	/// own journal argument and converts like the primitive it holds. Primitives convert to it
+	/// implicitly; it converts back by cast.
 	/// </summary>
-	public class Value : IArgumentWriter
+	public class Value : IArgumentWriter, IConvertible
 	{
 		/// <summary>
 		/// Payload bytes the journal writes for each TypeCode, indexed by the code's number.
@@ -110,6 +111,23 @@ namespace MelriLor.Core.Storage
 		{
 			return m_data == null ? string.Empty : Convert.ToString(m_data, CultureInfo.InvariantCulture);
 		}
+
+		public bool ToBoolean(IFormatProvider provider) { return Convert.ToBoolean(m_data, provider); }
+		public char ToChar(IFormatProvider provider) { return Convert.ToChar(m_data, provider); }
+		public sbyte ToSByte(IFormatProvider provider) { return Convert.ToSByte(m_data, provider); }
+		public byte ToByte(IFormatProvider provider) { return Convert.ToByte(m_data, provider); }
+		public short ToInt16(IFormatProvider provider) { return Convert.ToInt16(m_data, provider); }
+		public ushort ToUInt16(IFormatProvider provider) { return Convert.ToUInt16(m_data, provider); }
+		public int ToInt32(IFormatProvider provider) { return Convert.ToInt32(m_data, provider); }
+		public uint ToUInt32(IFormatProvider provider) { return Convert.ToUInt32(m_data, provider); }
+		public long ToInt64(IFormatProvider provider) { return Convert.ToInt64(m_data, provider); }
+		public ulong ToUInt64(IFormatProvider provider) { return Convert.ToUInt64(m_data, provider); }
+		public float ToSingle(IFormatProvider provider) { return Convert.ToSingle(m_data, provider); }
+		public double ToDouble(IFormatProvider provider) { return Convert.ToDouble(m_data, provider); }
+		public decimal ToDecimal(IFormatProvider provider) { return Convert.ToDecimal(m_data, provider); }
+		public DateTime ToDateTime(IFormatProvider provider) { return Convert.ToDateTime(m_data, provider); }
+		public string ToString(IFormatProvider provider) { return Convert.ToString(m_data, provider); }
+		public object ToType(Type conversionType, IFormatProvider provider) { return Convert.ChangeType(m_data, conversionType, provider); }
 
 		public static implicit operator Value(bool value) { return new Value(value); }
 		public static implicit operator Value(char value) { return new Value(value); }
