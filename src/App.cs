@@ -124,6 +124,10 @@ public class App : MonoBehaviour, IManagerCollection
                 ((IInitialised)manager).Initialise();
             }
         }
+        foreach (MonoBehaviour manager in m_managerList)
+        {
+            manager.enabled = true;
+        }
         CurrentLoadStep = LoadStep.InitialiseManagers;
         yield return null;
 
@@ -162,7 +166,8 @@ public class App : MonoBehaviour, IManagerCollection
 
     /// <summary>
     /// Builds the managers under an inactive parent, joins the references that the scene would
-    /// hold between them, then wakes them together so that each Awake finds the others.
+    /// hold between them, then wakes them together so that each Awake finds the others. They stay
+    /// disabled, with no Update, until they are initialised.
     /// </summary>
     private void CreateManagers()
     {
@@ -210,6 +215,7 @@ public class App : MonoBehaviour, IManagerCollection
         foreach (MonoBehaviour component in m_managerList)
         {
             JoinReferences(component);
+            component.enabled = false;
         }
         root.SetActive(true);
     }
@@ -226,8 +232,8 @@ public class App : MonoBehaviour, IManagerCollection
     }
 
     /// <summary>
-    /// Fills each empty serialized field that holds a manager with the one the App built, as the
-    /// scene's references would.
+    /// Fills each empty serialized field that holds a manager with the one the App built, and each
+    /// that holds a config asset with the one ConfigManager has, as the scene's references would.
     /// </summary>
     private void JoinReferences(MonoBehaviour component)
     {
@@ -235,12 +241,19 @@ public class App : MonoBehaviour, IManagerCollection
         {
             foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
-                MonoBehaviour manager;
-                if ((field.IsPublic || field.IsDefined(typeof(SerializeField), false))
-                    && m_managers.TryGetValue(field.FieldType, out manager)
-                    && (UnityEngine.Object)field.GetValue(component) == null)
+                if (!(field.IsPublic || field.IsDefined(typeof(SerializeField), false))
+                    || !typeof(UnityEngine.Object).IsAssignableFrom(field.FieldType)
+                    || (UnityEngine.Object)field.GetValue(component) != null)
                 {
-                    field.SetValue(component, manager);
+                    continue;
+                }
+                MonoBehaviour manager;
+                UnityEngine.Object value = m_managers.TryGetValue(field.FieldType, out manager)
+                    ? (UnityEngine.Object)manager
+                    : MelriLor.Core.ConfigManager.Instance.AllConfigs.Find(config => field.FieldType.IsInstanceOfType(config));
+                if (value != null)
+                {
+                    field.SetValue(component, value);
                 }
             }
         }

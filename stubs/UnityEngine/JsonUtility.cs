@@ -29,7 +29,17 @@ namespace UnityEngine
         public static string ToJson(object obj, bool prettyPrint)
         {
             if (obj == null) return "";
-            return JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, s_settings);
+            var formatting = prettyPrint ? Formatting.Indented : Formatting.None;
+            if (!(obj is Object)) return JsonConvert.SerializeObject(obj, formatting, s_settings);
+            // An engine object itself is written field by field; references to others inside it stay references.
+            var serializer = JsonSerializer.Create(s_settings);
+            var json = new Newtonsoft.Json.Linq.JObject();
+            foreach (var field in Object.SerializedFields(obj.GetType()).Reverse())
+            {
+                var value = field.GetValue(obj);
+                json[field.Name] = value == null ? Newtonsoft.Json.Linq.JValue.CreateNull() : Newtonsoft.Json.Linq.JToken.FromObject(value, serializer);
+            }
+            return json.ToString(formatting);
         }
         public static T FromJson<T>(string json) { return (T)FromJson(json, typeof(T)); }
         public static object FromJson(string json, Type type)
