@@ -99,10 +99,10 @@ public class App : MonoBehaviour, IManagerCollection
 
     private IEnumerator Start()
     {
+        // Up to the online connection the steps run before any manager's first Update.
         KeyValueStorage storage = KeyValueStorage.Instance;
         SetPCubedIdTracker();
         CurrentLoadStep = LoadStep.OpenStorage;
-        yield return null;
 
         DataManager dataManager = GetManager<DataManager>();
         Profile profile = GetManager<Profile>();
@@ -115,7 +115,6 @@ public class App : MonoBehaviour, IManagerCollection
         }
         dataManager.LoadData(new ResourceDataLoader());
         CurrentLoadStep = LoadStep.LoadData;
-        yield return null;
 
         foreach (MonoBehaviour manager in m_managerList)
         {
@@ -124,12 +123,7 @@ public class App : MonoBehaviour, IManagerCollection
                 ((IInitialised)manager).Initialise();
             }
         }
-        foreach (MonoBehaviour manager in m_managerList)
-        {
-            manager.enabled = true;
-        }
         CurrentLoadStep = LoadStep.InitialiseManagers;
-        yield return null;
 
         OnlineServiceManager online = GetManager<OnlineServiceManager>();
         online.ConnectToPCubed();
@@ -166,8 +160,7 @@ public class App : MonoBehaviour, IManagerCollection
 
     /// <summary>
     /// Builds the managers under an inactive parent, joins the references that the scene would
-    /// hold between them, then wakes them together so that each Awake finds the others. They stay
-    /// disabled, with no Update, until they are initialised.
+    /// hold between them, then wakes them together so that each Awake finds the others.
     /// </summary>
     private void CreateManagers()
     {
@@ -177,9 +170,11 @@ public class App : MonoBehaviour, IManagerCollection
 
         GameObject online = Add(root, "Online", typeof(OnlineServiceManager), typeof(RemoteConfigManager), typeof(OnlineServiceRefresher));
         Add(online, "PCubed", typeof(PCubedManager));
-        Add(online, "AppServer", typeof(ServerManager), typeof(RequestErrorHandler));
+        Add(online, "AppServer", typeof(ServerManager), typeof(RequestErrorHandler), typeof(ResponseHandler));
         Add(root, "Chests", typeof(ChestManager), typeof(ChestVisualsDatabase));
         Add(root, "Environment", typeof(EnvironmentManager), typeof(EnvironmentConstructor), typeof(RoomCollection));
+        Add(root, "DamageNumbers", typeof(DamageNumberUI.DamageNumbersManager), typeof(DamageNumberUI.DamageNumberPool));
+        Add(root, "Presents", typeof(PresentManager), typeof(PresentFactory), typeof(PresentPool));
 
         Type[] managers =
         {
@@ -191,7 +186,7 @@ public class App : MonoBehaviour, IManagerCollection
             typeof(RaidManager), typeof(AuditManager), typeof(RaidChestManager), typeof(PVPAttackRaidManager),
             typeof(LeaderboardEventManager), typeof(LeaderboardManager), typeof(EnergyManager), typeof(StarManager),
             typeof(FactionsManager), typeof(SchoolRankManager), typeof(RewardManager), typeof(ChestRewardManager),
-            typeof(FreeChestManager), typeof(DailyLoginManager), typeof(MissionManager), typeof(PlayerLevel), typeof(PresentManager),
+            typeof(FreeChestManager), typeof(DailyLoginManager), typeof(MissionManager), typeof(PlayerLevel),
             typeof(FomoStoreManager), typeof(AchievementManager), typeof(PurchaseManager), typeof(ChestCapManager),
             typeof(LimitedTimeOfferManager), typeof(SubscriptionManager), typeof(MonthlyCardManager), typeof(MonthlyGemCardManager),
             typeof(InvestorManager), typeof(AdvertisingManager), typeof(InboxManager), typeof(NotificationsManager),
@@ -200,7 +195,7 @@ public class App : MonoBehaviour, IManagerCollection
             typeof(SceneTransitionManager), typeof(UserInterfaceManager), typeof(GameAreaManager), typeof(TutorialManager),
             typeof(InputManager), typeof(AudioManager), typeof(SoundManager), typeof(MusicManager), typeof(CharacterSoundManager),
             typeof(CollectionSoundManager), typeof(SpellVisualsManager), typeof(CollectableVisualsManager), typeof(PoolManager),
-            typeof(FullScreenDarkenator), typeof(DamageNumberUI.DamageNumbersManager),
+            typeof(FullScreenDarkenator),
         };
         foreach (Type type in managers)
         {
@@ -215,7 +210,6 @@ public class App : MonoBehaviour, IManagerCollection
         foreach (MonoBehaviour component in m_managerList)
         {
             JoinReferences(component);
-            component.enabled = false;
         }
         root.SetActive(true);
     }
