@@ -42,10 +42,16 @@ public class App : MonoBehaviour, IManagerCollection
     /// </summary>
     private const float RECONNECT_TIMEOUT = 10f;
 
+    /// <summary>
+    /// How deep blank placeholders are built for the scene objects that managers refer to.
+    /// </summary>
+    private const int PLACEHOLDER_DEPTH = 3;
+
     private static App s_instance;
 
     private readonly Dictionary<Type, MonoBehaviour> m_managers = new Dictionary<Type, MonoBehaviour>();
     private readonly List<MonoBehaviour> m_managerList = new List<MonoBehaviour>();
+    private Transform m_templates;
 
     public static LoadStep CurrentLoadStep { get; private set; }
     public static bool HasInitialized { get { return CurrentLoadStep == LoadStep.Done; } }
@@ -168,17 +174,11 @@ public class App : MonoBehaviour, IManagerCollection
         root.SetActive(false);
         root.transform.SetParent(transform, false);
 
-        GameObject online = Add(root, "Online", typeof(OnlineServiceManager), typeof(RemoteConfigManager), typeof(OnlineServiceRefresher));
-        Add(online, "PCubed", typeof(PCubedManager));
-        Add(online, "AppServer", typeof(ServerManager), typeof(RequestErrorHandler), typeof(ResponseHandler));
-        Add(root, "Chests", typeof(ChestManager), typeof(ChestVisualsDatabase));
-        Add(root, "Environment", typeof(EnvironmentManager), typeof(EnvironmentConstructor), typeof(RoomCollection));
-        Add(root, "DamageNumbers", typeof(DamageNumberUI.DamageNumbersManager), typeof(DamageNumberUI.DamageNumberPool));
-        Add(root, "Presents", typeof(PresentManager), typeof(PresentFactory), typeof(PresentPool));
-
         Type[] managers =
         {
-            typeof(Profile), typeof(DataManager), typeof(UpdatableManager), typeof(TimeManager),
+            typeof(Profile), typeof(DataManager), typeof(UpdatableManager), typeof(TimeManager), typeof(GameAreaManager),
+            typeof(SceneTransitionManager), typeof(UserInterfaceManager), typeof(TutorialManager), typeof(InputManager),
+            typeof(AudioManager), typeof(SoundManager), typeof(MusicManager),
             typeof(RemoteSettingsManager), typeof(RestrictionsManager), typeof(DatabaseManager), typeof(MiscValuesManager),
             typeof(CurrencyGeneratorManager), typeof(TapDamageManager), typeof(PrestigeManager), typeof(TrophyManager),
             typeof(SuperChargerManager), typeof(CharacterManager), typeof(CharacterAssignmentManager), typeof(CharacterEffectManager),
@@ -192,8 +192,7 @@ public class App : MonoBehaviour, IManagerCollection
             typeof(InvestorManager), typeof(AdvertisingManager), typeof(InboxManager), typeof(NotificationsManager),
             typeof(EnableNotificationsTrigger), typeof(RateGameTrigger), typeof(DKCShareManager), typeof(DKCCloudSaveHelper),
             typeof(LifetimeStats), typeof(SessionStats), typeof(SecurityScoreManager), typeof(CreditsManager),
-            typeof(SceneTransitionManager), typeof(UserInterfaceManager), typeof(GameAreaManager), typeof(TutorialManager),
-            typeof(InputManager), typeof(AudioManager), typeof(SoundManager), typeof(MusicManager), typeof(CharacterSoundManager),
+            typeof(CharacterSoundManager),
             typeof(CollectionSoundManager), typeof(SpellVisualsManager), typeof(CollectableVisualsManager), typeof(PoolManager),
             typeof(FullScreenDarkenator),
         };
@@ -201,15 +200,25 @@ public class App : MonoBehaviour, IManagerCollection
         {
             Add(root, type.Name, type);
         }
+        GameObject online = Add(root, "Online", typeof(OnlineServiceManager), typeof(RemoteConfigManager), typeof(OnlineServiceRefresher));
+        Add(online, "PCubed", typeof(PCubedManager));
+        Add(online, "AppServer", typeof(ServerManager), typeof(RequestErrorHandler), typeof(ResponseHandler));
+        Add(root, "Chests", typeof(ChestManager), typeof(ChestVisualsDatabase));
+        //Add(root, "Environment", typeof(EnvironmentManager), typeof(EnvironmentConstructor), typeof(RoomCollection));
+        Add(root, "DamageNumbers", typeof(DamageNumberUI.DamageNumbersManager), typeof(DamageNumberUI.DamageNumberPool));
+        Add(root, "Presents", typeof(PresentManager), typeof(PresentFactory), typeof(PresentPool));
 
         foreach (MonoBehaviour component in root.GetComponentsInChildren<MonoBehaviour>(true))
         {
             m_managers[component.GetType()] = component;
             m_managerList.Add(component);
         }
+        m_templates = new GameObject("Templates").transform;
+        m_templates.gameObject.SetActive(false);
+        m_templates.SetParent(transform, false);
         foreach (MonoBehaviour component in m_managerList)
         {
-            JoinReferences(component);
+            JoinReferences(component, 0);
         }
         root.SetActive(true);
     }
@@ -226,30 +235,59 @@ public class App : MonoBehaviour, IManagerCollection
     }
 
     /// <summary>
-    /// Fills each empty serialized field that holds a manager with the one the App built, and each
-    /// that holds a config asset with the one ConfigManager has, as the scene's references would.
+    /// Fills each empty serialized field as the scene's references would: a manager with the one
+    /// the App built, a config asset with the one ConfigManager has, and any other scene object
+    /// with a blank placeholder under the component (a template under an inactive parent), whose
+    /// own references are filled the same way, a few levels deep.
     /// </summary>
-    private void JoinReferences(MonoBehaviour component)
+    private void JoinReferences(Component component, int depth)
     {
         for (Type type = component.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
         {
             foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
+                Type fieldType = field.FieldType;
                 if (!(field.IsPublic || field.IsDefined(typeof(SerializeField), false))
-                    || !typeof(UnityEngine.Object).IsAssignableFrom(field.FieldType)
+                    || !typeof(UnityEngine.Object).IsAssignableFrom(fieldType)
                     || (UnityEngine.Object)field.GetValue(component) != null)
                 {
                     continue;
                 }
                 MonoBehaviour manager;
-                UnityEngine.Object value = m_managers.TryGetValue(field.FieldType, out manager)
+                UnityEngine.Object value = m_managers.TryGetValue(fieldType, out manager)
                     ? (UnityEngine.Object)manager
-                    : MelriLor.Core.ConfigManager.Instance.AllConfigs.Find(config => field.FieldType.IsInstanceOfType(config));
+                    : MelriLor.Core.ConfigManager.Instance.AllConfigs.Find(config => fieldType.IsInstanceOfType(config));
+                if (value == null && depth < PLACEHOLDER_DEPTH && !fieldType.IsAbstract)
+                {
+                    value = Placeholder(component.transform, field.Name, fieldType, depth);
+                }
                 if (value != null)
                 {
                     field.SetValue(component, value);
                 }
             }
         }
+    }
+
+    private UnityEngine.Object Placeholder(Transform parent, string name, Type type, int depth)
+    {
+        if (typeof(ScriptableObject).IsAssignableFrom(type))
+        {
+            return ScriptableObject.CreateInstance(type);
+        }
+        bool template = type == typeof(GameObject);
+        if (!template && !typeof(Component).IsAssignableFrom(type))
+        {
+            return null;
+        }
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(template ? m_templates : parent, false);
+        if (template)
+        {
+            return go;
+        }
+        Component placeholder = go.GetComponent(type) ?? go.AddComponent(type);
+        JoinReferences(placeholder, depth + 1);
+        return placeholder;
     }
 }
