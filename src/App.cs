@@ -6,6 +6,7 @@ using Clicker.Core;
 using MelriLor.Core.Storage;
 using MelriLor.PCubed;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// The start of the game: builds the managers under its own GameObject, hands them to
@@ -52,6 +53,7 @@ public class App : MonoBehaviour, IManagerCollection
     private readonly Dictionary<Type, MonoBehaviour> m_managers = new Dictionary<Type, MonoBehaviour>();
     private readonly List<MonoBehaviour> m_managerList = new List<MonoBehaviour>();
     private Transform m_templates;
+    private Transform m_scene;
 
     public static LoadStep CurrentLoadStep { get; private set; }
     public static bool HasInitialized { get { return CurrentLoadStep == LoadStep.Done; } }
@@ -120,10 +122,17 @@ public class App : MonoBehaviour, IManagerCollection
             if (manager is IUpdatable) updatableManager.Register((IUpdatable)manager);
         }
         dataManager.LoadData(new ResourceDataLoader());
+        BuildRoomTemplates();
         CurrentLoadStep = LoadStep.LoadData;
 
         foreach (MonoBehaviour manager in m_managerList)
         {
+            // The scene's objects wake once the game-wide state is set up, before the screens
+            // and all that shows on them.
+            if (manager is SceneTransitionManager)
+            {
+                m_scene.gameObject.SetActive(true);
+            }
             if (manager is IInitialised)
             {
                 ((IInitialised)manager).Initialise();
@@ -170,13 +179,24 @@ public class App : MonoBehaviour, IManagerCollection
     /// </summary>
     private void CreateManagers()
     {
+        m_templates = new GameObject("Templates").transform;
+        m_templates.gameObject.SetActive(false);
+        m_templates.SetParent(transform, false);
+        m_scene = new GameObject("Scene").transform;
+        m_scene.gameObject.SetActive(false);
+        m_scene.SetParent(transform, false);
         GameObject root = new GameObject("Managers");
         root.SetActive(false);
         root.transform.SetParent(transform, false);
 
+        GameObject online = Add(root, "Online", typeof(OnlineServiceManager), typeof(RemoteConfigManager), typeof(OnlineServiceRefresher));
+        Add(online, "PCubed", typeof(PCubedManager));
+        Add(online, "AppServer", typeof(ServerManager), typeof(RequestErrorHandler), typeof(ResponseHandler));
         Type[] managers =
         {
-            typeof(Profile), typeof(DataManager), typeof(UpdatableManager), typeof(TimeManager), typeof(GameAreaManager),
+            typeof(Profile), typeof(DataManager), typeof(UpdatableManager), typeof(TimeManager), typeof(Tracking), typeof(Cameras),
+            typeof(SessionTracking), typeof(GameAreaManager), typeof(MelriLor.Store.StoreManager),
+            typeof(MelriLor.Store.ProductCatalogueConfig), typeof(MelriLor.Store.StoreMessaging),
             typeof(SceneTransitionManager), typeof(UserInterfaceManager), typeof(TutorialManager), typeof(InputManager),
             typeof(AudioManager), typeof(SoundManager), typeof(MusicManager),
             typeof(RemoteSettingsManager), typeof(RestrictionsManager), typeof(DatabaseManager), typeof(MiscValuesManager),
@@ -200,11 +220,8 @@ public class App : MonoBehaviour, IManagerCollection
         {
             Add(root, type.Name, type);
         }
-        GameObject online = Add(root, "Online", typeof(OnlineServiceManager), typeof(RemoteConfigManager), typeof(OnlineServiceRefresher));
-        Add(online, "PCubed", typeof(PCubedManager));
-        Add(online, "AppServer", typeof(ServerManager), typeof(RequestErrorHandler), typeof(ResponseHandler));
         Add(root, "Chests", typeof(ChestManager), typeof(ChestVisualsDatabase));
-        //Add(root, "Environment", typeof(EnvironmentManager), typeof(EnvironmentConstructor), typeof(RoomCollection));
+        BuildDungeon(root);
         Add(root, "DamageNumbers", typeof(DamageNumberUI.DamageNumbersManager), typeof(DamageNumberUI.DamageNumberPool));
         Add(root, "Presents", typeof(PresentManager), typeof(PresentFactory), typeof(PresentPool));
 
@@ -213,9 +230,6 @@ public class App : MonoBehaviour, IManagerCollection
             m_managers[component.GetType()] = component;
             m_managerList.Add(component);
         }
-        m_templates = new GameObject("Templates").transform;
-        m_templates.gameObject.SetActive(false);
-        m_templates.SetParent(transform, false);
         foreach (MonoBehaviour component in m_managerList)
         {
             JoinReferences(component, 0);
@@ -223,22 +237,99 @@ public class App : MonoBehaviour, IManagerCollection
         root.SetActive(true);
     }
 
-    private static GameObject Add(GameObject parent, string name, params Type[] components)
+    /// <summary>
+    /// The dungeon view: the environment under its scroll view and camera scroll.
+    /// </summary>
+    private void BuildDungeon(GameObject root)
     {
-        GameObject go = new GameObject(name);
-        go.transform.SetParent(parent.transform, false);
+        GameObject dungeon = Add(root, "Dungeon", typeof(SproingyScrollRect), typeof(CameraScroll));
+        GameObject environment = Add(dungeon, "Environment", typeof(EnvironmentManager), typeof(EnvironmentConstructor));
+        Add(environment, "Rooms", typeof(RoomCollection));
+
+    }
+
+    /// <summary>
+    /// The room templates the environment builds a floor from, one per room of a location, once the
+    /// data says how many there are.
+    /// </summary>
+    private void BuildRoomTemplates()
+    {
+        EnvironmentData data = GetManager<EnvironmentConstructor>().EnvironmentData;
+        data.BaseRoomTemplate = Template("Room", typeof(RectTransform), typeof(Canvas), typeof(RoomUI));
+        Add(data.BaseRoomTemplate, "2D/RoomUI", typeof(RectTransform));
+        Add(data.BaseRoomTemplate, "2D/PVPReward", typeof(Animator));
+        Add(data.BaseRoomTemplate, "2D/RoomHitArea", typeof(HitArea));
+        Add(data.BaseRoomTemplate, "3D/Content", typeof(Animator), typeof(AudioProducer));
+        data.PurchasedTemplate = Template("Purchased", typeof(RectTransform), typeof(RoomUIPurchasedState));
+        data.UnPurchasedTemplate = Template("Unpurchased", typeof(RectTransform), typeof(RoomUIUnpurchasedState));
+        data.RaidLocatorsTemplate = Template("RaidLocators", typeof(RaidLocators));
+        data.RoomSeperatorTemplate = Template("Separator", typeof(RectTransform), typeof(Image));
+        data.RoomDarkenatorTemplate = Template("Darkenator", typeof(EnvironmentDarkenator));
+        int rooms = GetManager<CurrencyGeneratorManager>().MaxGeneratorsPerGroup;
+        data.Rooms = new RoomData[rooms];
+        for (int i = 0; i < rooms; ++i)
+        {
+            data.Rooms[i] = new RoomData
+            {
+                RoomTemplate = Template("RoomArt"),
+                FacadeTemplate = Template("Facade", typeof(RectTransform)),
+                UnpurchasedRoomTepmlate = Template("UnpurchasedArt"),
+            };
+        }
+        int locations = GetManager<CurrencyGeneratorManager>().MaxGeneratorGroups;
+        data.Locations = new LocationData[locations];
+        for (int i = 0; i < locations; ++i)
+        {
+            data.Locations[i] = new LocationData { TopEnvironmentTemplate = Template("TopEnvironment") };
+        }
+    }
+
+    /// <summary>
+    /// A blank template (a prefab) with the given components, kept under an inactive parent.
+    /// </summary>
+    private GameObject Template(string name, params Type[] components)
+    {
+        GameObject template = Add(m_templates.gameObject, name, components);
+        foreach (MonoBehaviour component in template.GetComponents<MonoBehaviour>())
+        {
+            JoinReferences(component, 1);
+        }
+        return template;
+    }
+
+    /// <summary>
+    /// The object at the path under parent ("2D/RoomUI"), made where missing, with the components.
+    /// </summary>
+    private static GameObject Add(GameObject parent, string path, params Type[] components)
+    {
+        GameObject go = parent;
+        foreach (string name in path.Split('/'))
+        {
+            Transform child = go.transform.Find(name);
+            if (child == null)
+            {
+                child = new GameObject(name).transform;
+                child.SetParent(go.transform, false);
+            }
+            go = child.gameObject;
+        }
         foreach (Type type in components)
         {
-            go.AddComponent(type);
+            if (go.GetComponent(type) == null)
+            {
+                go.AddComponent(type);
+            }
         }
         return go;
     }
 
     /// <summary>
     /// Fills each empty serialized field as the scene's references would: a manager with the one
-    /// the App built, a config asset with the one ConfigManager has, and any other scene object
-    /// with a blank placeholder under the component (a template under an inactive parent), whose
-    /// own references are filled the same way, a few levels deep.
+    /// the App built, a config asset with the one ConfigManager has (other data assets stay empty),
+    /// and any other scene object or art with a blank placeholder, whose own references are filled
+    /// the same way, a few levels deep.
+    /// The placeholders wake part way through the managers' initialisation, as a scene loaded after
+    /// the game-wide ones would; templates stay under an inactive parent.
     /// </summary>
     private void JoinReferences(Component component, int depth)
     {
@@ -273,15 +364,15 @@ public class App : MonoBehaviour, IManagerCollection
     {
         if (typeof(ScriptableObject).IsAssignableFrom(type))
         {
-            return ScriptableObject.CreateInstance(type);
+            return null;
         }
         bool template = type == typeof(GameObject);
         if (!template && !typeof(Component).IsAssignableFrom(type))
         {
-            return null;
+            return type.GetConstructor(Type.EmptyTypes) != null ? (UnityEngine.Object)Activator.CreateInstance(type) : null;
         }
         GameObject go = new GameObject(name);
-        go.transform.SetParent(template ? m_templates : parent, false);
+        go.transform.SetParent(template ? m_templates : depth == 0 ? m_scene : parent, false);
         if (template)
         {
             return go;
