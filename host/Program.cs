@@ -37,7 +37,13 @@ static class Program
         }
         if (data != null) Resources.RootPath = Path.GetFullPath(data);
         UnityEngine.Application.persistentDataPath = Path.GetFullPath(save);
-        if (server != null) Environment.SetEnvironmentVariable(ServerSetting, server);
+        if (server != null)
+        {
+            // The game reads its server address from its connection settings.
+            var configs = MelriLor.Core.ConfigManager.Instance;
+            configs.GetConfig<MelriLor.PCubed.ConnectionConfig>().ServerURL = server.TrimEnd('/');
+            configs.GetConfig<AppServer.ConnectionConfig>().ServerURL = server.TrimEnd('/');
+        }
 
         var input = new ConcurrentQueue<string>();
         new Thread(() => { string line; while ((line = Console.ReadLine()) != null) input.Enqueue(line); }) { IsBackground = true }.Start();
@@ -58,9 +64,6 @@ static class Program
         FrameLoop.SendApplicationPause(true);
         return 0;
     }
-
-    /// <summary>The environment setting that the game's connection settings read the server address from.</summary>
-    const string ServerSetting = "GAME_SERVER_URL";
 
     static void Handle(string line)
     {

@@ -24,10 +24,10 @@ public class App : MonoBehaviour, IManagerCollection
         CreateManagers = 1,
         OpenStorage = 2,
         LoadData = 3,
-        InitialiseManagers = 4,
-        PCubedInit = 5,
-        ConnectToRemoteConfig = 6,
-        LoadProfile = 7,
+        LoadProfile = 4,
+        InitialiseManagers = 5,
+        PCubedInit = 6,
+        ConnectToRemoteConfig = 7,
         InitialisePlatformServices = 8,
         StartUpdating = 9,
         Done = 14,
@@ -46,7 +46,7 @@ public class App : MonoBehaviour, IManagerCollection
     /// <summary>
     /// How deep blank placeholders are built for the scene objects that managers refer to.
     /// </summary>
-    private const int PLACEHOLDER_DEPTH = 3;
+    private const int PLACEHOLDER_DEPTH = 6;
 
     private static App s_instance;
 
@@ -125,15 +125,22 @@ public class App : MonoBehaviour, IManagerCollection
         BuildRoomTemplates();
         CurrentLoadStep = LoadStep.LoadData;
 
+        // The game-wide managers are set up before the profile loads into them; the views of the
+        // game scene (the dungeon and the screens) wake and set up after, on the loaded state.
         foreach (MonoBehaviour manager in m_managerList)
         {
-            // The scene's objects wake once the game-wide state is set up, before the screens
-            // and all that shows on them.
-            if (manager is SceneTransitionManager)
+            if (manager is IInitialised && !IsView(manager))
             {
-                m_scene.gameObject.SetActive(true);
+                ((IInitialised)manager).Initialise();
             }
-            if (manager is IInitialised)
+        }
+        profile.Load();
+        CurrentLoadStep = LoadStep.LoadProfile;
+
+        m_scene.gameObject.SetActive(true);
+        foreach (MonoBehaviour manager in m_managerList)
+        {
+            if (manager is IInitialised && IsView(manager))
             {
                 ((IInitialised)manager).Initialise();
             }
@@ -150,10 +157,6 @@ public class App : MonoBehaviour, IManagerCollection
             yield return null;
         }
         CurrentLoadStep = LoadStep.ConnectToRemoteConfig;
-        yield return null;
-
-        profile.Load();
-        CurrentLoadStep = LoadStep.LoadProfile;
         yield return null;
 
         CurrentLoadStep = LoadStep.InitialisePlatformServices;
@@ -300,6 +303,12 @@ public class App : MonoBehaviour, IManagerCollection
     /// <summary>
     /// The object at the path under parent ("2D/RoomUI"), made where missing, with the components.
     /// </summary>
+    private static bool IsView(MonoBehaviour manager)
+    {
+        return manager is EnvironmentManager || manager is UserInterfaceManager || manager is SceneTransitionManager
+            || manager is DamageNumberUI.DamageNumbersManager || manager is FullScreenDarkenator;
+    }
+
     private static GameObject Add(GameObject parent, string path, params Type[] components)
     {
         GameObject go = parent;
@@ -328,8 +337,8 @@ public class App : MonoBehaviour, IManagerCollection
     /// the App built, a config asset with the one ConfigManager has (other data assets stay empty),
     /// and any other scene object or art with a blank placeholder, whose own references are filled
     /// the same way, a few levels deep.
-    /// The placeholders wake part way through the managers' initialisation, as a scene loaded after
-    /// the game-wide ones would; templates stay under an inactive parent.
+    /// The placeholders wake with the views, after the profile has loaded; templates stay under an
+    /// inactive parent.
     /// </summary>
     private void JoinReferences(Component component, int depth)
     {
@@ -338,9 +347,20 @@ public class App : MonoBehaviour, IManagerCollection
             foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
                 Type fieldType = field.FieldType;
-                if (!(field.IsPublic || field.IsDefined(typeof(SerializeField), false))
-                    || !typeof(UnityEngine.Object).IsAssignableFrom(fieldType)
-                    || (UnityEngine.Object)field.GetValue(component) != null)
+                if (!(field.IsPublic || field.IsDefined(typeof(SerializeField), false)) || field.IsStatic || field.IsInitOnly)
+                {
+                    continue;
+                }
+                if (!typeof(UnityEngine.Object).IsAssignableFrom(fieldType))
+                {
+                    // The engine never leaves a serialized list or array empty-handed.
+                    if (field.GetValue(component) == null && (fieldType.IsArray || typeof(IList).IsAssignableFrom(fieldType)))
+                    {
+                        field.SetValue(component, fieldType.IsArray ? Array.CreateInstance(fieldType.GetElementType(), 0) : Activator.CreateInstance(fieldType));
+                    }
+                    continue;
+                }
+                if ((UnityEngine.Object)field.GetValue(component) != null)
                 {
                     continue;
                 }
@@ -377,6 +397,7 @@ public class App : MonoBehaviour, IManagerCollection
         {
             return go;
         }
+        go.SetActive(false);
         Component placeholder = go.GetComponent(type) ?? go.AddComponent(type);
         JoinReferences(placeholder, depth + 1);
         return placeholder;

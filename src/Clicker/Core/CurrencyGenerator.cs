@@ -46,6 +46,7 @@ namespace Clicker.Core
             m_group = group;
             m_index = index;
             m_definition = definition;
+            m_currentLevel = manager.GetLevel(0);
         }
 
         /// <summary>
@@ -435,7 +436,6 @@ namespace Clicker.Core
 
             CurrencyGeneratorLevelDefinition oldLevel = m_currentLevel;
             CurrencyGeneratorLevelDefinition newLevel = m_manager.GetLevel(count);
-            // Levels compare by Level; a null old level (before load) always differs.
             if (oldLevel != newLevel)
             {
                 m_currentLevel = newLevel;
