@@ -188,6 +188,8 @@ public class App : MonoBehaviour, IManagerCollection
         m_scene = new GameObject("Scene").transform;
         m_scene.gameObject.SetActive(false);
         m_scene.SetParent(transform, false);
+        // The scene's input module: InputManager blocks input through EventSystem.current.
+        Add(gameObject, "EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
         GameObject root = new GameObject("Managers");
         root.SetActive(false);
         root.transform.SetParent(transform, false);
@@ -364,10 +366,8 @@ public class App : MonoBehaviour, IManagerCollection
                 {
                     continue;
                 }
-                MonoBehaviour manager;
-                UnityEngine.Object value = m_managers.TryGetValue(fieldType, out manager)
-                    ? (UnityEngine.Object)manager
-                    : MelriLor.Core.ConfigManager.Instance.AllConfigs.Find(config => fieldType.IsInstanceOfType(config));
+                UnityEngine.Object value = (UnityEngine.Object)FindManager(fieldType, component)
+                    ?? MelriLor.Core.ConfigManager.Instance.AllConfigs.Find(config => fieldType.IsInstanceOfType(config));
                 if (value == null && depth < PLACEHOLDER_DEPTH && !fieldType.IsAbstract)
                 {
                     value = Placeholder(component.transform, field.Name, fieldType, depth);
@@ -378,6 +378,22 @@ public class App : MonoBehaviour, IManagerCollection
                 }
             }
         }
+    }
+
+    /// <summary>
+    /// The manager of the field's type; for a base type (a handler declared by its base class) the
+    /// one on the same object, otherwise the only one of that kind.
+    /// </summary>
+    private MonoBehaviour FindManager(Type type, Component owner)
+    {
+        MonoBehaviour manager;
+        if (m_managers.TryGetValue(type, out manager) || type == typeof(MonoBehaviour) || type == typeof(Behaviour) || type == typeof(Component))
+        {
+            return manager;
+        }
+        List<MonoBehaviour> matches = m_managerList.FindAll(candidate => type.IsInstanceOfType(candidate));
+        MonoBehaviour sameObject = matches.Find(candidate => candidate.gameObject == owner.gameObject);
+        return sameObject != null ? sameObject : matches.Count == 1 ? matches[0] : null;
     }
 
     private UnityEngine.Object Placeholder(Transform parent, string name, Type type, int depth)
