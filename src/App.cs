@@ -265,6 +265,10 @@ public class App : MonoBehaviour, IManagerCollection
         Add(data.BaseRoomTemplate, "2D/PVPReward", typeof(Animator));
         Add(data.BaseRoomTemplate, "2D/RoomHitArea", typeof(HitArea));
         Add(data.BaseRoomTemplate, "3D/Content", typeof(Animator), typeof(AudioProducer));
+        foreach (MonoBehaviour component in data.BaseRoomTemplate.GetComponentsInChildren<MonoBehaviour>(true))
+        {
+            JoinReferences(component, 1);
+        }
         data.PurchasedTemplate = Template("Purchased", typeof(RectTransform), typeof(RoomUIPurchasedState));
         data.UnPurchasedTemplate = Template("Unpurchased", typeof(RectTransform), typeof(RoomUIUnpurchasedState));
         data.RaidLocatorsTemplate = Template("RaidLocators", typeof(RaidLocators));
@@ -303,7 +307,7 @@ public class App : MonoBehaviour, IManagerCollection
     }
 
     /// <summary>
-    /// The object at the path under parent ("2D/RoomUI"), made where missing, with the components.
+    /// The views of the game scene, set up after the profile has loaded.
     /// </summary>
     private static bool IsView(MonoBehaviour manager)
     {
@@ -311,6 +315,9 @@ public class App : MonoBehaviour, IManagerCollection
             || manager is DamageNumberUI.DamageNumbersManager || manager is FullScreenDarkenator;
     }
 
+    /// <summary>
+    /// The object at the path under parent ("2D/RoomUI"), made where missing, with the components.
+    /// </summary>
     private static GameObject Add(GameObject parent, string path, params Type[] components)
     {
         GameObject go = parent;
@@ -336,9 +343,9 @@ public class App : MonoBehaviour, IManagerCollection
 
     /// <summary>
     /// Fills each empty serialized field as the scene's references would: a manager with the one
-    /// the App built, a config asset with the one ConfigManager has (other data assets stay empty),
-    /// and any other scene object or art with a blank placeholder, whose own references are filled
-    /// the same way, a few levels deep.
+    /// the App built, a config asset with the one ConfigManager has, another data asset with the
+    /// one loaded from Data/<its type>, and any other scene object or art with a blank placeholder,
+    /// whose own references are filled the same way, a few levels deep.
     /// The placeholders wake with the views, after the profile has loaded; templates stay under an
     /// inactive parent.
     /// </summary>
@@ -355,11 +362,13 @@ public class App : MonoBehaviour, IManagerCollection
                 }
                 if (!typeof(UnityEngine.Object).IsAssignableFrom(fieldType))
                 {
-                    // The engine never leaves a serialized list or array empty-handed.
-                    if (field.GetValue(component) == null && (fieldType.IsArray || typeof(IList).IsAssignableFrom(fieldType)))
+                    // The engine never leaves a serialized list, array or serializable class empty-handed.
+                    if (field.GetValue(component) == null && (fieldType.IsArray || typeof(IList).IsAssignableFrom(fieldType)
+                        || (fieldType.IsClass && fieldType.IsSerializable && !fieldType.IsAbstract && fieldType != typeof(string) && fieldType.GetConstructor(Type.EmptyTypes) != null)))
                     {
                         field.SetValue(component, fieldType.IsArray ? Array.CreateInstance(fieldType.GetElementType(), 0) : Activator.CreateInstance(fieldType));
                     }
+                    JoinMap(component, field.GetValue(component) as IDictionary, depth);
                     continue;
                 }
                 if ((UnityEngine.Object)field.GetValue(component) != null)
@@ -368,6 +377,11 @@ public class App : MonoBehaviour, IManagerCollection
                 }
                 UnityEngine.Object value = (UnityEngine.Object)FindManager(fieldType, component)
                     ?? MelriLor.Core.ConfigManager.Instance.AllConfigs.Find(config => fieldType.IsInstanceOfType(config));
+                if (value == null && typeof(ScriptableObject).IsAssignableFrom(fieldType))
+                {
+                    // Another data asset the scene refers to is the one the game loads as Data/<its type>.
+                    value = Resources.Load("Data/" + fieldType.Name, fieldType);
+                }
                 if (value == null && depth < PLACEHOLDER_DEPTH && !fieldType.IsAbstract)
                 {
                     value = Placeholder(component.transform, field.Name, fieldType, depth);
@@ -376,6 +390,31 @@ public class App : MonoBehaviour, IManagerCollection
                 {
                     field.SetValue(component, value);
                 }
+            }
+        }
+    }
+
+    /// <summary>
+    /// A scene map from an enum to scene objects (the bottom bar's button for each state) holds a
+    /// placeholder for each key.
+    /// </summary>
+    private void JoinMap(Component component, IDictionary map, int depth)
+    {
+        Type type = map != null ? map.GetType() : null;
+        while (type != null && !(type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Dictionary<,>)))
+        {
+            type = type.BaseType;
+        }
+        if (type == null || map.Count > 0 || depth >= PLACEHOLDER_DEPTH || !type.GetGenericArguments()[0].IsEnum
+            || !typeof(Component).IsAssignableFrom(type.GetGenericArguments()[1]))
+        {
+            return;
+        }
+        foreach (object key in Enum.GetValues(type.GetGenericArguments()[0]))
+        {
+            if (Convert.ToInt64(key) >= 0)
+            {
+                map[key] = Placeholder(component.transform, key.ToString(), type.GetGenericArguments()[1], depth);
             }
         }
     }
@@ -402,20 +441,31 @@ public class App : MonoBehaviour, IManagerCollection
         {
             return null;
         }
-        bool template = type == typeof(GameObject);
-        if (!template && !typeof(Component).IsAssignableFrom(type))
+        if (type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type))
         {
             return type.GetConstructor(Type.EmptyTypes) != null ? (UnityEngine.Object)Activator.CreateInstance(type) : null;
         }
+        // A prefab (a bare GameObject, or a field named for a template or prefab) stays asleep with
+        // the templates; a scene object sits with its owner and wakes with the scene.
+        bool prefab = type == typeof(GameObject) || name.IndexOf("template", StringComparison.OrdinalIgnoreCase) >= 0
+            || name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
         GameObject go = new GameObject(name);
-        go.transform.SetParent(template ? m_templates : depth == 0 ? m_scene : parent, false);
-        if (template)
+        go.transform.SetParent(prefab ? m_templates : depth == 0 ? m_scene : parent, false);
+        if (type == typeof(GameObject))
         {
             return go;
         }
-        go.SetActive(false);
+        go.SetActive(!IsScreen(type));
         Component placeholder = go.GetComponent(type) ?? go.AddComponent(type);
         JoinReferences(placeholder, depth + 1);
         return placeholder;
+    }
+
+    /// <summary>
+    /// The screens that the scene holds hidden until the game shows them.
+    /// </summary>
+    private static bool IsScreen(Type type)
+    {
+        return type == typeof(PVPRaidUI) || type == typeof(PVPDefenseSetupUI);
     }
 }
