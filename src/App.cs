@@ -50,6 +50,20 @@ public class App : MonoBehaviour, IManagerCollection
 
     private static App s_instance;
 
+    /// <summary>
+    /// The components of the prefabs that a field declares by a base type or as a bare GameObject,
+    /// by owner and field.
+    /// </summary>
+    private static readonly Dictionary<string, Type[]> s_prefabKinds = new Dictionary<string, Type[]>
+    {
+        { "PresentFactory.m_courierPresentTemplate", new[] { typeof(BasicCourierPresent) } },
+        { "PresentFactory.m_iviCourierPresentTemplate", new[] { typeof(IVIPresent) } },
+        { "RaidManager.m_attackerTemplate", new[] { typeof(RaidAttacker) } },
+        { "RaidManager.m_defenderTemplate", new[] { typeof(RaidDefender) } },
+        { "RaidManager.m_trapTemplate", new[] { typeof(RaidTrap) } },
+        { "RaidManager.m_projectileTemplate", new[] { typeof(RaidProjectile) } },
+    };
+
     private readonly Dictionary<Type, MonoBehaviour> m_managers = new Dictionary<Type, MonoBehaviour>();
     private readonly List<MonoBehaviour> m_managerList = new List<MonoBehaviour>();
     private Transform m_templates;
@@ -382,9 +396,11 @@ public class App : MonoBehaviour, IManagerCollection
                     // Another data asset the scene refers to is the one the game loads as Data/<its type>.
                     value = Resources.Load("Data/" + fieldType.Name, fieldType);
                 }
-                if (value == null && depth < PLACEHOLDER_DEPTH && !fieldType.IsAbstract)
+                Type[] kinds;
+                s_prefabKinds.TryGetValue(type.Name + "." + field.Name, out kinds);
+                if (value == null && depth < PLACEHOLDER_DEPTH && (kinds != null || !fieldType.IsAbstract))
                 {
-                    value = Placeholder(component.transform, field.Name, fieldType, depth);
+                    value = Placeholder(component.transform, field.Name, fieldType, kinds, depth);
                 }
                 if (value != null)
                 {
@@ -414,7 +430,7 @@ public class App : MonoBehaviour, IManagerCollection
         {
             if (Convert.ToInt64(key) >= 0)
             {
-                map[key] = Placeholder(component.transform, key.ToString(), type.GetGenericArguments()[1], depth);
+                map[key] = Placeholder(component.transform, key.ToString(), type.GetGenericArguments()[1], null, depth);
             }
         }
     }
@@ -435,7 +451,7 @@ public class App : MonoBehaviour, IManagerCollection
         return sameObject != null ? sameObject : matches.Count == 1 ? matches[0] : null;
     }
 
-    private UnityEngine.Object Placeholder(Transform parent, string name, Type type, int depth)
+    private UnityEngine.Object Placeholder(Transform parent, string name, Type type, Type[] kinds, int depth)
     {
         if (typeof(ScriptableObject).IsAssignableFrom(type))
         {
@@ -445,20 +461,18 @@ public class App : MonoBehaviour, IManagerCollection
         {
             return type.GetConstructor(Type.EmptyTypes) != null ? (UnityEngine.Object)Activator.CreateInstance(type) : null;
         }
-        // A prefab (a bare GameObject, or a field named for a template or prefab) stays asleep with
-        // the templates; a scene object sits with its owner and wakes with the scene.
+        // A prefab (a GameObject, or a field named for a template or prefab) stays asleep with the
+        // templates; a scene object sits with its owner and wakes with the scene.
         bool prefab = type == typeof(GameObject) || name.IndexOf("template", StringComparison.OrdinalIgnoreCase) >= 0
             || name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
         GameObject go = new GameObject(name);
         go.transform.SetParent(prefab ? m_templates : depth == 0 ? m_scene : parent, false);
-        if (type == typeof(GameObject))
-        {
-            return go;
-        }
         go.SetActive(!IsScreen(type));
-        Component placeholder = go.GetComponent(type) ?? go.AddComponent(type);
-        JoinReferences(placeholder, depth + 1);
-        return placeholder;
+        foreach (Type kind in kinds ?? (type == typeof(GameObject) ? Type.EmptyTypes : new[] { type }))
+        {
+            JoinReferences(go.GetComponent(kind) ?? go.AddComponent(kind), depth + 1);
+        }
+        return type == typeof(GameObject) ? (UnityEngine.Object)go : go.GetComponent(type);
     }
 
     /// <summary>
