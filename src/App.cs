@@ -264,7 +264,6 @@ public class App : MonoBehaviour, IManagerCollection
         GameObject dungeon = Add(root, "Dungeon", typeof(SproingyScrollRect), typeof(CameraScroll));
         GameObject environment = Add(dungeon, "Environment", typeof(EnvironmentManager), typeof(EnvironmentConstructor));
         Add(environment, "Rooms", typeof(RoomCollection));
-
     }
 
     /// <summary>
@@ -461,9 +460,9 @@ public class App : MonoBehaviour, IManagerCollection
         {
             return type.GetConstructor(Type.EmptyTypes) != null ? (UnityEngine.Object)Activator.CreateInstance(type) : null;
         }
-        // A prefab (a GameObject, or a field named for a template or prefab) stays asleep with the
-        // templates; a scene object sits with its owner and wakes with the scene.
-        bool prefab = type == typeof(GameObject) || name.IndexOf("template", StringComparison.OrdinalIgnoreCase) >= 0
+        // A prefab (a field named for a template or prefab) stays asleep with the templates; a scene
+        // object sits with its owner and wakes with the scene.
+        bool prefab = name.IndexOf("template", StringComparison.OrdinalIgnoreCase) >= 0
             || name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
         GameObject go = new GameObject(name);
         go.transform.SetParent(prefab ? m_templates : depth == 0 ? m_scene : parent, false);
