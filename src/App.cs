@@ -50,6 +50,20 @@ public class App : MonoBehaviour, IManagerCollection
 
     private static App s_instance;
 
+    /// <summary>
+    /// The components of the prefabs that a field declares by a base type or as a bare GameObject,
+    /// by owner and field.
+    /// </summary>
+    private static readonly Dictionary<string, Type[]> s_prefabKinds = new Dictionary<string, Type[]>
+    {
+        { "PresentFactory.m_courierPresentTemplate", new[] { typeof(BasicCourierPresent) } },
+        { "PresentFactory.m_iviCourierPresentTemplate", new[] { typeof(IVIPresent) } },
+        { "RaidManager.m_attackerTemplate", new[] { typeof(RaidAttacker) } },
+        { "RaidManager.m_defenderTemplate", new[] { typeof(RaidDefender) } },
+        { "RaidManager.m_trapTemplate", new[] { typeof(RaidTrap) } },
+        { "RaidManager.m_projectileTemplate", new[] { typeof(RaidProjectile) } },
+    };
+
     private readonly Dictionary<Type, MonoBehaviour> m_managers = new Dictionary<Type, MonoBehaviour>();
     private readonly List<MonoBehaviour> m_managerList = new List<MonoBehaviour>();
     private Transform m_templates;
@@ -188,6 +202,8 @@ public class App : MonoBehaviour, IManagerCollection
         m_scene = new GameObject("Scene").transform;
         m_scene.gameObject.SetActive(false);
         m_scene.SetParent(transform, false);
+        // The scene's input module: InputManager blocks input through EventSystem.current.
+        Add(gameObject, "EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
         GameObject root = new GameObject("Managers");
         root.SetActive(false);
         root.transform.SetParent(transform, false);
@@ -248,7 +264,6 @@ public class App : MonoBehaviour, IManagerCollection
         GameObject dungeon = Add(root, "Dungeon", typeof(SproingyScrollRect), typeof(CameraScroll));
         GameObject environment = Add(dungeon, "Environment", typeof(EnvironmentManager), typeof(EnvironmentConstructor));
         Add(environment, "Rooms", typeof(RoomCollection));
-
     }
 
     /// <summary>
@@ -263,6 +278,10 @@ public class App : MonoBehaviour, IManagerCollection
         Add(data.BaseRoomTemplate, "2D/PVPReward", typeof(Animator));
         Add(data.BaseRoomTemplate, "2D/RoomHitArea", typeof(HitArea));
         Add(data.BaseRoomTemplate, "3D/Content", typeof(Animator), typeof(AudioProducer));
+        foreach (MonoBehaviour component in data.BaseRoomTemplate.GetComponentsInChildren<MonoBehaviour>(true))
+        {
+            JoinReferences(component, 1);
+        }
         data.PurchasedTemplate = Template("Purchased", typeof(RectTransform), typeof(RoomUIPurchasedState));
         data.UnPurchasedTemplate = Template("Unpurchased", typeof(RectTransform), typeof(RoomUIUnpurchasedState));
         data.RaidLocatorsTemplate = Template("RaidLocators", typeof(RaidLocators));
@@ -301,7 +320,7 @@ public class App : MonoBehaviour, IManagerCollection
     }
 
     /// <summary>
-    /// The object at the path under parent ("2D/RoomUI"), made where missing, with the components.
+    /// The views of the game scene, set up after the profile has loaded.
     /// </summary>
     private static bool IsView(MonoBehaviour manager)
     {
@@ -309,6 +328,9 @@ public class App : MonoBehaviour, IManagerCollection
             || manager is DamageNumberUI.DamageNumbersManager || manager is FullScreenDarkenator;
     }
 
+    /// <summary>
+    /// The object at the path under parent ("2D/RoomUI"), made where missing, with the components.
+    /// </summary>
     private static GameObject Add(GameObject parent, string path, params Type[] components)
     {
         GameObject go = parent;
@@ -334,9 +356,9 @@ public class App : MonoBehaviour, IManagerCollection
 
     /// <summary>
     /// Fills each empty serialized field as the scene's references would: a manager with the one
-    /// the App built, a config asset with the one ConfigManager has (other data assets stay empty),
-    /// and any other scene object or art with a blank placeholder, whose own references are filled
-    /// the same way, a few levels deep.
+    /// the App built, a config asset with the one ConfigManager has, another data asset with the
+    /// one loaded from Data/<its type>, and any other scene object or art with a blank placeholder,
+    /// whose own references are filled the same way, a few levels deep.
     /// The placeholders wake with the views, after the profile has loaded; templates stay under an
     /// inactive parent.
     /// </summary>
@@ -353,24 +375,31 @@ public class App : MonoBehaviour, IManagerCollection
                 }
                 if (!typeof(UnityEngine.Object).IsAssignableFrom(fieldType))
                 {
-                    // The engine never leaves a serialized list or array empty-handed.
-                    if (field.GetValue(component) == null && (fieldType.IsArray || typeof(IList).IsAssignableFrom(fieldType)))
+                    // The engine never leaves a serialized list, array or serializable class empty-handed.
+                    if (field.GetValue(component) == null && (fieldType.IsArray || typeof(IList).IsAssignableFrom(fieldType)
+                        || (fieldType.IsClass && fieldType.IsSerializable && !fieldType.IsAbstract && fieldType != typeof(string) && fieldType.GetConstructor(Type.EmptyTypes) != null)))
                     {
                         field.SetValue(component, fieldType.IsArray ? Array.CreateInstance(fieldType.GetElementType(), 0) : Activator.CreateInstance(fieldType));
                     }
+                    JoinMap(component, field.GetValue(component) as IDictionary, depth);
                     continue;
                 }
                 if ((UnityEngine.Object)field.GetValue(component) != null)
                 {
                     continue;
                 }
-                MonoBehaviour manager;
-                UnityEngine.Object value = m_managers.TryGetValue(fieldType, out manager)
-                    ? (UnityEngine.Object)manager
-                    : MelriLor.Core.ConfigManager.Instance.AllConfigs.Find(config => fieldType.IsInstanceOfType(config));
-                if (value == null && depth < PLACEHOLDER_DEPTH && !fieldType.IsAbstract)
+                UnityEngine.Object value = (UnityEngine.Object)FindManager(fieldType, component)
+                    ?? MelriLor.Core.ConfigManager.Instance.AllConfigs.Find(config => fieldType.IsInstanceOfType(config));
+                if (value == null && typeof(ScriptableObject).IsAssignableFrom(fieldType))
                 {
-                    value = Placeholder(component.transform, field.Name, fieldType, depth);
+                    // Another data asset the scene refers to is the one the game loads as Data/<its type>.
+                    value = Resources.Load("Data/" + fieldType.Name, fieldType);
+                }
+                Type[] kinds;
+                s_prefabKinds.TryGetValue(type.Name + "." + field.Name, out kinds);
+                if (value == null && depth < PLACEHOLDER_DEPTH && (kinds != null || !fieldType.IsAbstract))
+                {
+                    value = Placeholder(component.transform, field.Name, fieldType, kinds, depth);
                 }
                 if (value != null)
                 {
@@ -380,26 +409,76 @@ public class App : MonoBehaviour, IManagerCollection
         }
     }
 
-    private UnityEngine.Object Placeholder(Transform parent, string name, Type type, int depth)
+    /// <summary>
+    /// A scene map from an enum to scene objects (the bottom bar's button for each state) holds a
+    /// placeholder for each key.
+    /// </summary>
+    private void JoinMap(Component component, IDictionary map, int depth)
+    {
+        Type type = map != null ? map.GetType() : null;
+        while (type != null && !(type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Dictionary<,>)))
+        {
+            type = type.BaseType;
+        }
+        if (type == null || map.Count > 0 || depth >= PLACEHOLDER_DEPTH || !type.GetGenericArguments()[0].IsEnum
+            || !typeof(Component).IsAssignableFrom(type.GetGenericArguments()[1]))
+        {
+            return;
+        }
+        foreach (object key in Enum.GetValues(type.GetGenericArguments()[0]))
+        {
+            if (Convert.ToInt64(key) >= 0)
+            {
+                map[key] = Placeholder(component.transform, key.ToString(), type.GetGenericArguments()[1], null, depth);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The manager of the field's type; for a base type (a handler declared by its base class) the
+    /// one on the same object, otherwise the only one of that kind.
+    /// </summary>
+    private MonoBehaviour FindManager(Type type, Component owner)
+    {
+        MonoBehaviour manager;
+        if (m_managers.TryGetValue(type, out manager) || type == typeof(MonoBehaviour) || type == typeof(Behaviour) || type == typeof(Component))
+        {
+            return manager;
+        }
+        List<MonoBehaviour> matches = m_managerList.FindAll(candidate => type.IsInstanceOfType(candidate));
+        MonoBehaviour sameObject = matches.Find(candidate => candidate.gameObject == owner.gameObject);
+        return sameObject != null ? sameObject : matches.Count == 1 ? matches[0] : null;
+    }
+
+    private UnityEngine.Object Placeholder(Transform parent, string name, Type type, Type[] kinds, int depth)
     {
         if (typeof(ScriptableObject).IsAssignableFrom(type))
         {
             return null;
         }
-        bool template = type == typeof(GameObject);
-        if (!template && !typeof(Component).IsAssignableFrom(type))
+        if (type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type))
         {
             return type.GetConstructor(Type.EmptyTypes) != null ? (UnityEngine.Object)Activator.CreateInstance(type) : null;
         }
+        // A prefab (a field named for a template or prefab) stays asleep with the templates; a scene
+        // object sits with its owner and wakes with the scene.
+        bool prefab = name.IndexOf("template", StringComparison.OrdinalIgnoreCase) >= 0
+            || name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
         GameObject go = new GameObject(name);
-        go.transform.SetParent(template ? m_templates : depth == 0 ? m_scene : parent, false);
-        if (template)
+        go.transform.SetParent(prefab ? m_templates : depth == 0 ? m_scene : parent, false);
+        go.SetActive(!IsScreen(type));
+        foreach (Type kind in kinds ?? (type == typeof(GameObject) ? Type.EmptyTypes : new[] { type }))
         {
-            return go;
+            JoinReferences(go.GetComponent(kind) ?? go.AddComponent(kind), depth + 1);
         }
-        go.SetActive(false);
-        Component placeholder = go.GetComponent(type) ?? go.AddComponent(type);
-        JoinReferences(placeholder, depth + 1);
-        return placeholder;
+        return type == typeof(GameObject) ? (UnityEngine.Object)go : go.GetComponent(type);
+    }
+
+    /// <summary>
+    /// The screens that the scene holds hidden until the game shows them.
+    /// </summary>
+    private static bool IsScreen(Type type)
+    {
+        return type == typeof(PVPRaidUI) || type == typeof(PVPDefenseSetupUI);
     }
 }
