@@ -1,0 +1,76 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+using UnityEngine;
+
+namespace Game.Tests
+{
+    /// <summary>The game started as the host starts it, over the shipped data and a fresh save folder.</summary>
+    public abstract class GameRun : Fresh
+    {
+        protected const float Frame = 1f / 30f;
+
+        Server.GameServer m_server;
+
+        /// <summary>The back-end stand-in on a free loopback port, stopped with the test.</summary>
+        protected Server.GameServer StartServer()
+        {
+            m_server = new Server.GameServer();
+            m_server.Start();
+            return m_server;
+        }
+
+        public override void Dispose()
+        {
+            base.Dispose();
+            if (m_server != null) m_server.Stop();
+        }
+
+        /// <summary>Puts App on a GameObject and runs frames until the start is done.</summary>
+        protected App Boot(string serverUrl = null)
+        {
+            if (serverUrl != null)
+            {
+                var configs = MelriLor.Core.ConfigManager.Instance;
+                configs.GetConfig<MelriLor.PCubed.ConnectionConfig>().ServerURL = serverUrl;
+                configs.GetConfig<AppServer.ConnectionConfig>().ServerURL = serverUrl;
+            }
+            var app = new GameObject("App").AddComponent<App>();
+            RunUntil(() => App.HasInitialized, 30);
+            Assert(App.HasInitialized, "the start did not reach Done");
+            return app;
+        }
+
+        /// <summary>Quits as the player would, then starts a fresh engine over the same save folder.</summary>
+        protected App Restart(string serverUrl = null)
+        {
+            UnityEngine.Application.Quit();
+            CloseStorage();
+            FrameLoop.Reset();
+            return Boot(serverUrl);
+        }
+
+        /// <summary>Runs frames until the condition holds or the real time runs out (replies from a server take real time).</summary>
+        protected static bool RunUntil(Func<bool> condition, double seconds)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (clock.Elapsed.TotalSeconds > seconds) return false;
+                FrameLoop.Step(Frame);
+                Thread.Sleep(1);
+            }
+            return true;
+        }
+
+        protected static void RunFor(float seconds)
+        {
+            for (float t = 0; t < seconds; t += Frame) FrameLoop.Step(Frame);
+        }
+
+        static void Assert(bool condition, string message)
+        {
+            if (!condition) throw new Xunit.Sdk.XunitException(message);
+        }
+    }
+}
