@@ -34,9 +34,9 @@ public class App : MonoBehaviour, IManagerCollection
     }
 
     /// <summary>
-    /// Seconds the start waits for the remote config before going on offline.
+    /// Seconds the start waits for PCubed to come online and the sign-in before going on offline.
     /// </summary>
-    private const float REMOTE_CONFIG_TIMEOUT = 10f;
+    private const float PCUBED_CONNECT_TIMEOUT = 10f;
 
     /// <summary>
     /// Seconds a reconnect waits for the app server.
@@ -165,13 +165,17 @@ public class App : MonoBehaviour, IManagerCollection
         online.ConnectToPCubed();
         CurrentLoadStep = LoadStep.PCubedInit;
 
-        float endTime = Time.realtimeSinceStartup + REMOTE_CONFIG_TIMEOUT;
-        while (online.State == OnlineServiceManager.OnlineState.GoingOnline && Time.realtimeSinceStartup < endTime)
+        // Waits for the sign-in to both servers, which runs on the frame loop once PCubed is ready.
+        float endTime = Time.realtimeSinceStartup + PCUBED_CONNECT_TIMEOUT;
+        while ((online.State == OnlineServiceManager.OnlineState.GoingOnline || (online.IsPCubedConnected() && !online.IsDedicatedServerConnected()))
+            && Time.realtimeSinceStartup < endTime)
         {
             yield return null;
         }
+        // The remote config: the server's latest when PCubed is online, else the one the last start cached.
+        RemoteConfigManager remoteConfig = online.RemoteConfigManager;
+        yield return StartCoroutine(online.IsPCubedConnected() ? remoteConfig.UpdateRemoteConfig(false) : remoteConfig.GetCachedPayloads());
         CurrentLoadStep = LoadStep.ConnectToRemoteConfig;
-        yield return null;
 
         CurrentLoadStep = LoadStep.InitialisePlatformServices;
         yield return null;
@@ -209,13 +213,13 @@ public class App : MonoBehaviour, IManagerCollection
         root.transform.SetParent(transform, false);
 
         GameObject online = Add(root, "Online", typeof(OnlineServiceManager), typeof(RemoteConfigManager), typeof(OnlineServiceRefresher));
-        Add(online, "PCubed", typeof(PCubedManager));
+        // The store's config and messaging read the PCubedManager on their own object (RequireComponent).
+        Add(online, "PCubed", typeof(PCubedManager), typeof(MelriLor.Store.ProductCatalogueConfig), typeof(MelriLor.Store.StoreMessaging));
         Add(online, "AppServer", typeof(ServerManager), typeof(RequestErrorHandler), typeof(ResponseHandler));
         Type[] managers =
         {
             typeof(Profile), typeof(DataManager), typeof(UpdatableManager), typeof(TimeManager), typeof(Tracking), typeof(Cameras),
             typeof(SessionTracking), typeof(GameAreaManager), typeof(MelriLor.Store.StoreManager),
-            typeof(MelriLor.Store.ProductCatalogueConfig), typeof(MelriLor.Store.StoreMessaging),
             typeof(SceneTransitionManager), typeof(UserInterfaceManager), typeof(TutorialManager), typeof(InputManager),
             typeof(AudioManager), typeof(SoundManager), typeof(MusicManager),
             typeof(RemoteSettingsManager), typeof(RestrictionsManager), typeof(DatabaseManager), typeof(MiscValuesManager),
