@@ -176,6 +176,7 @@ public class App : MonoBehaviour, IManagerCollection
         RemoteConfigManager remoteConfig = online.RemoteConfigManager;
         yield return StartCoroutine(online.IsPCubedConnected() ? remoteConfig.UpdateRemoteConfig(false) : remoteConfig.GetCachedPayloads());
         CurrentLoadStep = LoadStep.ConnectToRemoteConfig;
+        yield return null;
 
         CurrentLoadStep = LoadStep.InitialisePlatformServices;
         yield return null;
