@@ -179,7 +179,8 @@ public class App : MonoBehaviour, IManagerCollection
         yield return null;
 
         CurrentLoadStep = LoadStep.InitialisePlatformServices;
-        yield return null;
+        // Cloud save starts only where Google Play Games services are found on the device.
+        yield return StartCoroutine(GetManager<DKCCloudSaveHelper>().Initialise());
 
         updatableManager.StartUpdating();
         CurrentLoadStep = LoadStep.StartUpdating;
@@ -236,7 +237,7 @@ public class App : MonoBehaviour, IManagerCollection
             typeof(InvestorManager), typeof(AdvertisingManager), typeof(InboxManager), typeof(NotificationsManager),
             typeof(EnableNotificationsTrigger), typeof(RateGameTrigger), typeof(DKCShareManager), typeof(DKCCloudSaveHelper),
             typeof(LifetimeStats), typeof(SessionStats), typeof(SecurityScoreManager), typeof(CreditsManager),
-            typeof(CharacterSoundManager),
+            typeof(CharacterSoundManager), typeof(ClientMessagingManager),
             typeof(CollectionSoundManager), typeof(SpellVisualsManager), typeof(CollectableVisualsManager), typeof(PoolManager),
             typeof(FullScreenDarkenator),
         };
@@ -245,6 +246,9 @@ public class App : MonoBehaviour, IManagerCollection
             Add(root, type.Name, type);
         }
         Add(root, "Chests", typeof(ChestManager), typeof(ChestVisualsDatabase));
+        // The analytics providers that the scene's Analytics object lists are the assets under Resources/Analytics.
+        Add(root, "Analytics", typeof(MelriLor.Analytics.Analytics)).GetComponent<MelriLor.Analytics.Analytics>().Providers
+            .AddRange(Resources.LoadAll<MelriLor.Analytics.AnalyticsProvider>("Analytics"));
         BuildDungeon(root);
         Add(root, "DamageNumbers", typeof(DamageNumberUI.DamageNumbersManager), typeof(DamageNumberUI.DamageNumberPool));
         Add(root, "Presents", typeof(PresentManager), typeof(PresentFactory), typeof(PresentPool));

@@ -121,9 +121,7 @@ public class EconomyTracking : MonoBehaviour
         else
         {
             string overallKey = TrackingStorage.GetOverallCurrencyKey(currency, TrackingStorage.CurrencyChange.Gain);
-            // The gain total is read with GetFloat but written with SetDouble, while the spend
-            // side uses GetDouble for both.
-            gainToDate = TrackingStorage.GetFloat(overallKey, 0);
+            gainToDate = TrackingStorage.GetDouble(overallKey, 0.0);
             gainToDate += delta;
 
             TrackingStorage.SetDouble(overallKey, gainToDate);

@@ -1,0 +1,330 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using MelriLor.CloudSave;
+using MelriLor.Notifications;
+using MelriLor.Notifications.Platform;
+using MelriLor.PCubed;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>The inbox, notifications, cloud save and analytics jobs.</summary>
+    public class ServicesTests : GameRun
+    {
+        const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
+
+        public ServicesTests()
+        {
+            ForgetProcessStatics();
+        }
+
+        static InboxManager Inbox { get { return App.Get<InboxManager>(); } }
+        static OnlineServiceManager Online { get { return App.Get<OnlineServiceManager>(); } }
+        static Wallet Gems { get { return SingletonInstance<Profile>.Instance.GetWallet(Currency.PremiumCurrency); } }
+
+        static bool Owned(string characterId)
+        {
+            return App.Get<CharacterManager>().GetCollectableById(characterId).IsOwned;
+        }
+
+        /// <summary>Signed in to both servers and the refresh that follows has ended.</summary>
+        static bool Settled()
+        {
+            return App.Get<PCubedManager>().UserService.IsCurrentUserAuthenticated && Online.IsDedicatedServerConnected()
+                && !Online.Refresher.IsRefreshing && !Inbox.IsRefreshing;
+        }
+
+        /// <summary>Listed on the inbox tab.</summary>
+        static IInboxMessage Shown(string guid)
+        {
+            return Inbox.GetInboxMessages().FirstOrDefault(m => m.GUID == guid);
+        }
+
+        static string AddGift(Server.GameServer server, long userId, string chestId, int gems)
+        {
+            return server.AddMessage(userId, (int)InboxMessageType.GlobalGift, new Dictionary<string, object>
+            {
+                { "title", "A gift" }, { "text", "From the team" }, { "PremiumCurrency", gems }, { "ChestId", chestId },
+            });
+        }
+
+        /// <summary>Refreshes as a login does and runs until the message is shown.</summary>
+        static void RefreshUntilShown(string guid)
+        {
+            Online.RefreshServicesImmediately();
+            Assert.True(RunUntil(() => Shown(guid) != null, 10), "the message was not fetched");
+            RunUntil(Settled, 10);
+        }
+
+        /// <summary>Invokes a handler on a named object's component, as the host's `call` line does.</summary>
+        static void Call(string objectName, string componentName, string methodName, params object[] args)
+        {
+            var target = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>()
+                .First(c => c.gameObject.name == objectName && c.GetType().Name == componentName);
+            target.GetType().GetMethod(methodName, Private | BindingFlags.Public).Invoke(target, args);
+        }
+
+        /// <summary>The push token arrives as the OS plugin sends it to the component's object.</summary>
+        static void DeviceRegistersForPush()
+        {
+            Call("PushNotificationsComponent", "PushNotificationsComponent", "OnPushNotificationsDeviceRegistered", "push-token");
+        }
+
+        /// <summary>What the device's scheduler holds: the platform the game runs on here keeps them in memory.</summary>
+        static IList<LocalNotification> Scheduled()
+        {
+            var platform = typeof(LocalNotifications).GetField("m_localNotifications", Private).GetValue(LocalNotifications.Instance);
+            return ((NullLocalNotificationsPlatform)platform).ScheduledNotifications;
+        }
+
+        /// <summary>The game's process-wide singletons and caches start empty in a new process.</summary>
+        static void ForgetProcessStatics()
+        {
+            typeof(App).Assembly.GetType("MelriLor.Notifications.PushNotifications").GetField("s_instance", Private).SetValue(null, null);
+            typeof(LocalNotifications).GetField("s_instance", Private).SetValue(null, null);
+            foreach (var field in typeof(TrackingStorage).GetFields(Private).Where(f => f.Name.StartsWith("m_cached")))
+            {
+                ((System.Collections.IDictionary)field.GetValue(null)).Clear();
+            }
+        }
+
+        /// <summary>Quits, and starts the game again in a new process over the same save folder.</summary>
+        App NewProcess(string serverUrl = null, bool newDevice = false)
+        {
+            UnityEngine.Application.Quit();
+            CloseStorage();
+            if (newDevice)
+            {
+                // Another phone: only what the cloud keeps (the saved games) is there.
+                foreach (var file in Directory.GetFiles(SaveFolder)) File.Delete(file);
+            }
+            FrameLoop.Reset();
+            ForgetProcessStatics();
+            return Boot(serverUrl);
+        }
+
+        /// <summary>Cloud save in Play Games saved games with the game's factory, as DKCCloudSaveHelper starts it where Play services exist.</summary>
+        static ICloudSavePlatform StartCloudSave()
+        {
+            CloudSaveManager.InitialiseInstance(new DKCCloudSaveFactory());
+            return CloudSaveManager.Platform;
+        }
+
+        static void Run(System.Collections.IEnumerator routine)
+        {
+            while (routine.MoveNext()) FrameLoop.Step(Frame);
+        }
+
+        /// <summary>Saves the profile and puts it in the cloud, as Profile's queued cloud save does.</summary>
+        static void SaveToCloud(ICloudSavePlatform cloud)
+        {
+            SingletonInstance<Profile>.Instance.SaveAll();
+            cloud.SaveCurrent();
+        }
+
+        /// <summary>The first room's buy button, with the gold it needs.</summary>
+        static void BuyRooms(int times)
+        {
+            var room = App.Get<Clicker.Core.CurrencyGeneratorManager>().GetCurrencyGeneratorGroup(0).GetGenerator(0);
+            for (int i = 0; i < times; i++)
+            {
+                SingletonInstance<Profile>.Instance.GetWallet(Currency.SoftCurrency).Add(1e9, EconomyTracking.Context.Debug);
+                room.Multibuy();
+            }
+        }
+
+        static string RoomUpgrades(CloudProfile profile)
+        {
+            return (string)profile.CloudIdentifier.ToDictionary()["TotalRoomUpgrades"];
+        }
+
+        static double Counted(Currency currency, TrackingStorage.CurrencyChange change)
+        {
+            return TrackingStorage.GetDouble(TrackingStorage.GetOverallCurrencyKey(currency, change));
+        }
+
+        [Fact]
+        public void AGiftFromTheServerIsShownClaimedOnceAndPaysItsGemsAndChest()
+        {
+            var server = StartServer();
+            Boot(server.Url);
+            Assert.True(RunUntil(Settled, 10), "not signed in");
+            string guid = AddGift(server, 0, "CH_KEY", 25);
+            RefreshUntilShown(guid);
+            double gems = Gems.Value;
+            Assert.False(Owned("M002"));
+
+            // The inbox item's collect button.
+            Assert.True(Inbox.ClaimMessage(Shown(guid)));
+            RunFor(1);
+
+            Assert.Equal(gems + 25, Gems.Value);
+            Assert.True(Owned("M002"));
+            Assert.Null(Shown(guid));
+            Assert.False(Inbox.ClaimMessage(Inbox.AllMessages.First(m => m.GUID == guid)));
+            Assert.Equal(gems + 25, Gems.Value);
+
+            NewProcess(server.Url);
+            Assert.True(RunUntil(Settled, 10), "not signed in after the restart");
+            RefreshUntilShown(AddGift(server, 0, "0", 1));
+            Assert.Null(Shown(guid));
+            Assert.Equal(gems + 25, Gems.Value);
+            Assert.True(Owned("M002"));
+        }
+
+        [Fact]
+        public void ClientOnlyGiftsStayBesideTheServersAcrossRefreshesAndRestartsAndAGiftWithAnUnknownChestPaysNothing()
+        {
+            var server = StartServer();
+            Boot(server.Url);
+            Assert.True(RunUntil(Settled, 10), "not signed in");
+            long user = App.Get<PCubedManager>().UserService.CurrentUser.PCubedID;
+
+            // Opening player raids (as the tutorial does) gives the client-only key chest gift.
+            App.Get<GameAreaManager>().UnlockArea(GameAreas.PvPRaids);
+            Assert.NotNull(Shown("CM_PVP_GIFT"));
+            string broken = AddGift(server, user, "CH_NONE", 10);
+            RefreshUntilShown(broken);
+            Assert.NotNull(Shown("CM_PVP_GIFT"));
+
+            double gems = Gems.Value;
+            Inbox.ClaimMessage(Shown(broken));
+            RunFor(1);
+            Assert.Equal(gems, Gems.Value);
+            Assert.NotNull(Shown(broken));
+
+            NewProcess();
+            Assert.NotNull(Shown(broken));
+            Assert.NotNull(Shown("CM_PVP_GIFT"));
+            Assert.Equal(1, Inbox.AllMessages.Count(m => m.GUID == "CM_PVP_GIFT"));
+
+            Inbox.ClaimMessage(Shown("CM_PVP_GIFT"));
+            RunFor(1);
+            Assert.True(Owned("M002"));
+            NewProcess();
+            Assert.Null(Shown("CM_PVP_GIFT"));
+            Assert.True(Owned("M002"));
+        }
+
+        [Fact]
+        public void LeavingTheGameSchedulesTheExpectedNotificationsAndComingBackClearsThem()
+        {
+            Boot();
+            DeviceRegistersForPush();
+            DateTime left = DateTime.Now;
+            double chestSeconds = App.Get<FreeChestManager>().SecondsRemaining;
+            Assert.True(chestSeconds > 0);
+
+            FrameLoop.SendApplicationPause(true);
+
+            var scheduled = Scheduled().OrderBy(n => n.ScheduledTime).ToList();
+            Assert.Equal(new[] { 1, 3, 10 }, scheduled.Select(n => n.Identifier));
+            Assert.Equal("Free chest!", scheduled[0].Title);
+            Assert.InRange((scheduled[0].ScheduledTime - left).TotalSeconds, chestSeconds - 5, chestSeconds + 5);
+            Assert.Equal(7, scheduled[1].ScheduledTime.Hour);
+            Assert.InRange((scheduled[1].ScheduledTime - left).TotalHours, 0, 24);
+            Assert.Equal("Your dungeon misses you", scheduled[2].Title);
+            Assert.InRange((scheduled[2].ScheduledTime - left).TotalDays, 2.99, 3.01);
+
+            FrameLoop.SendApplicationPause(false);
+
+            Assert.Empty(Scheduled());
+        }
+
+        [Fact]
+        public void NothingIsScheduledBeforeTheDeviceRegistersNorForAChestAlreadyWaiting()
+        {
+            Boot();
+            FrameLoop.SendApplicationPause(true);
+            Assert.Empty(Scheduled());
+            FrameLoop.SendApplicationPause(false);
+
+            DeviceRegistersForPush();
+            App.Get<FreeChestManager>().SetChestAvailable();
+            FrameLoop.SendApplicationPause(true);
+            Assert.Equal(new[] { 3, 10 }, Scheduled().Select(n => n.Identifier).OrderBy(id => id));
+            // Leaving twice replaces the reminders rather than adding more.
+            FrameLoop.SendApplicationPause(true);
+            Assert.Equal(2, Scheduled().Count);
+        }
+
+        [Fact]
+        public void OfTwoCloudCopiesTheRicherIsKept()
+        {
+            Boot();
+            var cloud = StartCloudSave();
+            SaveToCloud(cloud);
+            BuyRooms(3);
+
+            // The copy in the cloud is behind the device's: it is not offered, and the next save replaces it.
+            Run(cloud.Load());
+            Assert.Null(DKCCloudSaveHelper.Instance.CurrentConflict);
+            SaveToCloud(cloud);
+
+            // A second phone starts a fresh game: the richer cloud copy is offered against it.
+            NewProcess(newDevice: true);
+            cloud = StartCloudSave();
+            CloudProfile chosen = null;
+            cloud.OnCloudConflictResolved += profile => chosen = profile;
+            Run(cloud.Load());
+            var conflict = DKCCloudSaveHelper.Instance.CurrentConflict;
+            Assert.NotNull(conflict);
+            Assert.True(cloud.IsResolvingConflict);
+            Assert.Equal("0", RoomUpgrades(conflict.LocalProfile));
+            Assert.Equal("3", RoomUpgrades(conflict.ServerProfile));
+
+            // The conflict screen's confirm with the cloud copy picked.
+            conflict.OnSelectedCallback(conflict.ServerProfile);
+            Assert.Same(conflict.ServerProfile, chosen);
+            Assert.False(cloud.IsResolvingConflict);
+            Assert.Null(DKCCloudSaveHelper.Instance.CurrentConflict);
+        }
+
+        [Fact]
+        public void ACopyNoFurtherOnIsNotOfferedAndKeepingTheDevicesCopyInAConflictReplacesTheCloudOne()
+        {
+            Boot();
+            var cloud = StartCloudSave();
+            BuyRooms(2);
+            SaveToCloud(cloud);
+            Run(cloud.Load());
+            Assert.Null(DKCCloudSaveHelper.Instance.CurrentConflict);
+
+            NewProcess(newDevice: true);
+            cloud = StartCloudSave();
+            BuyRooms(1);
+            Run(cloud.Load());
+            var conflict = DKCCloudSaveHelper.Instance.CurrentConflict;
+            Assert.NotNull(conflict);
+            conflict.OnSelectedCallback(conflict.LocalProfile);
+            Assert.False(cloud.IsResolvingConflict);
+
+            // The cloud now holds this device's copy, so it is not offered again.
+            Run(cloud.Load());
+            Assert.Null(DKCCloudSaveHelper.Instance.CurrentConflict);
+        }
+
+        [Fact]
+        public void ACurrencyGainIsCountedInTrackingStorageAndTheCountSurvivesARestart()
+        {
+            Boot();
+            double gained = Counted(Currency.PremiumCurrency, TrackingStorage.CurrencyChange.Gain);
+
+            Gems.Add(25, EconomyTracking.Context.Inbox);
+            Gems.Add(15, EconomyTracking.Context.Missions);
+            Assert.True(Gems.Spend(10, EconomyTracking.Context.Collection_Chest_Purchase));
+
+            Assert.Equal(gained + 40, Counted(Currency.PremiumCurrency, TrackingStorage.CurrencyChange.Gain));
+            Assert.Equal(10, Counted(Currency.PremiumCurrency, TrackingStorage.CurrencyChange.Spend));
+
+            NewProcess();
+
+            Assert.Equal(gained + 40, Counted(Currency.PremiumCurrency, TrackingStorage.CurrencyChange.Gain));
+            Assert.Equal(10, Counted(Currency.PremiumCurrency, TrackingStorage.CurrencyChange.Spend));
+        }
+    }
+}
