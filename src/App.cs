@@ -220,8 +220,9 @@ public class App : MonoBehaviour, IManagerCollection
             typeof(AudioManager), typeof(SoundManager), typeof(MusicManager),
             typeof(RemoteSettingsManager), typeof(RestrictionsManager), typeof(DatabaseManager), typeof(MiscValuesManager),
             typeof(CurrencyGeneratorManager), typeof(TapDamageManager), typeof(PrestigeManager), typeof(TrophyManager),
+            // Data loads in this order: the defence setups index the defender and trap lists, so they come after.
             typeof(SuperChargerManager), typeof(CharacterManager), typeof(CharacterAssignmentManager), typeof(CharacterEffectManager),
-            typeof(DefenseSetupManager), typeof(TrapManager), typeof(SpellCardManager), typeof(PetManager), typeof(ArtifactManager),
+            typeof(TrapManager), typeof(DefenseSetupManager), typeof(SpellCardManager), typeof(PetManager), typeof(ArtifactManager),
             typeof(RaidManager), typeof(AuditManager), typeof(RaidChestManager), typeof(PVPAttackRaidManager),
             typeof(LeaderboardEventManager), typeof(LeaderboardManager), typeof(EnergyManager), typeof(StarManager),
             typeof(FactionsManager), typeof(SchoolRankManager), typeof(RewardManager), typeof(ChestRewardManager),
@@ -285,6 +286,8 @@ public class App : MonoBehaviour, IManagerCollection
         data.PurchasedTemplate = Template("Purchased", typeof(RectTransform), typeof(RoomUIPurchasedState));
         data.UnPurchasedTemplate = Template("Unpurchased", typeof(RectTransform), typeof(RoomUIUnpurchasedState));
         data.RaidLocatorsTemplate = Template("RaidLocators", typeof(RaidLocators));
+        // A room's raid path runs one unit from its start marker to its end marker; the other markers stand at the start.
+        data.RaidLocatorsTemplate.GetComponent<RaidLocators>().EndLocator.localPosition = Vector3.right;
         data.RoomSeperatorTemplate = Template("Separator", typeof(RectTransform), typeof(Image));
         data.RoomDarkenatorTemplate = Template("Darkenator", typeof(EnvironmentDarkenator));
         int rooms = GetManager<CurrencyGeneratorManager>().MaxGeneratorsPerGroup;

@@ -196,7 +196,9 @@ namespace UnityEngine
             }
             else if (systemTypeInstance == typeof(GameObject))
             {
-                asset = new GameObject(Path.GetFileName(path), false, true) { m_isAsset = true };
+                var prefab = new GameObject(Path.GetFileName(path), false, true) { m_isAsset = true };
+                if (file.EndsWith(".json")) AddPrefabComponents(prefab, Newtonsoft.Json.Linq.JObject.Parse(text));
+                asset = prefab;
             }
             else
             {
@@ -205,6 +207,24 @@ namespace UnityEngine
             asset.name = Path.GetFileName(path);
             s_cache[path] = asset;
             return asset;
+        }
+
+        /// <summary>
+        /// A prefab file names the components of its root ("components": type names). A component's empty
+        /// serialized reference to a component type points at the prefab's own one, as the prefab holds it.
+        /// </summary>
+        static void AddPrefabComponents(GameObject prefab, Newtonsoft.Json.Linq.JObject json)
+        {
+            var names = json["components"];
+            if (names == null) return;
+            foreach (var name in names)
+                prefab.AddComponentDeferred(AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType((string)name)).First(t => t != null));
+            const System.Reflection.BindingFlags fields = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly;
+            foreach (var component in prefab.m_components)
+                for (var type = component.GetType(); type != typeof(MonoBehaviour) && type != null; type = type.BaseType)
+                    foreach (var field in type.GetFields(fields))
+                        if ((field.IsPublic || field.IsDefined(typeof(SerializeField), true)) && typeof(Component).IsAssignableFrom(field.FieldType) && !(field.GetValue(component) as Object))
+                            field.SetValue(component, prefab.GetComponent(field.FieldType));
         }
 
         public static T[] LoadAll<T>(string path) where T : Object
