@@ -139,6 +139,188 @@ namespace Game.Tests
             Assert.Equal(2, ManagerCollection.Get<ArtifactManager>().GetArtifactByID(relic.Definition.ID).Level);
         }
 
+        [Fact]
+        public void DefendersLevelOnlyWithEnoughDuplicatesBelowMaxAndARoomHoldsOneDefender()
+        {
+            Boot();
+            BuyRooms(0, 2);
+            var defenders = ManagerCollection.Get<CharacterManager>();
+            var shaman = defenders.GetDefenderByStringId("M001");   // rare: 2 duplicates, then 4
+            var grunt = defenders.GetDefenderByStringId("M000");
+            GrantDefender("M001", 2);
+            Assert.Equal(1, shaman.Duplicates);
+            shaman.LevelUp();
+            Assert.Equal(1, shaman.Level);
+            Assert.Equal(1, shaman.Duplicates);
+
+            GrantDefender("M001", 5);
+            shaman.LevelUp();
+            shaman.LevelUp();
+            Assert.Equal(3, shaman.Level);
+            Assert.Equal(0, shaman.Duplicates);
+            GrantDefender("M001", 10);
+            Assert.False(shaman.CanLevelUp());
+            shaman.LevelUp();
+            Assert.Equal(3, shaman.Level);
+            Assert.Equal(10, shaman.Duplicates);
+
+            var setup = ManagerCollection.Get<DefenseSetupManager>().GetCurrentDefenseSetup();
+            GrantDefender("M000", 1);
+            setup.AssignCharacter(grunt, 0, 0);
+            setup.AssignCharacter(shaman, 0, 0);                 // takes the room: the grunt leaves it
+            Assert.False(grunt.IsAssigned());
+            setup.AssignCharacter(shaman, 0, 1);                 // moves: the first room is empty again
+            Assert.Null(setup.GetAssignedCharacter(0, 0));
+            Assert.Equal(1, setup.CharactersCount());
+
+            Restart();
+
+            shaman = ManagerCollection.Get<CharacterManager>().GetDefenderByStringId("M001");
+            Assert.Equal(3, shaman.Level);
+            Assert.Equal(10, shaman.Duplicates);
+            setup = ManagerCollection.Get<DefenseSetupManager>().GetCurrentDefenseSetup();
+            Assert.Null(setup.GetAssignedCharacter(0, 0));
+            Assert.Same(shaman, setup.GetAssignedCharacter(0, 1));
+            Assert.False(ManagerCollection.Get<CharacterManager>().GetDefenderByStringId("M000").IsAssigned());
+        }
+
+        [Fact]
+        public void AnEmptyTrapRechargesForGemsOnlyWhenPaidAndLevellingAddsACharge()
+        {
+            Boot();
+            BuyRooms(0, 3);
+            GrantTrap("T000", 1);
+            var traps = ManagerCollection.Get<TrapManager>();
+            var trap = traps.GetTrapByStringId("T000");
+            ManagerCollection.Get<DefenseSetupManager>().GetCurrentDefenseSetup().AssignTrap(trap.Definition.ID, 0, 1);
+            ManagerCollection.Get<AuditManager>().StartAudit();
+            Assert.True(RunUntil(() => trap.Charges < trap.MaxCharges, 10), "the trap never fired");
+            var gems = Profile.Instance.GetWallet(Currency.PremiumCurrency);
+            int price = trap.CalculateTotalRechargePrice();
+            Assert.True(price > 0);
+
+            int charges = trap.Charges;
+            traps.RechargeTrap(trap);                            // the charge display's recharge button, no gems
+            Assert.Equal(charges, trap.Charges);
+            Assert.Equal(0, gems.Value);
+
+            Grant(new RewardContent(premium: 100));
+            traps.RechargeTrap(trap);
+            Assert.Equal(trap.MaxCharges, trap.Charges);
+            Assert.InRange(gems.Value, 100 - price, 100 - price + 1);
+
+            GrantTrap("T000", 4);
+            int maxCharges = trap.MaxCharges;
+            trap.LevelUp();                                      // the trap info screen's level-up button
+            Assert.Equal(2, trap.Level);
+            Assert.Equal(maxCharges + 1, trap.MaxCharges);
+            Assert.Equal(trap.MaxCharges, trap.Charges);
+
+            Restart();
+
+            trap = ManagerCollection.Get<TrapManager>().GetTrapByStringId("T000");
+            Assert.Equal(2, trap.Level);
+            Assert.Equal(maxCharges + 1, trap.Charges);
+            Assert.Equal(1, trap.RoomIndex);
+        }
+
+        [Fact]
+        public void ASpellCardLevelsOnlyWithEnoughDuplicatesAndKeepsItsLevelAfterAReload()
+        {
+            Boot();
+            var card = ManagerCollection.Get<SpellCardManager>().GetSpellCardByStringId("SC001");  // rare: 2, then 4
+            GrantSpellCard("SC001", 2);
+            card.LevelUp();
+            Assert.Equal(1, card.Level);
+            GrantSpellCard("SC001", 5);
+            card.LevelUp();
+            card.LevelUp();
+            Assert.Equal(3, card.Level);
+            GrantSpellCard("SC001", 9);
+            card.LevelUp();
+            Assert.Equal(3, card.Level);
+            Assert.Equal(9, card.Duplicates);
+
+            Restart();
+
+            card = ManagerCollection.Get<SpellCardManager>().GetSpellCardByStringId("SC001");
+            Assert.True(card.IsOwned);
+            Assert.Equal(3, card.Level);
+            Assert.Equal(9, card.Duplicates);
+        }
+
+        [Fact]
+        public void APetBuffsOnlyItsOwnLocationAndOnlyWhileTheRaidLasts()
+        {
+            Boot();
+            var generators = ManagerCollection.Get<CurrencyGeneratorManager>();
+            generators.GetCurrencyGeneratorGroup(1).Purchase();
+            BuyRooms(0, 2);
+            BuyRooms(1, 2);
+            GrantPet("PET000");
+
+            Restart();                                           // the pet is still owned after a reload
+
+            generators = ManagerCollection.Get<CurrencyGeneratorManager>();
+            var home = generators.GetCurrencyGeneratorGroup(0).GetGenerator(1);
+            var away = generators.GetCurrencyGeneratorGroup(1).GetGenerator(1);
+            double homeRate = home.CalculateMultipliedOutputPerSecond(MultiplierTypes.All);
+            double awayRate = away.CalculateMultipliedOutputPerSecond(MultiplierTypes.All);
+            var audits = ManagerCollection.Get<AuditManager>();
+            var raids = ManagerCollection.Get<RaidManager>();
+            audits.ForceSetNextAuditEnvironment(1);
+            audits.StartAudit();
+            RunFor(0.5f);
+            Assert.Equal(1, raids.GetCurrentRaid().Environment.Index);
+            Assert.Equal(homeRate, home.CalculateMultipliedOutputPerSecond(MultiplierTypes.All), 6);
+            Assert.Equal(awayRate, away.CalculateMultipliedOutputPerSecond(MultiplierTypes.All), 6);
+            Assert.True(RunUntil(() => !RaidManager.IsActive(raids.GetCurrentRaid()), 15), "the raid did not end");
+
+            audits.ForceSetNextAuditEnvironment(0);
+            audits.StartAudit();
+            RunFor(0.5f);
+            Assert.True(home.CalculateMultipliedOutputPerSecond(MultiplierTypes.All) > homeRate * 1.5, "the pet did not buff its location");
+            Assert.Equal(awayRate, away.CalculateMultipliedOutputPerSecond(MultiplierTypes.All), 6);
+            Assert.True(RunUntil(() => !RaidManager.IsActive(raids.GetCurrentRaid()), 15), "the raid did not end");
+            RunFor(0.5f);
+            Assert.Equal(homeRate, home.CalculateMultipliedOutputPerSecond(MultiplierTypes.All), 6);
+        }
+
+        [Fact]
+        public void RelicsAreRefusedWhenShortOfPrestigeCurrencyOrMaxedAndTheirBonusReturnsAfterAReload()
+        {
+            Boot();
+            var relics = ManagerCollection.Get<ArtifactManager>();
+            var prestige = Profile.Instance.GetWallet(Currency.PrestigeCurrency);
+            var effects = ManagerCollection.Get<CharacterEffectManager>();
+            float tapBefore = effects.GlobalTapDamageMultiplier(true);
+
+            Assert.Null(relics.PurchaseNewArtifact());           // no prestige currency yet
+            Assert.Empty(relics.OwnedArtifacts);
+
+            Grant(new RewardContent(prestige: relics.NextArtifactCost));
+            var relic = relics.PurchaseNewArtifact();
+            Assert.Equal(0, prestige.Value);
+            Assert.False(relics.UpgradeArtifact(relic));
+            Assert.Equal(1, relic.Level);
+
+            Grant(new RewardContent(prestige: 1000));
+            Assert.Null(relics.PurchaseNewArtifact());           // every relic is owned: nothing is spent
+            Assert.Equal(1000, prestige.Value);
+            while (relics.UpgradeArtifact(relic)) { }
+            Assert.Equal(relic.Definition.MaxLevel, relic.Level);
+            double left = prestige.Value;
+            Assert.False(relics.UpgradeArtifact(relic));
+            Assert.Equal(left, prestige.Value);
+            float tapMaxed = effects.GlobalTapDamageMultiplier(true);
+            Assert.True(tapMaxed > tapBefore);
+
+            Restart();
+
+            Assert.Equal(relic.Definition.MaxLevel, ManagerCollection.Get<ArtifactManager>().GetArtifactByID(relic.Definition.ID).Level);
+            Assert.Equal(tapMaxed, ManagerCollection.Get<CharacterEffectManager>().GlobalTapDamageMultiplier(true), 4);
+        }
+
         // ---- helpers ----
 
         static void BuyRooms(int location, int count)
