@@ -1,6 +1,6 @@
 // Stand-in for the engine's runtime services: Application (paths set by the host or a test),
 // Debug (to the console), PlayerPrefs (kept in a JSON file under persistentDataPath),
-// Resources (JSON files under a data folder, loaded into ScriptableObjects), Screen, Input, SystemInfo.
+// Resources (JSON files under a data folder, loaded into ScriptableObjects, or prefabs listing their components), Screen, Input, SystemInfo.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -89,7 +89,8 @@ namespace Game.Tests
             var opponent = LoadOpponentDungeon("M002", 0, 0);
             int health = opponent.Health;
             card.CastSpell();                                    // the raid screen's card effect
-            Assert.True(opponent.Health <= health - 12, "expected at least a level 2 fireball, lost " + (health - opponent.Health));
+            // 5 damage at level 1; level 2 raises it to 6 and doubles the fireball's effect.
+            Assert.Equal(health - 12, opponent.Health);
         }
 
         [Fact]
