@@ -228,7 +228,7 @@ public class App : MonoBehaviour, IManagerCollection
             typeof(FreeChestManager), typeof(DailyLoginManager), typeof(MissionManager), typeof(PlayerLevel),
             typeof(FomoStoreManager), typeof(AchievementManager), typeof(PurchaseManager), typeof(ChestCapManager),
             typeof(LimitedTimeOfferManager), typeof(SubscriptionManager), typeof(MonthlyCardManager), typeof(MonthlyGemCardManager),
-            typeof(InvestorManager), typeof(AdvertisingManager), typeof(InboxManager), typeof(NotificationsManager),
+            typeof(InvestorManager), typeof(AdvertisingManager), typeof(InboxManager), typeof(ClientMessagingManager), typeof(NotificationsManager),
             typeof(EnableNotificationsTrigger), typeof(RateGameTrigger), typeof(DKCShareManager), typeof(DKCCloudSaveHelper),
             typeof(LifetimeStats), typeof(SessionStats), typeof(SecurityScoreManager), typeof(CreditsManager),
             typeof(CharacterSoundManager),
@@ -252,6 +252,12 @@ public class App : MonoBehaviour, IManagerCollection
         foreach (MonoBehaviour component in m_managerList)
         {
             JoinReferences(component, 0);
+            // The values the scene sets on a manager (the popup scenes it knows by name...) are in Scene/<its type>.
+            TextAsset sceneValues = Resources.Load<TextAsset>("Scene/" + component.GetType().Name);
+            if (sceneValues != null)
+            {
+                JsonUtility.FromJsonOverwrite(sceneValues.text, component);
+            }
         }
         root.SetActive(true);
     }

@@ -1,0 +1,315 @@
+using System;
+using System.Linq;
+using Clicker.Core;
+using MelriLor.Core.Storage;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Chests and rewards, the free chest, the daily login, missions, the player level, couriers and
+    /// the FOMO store, driven through the managers' methods that their screens and buttons call.
+    /// Popup scenes load empty here, so a popup is closed the way its Close handler does it, through
+    /// SceneTransitionManager.PopPopup.
+    /// </summary>
+    public class RewardsTests : GameRun
+    {
+        [Fact]
+        public void OpeningAChestGrantsCurrenciesAndCollectablesWithinItsRanges()
+        {
+            Boot();
+            BuyFirstLocation();
+            double goldPerMinute = App.Get<CurrencyGeneratorManager>().CalculateTotalMultipliedOutputPerSecond(ChestMultipliers) * 60;
+            double gold = Wallet(Currency.SoftCurrency).Value;
+
+            Chest chest = App.Get<ChestManager>().MakeChest("CH_GEM");
+            App.Get<ChestRewardManager>().StartCoroutine(App.Get<ChestRewardManager>().ObtainChestRoutine(chest, EconomyTracking.Context.Collection_Chest_Purchase));
+            Assert.True(RunUntil(() => Popups.CurrentPopupType == PopupType.ChestSummary, 5));
+
+            // RW_GEM: 30 to 60 minutes of gold; 1-2 of a rare and 2-4 of a common monster, 1-2 of a common
+            // trap and of a common spell card; only M000/M001, T000 and SC000 are unlocked by the first location.
+            RewardContent content = chest.GetCombinedContent();
+            Assert.InRange(content.SoftCurrency, 30 * goldPerMinute, 60 * goldPerMinute);
+            Assert.True(goldPerMinute > 0);
+            Assert.InRange(Wallet(Currency.SoftCurrency).Value - gold, content.SoftCurrency, content.SoftCurrency + 10);
+            AssertCopies(App.Get<CharacterManager>().GetCollectableById("M000"), 2, 4);
+            AssertCopies(App.Get<CharacterManager>().GetCollectableById("M001"), 1, 2);
+            AssertCopies(App.Get<TrapManager>().GetCollectableById("T000"), 1, 2);
+            AssertCopies(App.Get<SpellCardManager>().GetCollectableById("SC000"), 1, 2);
+            Assert.False(App.Get<CharacterManager>().GetCollectableById("M002").IsOwned);
+            int copies = Copies(App.Get<CharacterManager>().GetCollectableById("M000"));
+
+            ClosePopup();
+            Restart();
+
+            Assert.Equal(copies, Copies(App.Get<CharacterManager>().GetCollectableById("M000")));
+            Assert.True(Wallet(Currency.SoftCurrency).Value >= gold + content.SoftCurrency);
+        }
+
+        [Fact]
+        public void TheFreeChestOpensWhenItsTimerIsPastAndNotBefore()
+        {
+            Boot();
+            BuyFirstLocation();
+            var freeChest = App.Get<FreeChestManager>();
+            Assert.True(freeChest.SecondsRemaining > 239 * 60);
+
+            freeChest.OpenChest();
+            RunFor(1);
+            Assert.Equal(PopupType.None, Popups.CurrentPopupType);
+            Assert.False(App.Get<CharacterManager>().GetCollectableById("M000").IsOwned);
+
+            // Five hours later (the timer is four).
+            RestartAfter(() => SetSaved("dojo:fcm", "LastCollectedTimestamp", DateTime.UtcNow.AddHours(-5)));
+            freeChest = App.Get<FreeChestManager>();
+            Assert.Equal(0, freeChest.SecondsRemaining);
+            double gold = Wallet(Currency.SoftCurrency).Value;
+
+            freeChest.OpenChest();
+            Assert.True(RunUntil(() => Popups.CurrentPopupType == PopupType.ChestSummary, 5));
+            Assert.True(Wallet(Currency.SoftCurrency).Value > gold);
+            AssertCopies(App.Get<CharacterManager>().GetCollectableById("M000"), 1, 2);
+            Assert.True(freeChest.SecondsRemaining > 239 * 60);
+            ClosePopup();
+            int copies = Copies(App.Get<CharacterManager>().GetCollectableById("M000"));
+
+            freeChest.OpenChest();
+            RunFor(1);
+            Assert.Equal(PopupType.None, Popups.CurrentPopupType);
+            Assert.Equal(copies, Copies(App.Get<CharacterManager>().GetCollectableById("M000")));
+        }
+
+        [Fact]
+        public void ADailyLoginRewardIsClaimedOncePerDay()
+        {
+            var server = StartServer();
+            Boot(server.Url);
+            var daily = App.Get<DailyLoginManager>();
+            int claimed = 0;
+            daily.OnDailyLoginClaimed += () => claimed++;
+
+            // The calendar is a tab of the missions popup; day 1 gives CH_DAILY, 5 gems.
+            Assert.Equal(5, ClaimDailyReward());
+            Assert.Equal(1, claimed);
+            Assert.Equal(1, daily.NextRewardIndex);
+
+            Assert.Equal(0, ClaimDailyReward());
+            Assert.Equal(1, claimed);
+            Assert.Equal(1, daily.NextRewardIndex);
+            Assert.True(daily.NextRewardRemainingTime > 23 * 3600);
+
+            // A day later.
+            RestartAfter(() => SetSaved("dojo:dyln", "ts", DKCTime.UtcNowTimestamp - 1), server.Url);
+            daily = App.Get<DailyLoginManager>();
+            Assert.Equal(1, daily.NextRewardIndex);
+            Assert.Equal(5, ClaimDailyReward());
+            Assert.Equal(2, daily.NextRewardIndex);
+        }
+
+        [Fact]
+        public void AMissionAdvancesFromTheEventItTracksAndPaysItsRewardOnce()
+        {
+            Boot();
+            var missions = App.Get<MissionManager>();
+            Mission chests = missions.FindMission("M3");
+            Assert.False(chests.CanClaimReward);
+
+            // M3 counts chests opened: its first stage is one chest, paid with RW_MISSION_S (5 gems).
+            OpenChest("CH_RAID");
+            Assert.Equal(1, chests.CurrentStageIndex);
+            Assert.True(chests.CanClaimReward);
+            double gems = Wallet(Currency.PremiumCurrency).Value;
+
+            Assert.True(missions.CollectReward(chests));
+            Assert.Equal(gems + 5, Wallet(Currency.PremiumCurrency).Value);
+            Assert.False(missions.CollectReward(chests));
+            Assert.Equal(gems + 5, Wallet(Currency.PremiumCurrency).Value);
+
+            Restart();
+
+            chests = App.Get<MissionManager>().FindMission("M3");
+            Assert.Equal(1, chests.CurrentStageIndex);
+            Assert.False(App.Get<MissionManager>().CollectReward(chests));
+            Assert.Equal(gems + 5, Wallet(Currency.PremiumCurrency).Value);
+        }
+
+        [Fact]
+        public void XpRaisesThePlayerLevelAndAppliesItsPerk()
+        {
+            Boot();
+            BuyFirstLocation();
+            var level = App.Get<PlayerLevel>();
+            double rate = GoldPerSecond();
+            Assert.Equal(1, level.DetermineLevel());
+
+            // Level 2 costs 10 XP and its perk, SP_PL_GOLD, doubles the rooms' gold speed.
+            level.AddXP(9);
+            RunFor(1);
+            Assert.Equal(1, level.DetermineLevel());
+            Assert.Equal(rate, GoldPerSecond());
+
+            level.AddXP(1);
+            RunFor(1);
+            Assert.Equal(2, level.DetermineLevel());
+            Assert.Equal(2 * rate, GoldPerSecond(), 6);
+
+            Restart();
+
+            Assert.Equal(2, App.Get<PlayerLevel>().DetermineLevel());
+            Assert.Equal(2 * rate, GoldPerSecond(), 6);
+        }
+
+        [Fact]
+        public void ATappedCourierPaysItsRewardOnce()
+        {
+            Boot();
+            BuyFirstLocation();
+            // The tutorial opens the couriers' area; the first one comes 30 to 60 seconds later.
+            App.Get<GameAreaManager>().UnlockArea(GameAreas.BasicPresents);
+            var presents = App.Get<PresentManager>();
+            RunFor(29);
+            Assert.Empty(presents.AllPresents);
+            RunFor(32);
+            var courier = Assert.IsAssignableFrom<CourierPresent>(Assert.Single(presents.AllPresents));
+            double goldPerMinute = App.Get<CurrencyGeneratorManager>().CalculateTotalMultipliedOutputPerSecond(MultiplierTypes.OnlineSpellOrTrophy) * 60;
+            double gold = Wallet(Currency.SoftCurrency).Value;
+
+            // The floor's tap handler hands the tap to the courier under it; the box's drop animation
+            // then asks for the reward.
+            Assert.True(presents.PresentAreaTapped(UnityEngine.Vector3.zero));
+            courier.BoxDropGiveReward();
+            RunFor(0.1f);
+            Assert.True(courier.RewardGiven);
+            double paid = Wallet(Currency.SoftCurrency).Value - gold;
+            // RW_PRESENT: 2 to 5 minutes of gold (and a few room payouts over the frame).
+            Assert.InRange(paid, 2 * goldPerMinute, 5 * goldPerMinute + 5);
+
+            gold = Wallet(Currency.SoftCurrency).Value;
+            Assert.False(presents.PresentAreaTapped(UnityEngine.Vector3.zero));
+            courier.BoxDropGiveReward();
+            RunFor(0.1f);
+            Assert.InRange(Wallet(Currency.SoftCurrency).Value - gold, 0, 5);
+        }
+
+        [Fact]
+        public void AFomoOfferIsBoughtWithRaidKeysAndRefusedWhenShort()
+        {
+            var server = StartServer();
+            Boot(server.Url);
+            var fomo = App.Get<FomoStoreManager>();
+            // The offers are made from the seed in the app server's login reply.
+            Assert.True(RunUntil(() => fomo.Offers[0].Collectable != null, 10));
+            FomoOffer common = fomo.Offers[0];
+            ICollectable collectable = common.Collectable;
+            Assert.Equal(Rarity.Common, collectable.Rarity);
+            var keys = Wallet(Currency.RaidKeyCurrency);
+            keys.Add(15, EconomyTracking.Context.Debug);
+
+            // A common offer costs 10 keys, then 20 for the second.
+            Assert.True(fomo.PurchaseOffer(common));
+            Assert.Equal(5, keys.Value);
+            Assert.True(collectable.IsOwned);
+            Assert.Equal(1, common.PurchaseCount);
+
+            Assert.False(fomo.PurchaseOffer(common));
+            Assert.True(RunUntil(() => Popups.CurrentPopupType == PopupType.NotEnoughRaidKeys, 5));
+            Assert.Equal(5, keys.Value);
+            Assert.Equal(1, common.PurchaseCount);
+            Assert.Equal(0, collectable.Duplicates);
+        }
+
+        static readonly MultiplierTypes ChestMultipliers = MultiplierTypes.Spell | MultiplierTypes.Trophy | MultiplierTypes.Wheel | MultiplierTypes.OnlyOnline;
+
+        static SceneTransitionManager Popups { get { return App.Get<SceneTransitionManager>(); } }
+
+        static Wallet Wallet(Currency currency)
+        {
+            return SingletonInstance<Profile>.Instance.GetWallet(currency);
+        }
+
+        static double GoldPerSecond()
+        {
+            return App.Get<CurrencyGeneratorManager>().CalculateTotalMultipliedOutputPerSecond(MultiplierTypes.AllOnline);
+        }
+
+        /// <summary>The first location is free: buying it unlocks its collectables and its first room.</summary>
+        static void BuyFirstLocation()
+        {
+            UnityEngine.Object.FindObjectOfType<EnvironmentUI>().BuyLocation();
+            RunFor(0.1f);
+        }
+
+        /// <summary>The popup's Close handler: pops it off the stack.</summary>
+        static void ClosePopup()
+        {
+            Assert.True(Popups.PopPopup());
+            RunFor(0.1f);
+        }
+
+        static void OpenChest(string chestId)
+        {
+            var rewards = App.Get<ChestRewardManager>();
+            rewards.StartCoroutine(rewards.ObtainChestRoutine(App.Get<ChestManager>().MakeChest(chestId), EconomyTracking.Context.Debug));
+            Assert.True(RunUntil(() => Popups.CurrentPopupType == PopupType.ChestSummary, 5));
+            ClosePopup();
+        }
+
+        /// <summary>
+        /// Opens the missions popup, presses the calendar's claim button, closes the chest popup if one
+        /// comes, and closes the missions popup once the claim is over. Returns the gems gained.
+        /// </summary>
+        static int ClaimDailyReward()
+        {
+            var daily = App.Get<DailyLoginManager>();
+            double gems = Wallet(Currency.PremiumCurrency).Value;
+            Popups.ShowOrHidePopup(PopupType.Mission);
+            Assert.True(RunUntil(() => Popups.CurrentPopupType == PopupType.Mission, 5));
+
+            bool done = false;
+            daily.StartCoroutine(Then(daily.ClaimReward(), () => done = true));
+            RunUntil(() => done || Popups.CurrentPopupType == PopupType.ChestSummary, 5);
+            if (Popups.CurrentPopupType == PopupType.ChestSummary)
+            {
+                ClosePopup();
+            }
+            Assert.True(RunUntil(() => done, 5));
+            ClosePopup();
+            return (int)(Wallet(Currency.PremiumCurrency).Value - gems);
+        }
+
+        static System.Collections.IEnumerator Then(System.Collections.IEnumerator routine, Action then)
+        {
+            yield return routine;
+            then();
+        }
+
+        static int Copies(ICollectable collectable)
+        {
+            return collectable.IsOwned ? collectable.Duplicates + 1 : 0;
+        }
+
+        static void AssertCopies(ICollectable collectable, int min, int max)
+        {
+            Assert.InRange(Copies(collectable), min, max);
+        }
+
+        /// <summary>Quits, changes a saved value as the time away would, and starts again.</summary>
+        void RestartAfter(Action changeSave, string serverUrl = null)
+        {
+            UnityEngine.Application.Quit();
+            CloseStorage();
+            UnityEngine.FrameLoop.Reset();
+            changeSave();
+            KeyValueStorage.Flush();
+            CloseStorage();
+            Boot(serverUrl);
+        }
+
+        static void SetSaved(string key, string field, Value value)
+        {
+            DictionaryValue saved = KeyValueStorage.GrabDictionary(key);
+            saved.BulkSet(field, value);
+            saved.FinishBulk();
+        }
+    }
+}
