@@ -243,6 +243,8 @@ public class App : MonoBehaviour, IManagerCollection
         BuildDungeon(root);
         Add(root, "DamageNumbers", typeof(DamageNumberUI.DamageNumbersManager), typeof(DamageNumberUI.DamageNumberPool));
         Add(root, "Presents", typeof(PresentManager), typeof(PresentFactory), typeof(PresentPool));
+        // The scene's retry popup, which a retryable server request (a daily login refresh...) shows when it fails.
+        Add(root, "RequestFailedPopup", typeof(RequestFailedPopup));
 
         foreach (MonoBehaviour component in root.GetComponentsInChildren<MonoBehaviour>(true))
         {

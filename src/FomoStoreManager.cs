@@ -174,6 +174,7 @@ public class FomoStoreManager : MonoBehaviour, IInitialised, IProfileDelegate, I
         {
             profileCheckpoint.Remove("DebugDay");
         }
+        profileCheckpoint.FinishBulk();
     }
 
     public void LoadProfile()

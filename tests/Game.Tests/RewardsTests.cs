@@ -169,7 +169,7 @@ namespace Game.Tests
             var presents = App.Get<PresentManager>();
             RunFor(29);
             Assert.Empty(presents.AllPresents);
-            RunFor(32);
+            Assert.True(RunForUntil(() => presents.AllPresents.Count > 0, 32));
             var courier = Assert.IsAssignableFrom<CourierPresent>(Assert.Single(presents.AllPresents));
             double goldPerMinute = App.Get<CurrencyGeneratorManager>().CalculateTotalMultipliedOutputPerSecond(MultiplierTypes.OnlineSpellOrTrophy) * 60;
             double gold = Wallet(Currency.SoftCurrency).Value;
@@ -218,6 +218,137 @@ namespace Game.Tests
             Assert.Equal(0, collectable.Duplicates);
         }
 
+        [Fact]
+        public void AChestGivesItsNamedCollectableEvenLockedButPicksRandomOnesOnlyAmongTheUnlockedOfTheRarity()
+        {
+            Boot();
+            var characters = App.Get<CharacterManager>();
+            var traps = App.Get<TrapManager>();
+            var spells = App.Get<SpellCardManager>();
+
+            // RW_KEY: the epic M002 by name, and 1-2 of a rare trap and of a rare spell card at random.
+            OpenChest("CH_KEY");
+            Assert.Equal(1, Copies(characters.GetCollectableById("M002")));
+            Assert.False(traps.GetCollectableById("T001").IsOwned);
+            Assert.False(spells.GetCollectableById("SC001").IsOwned);
+
+            BuyFirstLocation();
+            OpenChest("CH_KEY");
+            Assert.Equal(2, Copies(characters.GetCollectableById("M002")));
+            AssertCopies(traps.GetCollectableById("T001"), 1, 2);
+            AssertCopies(spells.GetCollectableById("SC001"), 1, 2);
+            Assert.False(traps.GetCollectableById("T000").IsOwned);
+        }
+
+        [Fact]
+        public void AFinishedCalendarStartsAgainOnlyWhenTheServerSaysANewOneHasBegun()
+        {
+            var server = StartServer();
+            // All seven days claimed, the last one yesterday.
+            Action finished = () =>
+            {
+                SetSaved("dojo:dyln", "d", 7);
+                SetSaved("dojo:dyln", "ts", DKCTime.UtcNowTimestamp - 1);
+            };
+            Boot(server.Url);
+
+            // At the start the game asks the server; it has no calendar running for this player, so a
+            // new one starts at day 1.
+            RestartAfter(finished, server.Url);
+            Assert.True(RunUntil(() => App.Get<DailyLoginManager>().EventIsActive, 10));
+            Assert.Equal(0, App.Get<DailyLoginManager>().NextRewardIndex);
+            Assert.Equal(5, ClaimDailyReward());
+            Assert.Equal(1, App.Get<DailyLoginManager>().NextRewardIndex);
+
+            // Finished again at once: the server's calendar runs for a week, so nothing is given and
+            // the next claim waits for the server's time.
+            RestartAfter(finished, server.Url);
+            Assert.True(RunUntil(() => App.Get<DailyLoginManager>().NextRewardRemainingTime > 0, 10));
+            Assert.InRange(App.Get<DailyLoginManager>().NextRewardRemainingTime, 7 * 86400 - 60, 7 * 86400);
+            Assert.Equal(0, ClaimDailyReward());
+            Assert.False(App.Get<DailyLoginManager>().EventIsActive);
+
+            // A week later on both clocks the server starts a new calendar.
+            server.AdvanceTime(7 * 86400);
+            RestartAfter(() => SetSaved("dojo:dyln", "ts", DKCTime.UtcNowTimestamp - 1), server.Url);
+            Assert.True(RunUntil(() => App.Get<DailyLoginManager>().EventIsActive, 10));
+            Assert.Equal(5, ClaimDailyReward());
+            Assert.Equal(1, App.Get<DailyLoginManager>().NextRewardIndex);
+        }
+
+        [Fact]
+        public void GoldMinedMovesAMissionThroughSeveralStagesWhoseRewardsAreCollectedOnceEachInTurn()
+        {
+            Boot();
+            var missions = App.Get<MissionManager>();
+            Mission gold = missions.FindMission("M2");
+
+            // M2 counts gold mined: 100, 1000 and 10000, paid 5, 5 and 10 gems.
+            Wallet(Currency.SoftCurrency).Add(20000, EconomyTracking.Context.Debug);
+            RunFor(3);
+            Assert.True(gold.IsCompleted);
+            double gems = Wallet(Currency.PremiumCurrency).Value;
+
+            Assert.True(missions.CollectReward(gold));
+            Assert.True(missions.CollectReward(gold));
+            Assert.True(missions.CollectReward(gold));
+            Assert.False(missions.CollectReward(gold));
+            Assert.Equal(gems + 20, Wallet(Currency.PremiumCurrency).Value);
+            Assert.False(missions.UpgradeMission(gold, 1));
+        }
+
+        [Fact]
+        public void ACourierTappedWhileAPopupIsOpenIsLeftAlone()
+        {
+            Boot();
+            BuyFirstLocation();
+            App.Get<GameAreaManager>().UnlockArea(GameAreas.BasicPresents);
+            var presents = App.Get<PresentManager>();
+            Assert.True(RunForUntil(() => presents.AllPresents.Count > 0, 61));
+            var courier = Assert.IsAssignableFrom<CourierPresent>(Assert.Single(presents.AllPresents));
+            Popups.ShowOrHidePopup(PopupType.Mission);
+            Assert.True(RunUntil(() => Popups.CurrentPopupType == PopupType.Mission, 5));
+
+            presents.PresentAreaTapped(UnityEngine.Vector3.zero);
+            courier.BoxDropGiveReward();
+            RunFor(0.1f);
+            Assert.False(courier.Tapped);
+            Assert.False(courier.RewardGiven);
+
+            ClosePopup();
+            Assert.True(presents.PresentAreaTapped(UnityEngine.Vector3.zero));
+            courier.BoxDropGiveReward();
+            RunFor(0.1f);
+            Assert.True(courier.RewardGiven);
+        }
+
+        [Fact]
+        public void FomoOffersAndTheirPurchasesLastUntilTheServerGivesANewSeed()
+        {
+            var server = StartServer();
+            Boot(server.Url);
+            var fomo = App.Get<FomoStoreManager>();
+            Assert.True(RunUntil(() => fomo.Offers[0].Collectable != null, 10));
+            string[] offered = fomo.Offers.Select(o => o.Id).ToArray();
+            Wallet(Currency.RaidKeyCurrency).Add(10, EconomyTracking.Context.Debug);
+            Assert.True(fomo.PurchaseOffer(fomo.Offers[0]));
+
+            Restart(server.Url);
+            fomo = App.Get<FomoStoreManager>();
+            RunFor(1);
+            Assert.Equal(offered, fomo.Offers.Select(o => o.Id).ToArray());
+            Assert.Equal(1, fomo.Offers[0].PurchaseCount);
+            Assert.Equal(20, FomoStoreManager.GetPriceForOffer(fomo.Offers[0]));
+
+            // The seed runs until midnight, server time.
+            server.AdvanceTime(86400);
+            Restart(server.Url);
+            fomo = App.Get<FomoStoreManager>();
+            Assert.True(RunUntil(() => fomo.ResetTimestamp > server.Now, 10));
+            Assert.Equal(0, fomo.Offers[0].PurchaseCount);
+            Assert.Equal(10, FomoStoreManager.GetPriceForOffer(fomo.Offers[0]));
+        }
+
         static readonly MultiplierTypes ChestMultipliers = MultiplierTypes.Spell | MultiplierTypes.Trophy | MultiplierTypes.Wheel | MultiplierTypes.OnlyOnline;
 
         static SceneTransitionManager Popups { get { return App.Get<SceneTransitionManager>(); } }
@@ -244,6 +375,16 @@ namespace Game.Tests
         {
             Assert.True(Popups.PopPopup());
             RunFor(0.1f);
+        }
+
+        /// <summary>Runs frames until the condition holds, for at most the given game seconds.</summary>
+        static bool RunForUntil(Func<bool> condition, float seconds)
+        {
+            for (float t = 0; t < seconds && !condition(); t += Frame)
+            {
+                UnityEngine.FrameLoop.Step(Frame);
+            }
+            return condition();
         }
 
         static void OpenChest(string chestId)
