@@ -64,6 +64,15 @@ public class App : MonoBehaviour, IManagerCollection
         { "RaidManager.m_projectileTemplate", new[] { typeof(RaidProjectile) } },
     };
 
+    /// <summary>
+    /// The scene objects' serialized arrays of components that the scene fills, by owner and field,
+    /// with their length: the tap damage visual shows one of its images for each tap.
+    /// </summary>
+    private static readonly Dictionary<string, int> s_sceneArrays = new Dictionary<string, int>
+    {
+        { "TapDamageAnimator.m_images", 1 },
+    };
+
     private readonly Dictionary<Type, MonoBehaviour> m_managers = new Dictionary<Type, MonoBehaviour>();
     private readonly List<MonoBehaviour> m_managerList = new List<MonoBehaviour>();
     private Transform m_templates;
@@ -257,11 +266,12 @@ public class App : MonoBehaviour, IManagerCollection
     }
 
     /// <summary>
-    /// The dungeon view: the environment under its scroll view and camera scroll.
+    /// The dungeon view: the environment under its scroll view, camera scroll and swipe input (a tap
+    /// on a raider holds the swipe off).
     /// </summary>
     private void BuildDungeon(GameObject root)
     {
-        GameObject dungeon = Add(root, "Dungeon", typeof(SproingyScrollRect), typeof(CameraScroll));
+        GameObject dungeon = Add(root, "Dungeon", typeof(SproingyScrollRect), typeof(CameraScroll), typeof(SwipeController));
         GameObject environment = Add(dungeon, "Environment", typeof(EnvironmentManager), typeof(EnvironmentConstructor));
         Add(environment, "Rooms", typeof(RoomCollection));
     }
@@ -382,6 +392,7 @@ public class App : MonoBehaviour, IManagerCollection
                         field.SetValue(component, fieldType.IsArray ? Array.CreateInstance(fieldType.GetElementType(), 0) : Activator.CreateInstance(fieldType));
                     }
                     JoinMap(component, field.GetValue(component) as IDictionary, depth);
+                    JoinArray(component, field, depth);
                     continue;
                 }
                 if ((UnityEngine.Object)field.GetValue(component) != null)
@@ -432,6 +443,25 @@ public class App : MonoBehaviour, IManagerCollection
                 map[key] = Placeholder(component.transform, key.ToString(), type.GetGenericArguments()[1], null, depth);
             }
         }
+    }
+
+    /// <summary>
+    /// An array of s_sceneArrays holds a placeholder in each of its places.
+    /// </summary>
+    private void JoinArray(Component component, FieldInfo field, int depth)
+    {
+        int length;
+        Array array = field.GetValue(component) as Array;
+        if (!s_sceneArrays.TryGetValue(field.DeclaringType.Name + "." + field.Name, out length) || array.Length > 0)
+        {
+            return;
+        }
+        array = Array.CreateInstance(field.FieldType.GetElementType(), length);
+        for (int i = 0; i < length; ++i)
+        {
+            array.SetValue(Placeholder(component.transform, field.Name + i, field.FieldType.GetElementType(), null, depth), i);
+        }
+        field.SetValue(component, array);
     }
 
     /// <summary>

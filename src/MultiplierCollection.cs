@@ -22,7 +22,7 @@ public class MultiplierCollection
     /// </summary>
     public CurrencyGeneratorMultiplier AddTimed(MultiplierTypes type, MultiplierAppState appState, double value, DateTime startTime, DateTime endTime)
     {
-        return Add(new CurrencyGeneratorMultiplier(type, appState, value, DKCTime.ToTimestamp(startTime), DKCTime.ToTimestamp(endTime)));
+        return Add(new CurrencyGeneratorMultiplier(type, appState, value, ToTimestamp(startTime), ToTimestamp(endTime)));
     }
 
     /// <summary>
@@ -31,7 +31,7 @@ public class MultiplierCollection
     /// </summary>
     public CurrencyGeneratorMultiplier AddTimed(MultiplierTypes type, MultiplierAppState appState, double value, DateTime startTime, double durationSeconds)
     {
-        double startTimestamp = DKCTime.ToTimestamp(startTime);
+        double startTimestamp = ToTimestamp(startTime);
         return Add(new CurrencyGeneratorMultiplier(type, appState, value, startTimestamp, startTimestamp + durationSeconds));
     }
 
@@ -98,6 +98,15 @@ public class MultiplierCollection
                 changes.Add(multiplier.EndTime);
             }
         }
+    }
+
+    /// <summary>
+    /// Seconds since the Unix epoch with the fraction kept, so that a multiplier ends with the
+    /// timer that made it (DKCTime.ToTimestamp drops the fraction). A local time is taken to UTC.
+    /// </summary>
+    private static double ToTimestamp(DateTime time)
+    {
+        return ((time.Kind == DateTimeKind.Local ? time.ToUniversalTime() : time) - DKCTime.UnixEpoch).TotalSeconds;
     }
 
     private CurrencyGeneratorMultiplier Add(CurrencyGeneratorMultiplier multiplier)
