@@ -250,6 +250,8 @@ public class App : MonoBehaviour, IManagerCollection
         }
         Add(root, "Chests", typeof(ChestManager), typeof(ChestVisualsDatabase));
         BuildDungeon(root);
+        // The HUD's multibuy button: how many counts a room's purchase button buys.
+        Add(root, "MultiplierButton", typeof(MultiplierButton));
         Add(root, "DamageNumbers", typeof(DamageNumberUI.DamageNumbersManager), typeof(DamageNumberUI.DamageNumberPool));
         Add(root, "Presents", typeof(PresentManager), typeof(PresentFactory), typeof(PresentPool));
 

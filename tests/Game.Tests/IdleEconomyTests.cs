@@ -104,15 +104,17 @@ namespace Game.Tests
         {
             App app = Boot();
             GiveGold(60 + 700);
-            for (int room = 0; room < 3; room++)
-            {
-                PressBuy(app, room);
-            }
-            Assert.Equal(0, Gold.Value, 6);
-
+            PressBuy(app, 0);
+            PressBuy(app, 1);
             EnvironmentManager.Instance.ChangeEnvironment(1);
             EnvironmentUnlockableUI forSale = app.GetComponentsInChildren<EnvironmentUnlockableUI>(true).Single();
-            Assert.True(forSale.gameObject.activeInHierarchy, "the next location is offered once the one before is fully bought");
+            Assert.False(forSale.gameObject.activeInHierarchy, "not offered before every room of the location before is bought");
+
+            EnvironmentManager.Instance.ChangeEnvironment(0);
+            PressBuy(app, 2);
+            Assert.Equal(0, Gold.Value, 6);
+            EnvironmentManager.Instance.ChangeEnvironment(1);
+            Assert.True(forSale.gameObject.activeInHierarchy, "offered once the location before is fully bought");
 
             GiveGold(24999);
             EnvironmentManager.UI.BuyLocation();
@@ -132,6 +134,86 @@ namespace Game.Tests
             Assert.True(Generators.GetCurrencyGeneratorGroup(1).IsPurchased);
             Assert.Equal(1, Generators.GetGenerator(1, 0).Count);
             Assert.Equal(2, Generators.GeneratorGroupsUnlocked);
+        }
+
+        [Fact]
+        public void RoomsOpenInOrderAndTheMultibuySettingChoosesHowManyCountsAButtonBuys()
+        {
+            App app = Boot();
+            GiveGold(999);
+
+            // The second room opens only once the first is bought.
+            PressBuy(app, 1);
+            Assert.False(Generators.GetGenerator(0, 1).IsPurchased);
+            Assert.Equal(1000, Gold.Value);
+
+            // Ten at once cost the ten prices in turn: 1 + 1.07 + ... + 1.07^9.
+            EnvironmentManager.Context.SetMultiBuyStage(EnvironmentContext.MultiBuyStages.X10);
+            PressBuy(app, 0);
+            Assert.Equal(10, Generators.GetGenerator(0, 0).Count);
+            Assert.Equal(1000 - (Math.Pow(1.07, 10) - 1) / 0.07, Gold.Value, 6);
+
+            // Max buys as many as the gold covers: here three more, and then none.
+            Gold.Set(Math.Pow(1.07, 10) * (Math.Pow(1.07, 3) - 1) / 0.07 + 0.5);
+            EnvironmentManager.Context.SetMultiBuyStage(EnvironmentContext.MultiBuyStages.Max);
+            PressBuy(app, 0);
+            Assert.Equal(13, Generators.GetGenerator(0, 0).Count);
+            Assert.Equal(0.5, Gold.Value, 6);
+            PressBuy(app, 0);
+            Assert.Equal(13, Generators.GetGenerator(0, 0).Count);
+            Assert.Equal(0.5, Gold.Value, 6);
+        }
+
+        [Fact]
+        public void TimeInTheBackgroundIsCreditedOnResumeAndNothingIsCreditedWhenTheClockWentBack()
+        {
+            App app = Boot();
+            PressBuy(app, 0);
+            Profile profile = SingletonInstance<Profile>.Instance;
+
+            // No frame earns while the app is in the background; the time away is credited on resume.
+            UnityEngine.FrameLoop.SendApplicationPause(true);
+            RunFor(5);
+            Assert.Equal(0, Gold.Value);
+            profile.LastSaveTime = DateTime.UtcNow.AddMinutes(-10);
+            UnityEngine.FrameLoop.SendApplicationPause(false);
+            Assert.InRange(Gold.Value, 600, 601);
+            Assert.InRange(profile.LastAwayEarnings.timeAway, 600, 601);
+
+            double before = Gold.Value;
+            UnityEngine.FrameLoop.SendApplicationPause(true);
+            profile.LastSaveTime = DateTime.UtcNow.AddHours(1);
+            UnityEngine.FrameLoop.SendApplicationPause(false);
+            Assert.Equal(before, Gold.Value);
+            Assert.Equal(0, profile.LastAwayEarnings.earnings);
+        }
+
+        [Fact]
+        public void ALocationWhoseRoomsAllReachSilverEarnsItsTrophyMultiplierUntilPrestigeTakesItAway()
+        {
+            App app = Boot();
+            TrophyManager trophies = ManagerCollection.Get<TrophyManager>();
+            GiveGold(20000);
+            EnvironmentManager.Context.SetMultiBuyStage(EnvironmentContext.MultiBuyStages.X10);
+            PressBuy(app, 0);
+            PressBuy(app, 1);
+            Assert.Equal(CurrencyGeneratorRarity.Bronze, trophies.GetCurrentTrophyForEnvironment(0));
+            PressBuy(app, 2);
+            Assert.Equal(CurrencyGeneratorRarity.Silver, trophies.GetCurrentTrophyForEnvironment(0));
+
+            // In 10.5 s: 10 payouts of 10, 3 of 80 and 1 of 600, at the Silver trophy's 1.5.
+            double before = Gold.Value;
+            RunFor(10.5f);
+            Assert.Equal(before + (100 + 240 + 600) * 1.5, Gold.Value, 6);
+
+            Restart();
+            Assert.Equal(CurrencyGeneratorRarity.Silver, ManagerCollection.Get<TrophyManager>().GetCurrentTrophyForEnvironment(0));
+
+            // Three rooms at 0.1 (1.8) and three levels at 0.2 (3.6), each floored: 1 + 3.
+            ManagerCollection.Get<PrestigeManager>().Prestige();
+            Assert.Equal(4, PrestigeCurrency.Value);
+            Assert.Equal(CurrencyGeneratorRarity.Bronze, ManagerCollection.Get<TrophyManager>().GetCurrentTrophyForEnvironment(0));
+            Assert.Equal(1, Generators.GetCurrencyGeneratorGroup(0).GetTrophyMultiplier());
         }
 
         [Fact]
@@ -157,6 +239,63 @@ namespace Game.Tests
             room.OnRoomTapped();
 
             Assert.Equal(health - 2, raider.Health);
+        }
+
+        [Fact]
+        public void TapsWaitOutTheTapIntervalAndReachOnlyTheRaidersOfTheTappedRoom()
+        {
+            App app = Boot();
+            GiveGold(1000);
+            for (int room = 0; room < 3; room++)
+            {
+                PressBuy(app, room);
+            }
+            ManagerCollection.Get<AuditManager>().StartAudit();
+            RoomUI first = Room(app, 0);
+            Func<RaidAttacker> raiderInRoom = () => first.RaidLocators.AttackerLocator.GetComponentsInChildren<RaidAttacker>().FirstOrDefault();
+            Assert.True(RunUntil(() => raiderInRoom() != null, 10), "a raider reaches the first room");
+            Character raider = (Character)raiderInRoom().Character;
+            int health = raider.Health;
+
+            Room(app, 2).OnRoomTapped();
+            Assert.Equal(health, raider.Health);
+
+            first.OnRoomTapped();
+            first.OnRoomTapped();
+            Assert.Equal(health - 1, raider.Health);
+
+            RunFor(0.15f);
+            Assert.Same(raider, raiderInRoom().Character);
+            first.OnRoomTapped();
+            Assert.Equal(health - 2, raider.Health);
+        }
+
+        [Fact]
+        public void AnExtendedWheelTimerOutlastsTheNextSpinAndTheMultiplierComesBackAfterARestart()
+        {
+            App app = Boot();
+            PressBuy(app, 0);
+            SuperChargerManager wheel = ManagerCollection.Get<SuperChargerManager>();
+            wheel.RollNewMultiplierBonus();
+            wheel.ActivateMultiplerBonus();
+
+            // A watched video extends the timer by another 30 minutes; the next spin changes only the bonus.
+            wheel.ExtendDuration();
+            Assert.InRange(wheel.MultiplierTimeRemaining, 60 * 60 - 5, 60 * 60);
+            wheel.RollNewMultiplierBonus();
+            int bonus = wheel.RolledMultiplierBonus;
+            wheel.ActivateMultiplerBonus();
+            Assert.InRange(wheel.MultiplierTimeRemaining, 60 * 60 - 5, 60 * 60);
+            Assert.Single(Generators.ValueMultipliers.TimedMultipliers);
+            Assert.Equal(bonus, Generators.ValueMultipliers.GetMultiplier(VALVANIATime.UtcNowTimestamp, MultiplierTypes.AllOnline));
+
+            Restart();
+            wheel = ManagerCollection.Get<SuperChargerManager>();
+            Assert.Equal(bonus, wheel.MultiplierBonus);
+            Assert.InRange(wheel.MultiplierTimeRemaining, 60 * 60 - 10, 60 * 60);
+            double before = Gold.Value;
+            RunFor(10.5f);
+            Assert.InRange(Gold.Value, before + 10 * bonus, before + 11 * bonus);
         }
 
         [Fact]
