@@ -36,7 +36,8 @@ namespace Clicker.Core
         public event Action<int, int> OnCountChanged = delegate {};
 
         /// <summary>
-        /// Old level (null on the first assignment, when the profile loads), new level.
+        /// Old level, new level. A room starts at the level of count 0, so loading a room of a
+        /// higher level announces it as a change from that one.
         /// </summary>
         public event Action<CurrencyGeneratorLevelDefinition, CurrencyGeneratorLevelDefinition> OnLevelChanged = delegate {};
 
@@ -71,7 +72,7 @@ namespace Clicker.Core
         }
 
         /// <summary>
-        /// The level entry for Count; null until the profile has loaded.
+        /// The level entry for Count.
         /// </summary>
         public CurrencyGeneratorLevelDefinition CurrentLevel
         {
