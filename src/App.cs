@@ -64,6 +64,15 @@ public class App : MonoBehaviour, IManagerCollection
         { "RaidManager.m_projectileTemplate", new[] { typeof(RaidProjectile) } },
     };
 
+    /// <summary>
+    /// The scene objects' serialized arrays of components that the scene fills, by owner and field,
+    /// with their length: the tap damage visual shows one of its images for each tap.
+    /// </summary>
+    private static readonly Dictionary<string, int> s_sceneArrays = new Dictionary<string, int>
+    {
+        { "TapDamageAnimator.m_images", 1 },
+    };
+
     private readonly Dictionary<Type, MonoBehaviour> m_managers = new Dictionary<Type, MonoBehaviour>();
     private readonly List<MonoBehaviour> m_managerList = new List<MonoBehaviour>();
     private Transform m_templates;
@@ -226,15 +235,16 @@ public class App : MonoBehaviour, IManagerCollection
             typeof(AudioManager), typeof(SoundManager), typeof(MusicManager),
             typeof(RemoteSettingsManager), typeof(RestrictionsManager), typeof(DatabaseManager), typeof(MiscValuesManager),
             typeof(CurrencyGeneratorManager), typeof(TapDamageManager), typeof(PrestigeManager), typeof(TrophyManager),
+            // Data loads in this order: the defence setups index the defender and trap lists, so they come after.
             typeof(SuperChargerManager), typeof(CharacterManager), typeof(CharacterAssignmentManager), typeof(CharacterEffectManager),
-            typeof(DefenseSetupManager), typeof(TrapManager), typeof(SpellCardManager), typeof(PetManager), typeof(ArtifactManager),
+            typeof(TrapManager), typeof(DefenseSetupManager), typeof(SpellCardManager), typeof(PetManager), typeof(ArtifactManager),
             typeof(RaidManager), typeof(AuditManager), typeof(RaidChestManager), typeof(PVPAttackRaidManager),
             typeof(LeaderboardEventManager), typeof(LeaderboardManager), typeof(EnergyManager), typeof(StarManager),
             typeof(FactionsManager), typeof(SchoolRankManager), typeof(RewardManager), typeof(ChestRewardManager),
             typeof(FreeChestManager), typeof(DailyLoginManager), typeof(MissionManager), typeof(PlayerLevel),
             typeof(FomoStoreManager), typeof(AchievementManager), typeof(PurchaseManager), typeof(ChestCapManager),
             typeof(LimitedTimeOfferManager), typeof(SubscriptionManager), typeof(MonthlyCardManager), typeof(MonthlyGemCardManager),
-            typeof(InvestorManager), typeof(AdvertisingManager), typeof(InboxManager), typeof(NotificationsManager),
+            typeof(InvestorManager), typeof(AdvertisingManager), typeof(InboxManager), typeof(ClientMessagingManager), typeof(NotificationsManager),
             typeof(EnableNotificationsTrigger), typeof(RateGameTrigger), typeof(DKCShareManager), typeof(DKCCloudSaveHelper),
             typeof(LifetimeStats), typeof(SessionStats), typeof(SecurityScoreManager), typeof(CreditsManager),
             typeof(CharacterSoundManager), typeof(ClientMessagingManager),
@@ -250,8 +260,12 @@ public class App : MonoBehaviour, IManagerCollection
         Add(root, "Analytics", typeof(MelriLor.Analytics.Analytics)).GetComponent<MelriLor.Analytics.Analytics>().Providers
             .AddRange(Resources.LoadAll<MelriLor.Analytics.AnalyticsProvider>("Analytics"));
         BuildDungeon(root);
+        // The HUD's multibuy button: how many counts a room's purchase button buys.
+        Add(root, "MultiplierButton", typeof(MultiplierButton));
         Add(root, "DamageNumbers", typeof(DamageNumberUI.DamageNumbersManager), typeof(DamageNumberUI.DamageNumberPool));
         Add(root, "Presents", typeof(PresentManager), typeof(PresentFactory), typeof(PresentPool));
+        // The scene's retry popup, which a retryable server request (a daily login refresh...) shows when it fails.
+        Add(root, "RequestFailedPopup", typeof(RequestFailedPopup));
 
         foreach (MonoBehaviour component in root.GetComponentsInChildren<MonoBehaviour>(true))
         {
@@ -261,16 +275,23 @@ public class App : MonoBehaviour, IManagerCollection
         foreach (MonoBehaviour component in m_managerList)
         {
             JoinReferences(component, 0);
+            // The values the scene sets on a manager (the popup scenes it knows by name...) are in Scene/<its type>.
+            TextAsset sceneValues = Resources.Load<TextAsset>("Scene/" + component.GetType().Name);
+            if (sceneValues != null)
+            {
+                JsonUtility.FromJsonOverwrite(sceneValues.text, component);
+            }
         }
         root.SetActive(true);
     }
 
     /// <summary>
-    /// The dungeon view: the environment under its scroll view and camera scroll.
+    /// The dungeon view: the environment under its scroll view, camera scroll and swipe input (a tap
+    /// on a raider holds the swipe off).
     /// </summary>
     private void BuildDungeon(GameObject root)
     {
-        GameObject dungeon = Add(root, "Dungeon", typeof(SproingyScrollRect), typeof(CameraScroll));
+        GameObject dungeon = Add(root, "Dungeon", typeof(SproingyScrollRect), typeof(CameraScroll), typeof(SwipeController));
         GameObject environment = Add(dungeon, "Environment", typeof(EnvironmentManager), typeof(EnvironmentConstructor));
         Add(environment, "Rooms", typeof(RoomCollection));
     }
@@ -294,6 +315,8 @@ public class App : MonoBehaviour, IManagerCollection
         data.PurchasedTemplate = Template("Purchased", typeof(RectTransform), typeof(RoomUIPurchasedState));
         data.UnPurchasedTemplate = Template("Unpurchased", typeof(RectTransform), typeof(RoomUIUnpurchasedState));
         data.RaidLocatorsTemplate = Template("RaidLocators", typeof(RaidLocators));
+        // A room's raid path runs one unit from its start marker to its end marker; the other markers stand at the start.
+        data.RaidLocatorsTemplate.GetComponent<RaidLocators>().EndLocator.localPosition = Vector3.right;
         data.RoomSeperatorTemplate = Template("Separator", typeof(RectTransform), typeof(Image));
         data.RoomDarkenatorTemplate = Template("Darkenator", typeof(EnvironmentDarkenator));
         int rooms = GetManager<CurrencyGeneratorManager>().MaxGeneratorsPerGroup;
@@ -391,6 +414,7 @@ public class App : MonoBehaviour, IManagerCollection
                         field.SetValue(component, fieldType.IsArray ? Array.CreateInstance(fieldType.GetElementType(), 0) : Activator.CreateInstance(fieldType));
                     }
                     JoinMap(component, field.GetValue(component) as IDictionary, depth);
+                    JoinArray(component, field, depth);
                     continue;
                 }
                 if ((UnityEngine.Object)field.GetValue(component) != null)
@@ -441,6 +465,25 @@ public class App : MonoBehaviour, IManagerCollection
                 map[key] = Placeholder(component.transform, key.ToString(), type.GetGenericArguments()[1], null, depth);
             }
         }
+    }
+
+    /// <summary>
+    /// An array of s_sceneArrays holds a placeholder in each of its places.
+    /// </summary>
+    private void JoinArray(Component component, FieldInfo field, int depth)
+    {
+        int length;
+        Array array = field.GetValue(component) as Array;
+        if (!s_sceneArrays.TryGetValue(field.DeclaringType.Name + "." + field.Name, out length) || array.Length > 0)
+        {
+            return;
+        }
+        array = Array.CreateInstance(field.FieldType.GetElementType(), length);
+        for (int i = 0; i < length; ++i)
+        {
+            array.SetValue(Placeholder(component.transform, field.Name + i, field.FieldType.GetElementType(), null, depth), i);
+        }
+        field.SetValue(component, array);
     }
 
     /// <summary>
