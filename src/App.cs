@@ -13,7 +13,7 @@ using UnityEngine.UI;
 /// ManagerCollection, then runs the load steps: the save store, the data, each manager's
 /// Initialise, the online connection, the profile, and the update loop.
 /// </summary>
-public class App : MonoBehaviour, IManagerCollection
+public partial class App : MonoBehaviour, IManagerCollection
 {
     /// <summary>
     /// In the order they run; the loading screen shows the step out of Done.
@@ -209,13 +209,13 @@ public class App : MonoBehaviour, IManagerCollection
         root.transform.SetParent(transform, false);
 
         GameObject online = Add(root, "Online", typeof(OnlineServiceManager), typeof(RemoteConfigManager), typeof(OnlineServiceRefresher));
-        Add(online, "PCubed", typeof(PCubedManager));
+        // The store's catalogue download and sale messages run over the PCubed manager on their own object.
+        Add(online, "PCubed", typeof(PCubedManager), typeof(MelriLor.Store.ProductCatalogueConfig), typeof(MelriLor.Store.StoreMessaging));
         Add(online, "AppServer", typeof(ServerManager), typeof(RequestErrorHandler), typeof(ResponseHandler));
         Type[] managers =
         {
             typeof(Profile), typeof(DataManager), typeof(UpdatableManager), typeof(TimeManager), typeof(Tracking), typeof(Cameras),
             typeof(SessionTracking), typeof(GameAreaManager), typeof(MelriLor.Store.StoreManager),
-            typeof(MelriLor.Store.ProductCatalogueConfig), typeof(MelriLor.Store.StoreMessaging),
             typeof(SceneTransitionManager), typeof(UserInterfaceManager), typeof(TutorialManager), typeof(InputManager),
             typeof(AudioManager), typeof(SoundManager), typeof(MusicManager),
             typeof(RemoteSettingsManager), typeof(RestrictionsManager), typeof(DatabaseManager), typeof(MiscValuesManager),
@@ -228,7 +228,7 @@ public class App : MonoBehaviour, IManagerCollection
             typeof(FreeChestManager), typeof(DailyLoginManager), typeof(MissionManager), typeof(PlayerLevel),
             typeof(FomoStoreManager), typeof(AchievementManager), typeof(PurchaseManager), typeof(ChestCapManager),
             typeof(LimitedTimeOfferManager), typeof(SubscriptionManager), typeof(MonthlyCardManager), typeof(MonthlyGemCardManager),
-            typeof(InvestorManager), typeof(AdvertisingManager), typeof(InboxManager), typeof(NotificationsManager),
+            typeof(InvestorManager), typeof(AdvertisingManager), typeof(AppStorePurchaseManager), typeof(InboxManager), typeof(NotificationsManager),
             typeof(EnableNotificationsTrigger), typeof(RateGameTrigger), typeof(DKCShareManager), typeof(DKCCloudSaveHelper),
             typeof(LifetimeStats), typeof(SessionStats), typeof(SecurityScoreManager), typeof(CreditsManager),
             typeof(CharacterSoundManager),
@@ -241,6 +241,7 @@ public class App : MonoBehaviour, IManagerCollection
         }
         Add(root, "Chests", typeof(ChestManager), typeof(ChestVisualsDatabase));
         BuildDungeon(root);
+        Add(root, "Advertising", typeof(MelriLor.Advertising.Advertising));
         Add(root, "DamageNumbers", typeof(DamageNumberUI.DamageNumbersManager), typeof(DamageNumberUI.DamageNumberPool));
         Add(root, "Presents", typeof(PresentManager), typeof(PresentFactory), typeof(PresentPool));
 
@@ -253,6 +254,12 @@ public class App : MonoBehaviour, IManagerCollection
         {
             JoinReferences(component, 0);
         }
+        // The ad providers that the scene's Advertising object lists for this platform: ironSource.
+        var adProviders = new MelriLor.Advertising.SinglePlatformCollection_Providers { TargetPlatform = UnityEngine.Application.platform };
+        adProviders.CollectionElements.Add(ScriptableObject.CreateInstance<MelriLor.Advertising.IronSourceProvider>());
+        GetManager<MelriLor.Advertising.Advertising>().ProviderCollection = new MelriLor.Advertising.PlatformSpecificCollection_Providers();
+        GetManager<MelriLor.Advertising.Advertising>().ProviderCollection.AllPlatformCollections.Add(adProviders);
+        RegisterPopupScenes();
         root.SetActive(true);
     }
 
@@ -465,6 +472,11 @@ public class App : MonoBehaviour, IManagerCollection
         bool prefab = name.IndexOf("template", StringComparison.OrdinalIgnoreCase) >= 0
             || name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
         GameObject go = new GameObject(name);
+        if (parent is RectTransform)
+        {
+            // The objects a UI object refers to are UI objects too.
+            go.AddComponent<RectTransform>();
+        }
         go.transform.SetParent(prefab ? m_templates : depth == 0 ? m_scene : parent, false);
         go.SetActive(!IsScreen(type));
         foreach (Type kind in kinds ?? (type == typeof(GameObject) ? Type.EmptyTypes : new[] { type }))

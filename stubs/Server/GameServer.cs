@@ -196,13 +196,17 @@ namespace Server
 
         /// <summary>
         /// The store catalogue served as the "catalogue" value of ProductCatalogueData: the JSON
-        /// that ProductCatalogue.Load reads (its version 7), one gem pack.
+        /// that ProductCatalogue.Load reads (its version 7), one gem pack and the monthly card
+        /// (a daily chest for a month, its "sub_id" naming the game's subscription row).
         /// </summary>
         const string DefaultCatalogue =
             "{\"version\":7,\"verifyPurchases\":false,\"products\":[" +
             "{\"identifier\":\"GemPack1\",\"category\":\"GemPack\",\"description\":\"Gem pack\",\"consumable\":true," +
             "\"purchaseInformation\":[{\"name\":\"Default\",\"GooglePlay\":\"gempack1\"}]," +
-            "\"properties\":{\"key\":\"GemPack1\"},\"defaultPurchasing\":\"Default\"}]}";
+            "\"properties\":{\"key\":\"GemPack1\"},\"defaultPurchasing\":\"Default\"}," +
+            "{\"identifier\":\"MonthlyCard\",\"category\":\"MonthlyCard\",\"description\":\"Monthly card\",\"consumable\":true," +
+            "\"purchaseInformation\":[{\"name\":\"Default\",\"GooglePlay\":\"monthlycard\"}]," +
+            "\"properties\":{\"key\":\"STORE_IAP_NAME_MONTHLY_CARD\",\"sub_id\":\"SUB_MONTHLY\"},\"defaultPurchasing\":\"Default\"}]}";
 
         static int FreePort()
         {

@@ -81,6 +81,7 @@ namespace UnityEngine
             s_invokers.Clear();
             s_pending.Clear();
             Resources.ClearCache();
+            SceneManagement.SceneManager.Reset();
             PlayerPrefs.Reload();
             Time.Reset();
             QuitRequested = false;

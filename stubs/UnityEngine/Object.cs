@@ -151,9 +151,12 @@ namespace UnityEngine
             so.Awaken();
             return so;
         }
+        /// <summary>As the engine: the class is found by its name, with or without its namespace.</summary>
         public static ScriptableObject CreateInstance(string className)
         {
-            var type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(className)).FirstOrDefault(t => t != null);
+            var type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(className)).FirstOrDefault(t => t != null)
+                ?? AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes())
+                    .FirstOrDefault(t => t.Name == className && typeof(ScriptableObject).IsAssignableFrom(t));
             return type == null ? null : CreateInstance(type);
         }
         internal void Awaken()

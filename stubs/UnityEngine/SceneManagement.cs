@@ -42,6 +42,14 @@ namespace UnityEngine.SceneManagement
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
         public static event Action<Scene> sceneUnloaded;
 
+        /// <summary>Back to the one scene a fresh engine has loaded (for tests).</summary>
+        internal static void Reset()
+        {
+            s_scenes.Clear();
+            s_scenes.Add(new SceneData { Handle = 1, Name = "Main", Loaded = true });
+            s_active = 1;
+        }
+
         internal static SceneData Find(int handle) { return s_scenes.FirstOrDefault(s => s.Handle == handle); }
         internal static int ActiveHandle { get { return s_active; } }
 

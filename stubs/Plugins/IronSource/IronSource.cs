@@ -4,7 +4,8 @@
 /// The ironSource calls the game makes, reached through <see cref="Agent"/>. No ad is ever
 /// loaded or shown. Rewarded video and offerwall report not available unless a test sets
 /// <see cref="RewardedVideoAvailable"/> or <see cref="OfferwallAvailable"/>; the SDK's callbacks
-/// are raised only by a test, through <see cref="IronSourceEvents"/>.
+/// are raised only by a test, through <see cref="IronSourceEvents"/> or
+/// <see cref="EndRewardedVideo"/>.
 /// </summary>
 public class IronSource
 {
@@ -56,10 +57,39 @@ public class IronSource
         return false;
     }
 
-    /// <summary>Shows nothing; any outcome is for a test to raise through IronSourceEvents.</summary>
+    /// <summary>
+    /// Shows nothing: the video stays on show until a test ends it with EndRewardedVideo. Nothing is
+    /// on show when no video is available.
+    /// </summary>
     public void showRewardedVideo(string placementName)
     {
+        if (RewardedVideoAvailable)
+        {
+            m_shownPlacement = placementName;
+        }
     }
+
+    /// <summary>
+    /// Test only: ends the rewarded video on show as the SDK reports it, watched to the end
+    /// (rewarded for its placement, then closed) or skipped (closed only). Does nothing when no
+    /// video is on show.
+    /// </summary>
+    public void EndRewardedVideo(bool completed)
+    {
+        string placement = m_shownPlacement;
+        if (placement == null)
+        {
+            return;
+        }
+        m_shownPlacement = null;
+        if (completed)
+        {
+            IronSourceEvents.RaiseRewardedVideoAdRewarded(new IronSourcePlacement(placement, "Reward", 1));
+        }
+        IronSourceEvents.RaiseRewardedVideoAdClosed();
+    }
+
+    private string m_shownPlacement;
 
     public bool isOfferwallAvailable()
     {

@@ -1,0 +1,337 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using GooglePlayBilling;
+using MelriLor.Store;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The store and its purchases, offers and rewarded videos, driven from the started game through
+    /// the handlers its buttons call.
+    /// </summary>
+    public class StoreTests : GameRun
+    {
+        Server.GameServer m_server;
+        string m_purchaseFailure;
+
+        public StoreTests()
+        {
+            ResetBilling();
+            StoreManager.PurchaseFailed += OnPurchaseFailed;
+        }
+
+        public override void Dispose()
+        {
+            StoreManager.PurchaseFailed -= OnPurchaseFailed;
+            IronSource.Agent.EndRewardedVideo(false);
+            IronSource.Agent.RewardedVideoAvailable = false;
+            base.Dispose();
+            ResetBilling();
+        }
+
+        void OnPurchaseFailed(string error)
+        {
+            m_purchaseFailure = error;
+        }
+
+        [Fact]
+        public void AGemPackBoughtInTheStoreIsRefusedUnpaidAndGrantedOnceWhenTheBillingStandInIsToldToSucceed()
+        {
+            OpenStore();
+            var gems = Wallet(Currency.PremiumCurrency);
+            double start = gems.Value;
+            var pack = Find<IAPGemStoreItemPopulator>("m_mainGemPackOfferSale");
+            Assert.Equal("GemPack1", pack.Product.Identifier);
+
+            pack._Purchase();
+            RunFor(1);
+
+            Assert.Equal("USER_CANCELED", m_purchaseFailure);
+            Assert.Equal(start, gems.Value);
+            Assert.False(ManagerCollection.Get<PurchaseManager>().IsProcessingTransaction);
+
+            BillingClient.SucceedNextPurchase();
+            pack._Purchase();
+            RunFor(1);
+            pack._Purchase();
+            RunFor(1);
+
+            Assert.Equal(start + 100, gems.Value);
+        }
+
+        [Fact]
+        public void ConvertingGemsToGoldPaysAnHourOfTheDungeonsGoldAndIsRefusedWhenShortOfGems()
+        {
+            Boot(Server().Url);
+            var rooms = ManagerCollection.Get<Clicker.Core.CurrencyGeneratorManager>();
+            rooms.GetGenerator(0, 0).Purchase(5);
+            double perSecond = rooms.CalculateTotalMultipliedOutputPerSecond(Clicker.Core.MultiplierTypes.OnlineSpellOrTrophy);
+            Assert.True(perSecond > 0);
+            OpenStore(boot: false);
+            var gems = Wallet(Currency.PremiumCurrency);
+            var gold = Wallet(Currency.SoftCurrency);
+            gems.Add(15 - gems.Value, EconomyTracking.Context.Debug);
+            double goldBefore = gold.Value;
+
+            Convert("G2G_S");
+
+            // G2G_S: 10 gems for 60 minutes of output; the rooms earn a little more meanwhile.
+            Assert.Equal(5, gems.Value);
+            Assert.InRange(gold.Value - goldBefore, perSecond * 3600, perSecond * 3610);
+            goldBefore = gold.Value;
+
+            Convert("G2G_S");
+
+            Assert.Equal(5, gems.Value);
+            Assert.InRange(gold.Value - goldBefore, 0, perSecond * 10);
+        }
+
+        [Fact]
+        public void TheChestCapRefusesAMegaChestPastTheDaysLimit()
+        {
+            OpenStore();
+            var gems = Wallet(Currency.PremiumCurrency);
+            gems.Add(200, EconomyTracking.Context.Debug);
+            var chest = Find<MonsterChest>("MegaChest");
+            var cap = ManagerCollection.Get<ChestCapManager>();
+
+            for (int i = 0; i < 3; ++i)
+            {
+                double before = gems.Value;
+                chest.PurchaseChest();
+                RunFor(1);
+                Assert.Equal(before - 30, gems.Value);
+            }
+            double capped = gems.Value;
+            int owned = OwnedDefenders();
+            chest.PurchaseChest();
+            RunFor(1);
+
+            Assert.Equal(3, cap.ChestsPurchased);
+            Assert.Equal(capped, gems.Value);
+            Assert.Equal(owned, OwnedDefenders());
+        }
+
+        [Fact]
+        public void AMonthlyCardBoughtInTheStoreSendsItsDailyChestOnceADayUntilItEnds()
+        {
+            OpenStore();
+            var cards = ManagerCollection.Get<MonthlyCardManager>();
+            BillingClient.SucceedNextPurchase();
+            Find<MonthlyCardPopulator>("MonthlyCard").Purchase();
+            RunFor(1);
+            Assert.Equal(30, cards.GetMonthlyCard("MonthlyCard").DailyRewardsRemaining);
+            Assert.Equal(0, CardChests());
+
+            PassDays(1);
+            Assert.Equal(1, CardChests());
+            PassDays(0.5f);
+            Assert.Equal(1, CardChests());
+
+            PassDays(40);
+            Assert.Equal(30, CardChests());
+            Assert.Null(cards.GetMonthlyCard("MonthlyCard"));
+        }
+
+        [Fact]
+        public void ARewardedVideoWatchedToTheEndSpinsTheWheelAndASkippedOneGrantsNothing()
+        {
+            Boot(Server().Url);
+            IronSource.Agent.RewardedVideoAvailable = true;
+            var wheel = OpenWheel();
+            var charger = ManagerCollection.Get<SuperChargerManager>();
+            var ads = ManagerCollection.Get<AdvertisingManager>();
+
+            wheel.WatchVideo();
+            Assert.True(RunUntil(() => ads.IsPlaying, 5));
+            IronSource.Agent.EndRewardedVideo(false);
+            RunQuickly(10, () => false);
+            Assert.False(charger.HasFreeSpin());
+            Assert.False(charger.IsMultiplierBonusActive);
+
+            wheel.WatchVideo();
+            Assert.True(RunUntil(() => ads.IsPlaying, 5));
+            IronSource.Agent.EndRewardedVideo(true);
+            // The wheel turns for up to half a minute before the bonus it lands on starts.
+            Assert.True(RunQuickly(40, () => charger.IsMultiplierBonusActive));
+            Assert.False(charger.HasFreeSpin());
+        }
+
+        [Fact]
+        public void APaidPurchaseLeftUngrantedWhenTheGameStoppedIsGrantedOnceOnTheNextStart()
+        {
+            OpenStore();
+            // The store took the payment for a gem pack, then the game stopped before granting it.
+            BillingClient.SucceedNextPurchase();
+            BillingClient.LaunchBillingFlow("gempack1", (code, record) => { });
+            var gems = Wallet(Currency.PremiumCurrency);
+            double start = gems.Value;
+
+            Restart(Server().Url);
+            OpenStore(boot: false);
+            Assert.Equal(start + 100, Wallet(Currency.PremiumCurrency).Value);
+
+            Restart(Server().Url);
+            OpenStore(boot: false);
+            Assert.Equal(start + 100, Wallet(Currency.PremiumCurrency).Value);
+        }
+
+        [Fact]
+        public void ConvertingGemsToKeysPaysTheRowsKeysAndIsRefusedWhenShortOfGems()
+        {
+            OpenStore();
+            var gems = Wallet(Currency.PremiumCurrency);
+            var keys = Wallet(Currency.RaidKeyCurrency);
+            gems.Add(30 - gems.Value, EconomyTracking.Context.Debug);
+            double keysBefore = keys.Value;
+
+            Convert("G2K_S");
+            Convert("G2K_S");
+
+            // G2K_S: 20 gems for 5 keys.
+            Assert.Equal(10, gems.Value);
+            Assert.Equal(keysBefore + 5, keys.Value);
+        }
+
+        [Fact]
+        public void TheChestCountSurvivesARestartAndTheCapLeavesOtherChestsOnSale()
+        {
+            OpenStore();
+            var gems = Wallet(Currency.PremiumCurrency);
+            gems.Add(300, EconomyTracking.Context.Debug);
+            for (int i = 0; i < 3; ++i)
+            {
+                Find<MonsterChest>("MegaChest").PurchaseChest();
+                RunFor(1);
+            }
+
+            Restart(Server().Url);
+            OpenStore(boot: false);
+            gems = Wallet(Currency.PremiumCurrency);
+            double before = gems.Value;
+            Find<MonsterChest>("MegaChest").PurchaseChest();
+            RunFor(1);
+            Assert.Equal(before, gems.Value);
+
+            Find<MonsterChest>("GoldenChest").PurchaseChest();
+            RunFor(1);
+            Assert.Equal(before - 100, gems.Value);
+        }
+
+        [Fact]
+        public void AMonthlyCardKeepsItsDaysAcrossARestartAndASecondCardAddsAMonth()
+        {
+            OpenStore();
+            BillingClient.SucceedNextPurchase();
+            Find<MonthlyCardPopulator>("MonthlyCard").Purchase();
+            RunFor(1);
+            PassDays(1.5f);
+            Assert.Equal(1, CardChests());
+
+            Restart(Server().Url);
+            OpenStore(boot: false);
+            var cards = ManagerCollection.Get<MonthlyCardManager>();
+            Assert.Equal(29, cards.GetMonthlyCard("MonthlyCard").DailyRewardsRemaining);
+            RunFor(1);
+            Assert.Equal(1, CardChests());
+            PassDays(0.5f);
+            Assert.Equal(2, CardChests());
+
+            BillingClient.SucceedNextPurchase();
+            Find<MonthlyCardPopulator>("MonthlyCard").Purchase();
+            RunFor(1);
+            Assert.Equal(58, cards.GetMonthlyCard("MonthlyCard").DailyRewardsRemaining);
+        }
+
+        // ---- helpers ----
+
+        Server.GameServer Server()
+        {
+            return m_server ?? (m_server = StartServer());
+        }
+
+        /// <summary>Boots online, waits for the catalogue and the store, and opens the store from the top bar's gem counter.</summary>
+        StorePopup OpenStore(bool boot = true)
+        {
+            if (boot) Boot(Server().Url);
+            Assert.True(RunUntil(() => StoreManager.Instance.Catalogue.State == ProductCatalogue.CatalogueState.Latest && StoreManager.Instance.StoreReady, 10));
+            Find<TopBar>("m_topbar").OnHardCurrencyClicked();
+            var scenes = ManagerCollection.Get<SceneTransitionManager>();
+            Assert.True(RunUntil(() => scenes.GetCurrentPopup<StorePopup>() != null, 5));
+            RunFor(0.5f);
+            return scenes.GetCurrentPopup<StorePopup>();
+        }
+
+        SuperChargerPopup OpenWheel()
+        {
+            Find<IVIDisplay>("m_superChargerDisplay").OnSuperChargerClicked();
+            var scenes = ManagerCollection.Get<SceneTransitionManager>();
+            Assert.True(RunUntil(() => scenes.GetCurrentPopup<SuperChargerPopup>() != null, 5));
+            RunFor(0.5f);
+            return scenes.GetCurrentPopup<SuperChargerPopup>();
+        }
+
+        /// <summary>Runs frames of a quarter second until the condition holds or the game time runs out.</summary>
+        static bool RunQuickly(float seconds, Func<bool> condition)
+        {
+            for (float t = 0; t < seconds && !condition(); t += 0.25f) FrameLoop.Step(0.25f);
+            return condition();
+        }
+
+        /// <summary>Presses a gem conversion tile, then the popup's convert button.</summary>
+        static void Convert(string tile)
+        {
+            Find<GemConversionItemPopulator>(tile)._Purchase();
+            var scenes = ManagerCollection.Get<SceneTransitionManager>();
+            Assert.True(RunUntil(() => scenes.GetCurrentPopup<Popup>() is ConvertGemsToGoldPopup || scenes.GetCurrentPopup<Popup>() is ConvertGemsToKeysPopup, 5));
+            RunFor(0.2f);
+            var popup = scenes.CurrentPopup;
+            if (popup is ConvertGemsToGoldPopup) ((ConvertGemsToGoldPopup)popup)._ConvertPressed();
+            else ((ConvertGemsToKeysPopup)popup)._ConvertPressed();
+            Assert.True(RunUntil(() => scenes.CurrentPopup == null, 5));
+        }
+
+        /// <summary>Days pass on the server's clock and in the game, in frames of four hours.</summary>
+        void PassDays(float days)
+        {
+            for (float hours = 0; hours < days * 24; hours += 4)
+            {
+                Server().AdvanceTime(4 * 3600);
+                FrameLoop.Step(4 * 3600f);
+            }
+        }
+
+        static int CardChests()
+        {
+            return ManagerCollection.Get<InboxManager>().GetMessages(InboxMessageType.CustomerSupport)
+                .Count(m => m.IsBoolToggled(InboxManager.Fields.MonthlyCardReward, false));
+        }
+
+        /// <summary>Monsters collected, counting each copy.</summary>
+        static int OwnedDefenders()
+        {
+            return ManagerCollection.Get<CharacterManager>().GetOwnedDefenders().Sum(d => d.CalculateTotalDuplicatesAcquired());
+        }
+
+        static Wallet Wallet(Currency currency)
+        {
+            return SingletonInstance<Profile>.Instance.GetWallet(currency);
+        }
+
+        static T Find<T>(string name) where T : MonoBehaviour
+        {
+            return UnityEngine.Object.FindObjectsOfType<T>().First(c => c.gameObject.name == name);
+        }
+
+        /// <summary>The billing stand-in keeps its state in statics: no purchase owned, none set to succeed.</summary>
+        static void ResetBilling()
+        {
+            var type = typeof(BillingClient);
+            type.GetField("s_succeedNextPurchase", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+            ((System.Collections.IDictionary)type.GetField("s_owned", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+        }
+    }
+}
