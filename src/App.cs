@@ -13,7 +13,7 @@ using UnityEngine.UI;
 /// ManagerCollection, then runs the load steps: the save store, the data, each manager's
 /// Initialise, the online connection, the profile, and the update loop.
 /// </summary>
-public class App : MonoBehaviour, IManagerCollection
+public partial class App : MonoBehaviour, IManagerCollection
 {
     /// <summary>
     /// In the order they run; the loading screen shows the step out of Done.
@@ -244,7 +244,7 @@ public class App : MonoBehaviour, IManagerCollection
             typeof(FreeChestManager), typeof(DailyLoginManager), typeof(MissionManager), typeof(PlayerLevel),
             typeof(FomoStoreManager), typeof(AchievementManager), typeof(PurchaseManager), typeof(ChestCapManager),
             typeof(LimitedTimeOfferManager), typeof(SubscriptionManager), typeof(MonthlyCardManager), typeof(MonthlyGemCardManager),
-            typeof(InvestorManager), typeof(AdvertisingManager), typeof(InboxManager), typeof(ClientMessagingManager), typeof(NotificationsManager),
+            typeof(InvestorManager), typeof(AdvertisingManager), typeof(AppStorePurchaseManager), typeof(InboxManager), typeof(ClientMessagingManager), typeof(NotificationsManager),
             typeof(EnableNotificationsTrigger), typeof(RateGameTrigger), typeof(DKCShareManager), typeof(DKCCloudSaveHelper),
             typeof(LifetimeStats), typeof(SessionStats), typeof(SecurityScoreManager), typeof(CreditsManager),
             typeof(CharacterSoundManager), typeof(ClientMessagingManager),
@@ -262,6 +262,7 @@ public class App : MonoBehaviour, IManagerCollection
         BuildDungeon(root);
         // The HUD's multibuy button: how many counts a room's purchase button buys.
         Add(root, "MultiplierButton", typeof(MultiplierButton));
+        Add(root, "Advertising", typeof(MelriLor.Advertising.Advertising));
         Add(root, "DamageNumbers", typeof(DamageNumberUI.DamageNumbersManager), typeof(DamageNumberUI.DamageNumberPool));
         Add(root, "Presents", typeof(PresentManager), typeof(PresentFactory), typeof(PresentPool));
         // The scene's retry popup, which a retryable server request (a daily login refresh...) shows when it fails.
@@ -282,6 +283,12 @@ public class App : MonoBehaviour, IManagerCollection
                 JsonUtility.FromJsonOverwrite(sceneValues.text, component);
             }
         }
+        // The ad providers that the scene's Advertising object lists for this platform: ironSource.
+        var adProviders = new MelriLor.Advertising.SinglePlatformCollection_Providers { TargetPlatform = UnityEngine.Application.platform };
+        adProviders.CollectionElements.Add(ScriptableObject.CreateInstance<MelriLor.Advertising.IronSourceProvider>());
+        GetManager<MelriLor.Advertising.Advertising>().ProviderCollection = new MelriLor.Advertising.PlatformSpecificCollection_Providers();
+        GetManager<MelriLor.Advertising.Advertising>().ProviderCollection.AllPlatformCollections.Add(adProviders);
+        RegisterPopupScenes();
         root.SetActive(true);
     }
 
@@ -517,6 +524,11 @@ public class App : MonoBehaviour, IManagerCollection
         bool prefab = name.IndexOf("template", StringComparison.OrdinalIgnoreCase) >= 0
             || name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
         GameObject go = new GameObject(name);
+        if (parent is RectTransform)
+        {
+            // The objects a UI object refers to are UI objects too.
+            go.AddComponent<RectTransform>();
+        }
         go.transform.SetParent(prefab ? m_templates : depth == 0 ? m_scene : parent, false);
         go.SetActive(!IsScreen(type));
         foreach (Type kind in kinds ?? (type == typeof(GameObject) ? Type.EmptyTypes : new[] { type }))
