@@ -247,7 +247,7 @@ public partial class App : MonoBehaviour, IManagerCollection
             typeof(InvestorManager), typeof(AdvertisingManager), typeof(AppStorePurchaseManager), typeof(InboxManager), typeof(ClientMessagingManager), typeof(NotificationsManager),
             typeof(EnableNotificationsTrigger), typeof(RateGameTrigger), typeof(DKCShareManager), typeof(DKCCloudSaveHelper),
             typeof(LifetimeStats), typeof(SessionStats), typeof(SecurityScoreManager), typeof(CreditsManager),
-            typeof(CharacterSoundManager), typeof(ClientMessagingManager),
+            typeof(CharacterSoundManager),
             typeof(CollectionSoundManager), typeof(SpellVisualsManager), typeof(CollectableVisualsManager), typeof(PoolManager),
             typeof(FullScreenDarkenator),
         };
@@ -256,9 +256,8 @@ public partial class App : MonoBehaviour, IManagerCollection
             Add(root, type.Name, type);
         }
         Add(root, "Chests", typeof(ChestManager), typeof(ChestVisualsDatabase));
-        // The analytics providers that the scene's Analytics object lists are the assets under Resources/Analytics.
-        Add(root, "Analytics", typeof(MelriLor.Analytics.Analytics)).GetComponent<MelriLor.Analytics.Analytics>().Providers
-            .AddRange(Resources.LoadAll<MelriLor.Analytics.AnalyticsProvider>("Analytics"));
+        // The scene's analytics object; the provider assets it lists are in Scene/Analytics.
+        Add(root, "Analytics", typeof(MelriLor.Analytics.Analytics));
         BuildDungeon(root);
         // The HUD's multibuy button: how many counts a room's purchase button buys.
         Add(root, "MultiplierButton", typeof(MultiplierButton));
