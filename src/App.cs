@@ -168,6 +168,13 @@ public partial class App : MonoBehaviour, IManagerCollection
                 ((IInitialised)manager).Initialise();
             }
         }
+        // The HUD's multibuy button (how many counts a room's purchase button buys) reads the
+        // dungeon's context, so it wakes once the dungeon is set up.
+        GameObject multibuy = new GameObject("MultiplierButton");
+        multibuy.SetActive(false);
+        multibuy.transform.SetParent(m_scene, false);
+        JoinReferences(multibuy.AddComponent<MultiplierButton>(), 1);
+        multibuy.SetActive(true);
         CurrentLoadStep = LoadStep.InitialiseManagers;
 
         OnlineServiceManager online = GetManager<OnlineServiceManager>();
@@ -259,8 +266,6 @@ public partial class App : MonoBehaviour, IManagerCollection
         // The scene's analytics object; the provider assets it lists are in Scene/Analytics.
         Add(root, "Analytics", typeof(MelriLor.Analytics.Analytics));
         BuildDungeon(root);
-        // The HUD's multibuy button: how many counts a room's purchase button buys.
-        Add(root, "MultiplierButton", typeof(MultiplierButton));
         Add(root, "Advertising", typeof(MelriLor.Advertising.Advertising));
         Add(root, "DamageNumbers", typeof(DamageNumberUI.DamageNumbersManager), typeof(DamageNumberUI.DamageNumberPool));
         Add(root, "Presents", typeof(PresentManager), typeof(PresentFactory), typeof(PresentPool));
