@@ -137,6 +137,7 @@ public class App : MonoBehaviour, IManagerCollection
         }
         dataManager.LoadData(new ResourceDataLoader());
         BuildRoomTemplates();
+        BuildCharacterVisuals();
         CurrentLoadStep = LoadStep.LoadData;
 
         // The game-wide managers are set up before the profile loads into them; the views of the
@@ -243,6 +244,8 @@ public class App : MonoBehaviour, IManagerCollection
         BuildDungeon(root);
         Add(root, "DamageNumbers", typeof(DamageNumberUI.DamageNumbersManager), typeof(DamageNumberUI.DamageNumberPool));
         Add(root, "Presents", typeof(PresentManager), typeof(PresentFactory), typeof(PresentPool));
+        // The popup that online calls wait on when a request fails, a persistent scene object.
+        Add(root, "RequestFailedPopup", typeof(RequestFailedPopup));
 
         foreach (MonoBehaviour component in root.GetComponentsInChildren<MonoBehaviour>(true))
         {
@@ -285,6 +288,7 @@ public class App : MonoBehaviour, IManagerCollection
         data.PurchasedTemplate = Template("Purchased", typeof(RectTransform), typeof(RoomUIPurchasedState));
         data.UnPurchasedTemplate = Template("Unpurchased", typeof(RectTransform), typeof(RoomUIUnpurchasedState));
         data.RaidLocatorsTemplate = Template("RaidLocators", typeof(RaidLocators));
+        LayOutRaidLocators(data.RaidLocatorsTemplate.GetComponent<RaidLocators>());
         data.RoomSeperatorTemplate = Template("Separator", typeof(RectTransform), typeof(Image));
         data.RoomDarkenatorTemplate = Template("Darkenator", typeof(EnvironmentDarkenator));
         int rooms = GetManager<CurrencyGeneratorManager>().MaxGeneratorsPerGroup;
@@ -303,6 +307,74 @@ public class App : MonoBehaviour, IManagerCollection
         for (int i = 0; i < locations; ++i)
         {
             data.Locations[i] = new LocationData { TopEnvironmentTemplate = Template("TopEnvironment") };
+        }
+    }
+
+    /// <summary>
+    /// A room's raid markers as the room prefab places them: raiders walk from the start (x -5) to the
+    /// end (x 5), the defender stands at x 4, and three attack slots per range band lie before it,
+    /// the melee band nearest.
+    /// </summary>
+    private static void LayOutRaidLocators(RaidLocators locators)
+    {
+        locators.StartLocator.localPosition = new Vector3(-5f, 0f, 0f);
+        locators.EndLocator.localPosition = new Vector3(5f, 0f, 0f);
+        locators.DefenderLocator.localPosition = new Vector3(4f, 0f, 0f);
+        var slots = (List<Transform>)typeof(RaidLocators).GetField("m_raiderLocators", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(locators);
+        for (int i = 0; i < 9; ++i)
+        {
+            Transform slot = Add(locators.gameObject, "RaiderSlot" + i).transform;
+            slot.localPosition = new Vector3(3f - (i / 3) * 2f - (i % 3) * 0.5f, 0f, 0f);
+            slots.Add(slot);
+        }
+    }
+
+    /// <summary>
+    /// The visual prefab that every character's visual definition names: blank art with the parts
+    /// the raid drives (animator and its controller, visual components, animation events, sounds,
+    /// locators).
+    /// </summary>
+    private void BuildCharacterVisuals()
+    {
+        GameObject visual = Add(m_templates.gameObject, "CharacterVisual", typeof(Animator), typeof(BlankCharacterController),
+            typeof(CharacterVisualComponents), typeof(CharacterAnimEvent), typeof(RaidCharacterSoundController), typeof(CharacterLocators));
+        JoinReferences(visual.GetComponent<CharacterLocators>(), 1);
+        FieldInfo prefab = typeof(ACollectableVisualDefinition).GetField("m_prefabResource", BindingFlags.Instance | BindingFlags.NonPublic);
+        FieldInfo loaded = typeof(ResourcesObject).GetField("m_loadedObject", BindingFlags.Instance | BindingFlags.NonPublic);
+        CharacterManager characters = GetManager<CharacterManager>();
+        foreach (CharacterDefinition definition in characters.CharacterDatabase.Definitions)
+        {
+            loaded.SetValue(prefab.GetValue(characters.FindVisualsFromDefinition(definition)), visual);
+        }
+    }
+
+    /// <summary>
+    /// The animator controller of the blank character art: it has the parameters the game's character
+    /// controllers have, and its attack state sends the clip's animation events to the visual as the
+    /// engine does, the hit and then the clip's end.
+    /// </summary>
+    private sealed class BlankCharacterController : MonoBehaviour
+    {
+        private static readonly string[] s_parameters = { "Death", "Attack", "Hurt", "Walk", "Idle", "Special", "HitFlash", "Victory" };
+        private Animator m_animator;
+
+        private void Awake()
+        {
+            m_animator = GetComponent<Animator>();
+            foreach (string parameter in s_parameters)
+            {
+                m_animator.ResetTrigger(parameter);
+            }
+        }
+
+        private void LateUpdate()
+        {
+            if (m_animator.GetBool("Attack"))
+            {
+                m_animator.ResetTrigger("Attack");
+                SendMessage("DealDamage");
+                SendMessage("OnAttackCompleted");
+            }
         }
     }
 
@@ -375,11 +447,13 @@ public class App : MonoBehaviour, IManagerCollection
                 }
                 if (!typeof(UnityEngine.Object).IsAssignableFrom(fieldType))
                 {
-                    // The engine never leaves a serialized list, array or serializable class empty-handed.
+                    // The engine never leaves a serialized list, array or serializable class empty-handed;
+                    // an array of art (the level emblems) holds a blank sprite.
                     if (field.GetValue(component) == null && (fieldType.IsArray || typeof(IList).IsAssignableFrom(fieldType)
                         || (fieldType.IsClass && fieldType.IsSerializable && !fieldType.IsAbstract && fieldType != typeof(string) && fieldType.GetConstructor(Type.EmptyTypes) != null)))
                     {
-                        field.SetValue(component, fieldType.IsArray ? Array.CreateInstance(fieldType.GetElementType(), 0) : Activator.CreateInstance(fieldType));
+                        field.SetValue(component, fieldType == typeof(Sprite[]) ? new[] { new Sprite() }
+                            : fieldType.IsArray ? Array.CreateInstance(fieldType.GetElementType(), 0) : Activator.CreateInstance(fieldType));
                     }
                     JoinMap(component, field.GetValue(component) as IDictionary, depth);
                     continue;

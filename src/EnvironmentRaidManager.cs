@@ -214,7 +214,12 @@ public class EnvironmentRaidManager : MonoBehaviour, IInitialised
         // Marks every room as scored so later status updates award no further keys.
         m_lastRoomDestroyedIndex = maxRooms - 1;
         yield return new WaitForSeconds(m_victoryScrollEndWaitTime);
-        raid.QuickVictory();
+        // The raiders may have reached the end while the camera scrolled, which already ended the
+        // raid; only a raid still rampaging is won here.
+        if (raid.CurrentState == Raid.State.Rampaging)
+        {
+            raid.QuickVictory();
+        }
         // Cleared only after QuickVictory, so no second scroll can start while the raid is still
         // rampaging.
         m_victoryScroll = false;

@@ -192,6 +192,27 @@ namespace Server
             }
         }
 
+        /// <summary>The dungeon the user last sent with /dojo/2/user/update (with its "fac"), null until sent.</summary>
+        public IDictionary<string, object> SentDungeon(long userId)
+        {
+            lock (m_lock)
+            {
+                UserRecord user;
+                return m_users.TryGetValue(userId, out user) && user.Dungeon != null ? new Dictionary<string, object>(user.Dungeon) : null;
+            }
+        }
+
+        /// <summary>The user's score in the event, 0 when none was submitted.</summary>
+        public long Score(long eventId, long userId)
+        {
+            lock (m_lock)
+            {
+                long score;
+                Scores(eventId).TryGetValue(userId, out score);
+                return score;
+            }
+        }
+
         const long SecondsPerDay = 24 * 60 * 60;
 
         /// <summary>
