@@ -320,7 +320,8 @@ public class LeaderboardEventManager : MonoBehaviour, IInitialised, IProfileDele
                 SetUserScore(newScore);
             }
 
-            int stars = operation.Data.Stars;
+            // Keys are earned up to the cap of the current refill; past it the attack scores points only.
+            int stars = Mathf.Min(operation.Data.Stars, energyManager.KeysRemaining);
             if (stars > 0)
             {
                 ManagerCollection.Get<StarManager>().AttackStarWallet.Add(stars, EconomyTracking.Context.PvP_Attack, eventId.ToString());

@@ -180,7 +180,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void RaidKeysResetAtTheServersTimeAndAKeyChestOpensOnlyOnceTheServerAllowsIt()
+        public void RaidKeysStopAtTheCapAndResetAtTheServersTimeAndAKeyChestOpensOnlyOnceTheServerAllowsIt()
         {
             var server = StartServer();
             Boot(server.Url);
@@ -193,26 +193,35 @@ namespace Game.Tests
             FightToTheEnd(pvp);
             Assert.Equal(3, App.Get<EnergyManager>().KeysEarned);
 
+            // The second bot's three rooms earn only the two keys left before the cap of five.
+            App.Get<OnlineServiceManager>().GoRaiding(attackers, new List<SpellCard>());
+            Assert.True(RunUntil(() => pvp.CurrentState == PVPAttackRaidManager.State.Raiding, 10), "the second raid did not start");
+            FightToTheEnd(pvp);
+            Assert.Equal(6, App.Get<LeaderboardEventManager>().UserScore.score);
+            Assert.Equal(5, App.Get<EnergyManager>().KeysEarned);
+            Assert.Equal(5, Wallet(Currency.RaidKeyCurrency).Value);
+            Assert.False(App.Get<EnergyManager>().CanEarnMoreKeys());
+
             // The first key chest of the event: the server allows it, the keys pay for it and its
             // monster joins the collection; the next one waits for the server's cooldown.
             var keys = Wallet(Currency.RaidKeyCurrency);
             keys.Add(10, EconomyTracking.Context.Debug);
             var brutes = App.Get<CharacterManager>().GetDefenderByStringId("M002").Duplicates;
             OpenKeyChest();
-            Assert.Equal(3, keys.Value);
+            Assert.Equal(5, keys.Value);
             Assert.Equal(brutes + 1, App.Get<CharacterManager>().GetDefenderByStringId("M002").Duplicates);
             Assert.InRange(App.Get<RaidChestManager>().TimeRemaining, 2 * 3600 - 60, 2 * 3600);
 
             keys.Add(10, EconomyTracking.Context.Debug);
             OpenKeyChest();
-            Assert.Equal(13, keys.Value);
+            Assert.Equal(15, keys.Value);
             Assert.Equal(brutes + 1, App.Get<CharacterManager>().GetDefenderByStringId("M002").Duplicates);
 
             // The keys earned stay until the server's clock reaches the energy timer set with the raid.
             Restart(server.Url);
             WaitForTheEvent();
             RunFor(1);
-            Assert.Equal(3, App.Get<EnergyManager>().KeysEarned);
+            Assert.Equal(5, App.Get<EnergyManager>().KeysEarned);
             Assert.True(App.Get<RaidChestManager>().IsTimerActive);
 
             server.AdvanceTime(2 * 3600 + 1);
@@ -221,7 +230,7 @@ namespace Game.Tests
             Assert.True(RunUntil(() => App.Get<EnergyManager>().KeysEarned == 0, 10), "the keys earned were not reset");
             Assert.False(App.Get<RaidChestManager>().IsTimerActive);
             OpenKeyChest();
-            Assert.Equal(3, Wallet(Currency.RaidKeyCurrency).Value);
+            Assert.Equal(5, Wallet(Currency.RaidKeyCurrency).Value);
             Assert.Equal(brutes + 2, App.Get<CharacterManager>().GetDefenderByStringId("M002").Duplicates);
         }
 
