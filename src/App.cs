@@ -13,7 +13,7 @@ using UnityEngine.UI;
 /// ManagerCollection, then runs the load steps: the save store, the data, each manager's
 /// Initialise, the online connection, the profile, and the update loop.
 /// </summary>
-public class App : MonoBehaviour, IManagerCollection
+public partial class App : MonoBehaviour, IManagerCollection
 {
     /// <summary>
     /// In the order they run; the loading screen shows the step out of Done.
@@ -34,9 +34,9 @@ public class App : MonoBehaviour, IManagerCollection
     }
 
     /// <summary>
-    /// Seconds the start waits for the remote config before going on offline.
+    /// Seconds the start waits for PCubed to come online and the sign-in before going on offline.
     /// </summary>
-    private const float REMOTE_CONFIG_TIMEOUT = 10f;
+    private const float PCUBED_CONNECT_TIMEOUT = 10f;
 
     /// <summary>
     /// Seconds a reconnect waits for the app server.
@@ -62,6 +62,17 @@ public class App : MonoBehaviour, IManagerCollection
         { "RaidManager.m_defenderTemplate", new[] { typeof(RaidDefender) } },
         { "RaidManager.m_trapTemplate", new[] { typeof(RaidTrap) } },
         { "RaidManager.m_projectileTemplate", new[] { typeof(RaidProjectile) } },
+    };
+
+    /// <summary>
+    /// The scene objects' serialized arrays of components that the scene fills, by owner and field,
+    /// with their length: the tap damage visual shows one of its images for each tap; the PvP attack
+    /// screen shows the opponent's level emblem.
+    /// </summary>
+    private static readonly Dictionary<string, int> s_sceneArrays = new Dictionary<string, int>
+    {
+        { "TapDamageAnimator.m_images", 1 },
+        { "PVPRaidUI.m_emblems", 1 },
     };
 
     private readonly Dictionary<Type, MonoBehaviour> m_managers = new Dictionary<Type, MonoBehaviour>();
@@ -166,11 +177,16 @@ public class App : MonoBehaviour, IManagerCollection
         online.ConnectToPCubed();
         CurrentLoadStep = LoadStep.PCubedInit;
 
-        float endTime = Time.realtimeSinceStartup + REMOTE_CONFIG_TIMEOUT;
-        while (online.State == OnlineServiceManager.OnlineState.GoingOnline && Time.realtimeSinceStartup < endTime)
+        // Waits for the sign-in to both servers, which runs on the frame loop once PCubed is ready.
+        float endTime = Time.realtimeSinceStartup + PCUBED_CONNECT_TIMEOUT;
+        while ((online.State == OnlineServiceManager.OnlineState.GoingOnline || (online.IsPCubedConnected() && !online.IsDedicatedServerConnected()))
+            && Time.realtimeSinceStartup < endTime)
         {
             yield return null;
         }
+        // The remote config: the server's latest when PCubed is online, else the one the last start cached.
+        RemoteConfigManager remoteConfig = online.RemoteConfigManager;
+        yield return StartCoroutine(online.IsPCubedConnected() ? remoteConfig.UpdateRemoteConfig(false) : remoteConfig.GetCachedPayloads());
         CurrentLoadStep = LoadStep.ConnectToRemoteConfig;
         yield return null;
 
@@ -210,26 +226,27 @@ public class App : MonoBehaviour, IManagerCollection
         root.transform.SetParent(transform, false);
 
         GameObject online = Add(root, "Online", typeof(OnlineServiceManager), typeof(RemoteConfigManager), typeof(OnlineServiceRefresher));
-        Add(online, "PCubed", typeof(PCubedManager));
+        // The store's config and messaging read the PCubedManager on their own object (RequireComponent).
+        Add(online, "PCubed", typeof(PCubedManager), typeof(MelriLor.Store.ProductCatalogueConfig), typeof(MelriLor.Store.StoreMessaging));
         Add(online, "AppServer", typeof(ServerManager), typeof(RequestErrorHandler), typeof(ResponseHandler));
         Type[] managers =
         {
             typeof(Profile), typeof(DataManager), typeof(UpdatableManager), typeof(TimeManager), typeof(Tracking), typeof(Cameras),
             typeof(SessionTracking), typeof(GameAreaManager), typeof(MelriLor.Store.StoreManager),
-            typeof(MelriLor.Store.ProductCatalogueConfig), typeof(MelriLor.Store.StoreMessaging),
             typeof(SceneTransitionManager), typeof(UserInterfaceManager), typeof(TutorialManager), typeof(InputManager),
             typeof(AudioManager), typeof(SoundManager), typeof(MusicManager),
             typeof(RemoteSettingsManager), typeof(RestrictionsManager), typeof(DatabaseManager), typeof(MiscValuesManager),
             typeof(CurrencyGeneratorManager), typeof(TapDamageManager), typeof(PrestigeManager), typeof(TrophyManager),
+            // Data loads in this order: the defence setups index the defender and trap lists, so they come after.
             typeof(SuperChargerManager), typeof(CharacterManager), typeof(CharacterAssignmentManager), typeof(CharacterEffectManager),
-            typeof(DefenseSetupManager), typeof(TrapManager), typeof(SpellCardManager), typeof(PetManager), typeof(ArtifactManager),
+            typeof(TrapManager), typeof(DefenseSetupManager), typeof(SpellCardManager), typeof(PetManager), typeof(ArtifactManager),
             typeof(RaidManager), typeof(AuditManager), typeof(RaidChestManager), typeof(PVPAttackRaidManager),
             typeof(LeaderboardEventManager), typeof(LeaderboardManager), typeof(EnergyManager), typeof(StarManager),
             typeof(FactionsManager), typeof(SchoolRankManager), typeof(RewardManager), typeof(ChestRewardManager),
             typeof(FreeChestManager), typeof(DailyLoginManager), typeof(MissionManager), typeof(PlayerLevel),
             typeof(FomoStoreManager), typeof(AchievementManager), typeof(PurchaseManager), typeof(ChestCapManager),
             typeof(LimitedTimeOfferManager), typeof(SubscriptionManager), typeof(MonthlyCardManager), typeof(MonthlyGemCardManager),
-            typeof(InvestorManager), typeof(AdvertisingManager), typeof(InboxManager), typeof(NotificationsManager),
+            typeof(InvestorManager), typeof(AdvertisingManager), typeof(AppStorePurchaseManager), typeof(InboxManager), typeof(ClientMessagingManager), typeof(NotificationsManager),
             typeof(EnableNotificationsTrigger), typeof(RateGameTrigger), typeof(DKCShareManager), typeof(DKCCloudSaveHelper),
             typeof(LifetimeStats), typeof(SessionStats), typeof(SecurityScoreManager), typeof(CreditsManager),
             typeof(CharacterSoundManager),
@@ -242,9 +259,12 @@ public class App : MonoBehaviour, IManagerCollection
         }
         Add(root, "Chests", typeof(ChestManager), typeof(ChestVisualsDatabase));
         BuildDungeon(root);
+        // The HUD's multibuy button: how many counts a room's purchase button buys.
+        Add(root, "MultiplierButton", typeof(MultiplierButton));
+        Add(root, "Advertising", typeof(MelriLor.Advertising.Advertising));
         Add(root, "DamageNumbers", typeof(DamageNumberUI.DamageNumbersManager), typeof(DamageNumberUI.DamageNumberPool));
         Add(root, "Presents", typeof(PresentManager), typeof(PresentFactory), typeof(PresentPool));
-        // The popup that online calls wait on when a request fails, a persistent scene object.
+        // The scene's retry popup, which a retryable server request (a daily login refresh...) shows when it fails.
         Add(root, "RequestFailedPopup", typeof(RequestFailedPopup));
 
         foreach (MonoBehaviour component in root.GetComponentsInChildren<MonoBehaviour>(true))
@@ -255,16 +275,29 @@ public class App : MonoBehaviour, IManagerCollection
         foreach (MonoBehaviour component in m_managerList)
         {
             JoinReferences(component, 0);
+            // The values the scene sets on a manager (the popup scenes it knows by name...) are in Scene/<its type>.
+            TextAsset sceneValues = Resources.Load<TextAsset>("Scene/" + component.GetType().Name);
+            if (sceneValues != null)
+            {
+                JsonUtility.FromJsonOverwrite(sceneValues.text, component);
+            }
         }
+        // The ad providers that the scene's Advertising object lists for this platform: ironSource.
+        var adProviders = new MelriLor.Advertising.SinglePlatformCollection_Providers { TargetPlatform = UnityEngine.Application.platform };
+        adProviders.CollectionElements.Add(ScriptableObject.CreateInstance<MelriLor.Advertising.IronSourceProvider>());
+        GetManager<MelriLor.Advertising.Advertising>().ProviderCollection = new MelriLor.Advertising.PlatformSpecificCollection_Providers();
+        GetManager<MelriLor.Advertising.Advertising>().ProviderCollection.AllPlatformCollections.Add(adProviders);
+        RegisterPopupScenes();
         root.SetActive(true);
     }
 
     /// <summary>
-    /// The dungeon view: the environment under its scroll view and camera scroll.
+    /// The dungeon view: the environment under its scroll view, camera scroll and swipe input (a tap
+    /// on a raider holds the swipe off).
     /// </summary>
     private void BuildDungeon(GameObject root)
     {
-        GameObject dungeon = Add(root, "Dungeon", typeof(SproingyScrollRect), typeof(CameraScroll));
+        GameObject dungeon = Add(root, "Dungeon", typeof(SproingyScrollRect), typeof(CameraScroll), typeof(SwipeController));
         GameObject environment = Add(dungeon, "Environment", typeof(EnvironmentManager), typeof(EnvironmentConstructor));
         Add(environment, "Rooms", typeof(RoomCollection));
     }
@@ -447,15 +480,14 @@ public class App : MonoBehaviour, IManagerCollection
                 }
                 if (!typeof(UnityEngine.Object).IsAssignableFrom(fieldType))
                 {
-                    // The engine never leaves a serialized list, array or serializable class empty-handed;
-                    // an array of art (the level emblems) holds a blank sprite.
+                    // The engine never leaves a serialized list, array or serializable class empty-handed.
                     if (field.GetValue(component) == null && (fieldType.IsArray || typeof(IList).IsAssignableFrom(fieldType)
                         || (fieldType.IsClass && fieldType.IsSerializable && !fieldType.IsAbstract && fieldType != typeof(string) && fieldType.GetConstructor(Type.EmptyTypes) != null)))
                     {
-                        field.SetValue(component, fieldType == typeof(Sprite[]) ? new[] { new Sprite() }
-                            : fieldType.IsArray ? Array.CreateInstance(fieldType.GetElementType(), 0) : Activator.CreateInstance(fieldType));
+                        field.SetValue(component, fieldType.IsArray ? Array.CreateInstance(fieldType.GetElementType(), 0) : Activator.CreateInstance(fieldType));
                     }
                     JoinMap(component, field.GetValue(component) as IDictionary, depth);
+                    JoinArray(component, field, depth);
                     continue;
                 }
                 if ((UnityEngine.Object)field.GetValue(component) != null)
@@ -509,6 +541,25 @@ public class App : MonoBehaviour, IManagerCollection
     }
 
     /// <summary>
+    /// An array of s_sceneArrays holds a placeholder in each of its places.
+    /// </summary>
+    private void JoinArray(Component component, FieldInfo field, int depth)
+    {
+        int length;
+        Array array = field.GetValue(component) as Array;
+        if (!s_sceneArrays.TryGetValue(field.DeclaringType.Name + "." + field.Name, out length) || array.Length > 0)
+        {
+            return;
+        }
+        array = Array.CreateInstance(field.FieldType.GetElementType(), length);
+        for (int i = 0; i < length; ++i)
+        {
+            array.SetValue(Placeholder(component.transform, field.Name + i, field.FieldType.GetElementType(), null, depth), i);
+        }
+        field.SetValue(component, array);
+    }
+
+    /// <summary>
     /// The manager of the field's type; for a base type (a handler declared by its base class) the
     /// one on the same object, otherwise the only one of that kind.
     /// </summary>
@@ -539,6 +590,11 @@ public class App : MonoBehaviour, IManagerCollection
         bool prefab = name.IndexOf("template", StringComparison.OrdinalIgnoreCase) >= 0
             || name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
         GameObject go = new GameObject(name);
+        if (parent is RectTransform)
+        {
+            // The objects a UI object refers to are UI objects too.
+            go.AddComponent<RectTransform>();
+        }
         go.transform.SetParent(prefab ? m_templates : depth == 0 ? m_scene : parent, false);
         go.SetActive(!IsScreen(type));
         foreach (Type kind in kinds ?? (type == typeof(GameObject) ? Type.EmptyTypes : new[] { type }))
