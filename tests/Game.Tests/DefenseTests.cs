@@ -68,7 +68,7 @@ namespace Game.Tests
             trap.HandleAnimDealDamage();                         // the trap animation's damage event
             Assert.True(target.Health < health, "the trap's spell did not hurt the raider");
 
-            Assert.True(RunUntil(() => !RaidManager.IsActive(ManagerCollection.Get<RaidManager>().GetCurrentRaid()), 15), "the raid did not end");
+            Assert.True(RunUntilTheRaidEnds(15), "the raid did not end");
             int spent = maxCharges - trap.Charges;
             Assert.True(RunUntil(() => trap.Charges == maxCharges, trap.RechargeTimePerCharge * spent + 3), "the trap did not recharge");
             Assert.True((System.DateTime.UtcNow - firedAt).TotalSeconds >= trap.RechargeTimePerCharge * spent - 0.5, "the trap recharged early");
@@ -275,14 +275,14 @@ namespace Game.Tests
             Assert.Equal(1, raids.GetCurrentRaid().Environment.Index);
             Assert.Equal(homeRate, home.CalculateMultipliedOutputPerSecond(MultiplierTypes.All), 6);
             Assert.Equal(awayRate, away.CalculateMultipliedOutputPerSecond(MultiplierTypes.All), 6);
-            Assert.True(RunUntil(() => !RaidManager.IsActive(raids.GetCurrentRaid()), 15), "the raid did not end");
+            Assert.True(RunUntilTheRaidEnds(15), "the raid did not end");
 
             audits.ForceSetNextAuditEnvironment(0);
             audits.StartAudit();
             RunFor(0.5f);
             Assert.True(home.CalculateMultipliedOutputPerSecond(MultiplierTypes.All) > homeRate * 1.5, "the pet did not buff its location");
             Assert.Equal(awayRate, away.CalculateMultipliedOutputPerSecond(MultiplierTypes.All), 6);
-            Assert.True(RunUntil(() => !RaidManager.IsActive(raids.GetCurrentRaid()), 15), "the raid did not end");
+            Assert.True(RunUntilTheRaidEnds(15), "the raid did not end");
             RunFor(0.5f);
             Assert.Equal(homeRate, home.CalculateMultipliedOutputPerSecond(MultiplierTypes.All), 6);
         }

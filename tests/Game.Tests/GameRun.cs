@@ -63,6 +63,24 @@ namespace Game.Tests
             return true;
         }
 
+        /// <summary>
+        /// Runs frames until the AI raid under way is over: it ends with its summary, and the player's
+        /// OK on the summary (pressed once the summary shows) hands out the raid's chest and ends it.
+        /// </summary>
+        protected static bool RunUntilTheRaidEnds(double seconds)
+        {
+            var raids = ManagerCollection.Get<RaidManager>();
+            var scenes = ManagerCollection.Get<SceneTransitionManager>();
+            RaidSummaryScreen shown = null;
+            return RunUntil(() =>
+            {
+                var summary = scenes.GetCurrentPopup<RaidSummaryScreen>();
+                if (summary != null && summary == shown && summary.IsOpen) summary.OkayButtonPressed();
+                shown = summary;
+                return !RaidManager.IsActive(raids.GetCurrentRaid());
+            }, seconds);
+        }
+
         protected static void RunFor(float seconds)
         {
             for (float t = 0; t < seconds; t += Frame) FrameLoop.Step(Frame);

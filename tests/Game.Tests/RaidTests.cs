@@ -22,9 +22,12 @@ namespace Game.Tests
             StartRaidWhenTheTimerRunsOut();
             Assert.True(raids.IsInRaid());
             Assert.Equal("L000_RAID000", raids.GetCurrentAudit().Definition.ID);
-            Assert.True(RunUntil(() => !raids.IsInRaid(), 20), "the raid did not end");
 
-            // The defender held the first room: the raiders fell and the next raid of the location comes next.
+            // The defender held the first room: the raiders fell, the chest of the raid's summary gives a
+            // key and gems, and the next raid of the location comes next.
+            Assert.True(RunUntilTheRaidEnds(20), "the raid did not end");
+            Assert.Equal(1, Wallet(Currency.RaidKeyCurrency).Value);
+            Assert.InRange(Wallet(Currency.PremiumCurrency).Value, 1, 2);
             Assert.Equal(1, raids.AuditRaidsWonThisPrestige);
             Assert.Equal("L000_RAID001", audits.NextAuditDefinition().Definition.ID);
             Assert.InRange(audits.SecondsRemainingBeforeNextAudit, 590, 600);
@@ -48,12 +51,13 @@ namespace Game.Tests
 
             StartRaidWhenTheTimerRunsOut();
             double goldBefore = Wallet(Currency.SoftCurrency).Value;
-            Assert.True(RunUntil(() => !raids.IsInRaid(), 20), "the raid did not end");
+            Assert.True(RunUntilTheRaidEnds(20), "the raid did not end");
 
-            // Each of the two raiders took a tenth of the gold when it got through the three rooms;
-            // the same raid comes back after the failed raid delay.
+            // Each of the two raiders took a tenth of the gold when it got through the three rooms; no
+            // chest, and the same raid comes back after the failed raid delay.
             Assert.InRange(raids.GetCurrentAudit().CurrencyLost, 0.19 * 1000, 0.19 * 1100);
             Assert.True(Wallet(Currency.SoftCurrency).Value < goldBefore - 100, "the gold was not taken");
+            Assert.Equal(0, Wallet(Currency.RaidKeyCurrency).Value);
             Assert.Equal(0, raids.AuditRaidsWonThisPrestige);
             Assert.Equal("L000_RAID000", audits.NextAuditDefinition().Definition.ID);
             Assert.InRange(audits.SecondsRemainingBeforeNextAudit, 50, 60);
@@ -64,7 +68,7 @@ namespace Game.Tests
             RunFor(Frame);
             EnvironmentManager.RaidTimer._OnRaidTimerTapped();
             Assert.True(raids.IsInRaid());
-            Assert.True(RunUntil(() => !raids.IsInRaid(), 20), "the second raid did not end");
+            Assert.True(RunUntilTheRaidEnds(20), "the second raid did not end");
             Assert.Equal("L000_RAID001", audits.NextAuditDefinition().Definition.ID);
 
             App.Get<PrestigeManager>().Prestige();
@@ -84,10 +88,10 @@ namespace Game.Tests
             var audits = App.Get<AuditManager>();
             var raids = App.Get<RaidManager>();
             StartRaidWhenTheTimerRunsOut();
-            Assert.True(RunUntil(() => !raids.IsInRaid(), 20), "the first raid did not end");
+            Assert.True(RunUntilTheRaidEnds(20), "the first raid did not end");
             RunFor(1);
             var gems = Wallet(Currency.PremiumCurrency);
-            Assert.Equal(0, gems.Value);
+            gems.Spend(gems.Value, EconomyTracking.Context.Debug);
 
             // About 598 seconds are left: 5 gems at 0.01 a second, which the player does not have.
             double secondsLeft = audits.SecondsRemainingBeforeNextAudit;
