@@ -7,6 +7,7 @@
 // Input, one command a line on stdin:
 //   call <GameObject> <Component> <Method> [argument]   invoke a handler (argument: int, float, bool or text)
 //   pause | resume                                       the OS sending the app to the background and back
+//   back                                                 the device's back key
 //   quit
 using System;
 using System.Collections.Concurrent;
@@ -74,6 +75,7 @@ static class Program
             case "quit": UnityEngine.Application.Quit(); return;
             case "pause": FrameLoop.SendApplicationPause(true); return;
             case "resume": FrameLoop.SendApplicationPause(false); return;
+            case "back": FrameLoop.PressKey(KeyCode.Escape); return;
             case "call":
                 if (words.Length < 4) break;
                 Call(words[1], words[2], words[3], words.Length > 4 ? words[4] : null);

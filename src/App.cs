@@ -6,6 +6,7 @@ using Clicker.Core;
 using MelriLor.Core.Storage;
 using MelriLor.PCubed;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 /// <summary>
@@ -62,7 +63,15 @@ public class App : MonoBehaviour, IManagerCollection
         { "RaidManager.m_defenderTemplate", new[] { typeof(RaidDefender) } },
         { "RaidManager.m_trapTemplate", new[] { typeof(RaidTrap) } },
         { "RaidManager.m_projectileTemplate", new[] { typeof(RaidProjectile) } },
+        { "LanguageSelectionPopup.m_languageTemplate", new[] { typeof(RectTransform), typeof(LanguageToggle) } },
+        { "LanguageSelectionPopup.m_container", new[] { typeof(RectTransform), typeof(VerticalLayoutGroup) } },
     };
+
+    /// <summary>
+    /// Fields the scenes leave empty here, by owner and field: a popup's open and close animation is
+    /// art, so a popup opens and closes at once.
+    /// </summary>
+    private static readonly HashSet<string> s_unanimated = new HashSet<string> { "Popup.m_popAnimator" };
 
     private readonly Dictionary<Type, MonoBehaviour> m_managers = new Dictionary<Type, MonoBehaviour>();
     private readonly List<MonoBehaviour> m_managerList = new List<MonoBehaviour>();
@@ -115,6 +124,7 @@ public class App : MonoBehaviour, IManagerCollection
         CurrentLoadStep = LoadStep.None;
         DontDestroyOnLoad(gameObject);
         ManagerCollection.SetCollection(this);
+        SceneManager.sceneLoaded += FillPopupScene;
         CreateManagers();
         CurrentLoadStep = LoadStep.CreateManagers;
     }
@@ -185,8 +195,19 @@ public class App : MonoBehaviour, IManagerCollection
         CurrentLoadStep = LoadStep.StartUpdating;
         yield return null;
 
+        // The game screen opens over the start; the intro sequence (the tutorial among it) runs on it.
+        SceneTransitionManager sceneTransitionManager = GetManager<SceneTransitionManager>();
+        sceneTransitionManager.ChangeToScreen(SceneTransitionManager.ScreenType.Game);
+        yield return new WaitWhile(() => sceneTransitionManager.IsLoadInProgress);
+        GetManager<IntroPopupManager>().OnGameStart();
+
         CurrentLoadStep = LoadStep.Done;
         Debug.Log("App: started");
+    }
+
+    private void OnDestroy()
+    {
+        SceneManager.sceneLoaded -= FillPopupScene;
     }
 
     private void OnApplicationQuit()
@@ -222,6 +243,7 @@ public class App : MonoBehaviour, IManagerCollection
             typeof(Profile), typeof(DataManager), typeof(UpdatableManager), typeof(TimeManager), typeof(Tracking), typeof(Cameras),
             typeof(SessionTracking), typeof(GameAreaManager), typeof(MelriLor.Store.StoreManager),
             typeof(SceneTransitionManager), typeof(UserInterfaceManager), typeof(TutorialManager), typeof(InputManager),
+            typeof(IntroPopupManager), typeof(BackButtonManager),
             typeof(AudioManager), typeof(SoundManager), typeof(MusicManager),
             typeof(RemoteSettingsManager), typeof(RestrictionsManager), typeof(DatabaseManager), typeof(MiscValuesManager),
             typeof(CurrencyGeneratorManager), typeof(TapDamageManager), typeof(PrestigeManager), typeof(TrophyManager),
@@ -257,6 +279,7 @@ public class App : MonoBehaviour, IManagerCollection
         }
         foreach (MonoBehaviour component in m_managerList)
         {
+            LoadSceneValues(component);
             JoinReferences(component, 0);
         }
         root.SetActive(true);
@@ -328,6 +351,40 @@ public class App : MonoBehaviour, IManagerCollection
     }
 
     /// <summary>
+    /// The values the scene holds on a component besides its references (the screen lists, the
+    /// startup steps, a popup's tabs) come from Resources/Scenes/&lt;its type&gt;.json where a job needs them.
+    /// </summary>
+    private static void LoadSceneValues(Component component)
+    {
+        TextAsset values = Resources.Load<TextAsset>("Scenes/" + component.GetType().Name);
+        if (values != null)
+        {
+            JsonUtility.FromJsonOverwrite(values.text, component);
+        }
+    }
+
+    /// <summary>
+    /// A popup or section scene, named after its screen's class, holds that screen on a root with
+    /// its canvas, its values and references set as the scene file would before the screen wakes.
+    /// </summary>
+    private void FillPopupScene(Scene scene, LoadSceneMode mode)
+    {
+        Type type = Type.GetType(scene.name);
+        if (type == null || !typeof(Popup).IsAssignableFrom(type))
+        {
+            return;
+        }
+        GameObject root = new GameObject(scene.name);
+        root.SetActive(false);
+        SceneManager.MoveGameObjectToScene(root, scene);
+        root.AddComponent<Canvas>();
+        Component popup = root.AddComponent(type);
+        LoadSceneValues(popup);
+        JoinReferences(popup, 1);
+        root.SetActive(true);
+    }
+
+    /// <summary>
     /// The views of the game scene, set up after the profile has loaded.
     /// </summary>
     private static bool IsView(MonoBehaviour manager)
@@ -372,7 +429,16 @@ public class App : MonoBehaviour, IManagerCollection
     /// </summary>
     private void JoinReferences(Component component, int depth)
     {
-        for (Type type = component.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
+        JoinFields(component, component, depth);
+    }
+
+    /// <summary>
+    /// Fills the fields of a component or of a serializable object inside it (an element of a list
+    /// the scene values fill, such as a popup's tabs).
+    /// </summary>
+    private void JoinFields(object target, Component component, int depth)
+    {
+        for (Type type = target.GetType(); type != null && type != typeof(MonoBehaviour) && type != typeof(object); type = type.BaseType)
         {
             foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
@@ -384,15 +450,16 @@ public class App : MonoBehaviour, IManagerCollection
                 if (!typeof(UnityEngine.Object).IsAssignableFrom(fieldType))
                 {
                     // The engine never leaves a serialized list, array or serializable class empty-handed.
-                    if (field.GetValue(component) == null && (fieldType.IsArray || typeof(IList).IsAssignableFrom(fieldType)
+                    if (field.GetValue(target) == null && (fieldType.IsArray || typeof(IList).IsAssignableFrom(fieldType)
                         || (fieldType.IsClass && fieldType.IsSerializable && !fieldType.IsAbstract && fieldType != typeof(string) && fieldType.GetConstructor(Type.EmptyTypes) != null)))
                     {
-                        field.SetValue(component, fieldType.IsArray ? Array.CreateInstance(fieldType.GetElementType(), 0) : Activator.CreateInstance(fieldType));
+                        field.SetValue(target, fieldType.IsArray ? Array.CreateInstance(fieldType.GetElementType(), 0) : Activator.CreateInstance(fieldType));
                     }
-                    JoinMap(component, field.GetValue(component) as IDictionary, depth);
+                    JoinMap(component, field.GetValue(target) as IDictionary, depth);
+                    JoinElements(component, field.GetValue(target) as IList, depth);
                     continue;
                 }
-                if ((UnityEngine.Object)field.GetValue(component) != null)
+                if ((UnityEngine.Object)field.GetValue(target) != null || s_unanimated.Contains(type.Name + "." + field.Name))
                 {
                     continue;
                 }
@@ -411,8 +478,26 @@ public class App : MonoBehaviour, IManagerCollection
                 }
                 if (value != null)
                 {
-                    field.SetValue(component, value);
+                    field.SetValue(target, value);
                 }
+            }
+        }
+    }
+
+    /// <summary>
+    /// The serializable objects in a scene list hold scene objects of their own.
+    /// </summary>
+    private void JoinElements(Component component, IList list, int depth)
+    {
+        if (list == null || list is Array && list.GetType().GetElementType().IsValueType)
+        {
+            return;
+        }
+        foreach (object element in list)
+        {
+            if (element != null && !(element is UnityEngine.Object) && !(element is string) && element.GetType().IsSerializable && element.GetType().IsClass)
+            {
+                JoinFields(element, component, depth);
             }
         }
     }

@@ -95,7 +95,17 @@ namespace UnityEngine
         public int ascent { get; set; } = 16;
         public int lineHeight { get; set; } = 19;
         public void RequestCharactersInTexture(string characters, int size, FontStyle style) { }
-        public bool GetCharacterInfo(char ch, out CharacterInfo info, int size, FontStyle style) { info = default(CharacterInfo); return false; }
+        /// <summary>
+        /// A plain fixed-width font: every glyph is half as wide as its size (a bold one a pixel wider)
+        /// and stands on the baseline, three quarters of the size tall.
+        /// </summary>
+        public bool GetCharacterInfo(char ch, out CharacterInfo info, int size, FontStyle style)
+        {
+            if (size == 0) size = fontSize;
+            int width = size / 2 + ((style & FontStyle.Bold) != 0 ? 1 : 0);
+            info = new CharacterInfo { index = ch, size = size, style = style, advance = width, minX = 0, maxX = width, minY = 0, maxY = size * 3 / 4 };
+            return true;
+        }
     }
 
     public struct TextGenerationSettings

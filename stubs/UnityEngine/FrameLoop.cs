@@ -37,7 +37,11 @@ namespace UnityEngine
             foreach (var b in LiveBehaviours()) if (b.m_started) Messages.Send(b, "LateUpdate");
             RunCoroutines(true);
             RunDestroys();
+            Input.ReleaseKeys();
         }
+
+        /// <summary>A key the device sends (the back key is Escape): down for the next frame.</summary>
+        public static void PressKey(KeyCode key) { Input.PressKey(key); }
 
         static IEnumerable<MonoBehaviour> LiveBehaviours()
         {
@@ -83,6 +87,8 @@ namespace UnityEngine
             Resources.ClearCache();
             PlayerPrefs.Reload();
             Time.Reset();
+            SceneManagement.SceneManager.Reset();
+            Input.ReleaseKeys();
             QuitRequested = false;
         }
 

@@ -271,7 +271,10 @@ namespace UnityEngine
     {
         public static int touchCount { get { return 0; } }
         public static Touch GetTouch(int index) { throw new ArgumentException("Index out of bounds."); }
-        public static bool GetKeyDown(KeyCode key) { return false; }
+        static readonly HashSet<KeyCode> s_keysDown = new HashSet<KeyCode>();
+        internal static void PressKey(KeyCode key) { s_keysDown.Add(key); }
+        internal static void ReleaseKeys() { s_keysDown.Clear(); }
+        public static bool GetKeyDown(KeyCode key) { return s_keysDown.Contains(key); }
         public static bool GetKeyUp(KeyCode key) { return false; }
         public static bool GetKey(KeyCode key) { return false; }
         public static bool GetMouseButtonDown(int button) { return false; }

@@ -98,6 +98,18 @@ namespace UnityEngine.SceneManagement
             if (h != null) h(new Scene(data.Handle));
         }
 
+        /// <summary>Moves a root object into another loaded scene.</summary>
+        public static void MoveGameObjectToScene(GameObject go, Scene scene) { go.m_sceneHandle = scene.m_Handle; }
+
+        /// <summary>Back to the one first scene, as a fresh engine has it.</summary>
+        internal static void Reset()
+        {
+            s_scenes.Clear();
+            s_scenes.Add(new SceneData { Handle = 1, Name = "Main", Loaded = true });
+            s_active = 1;
+            s_nextHandle = 2;
+        }
+
         public static AsyncOperation UnloadSceneAsync(string sceneName) { return UnloadSceneAsync(GetSceneByName(sceneName)); }
         public static AsyncOperation UnloadSceneAsync(Scene scene)
         {
