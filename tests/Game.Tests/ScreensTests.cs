@@ -183,5 +183,114 @@ namespace Game.Tests
             Assert.Equal("French", MelriLor.Localisation.Localisation.Instance.CurrentLanguage);
             Assert.Equal("1. La Cave", Find<UnityEngine.UI.Text>("m_environmentName").text);
         }
+
+        [Fact]
+        public void TheSettingsButtonTogglesThePopupAPopupUnderAnotherCannotCloseAndTheInboxTabTakesTheFirstBackAndSoundSettingsAreKept()
+        {
+            Boot();
+            var topBar = Find<TopBar>("m_topbar");
+            var bottomBar = Object.FindObjectOfType<BottomBar>().transform.Find("m_contentParent").gameObject;
+            Assert.True(bottomBar.activeInHierarchy);
+
+            topBar.OnSettingsClicked();
+            Assert.Equal(SceneTransitionManager.ShowPopupResult.FailedToShow, Scenes.ShowPopup(PopupType.Credits));   // refused while a load is running
+            RunFor(0.2f);
+            var settings = Scenes.GetCurrentPopup<SettingsPopup>();
+            Assert.False(bottomBar.activeInHierarchy);                        // the settings show only the top bar
+            int scenes = SceneManager.sceneCount;
+            Assert.Equal(SceneTransitionManager.ShowPopupResult.Shown, Scenes.ShowPopup(PopupType.Settings));
+            RunFor(0.2f);
+            Assert.Equal(scenes, SceneManager.sceneCount);                    // asking for the popup on top loads nothing
+
+            Scenes.ShowPopup(PopupType.Credits);
+            RunFor(0.2f);
+            settings.OnCloseClicked();                                         // not on top: it stays
+            Assert.Equal(PopupType.Credits, Scenes.CurrentPopupType);
+            Assert.True(settings != null && settings.IsOpen);
+            Back();
+            Assert.Same(settings, Scenes.CurrentPopup);
+
+            settings.ShowTab(1);                                               // the inbox tab
+            Back();
+            Assert.Same(settings, Scenes.CurrentPopup);
+            Back();
+            Assert.False(Scenes.IsPopupVisible);
+            Assert.True(bottomBar.activeInHierarchy);
+
+            topBar.OnSettingsClicked();
+            RunFor(0.2f);
+            Assert.Equal(PopupType.Settings, Scenes.CurrentPopupType);
+            App.Get<AudioManager>().GetChannel(VolumeControl.Channel.Music).Mute(true);   // the music slider's mute toggle
+            topBar.OnSettingsClicked();                                        // the same button closes it
+            RunFor(0.2f);
+            Assert.False(Scenes.IsPopupVisible);
+            RunFor(1);
+
+            Restart();
+            Assert.True(App.Get<AudioManager>().MusicMuted);
+            Assert.False(App.Get<AudioManager>().SoundsMuted);
+        }
+
+        [Fact]
+        public void DuringTheTutorialTheBackKeyAsksToExitAnUnfinishedTutorialRunsAgainAndAFinishedOneKeepsItsAreasUnlocked()
+        {
+            Boot();
+            var tutorials = App.Get<TutorialManager>();
+            BuyRooms(2);
+            RunFor(0.2f);
+            Assert.True(tutorials.IsTutorialActive());
+
+            Scenes.ShowPopup(PopupType.LanguageSelection);
+            RunFor(0.2f);
+            Back();                                                            // not a popup the tutorial lets the back key close
+            Assert.Equal(PopupType.ExitConfirmation, Scenes.CurrentPopupType);
+            Back();
+            Assert.Equal(PopupType.LanguageSelection, Scenes.CurrentPopupType);
+            RunFor(1);
+
+            Restart();
+            tutorials = App.Get<TutorialManager>();
+            Assert.False(tutorials.IsTutorialFinished("NUF_INBOX"));
+            RunFor(0.2f);
+            Assert.True(tutorials.IsTutorialActive());                        // the condition still holds: it starts again
+            Find<TopBar>("m_topbar").OnSettingsClicked();
+            RunFor(0.2f);
+            Assert.True(tutorials.IsTutorialFinished("NUF_INBOX"));
+            App.Get<GameAreaManager>().LockArea(GameAreas.Inbox);
+            RunFor(1);
+
+            Restart();
+            RunFor(0.2f);
+            Assert.True(App.Get<GameAreaManager>().GetArea(GameAreas.Inbox).IsAvailable);   // the finished tutorial unlocks its areas again
+            Assert.False(App.Get<TutorialManager>().IsTutorialActive());
+        }
+
+        [Fact]
+        public void AnAreaAnnouncesOnlyChangesAndOnlyItsAvailabilityIsSaved()
+        {
+            Boot();
+            var areas = App.Get<GameAreaManager>();
+            var updates = new System.Collections.Generic.List<GameAreas>();
+            areas.OnGameAreaUpdated += state => updates.Add(state.GameArea);
+
+            areas.UnlockArea(GameAreas.PvPRaids);
+            areas.UnlockArea(GameAreas.PvPRaids);
+            areas.CTAArea(GameAreas.PvPRaids);
+            areas.CTAArea(GameAreas.PvPRaids);
+            areas.BadgeArea(GameAreas.PvPRaids, BadgeTypes.Count, 3);
+            areas.BadgeArea(GameAreas.PvPRaids, BadgeTypes.Count, 3);
+            areas.UnlockArea(GameAreas.Multibuy);
+            Assert.Equal(new[] { GameAreas.PvPRaids, GameAreas.PvPRaids, GameAreas.PvPRaids, GameAreas.Multibuy }, updates);
+            RunFor(1);
+            areas.LockArea(GameAreas.Multibuy);
+            RunFor(1);
+
+            Restart();
+            var pvp = App.Get<GameAreaManager>().GetArea(GameAreas.PvPRaids);
+            Assert.True(pvp.IsAvailable);
+            Assert.False(pvp.IsCTA);
+            Assert.Equal(BadgeTypes.None, pvp.BadgeType);
+            Assert.False(App.Get<GameAreaManager>().GetArea(GameAreas.Multibuy).IsAvailable);
+        }
     }
 }
