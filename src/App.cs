@@ -6,7 +6,6 @@ using Clicker.Core;
 using MelriLor.Core.Storage;
 using MelriLor.PCubed;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 /// <summary>
@@ -14,7 +13,7 @@ using UnityEngine.UI;
 /// ManagerCollection, then runs the load steps: the save store, the data, each manager's
 /// Initialise, the online connection, the profile, and the update loop.
 /// </summary>
-public class App : MonoBehaviour, IManagerCollection
+public partial class App : MonoBehaviour, IManagerCollection
 {
     /// <summary>
     /// In the order they run; the loading screen shows the step out of Done.
@@ -68,10 +67,13 @@ public class App : MonoBehaviour, IManagerCollection
     };
 
     /// <summary>
-    /// Fields the scenes leave empty here, by owner and field: a popup's open and close animation is
-    /// art, so a popup opens and closes at once.
+    /// The scene objects' serialized arrays of components that the scene fills, by owner and field,
+    /// with their length: the tap damage visual shows one of its images for each tap.
     /// </summary>
-    private static readonly HashSet<string> s_unanimated = new HashSet<string> { "Popup.m_popAnimator" };
+    private static readonly Dictionary<string, int> s_sceneArrays = new Dictionary<string, int>
+    {
+        { "TapDamageAnimator.m_images", 1 },
+    };
 
     private readonly Dictionary<Type, MonoBehaviour> m_managers = new Dictionary<Type, MonoBehaviour>();
     private readonly List<MonoBehaviour> m_managerList = new List<MonoBehaviour>();
@@ -124,7 +126,6 @@ public class App : MonoBehaviour, IManagerCollection
         CurrentLoadStep = LoadStep.None;
         DontDestroyOnLoad(gameObject);
         ManagerCollection.SetCollection(this);
-        SceneManager.sceneLoaded += FillPopupScene;
         CreateManagers();
         CurrentLoadStep = LoadStep.CreateManagers;
     }
@@ -169,6 +170,13 @@ public class App : MonoBehaviour, IManagerCollection
                 ((IInitialised)manager).Initialise();
             }
         }
+        // The HUD's multibuy button (how many counts a room's purchase button buys) reads the
+        // dungeon's context, so it wakes once the dungeon is set up.
+        GameObject multibuy = new GameObject("MultiplierButton");
+        multibuy.SetActive(false);
+        multibuy.transform.SetParent(m_scene, false);
+        JoinReferences(multibuy.AddComponent<MultiplierButton>(), 1);
+        multibuy.SetActive(true);
         CurrentLoadStep = LoadStep.InitialiseManagers;
 
         OnlineServiceManager online = GetManager<OnlineServiceManager>();
@@ -189,7 +197,8 @@ public class App : MonoBehaviour, IManagerCollection
         yield return null;
 
         CurrentLoadStep = LoadStep.InitialisePlatformServices;
-        yield return null;
+        // Cloud save starts only where Google Play Games services are found on the device.
+        yield return StartCoroutine(GetManager<DKCCloudSaveHelper>().Initialise());
 
         updatableManager.StartUpdating();
         CurrentLoadStep = LoadStep.StartUpdating;
@@ -203,11 +212,6 @@ public class App : MonoBehaviour, IManagerCollection
 
         CurrentLoadStep = LoadStep.Done;
         Debug.Log("App: started");
-    }
-
-    private void OnDestroy()
-    {
-        SceneManager.sceneLoaded -= FillPopupScene;
     }
 
     private void OnApplicationQuit()
@@ -256,7 +260,7 @@ public class App : MonoBehaviour, IManagerCollection
             typeof(FreeChestManager), typeof(DailyLoginManager), typeof(MissionManager), typeof(PlayerLevel),
             typeof(FomoStoreManager), typeof(AchievementManager), typeof(PurchaseManager), typeof(ChestCapManager),
             typeof(LimitedTimeOfferManager), typeof(SubscriptionManager), typeof(MonthlyCardManager), typeof(MonthlyGemCardManager),
-            typeof(InvestorManager), typeof(AdvertisingManager), typeof(InboxManager), typeof(NotificationsManager),
+            typeof(InvestorManager), typeof(AdvertisingManager), typeof(AppStorePurchaseManager), typeof(InboxManager), typeof(ClientMessagingManager), typeof(NotificationsManager),
             typeof(EnableNotificationsTrigger), typeof(RateGameTrigger), typeof(DKCShareManager), typeof(DKCCloudSaveHelper),
             typeof(LifetimeStats), typeof(SessionStats), typeof(SecurityScoreManager), typeof(CreditsManager),
             typeof(CharacterSoundManager),
@@ -268,9 +272,14 @@ public class App : MonoBehaviour, IManagerCollection
             Add(root, type.Name, type);
         }
         Add(root, "Chests", typeof(ChestManager), typeof(ChestVisualsDatabase));
+        // The scene's analytics object; the provider assets it lists are in Scene/Analytics.
+        Add(root, "Analytics", typeof(MelriLor.Analytics.Analytics));
         BuildDungeon(root);
+        Add(root, "Advertising", typeof(MelriLor.Advertising.Advertising));
         Add(root, "DamageNumbers", typeof(DamageNumberUI.DamageNumbersManager), typeof(DamageNumberUI.DamageNumberPool));
         Add(root, "Presents", typeof(PresentManager), typeof(PresentFactory), typeof(PresentPool));
+        // The scene's retry popup, which a retryable server request (a daily login refresh...) shows when it fails.
+        Add(root, "RequestFailedPopup", typeof(RequestFailedPopup));
 
         foreach (MonoBehaviour component in root.GetComponentsInChildren<MonoBehaviour>(true))
         {
@@ -279,18 +288,30 @@ public class App : MonoBehaviour, IManagerCollection
         }
         foreach (MonoBehaviour component in m_managerList)
         {
-            LoadSceneValues(component);
             JoinReferences(component, 0);
+            // The values the scene sets on a manager (the popup scenes it knows by name...) are in Scene/<its type>.
+            TextAsset sceneValues = Resources.Load<TextAsset>("Scene/" + component.GetType().Name);
+            if (sceneValues != null)
+            {
+                JsonUtility.FromJsonOverwrite(sceneValues.text, component);
+            }
         }
+        // The ad providers that the scene's Advertising object lists for this platform: ironSource.
+        var adProviders = new MelriLor.Advertising.SinglePlatformCollection_Providers { TargetPlatform = UnityEngine.Application.platform };
+        adProviders.CollectionElements.Add(ScriptableObject.CreateInstance<MelriLor.Advertising.IronSourceProvider>());
+        GetManager<MelriLor.Advertising.Advertising>().ProviderCollection = new MelriLor.Advertising.PlatformSpecificCollection_Providers();
+        GetManager<MelriLor.Advertising.Advertising>().ProviderCollection.AllPlatformCollections.Add(adProviders);
+        RegisterPopupScenes();
         root.SetActive(true);
     }
 
     /// <summary>
-    /// The dungeon view: the environment under its scroll view and camera scroll.
+    /// The dungeon view: the environment under its scroll view, camera scroll and swipe input (a tap
+    /// on a raider holds the swipe off).
     /// </summary>
     private void BuildDungeon(GameObject root)
     {
-        GameObject dungeon = Add(root, "Dungeon", typeof(SproingyScrollRect), typeof(CameraScroll));
+        GameObject dungeon = Add(root, "Dungeon", typeof(SproingyScrollRect), typeof(CameraScroll), typeof(SwipeController));
         GameObject environment = Add(dungeon, "Environment", typeof(EnvironmentManager), typeof(EnvironmentConstructor));
         Add(environment, "Rooms", typeof(RoomCollection));
     }
@@ -351,40 +372,6 @@ public class App : MonoBehaviour, IManagerCollection
     }
 
     /// <summary>
-    /// The values the scene holds on a component besides its references (the screen lists, the
-    /// startup steps, a popup's tabs) come from Resources/Scenes/&lt;its type&gt;.json where a job needs them.
-    /// </summary>
-    private static void LoadSceneValues(Component component)
-    {
-        TextAsset values = Resources.Load<TextAsset>("Scenes/" + component.GetType().Name);
-        if (values != null)
-        {
-            JsonUtility.FromJsonOverwrite(values.text, component);
-        }
-    }
-
-    /// <summary>
-    /// A popup or section scene, named after its screen's class, holds that screen on a root with
-    /// its canvas, its values and references set as the scene file would before the screen wakes.
-    /// </summary>
-    private void FillPopupScene(Scene scene, LoadSceneMode mode)
-    {
-        Type type = Type.GetType(scene.name);
-        if (type == null || !typeof(Popup).IsAssignableFrom(type))
-        {
-            return;
-        }
-        GameObject root = new GameObject(scene.name);
-        root.SetActive(false);
-        SceneManager.MoveGameObjectToScene(root, scene);
-        root.AddComponent<Canvas>();
-        Component popup = root.AddComponent(type);
-        LoadSceneValues(popup);
-        JoinReferences(popup, 1);
-        root.SetActive(true);
-    }
-
-    /// <summary>
     /// The views of the game scene, set up after the profile has loaded.
     /// </summary>
     private static bool IsView(MonoBehaviour manager)
@@ -429,16 +416,7 @@ public class App : MonoBehaviour, IManagerCollection
     /// </summary>
     private void JoinReferences(Component component, int depth)
     {
-        JoinFields(component, component, depth);
-    }
-
-    /// <summary>
-    /// Fills the fields of a component or of a serializable object inside it (an element of a list
-    /// the scene values fill, such as a popup's tabs).
-    /// </summary>
-    private void JoinFields(object target, Component component, int depth)
-    {
-        for (Type type = target.GetType(); type != null && type != typeof(MonoBehaviour) && type != typeof(object); type = type.BaseType)
+        for (Type type = component.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
         {
             foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
@@ -450,16 +428,16 @@ public class App : MonoBehaviour, IManagerCollection
                 if (!typeof(UnityEngine.Object).IsAssignableFrom(fieldType))
                 {
                     // The engine never leaves a serialized list, array or serializable class empty-handed.
-                    if (field.GetValue(target) == null && (fieldType.IsArray || typeof(IList).IsAssignableFrom(fieldType)
+                    if (field.GetValue(component) == null && (fieldType.IsArray || typeof(IList).IsAssignableFrom(fieldType)
                         || (fieldType.IsClass && fieldType.IsSerializable && !fieldType.IsAbstract && fieldType != typeof(string) && fieldType.GetConstructor(Type.EmptyTypes) != null)))
                     {
-                        field.SetValue(target, fieldType.IsArray ? Array.CreateInstance(fieldType.GetElementType(), 0) : Activator.CreateInstance(fieldType));
+                        field.SetValue(component, fieldType.IsArray ? Array.CreateInstance(fieldType.GetElementType(), 0) : Activator.CreateInstance(fieldType));
                     }
-                    JoinMap(component, field.GetValue(target) as IDictionary, depth);
-                    JoinElements(component, field.GetValue(target) as IList, depth);
+                    JoinMap(component, field.GetValue(component) as IDictionary, depth);
+                    JoinArray(component, field, depth);
                     continue;
                 }
-                if ((UnityEngine.Object)field.GetValue(target) != null || s_unanimated.Contains(type.Name + "." + field.Name))
+                if ((UnityEngine.Object)field.GetValue(component) != null)
                 {
                     continue;
                 }
@@ -478,26 +456,8 @@ public class App : MonoBehaviour, IManagerCollection
                 }
                 if (value != null)
                 {
-                    field.SetValue(target, value);
+                    field.SetValue(component, value);
                 }
-            }
-        }
-    }
-
-    /// <summary>
-    /// The serializable objects in a scene list hold scene objects of their own.
-    /// </summary>
-    private void JoinElements(Component component, IList list, int depth)
-    {
-        if (list == null || list is Array && list.GetType().GetElementType().IsValueType)
-        {
-            return;
-        }
-        foreach (object element in list)
-        {
-            if (element != null && !(element is UnityEngine.Object) && !(element is string) && element.GetType().IsSerializable && element.GetType().IsClass)
-            {
-                JoinFields(element, component, depth);
             }
         }
     }
@@ -525,6 +485,25 @@ public class App : MonoBehaviour, IManagerCollection
                 map[key] = Placeholder(component.transform, key.ToString(), type.GetGenericArguments()[1], null, depth);
             }
         }
+    }
+
+    /// <summary>
+    /// An array of s_sceneArrays holds a placeholder in each of its places.
+    /// </summary>
+    private void JoinArray(Component component, FieldInfo field, int depth)
+    {
+        int length;
+        Array array = field.GetValue(component) as Array;
+        if (!s_sceneArrays.TryGetValue(field.DeclaringType.Name + "." + field.Name, out length) || array.Length > 0)
+        {
+            return;
+        }
+        array = Array.CreateInstance(field.FieldType.GetElementType(), length);
+        for (int i = 0; i < length; ++i)
+        {
+            array.SetValue(Placeholder(component.transform, field.Name + i, field.FieldType.GetElementType(), null, depth), i);
+        }
+        field.SetValue(component, array);
     }
 
     /// <summary>
@@ -558,6 +537,11 @@ public class App : MonoBehaviour, IManagerCollection
         bool prefab = name.IndexOf("template", StringComparison.OrdinalIgnoreCase) >= 0
             || name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
         GameObject go = new GameObject(name);
+        if (parent is RectTransform)
+        {
+            // The objects a UI object refers to are UI objects too.
+            go.AddComponent<RectTransform>();
+        }
         go.transform.SetParent(prefab ? m_templates : depth == 0 ? m_scene : parent, false);
         go.SetActive(!IsScreen(type));
         foreach (Type kind in kinds ?? (type == typeof(GameObject) ? Type.EmptyTypes : new[] { type }))

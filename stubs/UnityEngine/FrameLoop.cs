@@ -85,9 +85,9 @@ namespace UnityEngine
             s_invokers.Clear();
             s_pending.Clear();
             Resources.ClearCache();
+            SceneManagement.SceneManager.Reset();
             PlayerPrefs.Reload();
             Time.Reset();
-            SceneManagement.SceneManager.Reset();
             Input.ReleaseKeys();
             QuitRequested = false;
         }

@@ -42,6 +42,14 @@ namespace UnityEngine.SceneManagement
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
         public static event Action<Scene> sceneUnloaded;
 
+        /// <summary>Back to the one scene a fresh engine has loaded (for tests).</summary>
+        internal static void Reset()
+        {
+            s_scenes.Clear();
+            s_scenes.Add(new SceneData { Handle = 1, Name = "Main", Loaded = true });
+            s_active = 1;
+        }
+
         internal static SceneData Find(int handle) { return s_scenes.FirstOrDefault(s => s.Handle == handle); }
         internal static int ActiveHandle { get { return s_active; } }
 
@@ -96,18 +104,6 @@ namespace UnityEngine.SceneManagement
             if (s_active == data.Handle && s_scenes.Count > 0) s_active = s_scenes[0].Handle;
             var h = sceneUnloaded;
             if (h != null) h(new Scene(data.Handle));
-        }
-
-        /// <summary>Moves a root object into another loaded scene.</summary>
-        public static void MoveGameObjectToScene(GameObject go, Scene scene) { go.m_sceneHandle = scene.m_Handle; }
-
-        /// <summary>Back to the one first scene, as a fresh engine has it.</summary>
-        internal static void Reset()
-        {
-            s_scenes.Clear();
-            s_scenes.Add(new SceneData { Handle = 1, Name = "Main", Loaded = true });
-            s_active = 1;
-            s_nextHandle = 2;
         }
 
         public static AsyncOperation UnloadSceneAsync(string sceneName) { return UnloadSceneAsync(GetSceneByName(sceneName)); }

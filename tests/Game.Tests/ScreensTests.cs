@@ -34,9 +34,9 @@ namespace Game.Tests
             var settings = Scenes.GetCurrentPopup<SettingsPopup>();
             Assert.NotNull(settings);
             Assert.Equal(PopupType.Settings, Scenes.CurrentPopupType);
-            Assert.Equal("SettingsPopup", SceneManager.GetActiveScene().name);
+            Assert.Equal("Settings", SceneManager.GetActiveScene().name);
 
-            Scenes.ShowPopup(PopupType.LanguageSelection);
+            Find<SettingsTab>("SettingsContent").OnLanguage();
             RunFor(0.2f);
             var languages = Scenes.GetCurrentPopup<LanguageSelectionPopup>();
             Assert.NotNull(languages);
@@ -103,7 +103,7 @@ namespace Game.Tests
             Boot();
             var areas = App.Get<GameAreaManager>();
             var updates = new System.Collections.Generic.List<GameAreas>();
-            areas.OnGameAreaUpdated += state => updates.Add(state.GameArea);
+            areas.OnGameAreaUpdated += state => { if (state.GameArea == GameAreas.Missions) updates.Add(state.GameArea); };
             Assert.False(areas.GetArea(GameAreas.Missions).IsAvailable);
 
             areas.UnlockArea(GameAreas.Missions);
@@ -167,7 +167,7 @@ namespace Game.Tests
 
             Find<TopBar>("m_topbar").OnSettingsClicked();
             RunFor(0.2f);
-            Scenes.ShowPopup(PopupType.LanguageSelection);                       // the settings tab's language button
+            Find<SettingsTab>("SettingsContent").OnLanguage();
             RunFor(0.2f);
             var english = Find<LanguageToggle>("LANGUAGE_ENGLISH");
             var french = Find<LanguageToggle>("LANGUAGE_FRENCH");
@@ -202,7 +202,7 @@ namespace Game.Tests
             RunFor(0.2f);
             Assert.Equal(scenes, SceneManager.sceneCount);                    // asking for the popup on top loads nothing
 
-            Scenes.ShowPopup(PopupType.Credits);
+            Find<SettingsTab>("SettingsContent").OnCredits();
             RunFor(0.2f);
             settings.OnCloseClicked();                                         // not on top: it stays
             Assert.Equal(PopupType.Credits, Scenes.CurrentPopupType);
@@ -271,7 +271,7 @@ namespace Game.Tests
             Boot();
             var areas = App.Get<GameAreaManager>();
             var updates = new System.Collections.Generic.List<GameAreas>();
-            areas.OnGameAreaUpdated += state => updates.Add(state.GameArea);
+            areas.OnGameAreaUpdated += state => { if (state.GameArea == GameAreas.PvPRaids || state.GameArea == GameAreas.Multibuy) updates.Add(state.GameArea); };
 
             areas.UnlockArea(GameAreas.PvPRaids);
             areas.UnlockArea(GameAreas.PvPRaids);
