@@ -91,10 +91,16 @@ namespace Game.Tests
             Assert.True(App.Get<GameAreaManager>().GetArea(GameAreas.Inbox).IsAvailable);
         }
 
+        /// <summary>Buys rooms with the first unbought room's buy button, with gold enough for them.</summary>
         static void BuyRooms(int count)
         {
-            var group = App.Get<Clicker.Core.CurrencyGeneratorManager>().GetCurrencyGeneratorGroup(0);
-            for (int i = 0; i < count; i++) group.GetGenerator(i).Purchase(1);
+            SingletonInstance<Profile>.Instance.GetWallet(Currency.SoftCurrency).Add(1000, EconomyTracking.Context.Debug);
+            for (int i = 0; i < count; i++)
+            {
+                Find<RoomUIUnpurchasedState>("Unpurchased(Clone)").OnBuyButton();
+                RunFor(0.1f);
+            }
+            Assert.Equal(count, App.Get<Clicker.Core.CurrencyGeneratorManager>().GeneratorsUnlocked);
         }
 
         [Fact]
