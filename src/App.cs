@@ -62,6 +62,8 @@ public partial class App : MonoBehaviour, IManagerCollection
         { "RaidManager.m_defenderTemplate", new[] { typeof(RaidDefender) } },
         { "RaidManager.m_trapTemplate", new[] { typeof(RaidTrap) } },
         { "RaidManager.m_projectileTemplate", new[] { typeof(RaidProjectile) } },
+        { "LanguageSelectionPopup.m_languageTemplate", new[] { typeof(RectTransform), typeof(LanguageToggle) } },
+        { "LanguageSelectionPopup.m_container", new[] { typeof(RectTransform), typeof(VerticalLayoutGroup) } },
     };
 
     /// <summary>
@@ -205,6 +207,12 @@ public partial class App : MonoBehaviour, IManagerCollection
         CurrentLoadStep = LoadStep.StartUpdating;
         yield return null;
 
+        // The game screen opens over the start; the intro sequence (the tutorial among it) runs on it.
+        SceneTransitionManager sceneTransitionManager = GetManager<SceneTransitionManager>();
+        sceneTransitionManager.ChangeToScreen(SceneTransitionManager.ScreenType.Game);
+        yield return new WaitWhile(() => sceneTransitionManager.IsLoadInProgress);
+        GetManager<IntroPopupManager>().OnGameStart();
+
         CurrentLoadStep = LoadStep.Done;
         Debug.Log("App: started");
     }
@@ -242,6 +250,7 @@ public partial class App : MonoBehaviour, IManagerCollection
             typeof(Profile), typeof(DataManager), typeof(UpdatableManager), typeof(TimeManager), typeof(Tracking), typeof(Cameras),
             typeof(SessionTracking), typeof(GameAreaManager), typeof(MelriLor.Store.StoreManager),
             typeof(SceneTransitionManager), typeof(UserInterfaceManager), typeof(TutorialManager), typeof(InputManager),
+            typeof(IntroPopupManager), typeof(BackButtonManager),
             typeof(AudioManager), typeof(SoundManager), typeof(MusicManager),
             typeof(RemoteSettingsManager), typeof(RestrictionsManager), typeof(DatabaseManager), typeof(MiscValuesManager),
             typeof(CurrencyGeneratorManager), typeof(TapDamageManager), typeof(PrestigeManager), typeof(TrophyManager),

@@ -37,7 +37,11 @@ namespace UnityEngine
             foreach (var b in LiveBehaviours()) if (b.m_started) Messages.Send(b, "LateUpdate");
             RunCoroutines(true);
             RunDestroys();
+            Input.ReleaseKeys();
         }
+
+        /// <summary>A key the device sends (the back key is Escape): down for the next frame.</summary>
+        public static void PressKey(KeyCode key) { Input.PressKey(key); }
 
         static IEnumerable<MonoBehaviour> LiveBehaviours()
         {
@@ -84,6 +88,7 @@ namespace UnityEngine
             SceneManagement.SceneManager.Reset();
             PlayerPrefs.Reload();
             Time.Reset();
+            Input.ReleaseKeys();
             QuitRequested = false;
         }
 
