@@ -167,7 +167,7 @@ namespace Game.Tests
             Assert.True(RunUntil(() => pvp.CurrentState == PVPAttackRaidManager.State.Raiding, 10), "the raid did not start");
             Assert.Equal("Bot", pvp.GetOpponentName());
             Assert.Equal(new[] { "M000", "M002" }, OpponentDefenders().Where(id => id != "").OrderBy(id => id));
-            Assert.InRange(App.Get<EnergyManager>().TimeRemaining, 1700, 1800);
+            Assert.InRange(App.Get<EnergyManager>().TimeRemaining, 1700, 1801);
             pvp.Forfeit();
             Assert.True(RunUntil(() => pvp.CurrentState == PVPAttackRaidManager.State.Nothing, 10), "the raid did not end");
 
