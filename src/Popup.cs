@@ -124,7 +124,7 @@ public abstract class Popup : MonoBehaviour, IAnimationStateCompleteListener
         }
         else
         {
-            VALVANIALog.Error("Something has gone wrong with the order of popups. {0} is at the top but {1} is expected.",
+            DKCLog.Error("Something has gone wrong with the order of popups. {0} is at the top but {1} is expected.",
                 ManagerCollection.Get<SceneTransitionManager>().CurrentPopUpName, name);
         }
     }

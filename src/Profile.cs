@@ -164,7 +164,7 @@ public class Profile : ObservableManager<Profile, IProfileDelegate>, IInitialise
 
     public void LoadPlayerPrefsBackup()
     {
-        VALVANIALog.Warning("Attempting to load profile backup.");
+        DKCLog.Warning("Attempting to load profile backup.");
 
         // Set before the import so Load retries the backup at most once, even if the import fails.
         m_backupRestored = true;
@@ -179,7 +179,7 @@ public class Profile : ObservableManager<Profile, IProfileDelegate>, IInitialise
             try
             {
                 KeyValueStorage.Instance.Import(data);
-                VALVANIALog.Info("Player prefs backup data imported.");
+                DKCLog.Info("Player prefs backup data imported.");
             }
             catch (Exception exception)
             {
@@ -194,7 +194,7 @@ public class Profile : ObservableManager<Profile, IProfileDelegate>, IInitialise
 
     private void OnApplicationFocus(bool focus)
     {
-        VALVANIALog.Log(string.Format("Profile OnApplicationFocus: IsFocused: {0}, IsEnabled: {1}, IsLoaded: {2}", focus, m_isEnabled, m_loaded));
+        DKCLog.Log(string.Format("Profile OnApplicationFocus: IsFocused: {0}, IsEnabled: {1}, IsLoaded: {2}", focus, m_isEnabled, m_loaded));
         if (!m_isEnabled)
         {
             return;
@@ -297,7 +297,7 @@ public class Profile : ObservableManager<Profile, IProfileDelegate>, IInitialise
             }
             catch (Exception exception)
             {
-                VALVANIALog.Exception(exception);
+                DKCLog.Exception(exception);
                 Crashlytics.RecordCustomException("SaveQueueException", exception.Message, exception.StackTrace);
             }
 
@@ -310,7 +310,7 @@ public class Profile : ObservableManager<Profile, IProfileDelegate>, IInitialise
     public void SaveAll()
     {
         bool canSave = CanSave();
-        VALVANIALog.Log(string.Format("Profile SaveAll: CanSave: {0}", canSave));
+        DKCLog.Log(string.Format("Profile SaveAll: CanSave: {0}", canSave));
 
         if (!canSave)
         {
@@ -329,7 +329,7 @@ public class Profile : ObservableManager<Profile, IProfileDelegate>, IInitialise
             }
             catch (Exception exception)
             {
-                VALVANIALog.Exception(exception);
+                DKCLog.Exception(exception);
                 Crashlytics.RecordCustomException("SaveAllException", exception.Message, exception.StackTrace);
             }
 
@@ -389,14 +389,14 @@ public class Profile : ObservableManager<Profile, IProfileDelegate>, IInitialise
                             dataAccessMismatchTriggered = true;
                             string keysString = String.Join(",", missingKeys.ToArray());
                             string message = string.Format("Missing Data: {0} expected to find the following keys: {1}", id, keysString);
-                            VALVANIALog.Error(message);
+                            DKCLog.Error(message);
                         }
                     }
                 }
             }
             catch (Exception exception)
             {
-                VALVANIALog.Exception(exception);
+                DKCLog.Exception(exception);
                 Crashlytics.RecordCustomException("LoadException", exception.Message, exception.StackTrace);
                 m_loaded = false;
                 loadExceptionTriggered = true;
@@ -408,7 +408,7 @@ public class Profile : ObservableManager<Profile, IProfileDelegate>, IInitialise
 
         if (dataAccessMismatchTriggered)
         {
-            VALVANIALog.Warning("Some expected sections were missing when loading profile");
+            DKCLog.Warning("Some expected sections were missing when loading profile");
             Crashlytics.RecordCustomException("LoadFailed", "Some expected sections were missing when loading profile. See log.", new StackTrace(true));
             SubmitProfileDataAfterProfileLoss();
 
@@ -419,7 +419,7 @@ public class Profile : ObservableManager<Profile, IProfileDelegate>, IInitialise
             {
                 LoadPlayerPrefsBackup();
                 Load();
-                VALVANIALog.Debug("Player prefs backup finished loading.");
+                DKCLog.Debug("Player prefs backup finished loading.");
             }
             return;
         }
@@ -429,7 +429,7 @@ public class Profile : ObservableManager<Profile, IProfileDelegate>, IInitialise
             {
                 LoadPlayerPrefsBackup();
                 Load();
-                VALVANIALog.Debug("Player prefs backup finished loading.");
+                DKCLog.Debug("Player prefs backup finished loading.");
             }
             return;
         }
@@ -442,7 +442,7 @@ public class Profile : ObservableManager<Profile, IProfileDelegate>, IInitialise
             }
             catch (Exception exception)
             {
-                VALVANIALog.Exception(exception);
+                DKCLog.Exception(exception);
                 Crashlytics.RecordCustomException("PostLoadException", exception.Message, exception.StackTrace);
                 m_loaded = false;
                 return;
@@ -453,7 +453,7 @@ public class Profile : ObservableManager<Profile, IProfileDelegate>, IInitialise
         {
             AnalyticEvent analyticEvent = new AnalyticEvent("BackupRestored");
             analyticEvent.Send();
-            VALVANIALog.Info("Player prefs backup loaded successfully!");
+            DKCLog.Info("Player prefs backup loaded successfully!");
         }
 
         if (OnProfileLoaded != null)
@@ -516,7 +516,7 @@ public class Profile : ObservableManager<Profile, IProfileDelegate>, IInitialise
             ManagerCollection.Get<SecurityScoreManager>().OnTimeTravel(lastSaveTime, now);
         }
 
-        VALVANIALog.Debug("$$$ Applied away earnings $$$");
+        DKCLog.Debug("$$$ Applied away earnings $$$");
 
         // Resets the reference time so the same span is not credited twice, including after a
         // backward clock jump.

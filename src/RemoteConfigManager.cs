@@ -39,7 +39,7 @@ public class RemoteConfigManager : MonoBehaviour
 
     public IEnumerator UpdateRemoteConfig(bool forceRefresh)
     {
-        VALVANIALog.Log("RemoteConfigLoading | UpdateRemoteConfig RemoteConfigVersion: " + m_remoteConfigVersion);
+        DKCLog.Log("RemoteConfigLoading | UpdateRemoteConfig RemoteConfigVersion: " + m_remoteConfigVersion);
 
         RemoteConfigService service = m_pcubedManager.GetService<RemoteConfigService>();
 
@@ -57,12 +57,12 @@ public class RemoteConfigManager : MonoBehaviour
         yield return new WaitUntil(() => (!m_waitingForRemoteConfigsToUpdate || (Time.timeSinceLevelLoad - timeSinceStarted) > KRemoteConfigRequestTimedOutTimeSeconds));
 
         float timeElapsed = Time.timeSinceLevelLoad - timeSinceStarted;
-        VALVANIALog.Log("RemoteConfigLoading | DownloadingRemoteConfigRequest: " + timeElapsed + "s / " + KRemoteConfigRequestTimedOutTimeSeconds + "s");
+        DKCLog.Log("RemoteConfigLoading | DownloadingRemoteConfigRequest: " + timeElapsed + "s / " + KRemoteConfigRequestTimedOutTimeSeconds + "s");
     }
 
     public IEnumerator GetCachedPayloads()
     {
-        VALVANIALog.Log("RemoteConfigLoading | GetCachedPayloads RemoteConfigVersion: " + m_remoteConfigVersion);
+        DKCLog.Log("RemoteConfigLoading | GetCachedPayloads RemoteConfigVersion: " + m_remoteConfigVersion);
 
         RemoteConfigService service = m_pcubedManager.GetService<RemoteConfigService>();
 
@@ -77,7 +77,7 @@ public class RemoteConfigManager : MonoBehaviour
         yield return new WaitUntil(() => (!m_waitingForRemoteConfigsToUpdate || (Time.timeSinceLevelLoad - timeSinceStarted) > KRemoteConfigRequestTimedOutTimeSeconds));
 
         float timeElapsed = Time.timeSinceLevelLoad - timeSinceStarted;
-        VALVANIALog.Log("RemoteConfigLoading | DownloadingRemoteConfigRequest: " + timeElapsed + "s / " + KRemoteConfigRequestTimedOutTimeSeconds + "s");
+        DKCLog.Log("RemoteConfigLoading | DownloadingRemoteConfigRequest: " + timeElapsed + "s / " + KRemoteConfigRequestTimedOutTimeSeconds + "s");
     }
 
 
@@ -112,7 +112,7 @@ public class RemoteConfigManager : MonoBehaviour
         {
             if (showWarning)
             {
-                VALVANIALog.Warning("There is no remote asset with resource name: {0}", resourceName);
+                DKCLog.Warning("There is no remote asset with resource name: {0}", resourceName);
             }
             return null;
         }
@@ -123,7 +123,7 @@ public class RemoteConfigManager : MonoBehaviour
 
         if (assetBundle == null)
         {
-            VALVANIALog.Error("Failed to load remote asset with resource name: {0}", resourceName);
+            DKCLog.Error("Failed to load remote asset with resource name: {0}", resourceName);
         }
 
         return assetBundle;

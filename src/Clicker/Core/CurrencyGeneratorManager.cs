@@ -107,7 +107,7 @@ namespace Clicker.Core
             // added through AddTime(double) with the offline set instead.
             if (!m_applicationActive)
             {
-                VALVANIALog.Error("UpdateTime should only be called when app is active!");
+                DKCLog.Error("UpdateTime should only be called when app is active!");
                 return;
             }
 
@@ -522,7 +522,7 @@ namespace Clicker.Core
             }
             catch (Exception e)
             {
-                VALVANIALog.Exception(e);
+                DKCLog.Exception(e);
             }
         }
         
