@@ -229,7 +229,10 @@ namespace Server
             "\"purchaseInformation\":[{\"name\":\"Default\",\"GooglePlay\":\"monthlycard\"}]," +
             "\"properties\":{\"key\":\"STORE_IAP_NAME_MONTHLY_CARD\",\"sub_id\":\"SUB_MONTHLY\"},\"defaultPurchasing\":\"Default\"}]}";
 
-        static int FreePort()
+        /// <summary>
+        /// A port that nothing listens on at the moment.
+        /// </summary>
+        public static int FreePort()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();

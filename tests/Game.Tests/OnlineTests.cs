@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using MelriLor.Core.Storage;
 using MelriLor.PCubed;
@@ -136,7 +134,7 @@ namespace Game.Tests
         [Fact]
         public void WithTheServerDownTheGameStartsOfflineAndSignsInWhenTheServerComesUp()
         {
-            int port = FreePort();
+            int port = Server.GameServer.FreePort();
             string url = "http://127.0.0.1:" + port;
 
             Boot(url);
@@ -159,15 +157,6 @@ namespace Game.Tests
             var target = UnityEngine.Object.FindObjectsOfType<UnityEngine.MonoBehaviour>()
                 .First(c => c.gameObject.name == objectName && c.GetType().Name == componentName);
             target.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(target, null);
-        }
-
-        static int FreePort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
         }
     }
 }

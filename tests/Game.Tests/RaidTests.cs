@@ -118,8 +118,7 @@ namespace Game.Tests
             WaitForTheEvent();
             var pvp = App.Get<OnlineServiceManager>().AttackRaidManager;
 
-            App.Get<OnlineServiceManager>().GoRaiding(attackers, new List<SpellCard>());
-            Assert.True(RunUntil(() => pvp.CurrentState == PVPAttackRaidManager.State.Raiding, 10), "the raid did not start");
+            StartAttack(pvp, attackers);
 
             // The first opponent is the first bot of the data, with its defenders in three rooms of one location.
             Assert.Equal(new[] { "M000", "M000", "M001" }, OpponentDefenders());
@@ -150,8 +149,7 @@ namespace Game.Tests
             // intro bot is met again.
             for (int attempt = 0; attempt < 2; attempt++)
             {
-                App.Get<OnlineServiceManager>().GoRaiding(attackers, new List<SpellCard>());
-                Assert.True(RunUntil(() => pvp.CurrentState == PVPAttackRaidManager.State.Raiding, 10), "the raid did not start");
+                StartAttack(pvp, attackers);
                 Assert.Equal(new[] { "M000", "M000", "M001" }, OpponentDefenders());
                 pvp.Forfeit();
                 Assert.True(RunUntil(() => pvp.CurrentState == PVPAttackRaidManager.State.Nothing, 10), "the raid did not end");
@@ -163,8 +161,7 @@ namespace Game.Tests
             // Once the intro is skipped, the server's matchmaking gives the opponent (here one of its
             // bots, whose dungeon the game builds from the monsters it knows) and starts the energy timer.
             pvp.SkipBots();
-            App.Get<OnlineServiceManager>().GoRaiding(attackers, new List<SpellCard>());
-            Assert.True(RunUntil(() => pvp.CurrentState == PVPAttackRaidManager.State.Raiding, 10), "the raid did not start");
+            StartAttack(pvp, attackers);
             Assert.Equal("Bot", pvp.GetOpponentName());
             Assert.Equal(new[] { "M000", "M002" }, OpponentDefenders().Where(id => id != "").OrderBy(id => id));
             Assert.InRange(App.Get<EnergyManager>().TimeRemaining, 1700, 1801);
@@ -192,14 +189,12 @@ namespace Game.Tests
             var attackers = new List<Character> { Own("M002"), Own("M000") };
             WaitForTheEvent();
             var pvp = App.Get<OnlineServiceManager>().AttackRaidManager;
-            App.Get<OnlineServiceManager>().GoRaiding(attackers, new List<SpellCard>());
-            Assert.True(RunUntil(() => pvp.CurrentState == PVPAttackRaidManager.State.Raiding, 10), "the raid did not start");
+            StartAttack(pvp, attackers);
             FightToTheEnd(pvp);
             Assert.Equal(3, App.Get<EnergyManager>().KeysEarned);
 
             // The second bot's three rooms earn only the two keys left before the cap of five.
-            App.Get<OnlineServiceManager>().GoRaiding(attackers, new List<SpellCard>());
-            Assert.True(RunUntil(() => pvp.CurrentState == PVPAttackRaidManager.State.Raiding, 10), "the second raid did not start");
+            StartAttack(pvp, attackers);
             FightToTheEnd(pvp);
             Assert.Equal(6, App.Get<LeaderboardEventManager>().UserScore.score);
             Assert.Equal(5, App.Get<EnergyManager>().KeysEarned);
@@ -360,6 +355,13 @@ namespace Game.Tests
         {
             var events = App.Get<LeaderboardEventManager>();
             Assert.True(RunUntil(() => events.HasEvent && App.Get<OnlineServiceManager>().IsDedicatedServerConnected(), 10), "no event from the server");
+        }
+
+        /// <summary>Starts a PvP attack with the attackers, as the hub's raiding tab does, and waits until the raid is on.</summary>
+        static void StartAttack(PVPAttackRaidManager pvp, List<Character> attackers)
+        {
+            App.Get<OnlineServiceManager>().GoRaiding(attackers, new List<SpellCard>());
+            Assert.True(RunUntil(() => pvp.CurrentState == PVPAttackRaidManager.State.Raiding, 10), "the raid did not start");
         }
 
         /// <summary>Sends in each attacker, as the attack screen's portraits do, and runs the raid until its results are in.</summary>
