@@ -429,6 +429,70 @@ public partial class App : MonoBehaviour, IManagerCollection
     }
 
     /// <summary>
+    /// A clip of blank art: the trigger that enters its state (none: the state the controller starts
+    /// in), and the animation events it sends at its end.
+    /// </summary>
+    private sealed class BlankClip
+    {
+        public const float LENGTH = 0.5f;
+        public readonly string Trigger;
+        public readonly string[] Events;
+
+        public BlankClip(string trigger, params string[] events)
+        {
+            Trigger = trigger;
+            Events = events;
+        }
+    }
+
+    /// <summary>
+    /// The animator controller of blank art that the game's logic waits on: a clip whose trigger is
+    /// set on the animator plays for BlankClip.LENGTH and then sends its events to the animator's
+    /// object, as the engine does; the starting clip plays each time the object wakes.
+    /// </summary>
+    private sealed class BlankAnimatorController : MonoBehaviour
+    {
+        public BlankClip[] Clips = new BlankClip[0];
+        private Animator m_animator;
+        private BlankClip m_playing;
+        private float m_time;
+
+        private void OnEnable()
+        {
+            m_animator = GetComponent<Animator>();
+            Play(Array.Find(Clips, clip => clip.Trigger == ""));
+        }
+
+        private void Play(BlankClip clip)
+        {
+            m_playing = clip;
+            m_time = 0f;
+        }
+
+        private void Update()
+        {
+            foreach (BlankClip clip in Clips)
+            {
+                if (clip.Trigger != "" && m_animator.GetBool(clip.Trigger))
+                {
+                    m_animator.ResetTrigger(clip.Trigger);
+                    Play(clip);
+                }
+            }
+            m_time += Time.deltaTime;
+            if (m_playing != null && m_time >= BlankClip.LENGTH)
+            {
+                BlankClip ended = m_playing;
+                m_playing = null;
+                foreach (string animationEvent in ended.Events)
+                {
+                    SendMessage(animationEvent);
+                }
+            }
+        }
+    }
+
+    /// <summary>
     /// A blank template (a prefab) with the given components, kept under an inactive parent.
     /// </summary>
     private GameObject Template(string name, params Type[] components)
@@ -533,8 +597,8 @@ public partial class App : MonoBehaviour, IManagerCollection
     }
 
     /// <summary>
-    /// A scene map from an enum to scene objects (the bottom bar's button for each state) holds a
-    /// placeholder for each key.
+    /// A scene map from an enum to scene objects or serialized values (the bottom bar's button for each
+    /// state, the chest screen's look for each chest type) holds a placeholder for each key.
     /// </summary>
     private void JoinMap(Component component, IDictionary map, int depth)
     {
@@ -543,8 +607,9 @@ public partial class App : MonoBehaviour, IManagerCollection
         {
             type = type.BaseType;
         }
+        Type value = type != null ? type.GetGenericArguments()[1] : null;
         if (type == null || map.Count > 0 || depth >= PLACEHOLDER_DEPTH || !type.GetGenericArguments()[0].IsEnum
-            || !typeof(Component).IsAssignableFrom(type.GetGenericArguments()[1]))
+            || !(typeof(UnityEngine.Object).IsAssignableFrom(value) || (value.IsSerializable && value.GetConstructor(Type.EmptyTypes) != null)))
         {
             return;
         }
@@ -552,7 +617,7 @@ public partial class App : MonoBehaviour, IManagerCollection
         {
             if (Convert.ToInt64(key) >= 0)
             {
-                map[key] = Placeholder(component.transform, key.ToString(), type.GetGenericArguments()[1], null, depth);
+                map[key] = typeof(UnityEngine.Object).IsAssignableFrom(value) ? Placeholder(component.transform, key.ToString(), value, null, depth) : Activator.CreateInstance(value);
             }
         }
     }

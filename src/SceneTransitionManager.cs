@@ -744,7 +744,7 @@ public sealed class SceneTransitionManager : SingletonInstance<SceneTransitionMa
     private bool IsPopupAlreadyInStack(string screenName)
     {
         bool popupExists = false;
-        for(Int32 i = m_popUpStack.Count - 1; i == 0; --i)
+        for(Int32 i = m_popUpStack.Count - 1; i >= 0; --i)
         {
             if(m_popUpStack[i].name == screenName)
             {

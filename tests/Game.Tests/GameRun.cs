@@ -77,8 +77,26 @@ namespace Game.Tests
                 var summary = scenes.GetCurrentPopup<RaidSummaryScreen>();
                 if (summary != null && summary == shown && summary.IsOpen) summary.OkayButtonPressed();
                 shown = summary;
+                TapThroughTheChest();
                 return !RaidManager.IsActive(raids.GetCurrentRaid());
             }, seconds);
+        }
+
+        /// <summary>
+        /// On the chest screen, taps the chest once it has landed and the continue button once the rewards show.
+        /// </summary>
+        protected static void TapThroughTheChest()
+        {
+            var screen = ManagerCollection.Get<SceneTransitionManager>().GetCurrentPopup<ChestOpenScreen>();
+            if (screen == null || !screen.IsOpen) return;
+            screen._ChestPressed();
+            if (screen.transform.Find("m_continueButton").gameObject.activeSelf) screen._Close();
+        }
+
+        /// <summary>Runs frames, tapping through each chest screen that opens, until the condition holds.</summary>
+        protected static bool RunOpeningChests(Func<bool> condition, double seconds)
+        {
+            return RunUntil(() => { TapThroughTheChest(); return condition(); }, seconds);
         }
 
         protected static void RunFor(float seconds)

@@ -34,7 +34,7 @@ namespace Game.Tests
             var settings = Scenes.GetCurrentPopup<SettingsPopup>();
             Assert.NotNull(settings);
             Assert.Equal(PopupType.Settings, Scenes.CurrentPopupType);
-            Assert.Equal("Settings", SceneManager.GetActiveScene().name);
+            Assert.Equal("SettingsPopup", SceneManager.GetActiveScene().name);
 
             Find<SettingsTab>("SettingsContent").OnLanguage();
             RunFor(0.2f);

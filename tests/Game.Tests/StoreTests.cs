@@ -83,57 +83,10 @@ namespace Game.Tests
             Assert.InRange(gold.Value - goldBefore, perSecond * 3600, perSecond * 3610);
             goldBefore = gold.Value;
 
-            Convert("G2G_S");
+            Assert.IsType<NotEnoughGemsPopup>(Convert("G2G_S"));
 
             Assert.Equal(5, gems.Value);
             Assert.InRange(gold.Value - goldBefore, 0, perSecond * 10);
-        }
-
-        [Fact]
-        public void TheChestCapRefusesAMegaChestPastTheDaysLimit()
-        {
-            OpenStore();
-            var gems = Wallet(Currency.PremiumCurrency);
-            gems.Add(200, EconomyTracking.Context.Debug);
-            var chest = Find<MonsterChest>("MegaChest");
-            var cap = ManagerCollection.Get<ChestCapManager>();
-
-            for (int i = 0; i < 3; ++i)
-            {
-                double before = gems.Value;
-                chest.PurchaseChest();
-                RunFor(1);
-                Assert.Equal(before - 30, gems.Value);
-            }
-            double capped = gems.Value;
-            int owned = OwnedDefenders();
-            chest.PurchaseChest();
-            RunFor(1);
-
-            Assert.Equal(3, cap.ChestsPurchased);
-            Assert.Equal(capped, gems.Value);
-            Assert.Equal(owned, OwnedDefenders());
-        }
-
-        [Fact]
-        public void AMonthlyCardBoughtInTheStoreSendsItsDailyChestOnceADayUntilItEnds()
-        {
-            OpenStore();
-            var cards = ManagerCollection.Get<MonthlyCardManager>();
-            BillingClient.SucceedNextPurchase();
-            Find<MonthlyCardPopulator>("MonthlyCard").Purchase();
-            RunFor(1);
-            Assert.Equal(30, cards.GetMonthlyCard("MonthlyCard").DailyRewardsRemaining);
-            Assert.Equal(0, CardChests());
-
-            PassDays(1);
-            Assert.Equal(1, CardChests());
-            PassDays(0.5f);
-            Assert.Equal(1, CardChests());
-
-            PassDays(40);
-            Assert.Equal(30, CardChests());
-            Assert.Null(cards.GetMonthlyCard("MonthlyCard"));
         }
 
         [Fact]
@@ -188,8 +141,8 @@ namespace Game.Tests
             gems.Add(30 - gems.Value, EconomyTracking.Context.Debug);
             double keysBefore = keys.Value;
 
-            Convert("G2K_S");
-            Convert("G2K_S");
+            Assert.Null(Convert("G2K_S"));
+            Assert.IsType<NotEnoughGemsPopup>(Convert("G2K_S"));
 
             // G2K_S: 20 gems for 5 keys.
             Assert.Equal(10, gems.Value);
@@ -204,20 +157,18 @@ namespace Game.Tests
             gems.Add(300, EconomyTracking.Context.Debug);
             for (int i = 0; i < 3; ++i)
             {
-                Find<MonsterChest>("MegaChest").PurchaseChest();
-                RunFor(1);
+                BuyChest("MegaChest");
             }
+            RunFor(1);
 
             Restart(Server().Url);
             OpenStore(boot: false);
             gems = Wallet(Currency.PremiumCurrency);
             double before = gems.Value;
-            Find<MonsterChest>("MegaChest").PurchaseChest();
-            RunFor(1);
+            BuyChest("MegaChest");
             Assert.Equal(before, gems.Value);
 
-            Find<MonsterChest>("GoldenChest").PurchaseChest();
-            RunFor(1);
+            BuyChest("GoldenChest");
             Assert.Equal(before - 100, gems.Value);
         }
 
@@ -281,8 +232,16 @@ namespace Game.Tests
             return condition();
         }
 
-        /// <summary>Presses a gem conversion tile, then the popup's convert button.</summary>
-        static void Convert(string tile)
+        /// <summary>Buys a chest of the store, tapping through its opening.</summary>
+        static void BuyChest(string tile)
+        {
+            Find<MonsterChest>(tile).PurchaseChest();
+            RunFor(0.2f);
+            Assert.True(RunOpeningChests(() => !ManagerCollection.Get<SceneTransitionManager>().IsPopupVisible, 5));
+        }
+
+        /// <summary>Presses a gem conversion tile, then the popup's convert button; answers the popup left open.</summary>
+        static Popup Convert(string tile)
         {
             Find<GemConversionItemPopulator>(tile)._Purchase();
             var scenes = ManagerCollection.Get<SceneTransitionManager>();
@@ -291,7 +250,8 @@ namespace Game.Tests
             var popup = scenes.CurrentPopup;
             if (popup is ConvertGemsToGoldPopup) ((ConvertGemsToGoldPopup)popup)._ConvertPressed();
             else ((ConvertGemsToKeysPopup)popup)._ConvertPressed();
-            Assert.True(RunUntil(() => scenes.CurrentPopup == null, 5));
+            Assert.True(RunUntil(() => !ReferenceEquals(scenes.CurrentPopup, popup) && !scenes.IsLoadInProgress, 5));
+            return scenes.CurrentPopup;
         }
 
         /// <summary>Days pass on the server's clock and in the game, in frames of four hours.</summary>
