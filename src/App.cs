@@ -430,13 +430,15 @@ public partial class App : MonoBehaviour, IManagerCollection
 
     /// <summary>
     /// A clip of blank art: the trigger that enters its state (none: the state the controller starts
-    /// in), and the animation events it sends at its end.
+    /// in), and the animation events it sends at its end; the state's behaviour, where it has one,
+    /// hears that the state is entered and, at the clip's end, that it is played through.
     /// </summary>
     private sealed class BlankClip
     {
         public const float LENGTH = 0.5f;
         public readonly string Trigger;
         public readonly string[] Events;
+        public StateMachineBehaviour Behaviour;
 
         public BlankClip(string trigger, params string[] events)
         {
@@ -467,6 +469,10 @@ public partial class App : MonoBehaviour, IManagerCollection
         {
             m_playing = clip;
             m_time = 0f;
+            if (clip != null && clip.Behaviour != null)
+            {
+                clip.Behaviour.OnStateEnter(m_animator, m_animator.GetCurrentAnimatorStateInfo(0), 0);
+            }
         }
 
         private void Update()
@@ -484,6 +490,10 @@ public partial class App : MonoBehaviour, IManagerCollection
             {
                 BlankClip ended = m_playing;
                 m_playing = null;
+                if (ended.Behaviour != null)
+                {
+                    ended.Behaviour.OnStateUpdate(m_animator, m_animator.GetCurrentAnimatorStateInfo(0), 0);
+                }
                 foreach (string animationEvent in ended.Events)
                 {
                     SendMessage(animationEvent);
@@ -566,6 +576,12 @@ public partial class App : MonoBehaviour, IManagerCollection
                         || (fieldType.IsClass && fieldType.IsSerializable && !fieldType.IsAbstract && fieldType != typeof(string) && fieldType.GetConstructor(Type.EmptyTypes) != null)))
                     {
                         field.SetValue(component, fieldType.IsArray ? Array.CreateInstance(fieldType.GetElementType(), 0) : Activator.CreateInstance(fieldType));
+                    }
+                    // The scene's texts are set in the blank font asset, which has the stand-in's metrics.
+                    FontData fontData = field.GetValue(component) as FontData;
+                    if (fontData != null && fontData.font == null)
+                    {
+                        fontData.font = Resources.Load<Font>("Fonts/Blank");
                     }
                     JoinMap(component, field.GetValue(component) as IDictionary, depth);
                     JoinArray(component, field, depth);
@@ -681,7 +697,18 @@ public partial class App : MonoBehaviour, IManagerCollection
         go.SetActive(!IsScreen(type));
         foreach (Type kind in kinds ?? (type == typeof(GameObject) ? Type.EmptyTypes : new[] { type }))
         {
-            JoinReferences(go.GetComponent(kind) ?? go.AddComponent(kind), depth + 1);
+            Component component = go.GetComponent(kind) ?? go.AddComponent(kind);
+            if (LayOutContents(kind, go))
+            {
+                foreach (MonoBehaviour content in go.GetComponentsInChildren<MonoBehaviour>(true))
+                {
+                    if (content.gameObject != go)
+                    {
+                        JoinReferences(content, depth + 1);
+                    }
+                }
+            }
+            JoinReferences(component, depth + 1);
         }
         return type == typeof(GameObject) ? (UnityEngine.Object)go : go.GetComponent(type);
     }

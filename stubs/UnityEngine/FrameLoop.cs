@@ -1,5 +1,5 @@
 // The engine's frame loop, as a stand-in: one Step advances one frame of a given length
-// (Start, Update, Invoke, coroutines, LateUpdate, end of frame, deferred Destroy), plus the
+// (Start, Update, Invoke, coroutines, LateUpdate, the canvas update, end of frame, deferred Destroy), plus the
 // coroutine machinery, the yield instructions and Time. The host and the tests drive it.
 using System;
 using System.Collections;
@@ -35,6 +35,7 @@ namespace UnityEngine
             RunInvokes();
             RunCoroutines(false);
             foreach (var b in LiveBehaviours()) if (b.m_started) Messages.Send(b, "LateUpdate");
+            UI.CanvasUpdateRegistry.PerformUpdate();
             RunCoroutines(true);
             RunDestroys();
             Input.ReleaseKeys();
@@ -86,6 +87,7 @@ namespace UnityEngine
             s_pending.Clear();
             Resources.ClearCache();
             SceneManagement.SceneManager.Reset();
+            UI.CanvasUpdateRegistry.Reset();
             PlayerPrefs.Reload();
             Time.Reset();
             Input.ReleaseKeys();

@@ -37,11 +37,14 @@ namespace UnityEngine
         public static byte[] EncodeToPNG(Texture2D tex) { return new byte[0]; }
     }
 
+    /// <summary>Blank art: the whole of a blank square texture, 16 pixels a side.</summary>
     public sealed class Sprite : Object
     {
-        public Texture2D texture { get { return null; } }
-        public Rect rect { get { return Rect.zero; } }
-        public Rect textureRect { get { return Rect.zero; } }
+        const int BlankSize = 16;
+        Texture2D m_texture;
+        public Texture2D texture { get { return m_texture ?? (m_texture = new Texture2D(BlankSize, BlankSize)); } }
+        public Rect rect { get { return new Rect(0, 0, BlankSize, BlankSize); } }
+        public Rect textureRect { get { return rect; } }
         public Vector2 textureRectOffset { get { return Vector2.zero; } }
         public bool packed { get { return false; } }
         public SpritePackingMode packingMode { get { return SpritePackingMode.Rectangle; } }

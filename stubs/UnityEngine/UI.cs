@@ -26,10 +26,41 @@ namespace UnityEngine.UI
     public interface IMaterialModifier { Material GetModifiedMaterial(Material baseMaterial); }
     public interface IMeshModifier { void ModifyMesh(VertexHelper verts); }
 
+    /// <summary>
+    /// The graphics marked dirty since the last frame; the frame loop rebuilds them once a frame, after
+    /// LateUpdate, as the engine's canvas update does before the canvases render.
+    /// </summary>
     public static class CanvasUpdateRegistry
     {
+        static readonly List<Graphic> s_graphicRebuildQueue = new List<Graphic>();
+        static bool s_performingGraphicUpdate;
+
         public static bool IsRebuildingLayout() { return false; }
-        public static bool IsRebuildingGraphics() { return false; }
+        public static bool IsRebuildingGraphics() { return s_performingGraphicUpdate; }
+
+        internal static void RegisterCanvasElementForGraphicRebuild(Graphic graphic)
+        {
+            if (!s_graphicRebuildQueue.Contains(graphic)) s_graphicRebuildQueue.Add(graphic);
+        }
+
+        internal static void PerformUpdate()
+        {
+            s_performingGraphicUpdate = true;
+            try
+            {
+                foreach (var graphic in s_graphicRebuildQueue.ToArray())
+                {
+                    s_graphicRebuildQueue.Remove(graphic);
+                    if (graphic && graphic.IsActive()) graphic.Rebuild();
+                }
+            }
+            finally
+            {
+                s_performingGraphicUpdate = false;
+            }
+        }
+
+        internal static void Reset() { s_graphicRebuildQueue.Clear(); }
     }
 
     public class LayoutRebuilder
@@ -124,11 +155,29 @@ namespace UnityEngine.UI
         protected static Mesh workerMesh { get { return s_Mesh ?? (s_Mesh = new Mesh { name = "Shared UI Mesh" }); } }
         protected bool useLegacyMeshGeneration { get; set; } = true;
 
+        bool m_VertsDirty;
+        bool m_MaterialDirty;
+
+        protected override void OnEnable() { base.OnEnable(); SetAllDirty(); }
         public virtual void SetAllDirty() { SetLayoutDirty(); SetVerticesDirty(); SetMaterialDirty(); }
         public virtual void SetLayoutDirty() { }
-        public virtual void SetVerticesDirty() { }
-        public virtual void SetMaterialDirty() { }
-        protected virtual void UpdateGeometry() { }
+        public virtual void SetVerticesDirty() { if (!IsActive()) return; m_VertsDirty = true; CanvasUpdateRegistry.RegisterCanvasElementForGraphicRebuild(this); }
+        public virtual void SetMaterialDirty() { if (!IsActive()) return; m_MaterialDirty = true; CanvasUpdateRegistry.RegisterCanvasElementForGraphicRebuild(this); }
+
+        /// <summary>The canvas update's rebuild of a dirty graphic: its mesh (OnPopulateMesh, then the mesh modifiers), then its material.</summary>
+        internal void Rebuild()
+        {
+            if (m_VertsDirty) { m_VertsDirty = false; UpdateGeometry(); }
+            if (m_MaterialDirty) { m_MaterialDirty = false; UpdateMaterial(); }
+        }
+
+        protected virtual void UpdateGeometry()
+        {
+            if (useLegacyMeshGeneration) return;
+            var vh = new VertexHelper();
+            OnPopulateMesh(vh);
+            foreach (var modifier in GetComponents<IMeshModifier>()) modifier.ModifyMesh(vh);
+        }
         protected virtual void UpdateMaterial() { }
         protected virtual void OnPopulateMesh(VertexHelper vh) { vh.Clear(); }
         public Vector2 PixelAdjustPoint(Vector2 point) { return point; }

@@ -306,6 +306,7 @@ namespace Clicker.Core
         {
             // Everything the location keeps is restored in LoadProfile; its multipliers are not
             // saved, their owners (spells, the super charger) add them again when they load.
+            UnlockStartingCollectables();
         }
 
         /// <summary>
@@ -317,6 +318,22 @@ namespace Clicker.Core
             for (int i = 0; i < m_generators.Count; ++i)
             {
                 m_generators[i].OnPrestige();
+            }
+            UnlockStartingCollectables();
+        }
+
+        /// <summary>
+        /// The location owned from the start unlocks its starting defenders, traps and spell cards as
+        /// a bought location does (EnvironmentUI.BuyLocation), in a new game and after a prestige;
+        /// those already unlocked stay as they are.
+        /// </summary>
+        private void UnlockStartingCollectables()
+        {
+            if (IsOwnedFromStart)
+            {
+                ManagerCollection.Get<CharacterManager>().UnlockStartingDefenders(m_index);
+                ManagerCollection.Get<TrapManager>().UnlockStartingTraps(m_index);
+                ManagerCollection.Get<SpellCardManager>().UnlockStartingSpellCards(m_index);
             }
         }
 
