@@ -46,7 +46,7 @@ namespace Server
 
         /// <summary>
         /// Starts with one running leaderboard event (id 1, ending a week from now) and a remote config
-        /// holding a one-product store catalogue.
+        /// holding the store catalogue.
         /// </summary>
         public GameServer()
         {
@@ -217,17 +217,21 @@ namespace Server
 
         /// <summary>
         /// The store catalogue served as the "catalogue" value of ProductCatalogueData: the JSON
-        /// that ProductCatalogue.Load reads (its version 7), one gem pack and the monthly card
-        /// (a daily chest for a month, its "sub_id" naming the game's subscription row).
+        /// that ProductCatalogue.Load reads (its version 7), from the data file ProductCatalogue.json
+        /// beside this stand-in (built into it): the gem packs, the monthly card, the subscription and
+        /// the starter pack offer.
         /// </summary>
-        const string DefaultCatalogue =
-            "{\"version\":7,\"verifyPurchases\":false,\"products\":[" +
-            "{\"identifier\":\"GemPack1\",\"category\":\"GemPack\",\"description\":\"Gem pack\",\"consumable\":true," +
-            "\"purchaseInformation\":[{\"name\":\"Default\",\"GooglePlay\":\"gempack1\"}]," +
-            "\"properties\":{\"key\":\"GemPack1\"},\"defaultPurchasing\":\"Default\"}," +
-            "{\"identifier\":\"MonthlyCard\",\"category\":\"MonthlyCard\",\"description\":\"Monthly card\",\"consumable\":true," +
-            "\"purchaseInformation\":[{\"name\":\"Default\",\"GooglePlay\":\"monthlycard\"}]," +
-            "\"properties\":{\"key\":\"STORE_IAP_NAME_MONTHLY_CARD\",\"sub_id\":\"SUB_MONTHLY\"},\"defaultPurchasing\":\"Default\"}]}";
+        static string DefaultCatalogue
+        {
+            get
+            {
+                using (var stream = typeof(GameServer).Assembly.GetManifestResourceStream("Server.ProductCatalogue.json"))
+                using (var reader = new StreamReader(stream))
+                {
+                    return reader.ReadToEnd();
+                }
+            }
+        }
 
         /// <summary>
         /// A port that nothing listens on at the moment.
