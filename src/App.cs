@@ -69,12 +69,13 @@ public partial class App : MonoBehaviour, IManagerCollection
     /// <summary>
     /// The scene objects' serialized arrays of components that the scene fills, by owner and field,
     /// with their length: the tap damage visual shows one of its images for each tap; the PvP attack
-    /// screen shows the opponent's level emblem.
+    /// screen shows the opponent's level emblem; a language row shows its language's name.
     /// </summary>
     private static readonly Dictionary<string, int> s_sceneArrays = new Dictionary<string, int>
     {
         { "TapDamageAnimator.m_images", 1 },
         { "PVPRaidUI.m_emblems", 1 },
+        { "LanguageToggle.m_languageNames", 1 },
     };
 
     private readonly Dictionary<Type, MonoBehaviour> m_managers = new Dictionary<Type, MonoBehaviour>();
@@ -695,6 +696,11 @@ public partial class App : MonoBehaviour, IManagerCollection
         }
         go.transform.SetParent(prefab ? m_templates : depth == 0 ? m_scene : parent, false);
         go.SetActive(!IsScreen(type));
+        if (kinds == null && type == typeof(MelriLor.Localisation.LocaliseText))
+        {
+            // A text's localiser sits on the text that it fills.
+            kinds = new[] { typeof(Text), type };
+        }
         foreach (Type kind in kinds ?? (type == typeof(GameObject) ? Type.EmptyTypes : new[] { type }))
         {
             Component component = go.GetComponent(kind) ?? go.AddComponent(kind);

@@ -1,7 +1,9 @@
 // Stand-in for UnityEngine.Object and ScriptableObject: names, Unity's fake-null after Destroy,
-// Instantiate (copies serialized fields, remapping references inside the copied hierarchy),
-// Destroy (at the end of the frame), DontDestroyOnLoad and FindObject(s)OfType.
+// Instantiate (copies serialized fields, remapping references inside the copied hierarchy, also
+// those in arrays and lists), Destroy (at the end of the frame), DontDestroyOnLoad and
+// FindObject(s)OfType.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -121,8 +123,27 @@ namespace UnityEngine
                 var value = f.GetValue(from);
                 Object mapped;
                 if (map != null && value is Object && map.TryGetValue((Object)value, out mapped)) value = mapped;
+                else if (map != null && (value is Array || value is IList) && typeof(Object).IsAssignableFrom(ElementType(value.GetType()))) value = CopyReferences((IList)value, map);
                 f.SetValue(to, value);
             }
+        }
+
+        static Type ElementType(Type listType)
+        {
+            return listType.IsArray ? listType.GetElementType() : listType.IsGenericType ? listType.GetGenericArguments()[0] : typeof(object);
+        }
+
+        /// <summary>An array or list of object references is copied, each reference into the copied hierarchy remapped.</summary>
+        static IList CopyReferences(IList source, Dictionary<Object, Object> map)
+        {
+            var copy = source is Array ? (IList)Array.CreateInstance(source.GetType().GetElementType(), source.Count) : (IList)Activator.CreateInstance(source.GetType());
+            for (int i = 0; i < source.Count; i++)
+            {
+                Object item = source[i] as Object, mapped;
+                object value = item != null && map.TryGetValue(item, out mapped) ? mapped : source[i];
+                if (copy is Array) copy[i] = value; else copy.Add(value);
+            }
+            return copy;
         }
 
         public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }

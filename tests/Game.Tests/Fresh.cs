@@ -12,6 +12,7 @@ namespace Game.Tests
 
         protected Fresh()
         {
+            ForgetTutorialListeners();
             CloseStorage();
             FrameLoop.Reset();
             UnityEngine.Application.persistentDataPath = SaveFolder;
@@ -24,6 +25,15 @@ namespace Game.Tests
             var instance = typeof(KeyValueStorage).GetField("s_instance", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
             var storage = (KeyValueStorage)instance.GetValue(null);
             if (storage != null) storage.Dispose();
+        }
+
+        /// <summary>
+        /// The tutorial's dismiss event is static, so a message still waiting when a game ends would hear
+        /// the next game's taps in this process; a new process starts without listeners.
+        /// </summary>
+        protected static void ForgetTutorialListeners()
+        {
+            typeof(TutorialEvents).GetField("OnTutorialDismissed", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
         }
 
         public virtual void Dispose()

@@ -47,6 +47,7 @@ namespace Game.Tests
             UnityEngine.Application.Quit();
             CloseStorage();
             FrameLoop.Reset();
+            ForgetTutorialListeners();
             return Boot(serverUrl);
         }
 

@@ -159,11 +159,12 @@ namespace Game.Tests
             }
 
             // Once the intro is skipped, the server's matchmaking gives the opponent (here one of its
-            // bots, whose dungeon the game builds from the monsters it knows) and starts the energy timer.
+            // bots, whose dungeon the game builds from the monsters it has unlocked: the first
+            // location's M000 and M001, and M002 owned) and starts the energy timer.
             pvp.SkipBots();
             StartAttack(pvp, attackers);
             Assert.Equal("Bot", pvp.GetOpponentName());
-            Assert.Equal(new[] { "M000", "M002" }, OpponentDefenders().Where(id => id != "").OrderBy(id => id));
+            Assert.Equal(new[] { "M000", "M001", "M002" }, OpponentDefenders().Where(id => id != "").OrderBy(id => id));
             Assert.InRange(App.Get<EnergyManager>().TimeRemaining, 1700, 1801);
             pvp.Forfeit();
             Assert.True(RunUntil(() => pvp.CurrentState == PVPAttackRaidManager.State.Nothing, 10), "the raid did not end");

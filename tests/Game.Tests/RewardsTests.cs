@@ -226,18 +226,20 @@ namespace Game.Tests
             var traps = App.Get<TrapManager>();
             var spells = App.Get<SpellCardManager>();
 
-            // RW_KEY: the epic M002 by name, and 1-2 of a rare trap and of a rare spell card at random.
+            // RW_KEY: the epic M002 by name, and 1-2 of a rare trap and of an epic spell card at random;
+            // a new game has the first location's T001 unlocked, the second location's M002 and SC002 not.
+            Assert.False(characters.GetCollectableById("M002").IsUnlocked);
             OpenChest("CH_KEY");
             Assert.Equal(1, Copies(characters.GetCollectableById("M002")));
-            Assert.False(traps.GetCollectableById("T001").IsOwned);
-            Assert.False(spells.GetCollectableById("SC001").IsOwned);
+            AssertCopies(traps.GetCollectableById("T001"), 1, 2);
+            Assert.False(traps.GetCollectableById("T000").IsOwned);
+            Assert.False(spells.GetCollectableById("SC002").IsOwned);
 
-            BuyFirstLocation();
+            BuySecondLocation();
             OpenChest("CH_KEY");
             Assert.Equal(2, Copies(characters.GetCollectableById("M002")));
-            AssertCopies(traps.GetCollectableById("T001"), 1, 2);
-            AssertCopies(spells.GetCollectableById("SC001"), 1, 2);
-            Assert.False(traps.GetCollectableById("T000").IsOwned);
+            AssertCopies(spells.GetCollectableById("SC002"), 1, 2);
+            Assert.False(spells.GetCollectableById("SC001").IsOwned);
         }
 
         [Fact]
@@ -364,6 +366,15 @@ namespace Game.Tests
         }
 
         /// <summary>The first location is free: buying it unlocks its collectables and its first room.</summary>
+        /// <summary>Buys the second location with its buy button, once there with gold enough.</summary>
+        static void BuySecondLocation()
+        {
+            Wallet(Currency.SoftCurrency).Add(25000, EconomyTracking.Context.Debug);
+            EnvironmentManager.Instance.ChangeEnvironment(1);
+            UnityEngine.Object.FindObjectOfType<EnvironmentUI>().BuyLocation();
+            RunFor(0.1f);
+        }
+
         static void BuyFirstLocation()
         {
             UnityEngine.Object.FindObjectOfType<EnvironmentUI>().BuyLocation();

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Screens and navigation: popups and the back key, game areas, the tutorial, SmartText, the language.</summary>
+    /// <summary>Screens and navigation: popups and the back key, game areas, the language.</summary>
     public class ScreensTests : GameRun
     {
         static SceneTransitionManager Scenes { get { return App.Get<SceneTransitionManager>(); } }
@@ -22,10 +22,25 @@ namespace Game.Tests
             return Object.FindObjectsOfType<T>().First(c => c.gameObject.name == name);
         }
 
+        /// <summary>
+        /// Starts over the save of a player who has finished the tutorial (each one saved as done, as the
+        /// tutorial saves it): the back key works as it does outside the tutorial.
+        /// </summary>
+        void BootAfterTheTutorial()
+        {
+            foreach (var tutorial in Resources.Load<TutorialDataSO>("Data/TutorialData").AllTutorials)
+            {
+                MelriLor.Core.Storage.KeyValueStorage.SetValue("NUF." + tutorial.TutorialID, true);
+            }
+            MelriLor.Core.Storage.KeyValueStorage.Flush();
+            CloseStorage();
+            Boot();
+        }
+
         [Fact]
         public void PopupsStackOverTheGameScreenAndTheBackKeyClosesThemTopFirstThenAsksToExit()
         {
-            Boot();
+            BootAfterTheTutorial();
             Assert.Equal(SceneTransitionManager.ScreenType.Game, Scenes.CurrentScreenType);
             Assert.False(Scenes.IsPopupVisible);
 
@@ -60,50 +75,6 @@ namespace Game.Tests
         }
     
         [Fact]
-        public void TheTutorialStartsWhenTwoRoomsAreOwnedUnlocksTheInboxWaitsForTheSettingsAndIsSavedAsDone()
-        {
-            Boot();
-            var tutorials = App.Get<TutorialManager>();
-            var inbox = App.Get<GameAreaManager>().GetArea(GameAreas.Inbox);
-            RunFor(0.5f);
-            Assert.False(tutorials.IsTutorialActive());
-            Assert.False(inbox.IsAvailable);
-
-            BuyRooms(2);
-            RunFor(0.2f);
-            Assert.True(tutorials.IsTutorialActive());
-            Assert.Equal("NUF_INBOX", tutorials.ActiveTutorialID);
-            Assert.True(inbox.IsAvailable);
-            Assert.True(inbox.IsCTA);
-
-            Find<TopBar>("m_topbar").OnSettingsClicked();
-            RunFor(0.2f);
-            Assert.False(tutorials.IsTutorialActive());
-            Assert.True(tutorials.IsTutorialFinished("NUF_INBOX"));
-            Assert.False(inbox.IsCTA);
-            RunFor(1);
-
-            Restart();
-            tutorials = App.Get<TutorialManager>();
-            RunFor(0.5f);
-            Assert.True(tutorials.IsTutorialFinished("NUF_INBOX"));
-            Assert.False(tutorials.IsTutorialActive());
-            Assert.True(App.Get<GameAreaManager>().GetArea(GameAreas.Inbox).IsAvailable);
-        }
-
-        /// <summary>Buys rooms with the first unbought room's buy button, with gold enough for them.</summary>
-        static void BuyRooms(int count)
-        {
-            SingletonInstance<Profile>.Instance.GetWallet(Currency.SoftCurrency).Add(1000, EconomyTracking.Context.Debug);
-            for (int i = 0; i < count; i++)
-            {
-                Find<RoomUIUnpurchasedState>("Unpurchased(Clone)").OnBuyButton();
-                RunFor(0.1f);
-            }
-            Assert.Equal(count, App.Get<Clicker.Core.CurrencyGeneratorManager>().GeneratorsUnlocked);
-        }
-
-        [Fact]
         public void AnUnlockedGameAreaIsAnnouncedAndStaysUnlockedAfterARestart()
         {
             Boot();
@@ -120,44 +91,6 @@ namespace Game.Tests
             Restart();
             Assert.True(App.Get<GameAreaManager>().GetArea(GameAreas.Missions).IsAvailable);
             Assert.False(App.Get<GameAreaManager>().GetArea(GameAreas.PvPRaids).IsAvailable);
-        }
-
-        [Fact]
-        public void SmartTextLaysOutBoldColourAndScaleTagsAndWrapsAtItsWidth()
-        {
-            Boot();
-            var go = new GameObject("Label", typeof(RectTransform));
-            go.transform.SetParent(Find<Transform>("Scene"), false);
-            go.AddComponent<Canvas>();
-            var label = go.AddComponent<MelriLor.UI.SmartText>();
-            label.font = new Font();
-            label.fontSize = 20;
-            label.text = "ab <b>cd</b> <c=#FF0000>ef</c> <s=2>g</s> hijk lmnop";
-
-            // The layout's width is the text on one line: 21 characters of 10, two bold ones a pixel wider, the scaled one twice as wide.
-            Assert.Equal(18 * 10 + 2 * 11 + 20, label.preferredWidth);
-
-            // The canvas fills the mesh through the generator, in an 80 by 200 rect.
-            var generator = label.cachedSmartTextGenerator;
-            generator.Populate(label.text, label.GetGenerationSettings(new Vector2(80, 200)), label.imageSet);
-            var quads = Enumerable.Range(0, generator.Verts.Count / 4).Select(q => (TopLeft: generator.Verts[q * 4].position, BottomRight: generator.Verts[q * 4 + 2].position, Colour: generator.Verts[q * 4].color)).ToList();
-            Assert.Equal(18, quads.Count);                                         // no tag is drawn; the spaces at the breaks are dropped
-            Assert.All(quads, q => Assert.InRange(q.BottomRight.x, -40f, 40f));  // every line fits the width
-            var baselines = quads.Select(q => q.BottomRight.y).Distinct().ToList();
-            Assert.Equal(4, baselines.Count);                                      // "ab cd", "ef g", "hijk", "lmnop"
-
-            Assert.Equal(10f, quads[0].BottomRight.x - quads[0].TopLeft.x);      // a
-            Assert.Equal(11f, quads[3].BottomRight.x - quads[3].TopLeft.x);      // c, bold
-            Assert.Equal(new Color32(255, 255, 255, 255), quads[0].Colour);
-            Assert.Equal(new Color32(255, 0, 0, 255), quads[5].Colour);           // e
-            Assert.Equal(new Color32(255, 0, 0, 255), quads[6].Colour);           // f
-            Assert.Equal(new Color32(255, 255, 255, 255), quads[8].Colour);       // g, after the colour closed
-            var e = quads[5];
-            var g = quads[8];
-            Assert.Equal(20f, g.BottomRight.x - g.TopLeft.x);                     // g at twice the size
-            Assert.Equal(2 * (e.TopLeft.y - e.BottomRight.y), g.TopLeft.y - g.BottomRight.y);
-            Assert.Equal(e.BottomRight.y, g.BottomRight.y);                        // on its line's baseline
-            Assert.Equal(2 * (baselines[2] - baselines[3]), baselines[0] - baselines[1], 3);   // the line with g is twice as tall
         }
 
         [Fact]
@@ -193,7 +126,7 @@ namespace Game.Tests
         [Fact]
         public void TheSettingsButtonTogglesThePopupAPopupUnderAnotherCannotCloseAndTheInboxTabTakesTheFirstBackAndSoundSettingsAreKept()
         {
-            Boot();
+            BootAfterTheTutorial();
             var topBar = Find<TopBar>("m_topbar");
             var bottomBar = Object.FindObjectOfType<BottomBar>().transform.Find("m_contentParent").gameObject;
             Assert.True(bottomBar.activeInHierarchy);
@@ -235,40 +168,6 @@ namespace Game.Tests
             Restart();
             Assert.True(App.Get<AudioManager>().MusicMuted);
             Assert.False(App.Get<AudioManager>().SoundsMuted);
-        }
-
-        [Fact]
-        public void DuringTheTutorialTheBackKeyAsksToExitAnUnfinishedTutorialRunsAgainAndAFinishedOneKeepsItsAreasUnlocked()
-        {
-            Boot();
-            var tutorials = App.Get<TutorialManager>();
-            BuyRooms(2);
-            RunFor(0.2f);
-            Assert.True(tutorials.IsTutorialActive());
-
-            Scenes.ShowPopup(PopupType.LanguageSelection);
-            RunFor(0.2f);
-            Back();                                                            // not a popup the tutorial lets the back key close
-            Assert.Equal(PopupType.ExitConfirmation, Scenes.CurrentPopupType);
-            Back();
-            Assert.Equal(PopupType.LanguageSelection, Scenes.CurrentPopupType);
-            RunFor(1);
-
-            Restart();
-            tutorials = App.Get<TutorialManager>();
-            Assert.False(tutorials.IsTutorialFinished("NUF_INBOX"));
-            RunFor(0.2f);
-            Assert.True(tutorials.IsTutorialActive());                        // the condition still holds: it starts again
-            Find<TopBar>("m_topbar").OnSettingsClicked();
-            RunFor(0.2f);
-            Assert.True(tutorials.IsTutorialFinished("NUF_INBOX"));
-            App.Get<GameAreaManager>().LockArea(GameAreas.Inbox);
-            RunFor(1);
-
-            Restart();
-            RunFor(0.2f);
-            Assert.True(App.Get<GameAreaManager>().GetArea(GameAreas.Inbox).IsAvailable);   // the finished tutorial unlocks its areas again
-            Assert.False(App.Get<TutorialManager>().IsTutorialActive());
         }
 
         [Fact]

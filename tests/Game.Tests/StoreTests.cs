@@ -63,6 +63,34 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheStoreShowsFourGemPacksTheSubscriptionAndAnOfferAndTheBillingStandInRefusesEachUnpaid()
+        {
+            // The server's inbox gives every player a limited-time offer, the starter pack, for its three days.
+            Server().AddMessage(0, (int)InboxMessageType.LimitedTimeOffer, new System.Collections.Generic.Dictionary<string, object> { { "EventID", "FirstTimeOffer" }, { "ProductID", "StarterPack" } },
+                Server().Now + 3 * 24 * 3600);
+            Boot(Server().Url);
+            Assert.True(RunUntil(() => ManagerCollection.Get<LimitedTimeOfferManager>().GetTodaysOffers().Count == 1, 10));
+            var store = OpenStore(boot: false);
+            var gems = Wallet(Currency.PremiumCurrency);
+            double start = gems.Value;
+
+            var packs = Enumerable.Range(0, 4).Select(slot => Find<IAPGemStoreItemPopulator>("GemPackSlot" + slot)).ToList();
+            Assert.Equal(new[] { "GemPack2", "GemPack3", "GemPack4", "GemPack5" }, packs.Select(pack => pack.Product.Identifier));
+            var offer = store.GetComponentsInChildren<IAPChestStoreItemPopulator>().Single();   // the offer's section
+            var buttons = packs.Select(pack => (Action)pack._Purchase).Concat(new Action[] { Find<SubscriptionPopulator>("m_subscription").Purchase, offer._Purchase });
+            foreach (var buy in buttons)
+            {
+                m_purchaseFailure = null;
+                buy();
+                RunFor(1);
+                Assert.Equal("USER_CANCELED", m_purchaseFailure);
+            }
+            Assert.Equal(start, gems.Value);
+            Assert.False(ManagerCollection.Get<SubscriptionManager>().IsActive("InvestmentScheme"));
+            Assert.Same(store, ManagerCollection.Get<SceneTransitionManager>().GetCurrentPopup<StorePopup>());   // no chest opened
+        }
+
+        [Fact]
         public void ConvertingGemsToGoldPaysAnHourOfTheDungeonsGoldAndIsRefusedWhenShortOfGems()
         {
             Boot(Server().Url);
