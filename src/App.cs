@@ -199,18 +199,31 @@ public partial class App : MonoBehaviour, IManagerCollection
         CurrentLoadStep = LoadStep.ConnectToRemoteConfig;
         yield return null;
 
+        // The game screen opens over the start, so that the popups of the steps below open on it.
+        SceneTransitionManager sceneTransitionManager = GetManager<SceneTransitionManager>();
+        sceneTransitionManager.ChangeToScreen(SceneTransitionManager.ScreenType.Game);
+        yield return new WaitWhile(() => sceneTransitionManager.IsLoadInProgress);
+
         CurrentLoadStep = LoadStep.InitialisePlatformServices;
-        // Cloud save starts only where Google Play Games services are found on the device.
+        // Play Games and cloud save start only where Google Play Games services are found on the
+        // device: the player signs in, then cloud save loads their saved game; a cloud copy ahead of
+        // this device's is offered, and the game goes on once the player has chosen.
+        if (GetManager<RestrictionsManager>().IsGooglePlayGamesServicesAvailable)
+        {
+            PlatformServices platformServices = MelriLor.Core.Singleton<PlatformServices>.Instance;
+            platformServices.Initialise();
+            bool answered = false;
+            platformServices.Authenticate(true, signedIn => answered = true);
+            yield return new WaitUntil(() => answered);
+        }
         yield return StartCoroutine(GetManager<DKCCloudSaveHelper>().Initialise());
+        yield return new WaitWhile(() => MelriLor.CloudSave.CloudSaveManager.HasInstance && MelriLor.CloudSave.CloudSaveManager.Platform.IsResolvingConflict);
 
         updatableManager.StartUpdating();
         CurrentLoadStep = LoadStep.StartUpdating;
         yield return null;
 
-        // The game screen opens over the start; the intro sequence (the tutorial among it) runs on it.
-        SceneTransitionManager sceneTransitionManager = GetManager<SceneTransitionManager>();
-        sceneTransitionManager.ChangeToScreen(SceneTransitionManager.ScreenType.Game);
-        yield return new WaitWhile(() => sceneTransitionManager.IsLoadInProgress);
+        // The intro sequence (the tutorial among it) runs on the game screen.
         GetManager<IntroPopupManager>().OnGameStart();
 
         CurrentLoadStep = LoadStep.Done;
@@ -298,6 +311,10 @@ public partial class App : MonoBehaviour, IManagerCollection
             {
                 JsonUtility.FromJsonOverwrite(sceneValues.text, component);
             }
+        }
+        foreach (CourierPresent courier in m_templates.GetComponentsInChildren<CourierPresent>(true))
+        {
+            BuildCourierBox(courier);
         }
         // The ad providers that the scene's Advertising object lists for this platform: ironSource.
         var adProviders = new MelriLor.Advertising.SinglePlatformCollection_Providers { TargetPlatform = UnityEngine.Application.platform };
@@ -429,14 +446,31 @@ public partial class App : MonoBehaviour, IManagerCollection
     }
 
     /// <summary>
+    /// A courier's box: the courier's own animator drops it when tapped, and the drop's clip asks the
+    /// courier for the reward and hides the crate; the burst that shows the reward ends in the idle
+    /// state that the courier waits on.
+    /// </summary>
+    private static void BuildCourierBox(CourierPresent courier)
+    {
+        Destroy(((Animator)GetField(courier, "m_boxAnimator")).gameObject);
+        SetField(courier, "m_boxAnimator", courier.gameObject.AddComponent<Animator>());
+        courier.gameObject.AddComponent<BlankAnimatorController>().Clips = new[] { new BlankClip("Tapped", "BoxDropGiveReward", "BoxDropAnimFinished") };
+        Animator burst = (Animator)GetField(courier, "m_burstAnimation");
+        burst.gameObject.AddComponent<BlankAnimatorController>().Clips = Array.ConvertAll(new[] { "Coins", "Gems", "Chi", "IVI" },
+            trigger => new BlankClip(trigger) { EndState = "DeliveryBoxBurstIdle" });
+    }
+
+    /// <summary>
     /// A clip of blank art: the trigger that enters its state (none: the state the controller starts
-    /// in), and the animation events it sends at its end.
+    /// in), the animation events it sends at its end, and the state it then goes to where the logic
+    /// waits on one (while the clip plays, the animator is in a state named after its trigger).
     /// </summary>
     private sealed class BlankClip
     {
         public const float LENGTH = 0.5f;
         public readonly string Trigger;
         public readonly string[] Events;
+        public string EndState;
 
         public BlankClip(string trigger, params string[] events)
         {
@@ -467,6 +501,10 @@ public partial class App : MonoBehaviour, IManagerCollection
         {
             m_playing = clip;
             m_time = 0f;
+            if (clip != null && clip.EndState != null)
+            {
+                m_animator.Play(clip.Trigger);
+            }
         }
 
         private void Update()
@@ -484,6 +522,10 @@ public partial class App : MonoBehaviour, IManagerCollection
             {
                 BlankClip ended = m_playing;
                 m_playing = null;
+                if (ended.EndState != null)
+                {
+                    m_animator.Play(ended.EndState);
+                }
                 foreach (string animationEvent in ended.Events)
                 {
                     SendMessage(animationEvent);

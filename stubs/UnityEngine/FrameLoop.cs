@@ -89,6 +89,7 @@ namespace UnityEngine
             PlayerPrefs.Reload();
             Time.Reset();
             Input.ReleaseKeys();
+            Social.Reset();
             QuitRequested = false;
         }
 

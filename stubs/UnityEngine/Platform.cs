@@ -1,20 +1,48 @@
-// Stand-in for the engine's platform services: Android Java calls (answering the type's default),
-// Social with an unauthenticated local user, Unity Analytics and AutoTune (doing nothing) and Assertions.
+// Stand-in for the engine's platform services: the phone's Java side (AndroidJavaObject/Class: each
+// call logged as one line, answering the type's default, except the game's own Java helpers'
+// questions, answered from the call's arguments as a phone with Google Play services would),
+// Social going to the active social platform (the engine's own: a local user never signed in),
+// Unity Analytics (each event logged as one line),
+// AutoTune (doing nothing) and Assertions.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine.SocialPlatforms;
 
 namespace UnityEngine
 {
     public class AndroidJavaObject : IDisposable
     {
-        public AndroidJavaObject(string className, params object[] args) { }
-        public void Call(string methodName, params object[] args) { }
-        public ReturnType Call<ReturnType>(string methodName, params object[] args) { return default(ReturnType); }
-        public void CallStatic(string methodName, params object[] args) { }
-        public ReturnType CallStatic<ReturnType>(string methodName, params object[] args) { return default(ReturnType); }
-        public FieldType GetStatic<FieldType>(string fieldName) { return default(FieldType); }
+        /// <summary>
+        /// The game's own Java helpers' questions, by class and method, answered from their arguments.
+        /// </summary>
+        static readonly Dictionary<string, Func<object[], object>> s_answers = new Dictionary<string, Func<object[], object>>
+        {
+            // Play services are on the phone: they are there wherever the game's flag allows them.
+            { "com.melrilor.Utilities.DoesGooglePlayServicesExist", args => (bool)args[0] },
+        };
+
+        readonly string m_className;
+
+        public AndroidJavaObject(string className, params object[] args) { m_className = className; Log("new " + className, args); }
+        public void Call(string methodName, params object[] args) { Answer<object>(methodName, args); }
+        public ReturnType Call<ReturnType>(string methodName, params object[] args) { return Answer<ReturnType>(methodName, args); }
+        public void CallStatic(string methodName, params object[] args) { Answer<object>(methodName, args); }
+        public ReturnType CallStatic<ReturnType>(string methodName, params object[] args) { return Answer<ReturnType>(methodName, args); }
+        public FieldType GetStatic<FieldType>(string fieldName) { return Answer<FieldType>(fieldName, new object[0]); }
         public void Dispose() { }
+
+        ReturnType Answer<ReturnType>(string methodName, object[] args)
+        {
+            Log(m_className + "." + methodName, args);
+            Func<object[], object> answer;
+            return s_answers.TryGetValue(m_className + "." + methodName, out answer) ? (ReturnType)answer(args) : default(ReturnType);
+        }
+
+        static void Log(string call, object[] args)
+        {
+            Debug.Log("AndroidJava: " + call + "(" + string.Join(", ", (args ?? new object[0]).Select(arg => arg is AndroidJavaObject ? ((AndroidJavaObject)arg).m_className : arg ?? "null")) + ")");
+        }
     }
 
     public class AndroidJavaClass : AndroidJavaObject
@@ -22,18 +50,28 @@ namespace UnityEngine
         public AndroidJavaClass(string className) : base(className) { }
     }
 
+    /// <summary>
+    /// The calls go to the active social platform: the engine's own, whose local user is never
+    /// signed in, until a plugin (Play Games) activates itself.
+    /// </summary>
     public static class Social
     {
-        static readonly ILocalUser s_localUser = new LocalUser();
-        public static ILocalUser localUser { get { return s_localUser; } }
-        public static void ReportScore(long score, string board, Action<bool> callback) { if (callback != null) callback(false); }
-        public static void ShowLeaderboardUI() { }
-        public static void ReportProgress(string achievementID, double progress, Action<bool> callback) { if (callback != null) callback(false); }
-        public static void ShowAchievementsUI() { }
+        public static ISocialPlatform Active { get; set; } = new Local();
+        public static ILocalUser localUser { get { return Active.localUser; } }
+        public static void ReportScore(long score, string board, Action<bool> callback) { Active.ReportScore(score, board, callback); }
+        public static void ShowLeaderboardUI() { Active.ShowLeaderboardUI(); }
+        public static void ReportProgress(string achievementID, double progress, Action<bool> callback) { Active.ReportProgress(achievementID, progress, callback); }
+        public static void ShowAchievementsUI() { Active.ShowAchievementsUI(); }
+        internal static void Reset() { Active = new Local(); }
 
-        sealed class LocalUser : ILocalUser
+        sealed class Local : ISocialPlatform, ILocalUser
         {
+            public ILocalUser localUser { get { return this; } }
             public bool authenticated { get { return false; } }
+            public void ReportScore(long score, string board, Action<bool> callback) { if (callback != null) callback(false); }
+            public void ShowLeaderboardUI() { }
+            public void ReportProgress(string achievementID, double progress, Action<bool> callback) { if (callback != null) callback(false); }
+            public void ShowAchievementsUI() { }
         }
     }
 }
@@ -44,6 +82,15 @@ namespace UnityEngine.SocialPlatforms
     {
         bool authenticated { get; }
     }
+
+    public interface ISocialPlatform
+    {
+        ILocalUser localUser { get; }
+        void ReportScore(long score, string board, Action<bool> callback);
+        void ShowLeaderboardUI();
+        void ReportProgress(string achievementID, double progress, Action<bool> callback);
+        void ShowAchievementsUI();
+    }
 }
 
 namespace UnityEngine.Analytics
@@ -53,8 +100,20 @@ namespace UnityEngine.Analytics
     public static class Analytics
     {
         public static AnalyticsResult SetUserId(string userId) { return AnalyticsResult.Ok; }
-        public static AnalyticsResult CustomEvent(string customEventName, IDictionary<string, object> eventData) { return AnalyticsResult.Ok; }
-        public static AnalyticsResult Transaction(string productId, decimal amount, string currency, string receiptPurchaseData, string signature) { return AnalyticsResult.Ok; }
+        public static AnalyticsResult CustomEvent(string customEventName, IDictionary<string, object> eventData)
+        {
+            return Sent(customEventName + " " + string.Join(", ", (eventData ?? new Dictionary<string, object>()).Select(pair => pair.Key + "=" + pair.Value)));
+        }
+        public static AnalyticsResult Transaction(string productId, decimal amount, string currency, string receiptPurchaseData, string signature)
+        {
+            return Sent("transaction " + productId + " " + amount + " " + currency);
+        }
+
+        static AnalyticsResult Sent(string record)
+        {
+            Debug.Log("Unity Analytics: " + record);
+            return AnalyticsResult.Ok;
+        }
     }
 }
 

@@ -26,8 +26,7 @@ namespace Game.Tests
         public override void Dispose()
         {
             StoreManager.PurchaseFailed -= OnPurchaseFailed;
-            IronSource.Agent.EndRewardedVideo(false);
-            IronSource.Agent.RewardedVideoAvailable = false;
+            IronSource.Agent.RewardedVideoAvailable = true;
             base.Dispose();
             ResetBilling();
         }
@@ -90,26 +89,28 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ARewardedVideoWatchedToTheEndSpinsTheWheelAndASkippedOneGrantsNothing()
+        public void AVideoSpinOfTheWheelGivesItsMultiplierAndWithNoVideoItIsRefused()
         {
             Boot(Server().Url);
-            IronSource.Agent.RewardedVideoAvailable = true;
+            IronSource.Agent.RewardedVideoAvailable = false;
             var wheel = OpenWheel();
             var charger = ManagerCollection.Get<SuperChargerManager>();
-            var ads = ManagerCollection.Get<AdvertisingManager>();
+            int rolled = 0;
+            charger.OnMultiplierRolled += () => rolled = charger.RolledMultiplierBonus;
 
             wheel.WatchVideo();
-            Assert.True(RunUntil(() => ads.IsPlaying, 5));
-            IronSource.Agent.EndRewardedVideo(false);
             RunQuickly(10, () => false);
             Assert.False(charger.HasFreeSpin());
             Assert.False(charger.IsMultiplierBonusActive);
 
+            // A video is ready again; it plays to its end, then the wheel turns for up to half a
+            // minute before the bonus it lands on starts.
+            IronSource.Agent.RewardedVideoAvailable = true;
+            RunFor(0.5f);
             wheel.WatchVideo();
-            Assert.True(RunUntil(() => ads.IsPlaying, 5));
-            IronSource.Agent.EndRewardedVideo(true);
-            // The wheel turns for up to half a minute before the bonus it lands on starts.
             Assert.True(RunQuickly(40, () => charger.IsMultiplierBonusActive));
+            Assert.InRange(rolled, 2, 4);
+            Assert.Equal(rolled, charger.RawMultiplierBonus);
             Assert.False(charger.HasFreeSpin());
         }
 

@@ -15,6 +15,11 @@ namespace MelriLor.Core
             UnityEngine.Debug.LogError(message);
         }
 
+        public static void LogException(System.Exception exception)
+        {
+            UnityEngine.Debug.LogException(exception);
+        }
+
         /// <summary>
         /// Logs an assertion failure when the condition is false; execution goes on.
         /// </summary>

@@ -13,5 +13,22 @@ namespace MelriLor.Core
         public string BuildTime;
         public string GooglePlayProjectIdentifier;
         public string iTunesApplicationIdentifier;
+
+        private static ProjectConfig s_instance;
+
+        /// <summary>
+        /// The asset in Resources/ProjectConfig, loaded on first use.
+        /// </summary>
+        public static ProjectConfig Instance
+        {
+            get
+            {
+                if (s_instance == null)
+                {
+                    s_instance = Resources.Load("ProjectConfig") as ProjectConfig;
+                }
+                return s_instance;
+            }
+        }
     }
 }

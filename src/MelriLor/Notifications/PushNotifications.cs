@@ -1,3 +1,4 @@
+#if UNITY_ANDROID
 using System;
 using UnityEngine;
 using MelriLor.Core;
@@ -20,14 +21,7 @@ namespace MelriLor.Notifications
             PushNotificationsComponent comp = SingletonBehaviour<PushNotificationsComponent>.Instance;
             comp.DeviceRegistered += OnDeviceRegistration;
             comp.DeviceRegistrationError += OnDeviceRegistrationError;
-#if UNITY_ANDROID
             m_notificationsPlatform = new MelriLor.Notifications.Platform.PushNotificationsPlatform_Android(comp);
-#else
-            // No push service where the game runs on no phone: the stub never asks for a token, so
-            // DeviceRegistered fires only when a token reaches the component's handler the way the
-            // native plugin would deliver it.
-            m_notificationsPlatform = new MelriLor.Notifications.Platform.PushNotificationsPlatform_Stub();
-#endif
         }
 
         // Entry point
@@ -70,3 +64,4 @@ namespace MelriLor.Notifications
         public string PushToken {get; private set;}
     }
 }
+#endif

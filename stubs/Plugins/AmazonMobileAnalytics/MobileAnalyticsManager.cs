@@ -1,4 +1,6 @@
-// Stand-in for Amazon Mobile Analytics (Amazon.MobileAnalytics.MobileAnalyticsManager): sessions and events are accepted and dropped; nothing is sent.
+// Stand-in for Amazon Mobile Analytics (Amazon.MobileAnalytics.MobileAnalyticsManager): each event
+// recorded is logged as one line; sessions are accepted; nothing is sent.
+using System.Collections.Generic;
 using Amazon.CognitoIdentity;
 
 namespace Amazon.MobileAnalytics.MobileAnalyticsManager
@@ -11,7 +13,7 @@ namespace Amazon.MobileAnalytics.MobileAnalyticsManager
         {
         }
 
-        /// <summary>Always the same manager; it records nothing.</summary>
+        /// <summary>Always the same manager; it logs the events it records.</summary>
         public static MobileAnalyticsManager GetOrCreateInstance(string appId, CognitoAWSCredentials credentials, RegionEndpoint region)
         {
             if (s_instance == null)
@@ -31,26 +33,39 @@ namespace Amazon.MobileAnalytics.MobileAnalyticsManager
 
         public void RecordEvent(CustomEvent customEvent)
         {
+            UnityEngine.Debug.Log("Amazon Mobile Analytics: " + customEvent);
         }
 
         public void RecordEvent(MonetizationEvent monetizationEvent)
         {
+            UnityEngine.Debug.Log("Amazon Mobile Analytics: purchase " + monetizationEvent.ProductId + " " + monetizationEvent.ItemPriceFormatted + " x" + monetizationEvent.Quantity);
         }
     }
 
-    /// <summary>A named event; attributes and metrics are accepted and dropped.</summary>
+    /// <summary>A named event with the attributes and metrics added to it.</summary>
     public class CustomEvent
     {
+        private readonly string m_eventType;
+        private readonly List<string> m_values = new List<string>();
+
         public CustomEvent(string eventType)
         {
+            m_eventType = eventType;
         }
 
         public void AddAttribute(string attributeName, string attributeValue)
         {
+            m_values.Add(attributeName + "=" + attributeValue);
         }
 
         public void AddMetric(string metricName, double metricValue)
         {
+            m_values.Add(metricName + "=" + metricValue);
+        }
+
+        public override string ToString()
+        {
+            return m_eventType + " " + string.Join(", ", m_values);
         }
     }
 

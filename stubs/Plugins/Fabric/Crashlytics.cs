@@ -1,11 +1,11 @@
-// Stand-in for Fabric Crashlytics (Fabric.Crashlytics): crash reporting records nothing and sends nothing.
+// Stand-in for Fabric Crashlytics (Fabric.Crashlytics): each record handed to it is logged as one line; nothing is sent.
 using System.Diagnostics;
 
 namespace Fabric.Crashlytics
 {
     /// <summary>
-    /// Crash reporting calls the game makes. Nothing is recorded or sent; custom exceptions and
-    /// log lines go to the engine stand-in's log so they stay visible.
+    /// Crash reporting calls the game makes. Nothing is sent; each log line, custom exception, key
+    /// and user identifier goes to the engine stand-in's log as one line.
     /// </summary>
     public static class Crashlytics
     {
@@ -26,10 +26,12 @@ namespace Fabric.Crashlytics
 
         public static void SetKeyValue(string key, string value)
         {
+            UnityEngine.Debug.Log("[Crashlytics] " + key + "=" + value);
         }
 
         public static void SetUserIdentifier(string identifier)
         {
+            UnityEngine.Debug.Log("[Crashlytics] user " + identifier);
         }
     }
 }

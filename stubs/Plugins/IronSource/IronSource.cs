@@ -1,11 +1,14 @@
-// Stand-in for the ironSource ads SDK entry point (IronSource, IronSource.Agent): no ads are shown.
+// Stand-in for the ironSource ads SDK entry point (IronSource, IronSource.Agent): a rewarded video is
+// always ready (unless a test says none is) and a shown one plays to its end; nothing is drawn.
+using System;
+using UnityEngine;
 
 /// <summary>
-/// The ironSource calls the game makes, reached through <see cref="Agent"/>. No ad is ever
-/// loaded or shown. Rewarded video and offerwall report not available unless a test sets
-/// <see cref="RewardedVideoAvailable"/> or <see cref="OfferwallAvailable"/>; the SDK's callbacks
-/// are raised only by a test, through <see cref="IronSourceEvents"/> or
-/// <see cref="EndRewardedVideo"/>.
+/// The ironSource calls the game makes, reached through <see cref="Agent"/>. A rewarded video is
+/// ready unless a test sets <see cref="RewardedVideoAvailable"/> false; a shown video is watched to
+/// the end. As the SDK does, its reports (availability, rewarded, closed, show failed) reach the
+/// game on a later frame through <see cref="IronSourceEvents"/>. The offerwall reports not available
+/// unless a test sets <see cref="OfferwallAvailable"/>.
 /// </summary>
 public class IronSource
 {
@@ -25,14 +28,32 @@ public class IronSource
         return "0.0.0-stand-in";
     }
 
-    /// <summary>Set by a test only: what isRewardedVideoAvailable answers. False by default.</summary>
-    public bool RewardedVideoAvailable { get; set; }
+    private bool m_rewardedVideoAvailable = true;
+
+    /// <summary>
+    /// What isRewardedVideoAvailable answers: true unless a test sets it false; a change is reported
+    /// as the SDK reports it.
+    /// </summary>
+    public bool RewardedVideoAvailable
+    {
+        get { return m_rewardedVideoAvailable; }
+        set
+        {
+            if (value != m_rewardedVideoAvailable)
+            {
+                m_rewardedVideoAvailable = value;
+                IronSourceEvents.RaiseRewardedVideoAvailabilityChanged(value);
+            }
+        }
+    }
 
     /// <summary>Set by a test only: what isOfferwallAvailable answers. False by default.</summary>
     public bool OfferwallAvailable { get; set; }
 
+    /// <summary>The first video loads: its availability is reported.</summary>
     public void init(string appKey, params string[] adUnits)
     {
+        Report(() => IronSourceEvents.RaiseRewardedVideoAvailabilityChanged(m_rewardedVideoAvailable));
     }
 
     public void onApplicationPause(bool isPaused)
@@ -58,38 +79,40 @@ public class IronSource
     }
 
     /// <summary>
-    /// Shows nothing: the video stays on show until a test ends it with EndRewardedVideo. Nothing is
-    /// on show when no video is available.
+    /// The video plays to its end: rewarded for its placement, then closed. With no video the show
+    /// fails.
     /// </summary>
     public void showRewardedVideo(string placementName)
     {
-        if (RewardedVideoAvailable)
+        if (!RewardedVideoAvailable)
         {
-            m_shownPlacement = placementName;
-        }
-    }
-
-    /// <summary>
-    /// Test only: ends the rewarded video on show as the SDK reports it, watched to the end
-    /// (rewarded for its placement, then closed) or skipped (closed only). Does nothing when no
-    /// video is on show.
-    /// </summary>
-    public void EndRewardedVideo(bool completed)
-    {
-        string placement = m_shownPlacement;
-        if (placement == null)
-        {
+            Report(() => IronSourceEvents.RaiseRewardedVideoAdShowFailed(new IronSourceError(509, "No ads to show")));
             return;
         }
-        m_shownPlacement = null;
-        if (completed)
+        Debug.Log("IronSource: rewarded video shown for " + placementName);
+        Report(() =>
         {
-            IronSourceEvents.RaiseRewardedVideoAdRewarded(new IronSourcePlacement(placement, "Reward", 1));
-        }
-        IronSourceEvents.RaiseRewardedVideoAdClosed();
+            IronSourceEvents.RaiseRewardedVideoAdRewarded(new IronSourcePlacement(placementName, "Reward", 1));
+            IronSourceEvents.RaiseRewardedVideoAdClosed();
+        });
     }
 
-    private string m_shownPlacement;
+    /// <summary>The SDK's report, delivered to the game on the next frame.</summary>
+    private static void Report(Action report)
+    {
+        new GameObject("IronSourceEvents").AddComponent<Delivery>().Report = report;
+    }
+
+    private sealed class Delivery : MonoBehaviour
+    {
+        public Action Report;
+
+        private void Update()
+        {
+            Destroy(gameObject);
+            Report();
+        }
+    }
 
     public bool isOfferwallAvailable()
     {
