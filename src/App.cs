@@ -447,8 +447,8 @@ public partial class App : MonoBehaviour, IManagerCollection
 
     /// <summary>
     /// A courier's box: the courier's own animator drops it when tapped, and the drop's clip asks the
-    /// courier for the reward and hides the crate; the burst that shows the reward ends in the idle
-    /// state that the courier waits on.
+    /// courier for the reward and hides the crate; the burst that shows the reward (for a second, over
+    /// the delay before a video courier's offer opens) ends in the idle state that the courier waits on.
     /// </summary>
     private static void BuildCourierBox(CourierPresent courier)
     {
@@ -457,19 +457,21 @@ public partial class App : MonoBehaviour, IManagerCollection
         courier.gameObject.AddComponent<BlankAnimatorController>().Clips = new[] { new BlankClip("Tapped", "BoxDropGiveReward", "BoxDropAnimFinished") };
         Animator burst = (Animator)GetField(courier, "m_burstAnimation");
         burst.gameObject.AddComponent<BlankAnimatorController>().Clips = Array.ConvertAll(new[] { "Coins", "Gems", "Chi", "IVI" },
-            trigger => new BlankClip(trigger) { EndState = "DeliveryBoxBurstIdle" });
+            trigger => new BlankClip(trigger) { EndState = "DeliveryBoxBurstIdle", Length = 1f });
     }
 
     /// <summary>
     /// A clip of blank art: the trigger that enters its state (none: the state the controller starts
-    /// in), the animation events it sends at its end, and the state it then goes to where the logic
-    /// waits on one (while the clip plays, the animator is in a state named after its trigger).
+    /// in), the animation events it sends at its end, its length, and the state it then goes to
+    /// where the logic waits on one (while the clip plays, the animator is in a state named after its
+    /// trigger).
     /// </summary>
     private sealed class BlankClip
     {
         public const float LENGTH = 0.5f;
         public readonly string Trigger;
         public readonly string[] Events;
+        public float Length = LENGTH;
         public string EndState;
 
         public BlankClip(string trigger, params string[] events)
@@ -518,7 +520,7 @@ public partial class App : MonoBehaviour, IManagerCollection
                 }
             }
             m_time += Time.deltaTime;
-            if (m_playing != null && m_time >= BlankClip.LENGTH)
+            if (m_playing != null && m_time >= m_playing.Length)
             {
                 BlankClip ended = m_playing;
                 m_playing = null;

@@ -183,6 +183,8 @@ namespace UnityEngine
                     Finish();
                     return;
                 }
+                // Stopped from within its own step (its object deactivated or destroyed).
+                if (m_done) return;
                 if (!moved)
                 {
                     m_stack.Pop();

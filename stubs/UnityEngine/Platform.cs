@@ -29,7 +29,7 @@ namespace UnityEngine
         public ReturnType Call<ReturnType>(string methodName, params object[] args) { return Answer<ReturnType>(methodName, args); }
         public void CallStatic(string methodName, params object[] args) { Answer<object>(methodName, args); }
         public ReturnType CallStatic<ReturnType>(string methodName, params object[] args) { return Answer<ReturnType>(methodName, args); }
-        public FieldType GetStatic<FieldType>(string fieldName) { return Answer<FieldType>(fieldName, new object[0]); }
+        public FieldType GetStatic<FieldType>(string fieldName) { return Answer<FieldType>(fieldName, null); }
         public void Dispose() { }
 
         ReturnType Answer<ReturnType>(string methodName, object[] args)
@@ -39,9 +39,11 @@ namespace UnityEngine
             return s_answers.TryGetValue(m_className + "." + methodName, out answer) ? (ReturnType)answer(args) : default(ReturnType);
         }
 
+        /// <summary>A method's call with its arguments; a field's read (no arguments) by its name alone.</summary>
         static void Log(string call, object[] args)
         {
-            Debug.Log("AndroidJava: " + call + "(" + string.Join(", ", (args ?? new object[0]).Select(arg => arg is AndroidJavaObject ? ((AndroidJavaObject)arg).m_className : arg ?? "null")) + ")");
+            string arguments = args == null ? "" : "(" + string.Join(", ", args.Select(arg => arg is AndroidJavaObject ? ((AndroidJavaObject)arg).m_className : arg ?? "null")) + ")";
+            Debug.Log("AndroidJava: " + call + arguments);
         }
     }
 

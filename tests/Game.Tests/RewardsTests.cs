@@ -160,7 +160,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ATappedCourierPaysItsRewardOnce()
+        public void ATappedCourierPaysItsRewardOnceAndLeaves()
         {
             Boot();
             BuyFirstLocation();
@@ -174,21 +174,17 @@ namespace Game.Tests
             double goldPerMinute = App.Get<CurrencyGeneratorManager>().CalculateTotalMultipliedOutputPerSecond(MultiplierTypes.OnlineSpellOrTrophy) * 60;
             double gold = Wallet(Currency.SoftCurrency).Value;
 
-            // The floor's tap handler hands the tap to the courier under it; the box's drop animation
-            // then asks for the reward.
-            Assert.True(presents.PresentAreaTapped(UnityEngine.Vector3.zero));
-            courier.BoxDropGiveReward();
-            RunFor(0.1f);
-            Assert.True(courier.RewardGiven);
-            double paid = Wallet(Currency.SoftCurrency).Value - gold;
-            // RW_PRESENT: 2 to 5 minutes of gold (and a few room payouts over the frame).
-            Assert.InRange(paid, 2 * goldPerMinute, 5 * goldPerMinute + 5);
-
+            // The floor's tap handler hands the tap to the courier under it; the box drops, asks for
+            // the reward and bursts, and the courier flies off.
+            var floor = UnityEngine.Object.FindObjectsOfType<EnvironmentFloor>().Single();
+            floor.OnRoomTapped();
+            Assert.True(RunForUntil(() => courier.RewardGiven, 2));
+            // RW_PRESENT: 2 to 5 minutes of gold (and the rooms' payouts over those two seconds).
+            Assert.InRange(Wallet(Currency.SoftCurrency).Value - gold, 2 * goldPerMinute, 5 * goldPerMinute + goldPerMinute / 30);
             gold = Wallet(Currency.SoftCurrency).Value;
-            Assert.False(presents.PresentAreaTapped(UnityEngine.Vector3.zero));
-            courier.BoxDropGiveReward();
-            RunFor(0.1f);
-            Assert.InRange(Wallet(Currency.SoftCurrency).Value - gold, 0, 5);
+            Assert.True(RunForUntil(() => presents.AllPresents.Count == 0, 30));
+            Assert.Equal(CourierPresent.BoxState.Finished, courier.CurrentBoxState);
+            Assert.InRange(Wallet(Currency.SoftCurrency).Value - gold, 0, goldPerMinute / 2);
         }
 
         [Fact]
@@ -310,16 +306,13 @@ namespace Game.Tests
             Assert.True(RunUntil(() => Popups.CurrentPopupType == PopupType.Mission, 5));
 
             presents.PresentAreaTapped(UnityEngine.Vector3.zero);
-            courier.BoxDropGiveReward();
-            RunFor(0.1f);
+            RunFor(1);
             Assert.False(courier.Tapped);
             Assert.False(courier.RewardGiven);
 
             ClosePopup();
             Assert.True(presents.PresentAreaTapped(UnityEngine.Vector3.zero));
-            courier.BoxDropGiveReward();
-            RunFor(0.1f);
-            Assert.True(courier.RewardGiven);
+            Assert.True(RunForUntil(() => courier.RewardGiven, 2));
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using MelriLor.CloudSave;
 using MelriLor.Notifications;
 using MelriLor.Notifications.Platform;
@@ -17,9 +18,23 @@ namespace Game.Tests
     {
         const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
 
+        readonly List<string> m_deviceCalls = new List<string>();
+
         public ServicesTests()
         {
             ForgetProcessStatics();
+            UnityEngine.Application.logMessageReceived += OnLog;
+        }
+
+        public override void Dispose()
+        {
+            UnityEngine.Application.logMessageReceived -= OnLog;
+            base.Dispose();
+        }
+
+        void OnLog(string message, string stack, LogType type)
+        {
+            if (message.StartsWith("AndroidJava: com.melrilor.notifications.LocalNotifications.")) m_deviceCalls.Add(message);
         }
 
         static InboxManager Inbox { get { return App.Get<InboxManager>(); } }
@@ -74,11 +89,20 @@ namespace Game.Tests
             Call("PushNotificationsComponent", "PushNotificationsComponent", "OnPushNotificationsDeviceRegistered", "push-token");
         }
 
-        /// <summary>What the device's scheduler holds: the platform the game runs on here keeps them in memory.</summary>
-        static IList<LocalNotification> Scheduled()
+        /// <summary>
+        /// What the phone's scheduler holds: the notifications handed to its Java side since it was
+        /// last told to cancel them all (id, the time in ms since 1970, the notification as JSON).
+        /// </summary>
+        List<(int Identifier, DateTime ScheduledTime, string Title)> Scheduled()
         {
-            var platform = typeof(LocalNotifications).GetField("m_localNotifications", Private).GetValue(LocalNotifications.Instance);
-            return ((NullLocalNotificationsPlatform)platform).ScheduledNotifications;
+            int cleared = m_deviceCalls.FindLastIndex(call => call.Contains(".CancelAllNotifications("));
+            return m_deviceCalls.Skip(cleared + 1)
+                .Select(call => Regex.Match(call, @"\.ScheduleNotification\((\d+), -?\d+, (\d+), (.*)\)$"))
+                .Where(match => match.Success)
+                .Select(match => (int.Parse(match.Groups[1].Value),
+                    DateTimeOffset.FromUnixTimeMilliseconds(long.Parse(match.Groups[2].Value)).LocalDateTime,
+                    (string)Newtonsoft.Json.Linq.JObject.Parse(match.Groups[3].Value)["title"]))
+                .ToList();
         }
 
         /// <summary>The game's process-wide singletons and caches start empty in a new process.</summary>
@@ -92,8 +116,8 @@ namespace Game.Tests
             }
         }
 
-        /// <summary>Quits, and starts the game again in a new process over the same save folder.</summary>
-        App NewProcess(string serverUrl = null, bool newDevice = false)
+        /// <summary>Quits, and starts the game again in a new process over the same save folder (on another phone: over the cloud's saved games only).</summary>
+        void NewProcess(string serverUrl = null, bool newDevice = false, bool waitForTheStart = true)
         {
             UnityEngine.Application.Quit();
             CloseStorage();
@@ -104,26 +128,8 @@ namespace Game.Tests
             }
             FrameLoop.Reset();
             ForgetProcessStatics();
-            return Boot(serverUrl);
-        }
-
-        /// <summary>Cloud save in Play Games saved games with the game's factory, as DKCCloudSaveHelper starts it where Play services exist.</summary>
-        static ICloudSavePlatform StartCloudSave()
-        {
-            CloudSaveManager.InitialiseInstance(new DKCCloudSaveFactory());
-            return CloudSaveManager.Platform;
-        }
-
-        static void Run(System.Collections.IEnumerator routine)
-        {
-            while (routine.MoveNext()) FrameLoop.Step(Frame);
-        }
-
-        /// <summary>Saves the profile and puts it in the cloud, as Profile's queued cloud save does.</summary>
-        static void SaveToCloud(ICloudSavePlatform cloud)
-        {
-            SingletonInstance<Profile>.Instance.SaveAll();
-            cloud.SaveCurrent();
+            if (waitForTheStart) Boot(serverUrl);
+            else new GameObject("App").AddComponent<App>();
         }
 
         /// <summary>The first room's buy button, with the gold it needs.</summary>
@@ -137,9 +143,29 @@ namespace Game.Tests
             }
         }
 
-        static string RoomUpgrades(CloudProfile profile)
+        static int RoomUpgrades()
         {
-            return (string)profile.CloudIdentifier.ToDictionary()["TotalRoomUpgrades"];
+            return (int)App.Get<LifetimeStats>().LifetimeRoomUpgrades;
+        }
+
+        /// <summary>The app goes to the background and comes back.</summary>
+        static void PauseAndResume()
+        {
+            FrameLoop.SendApplicationPause(true);
+            FrameLoop.SendApplicationPause(false);
+            RunFor(0.1f);
+        }
+
+        /// <summary>On the conflict screen shown at the start, the copy picked and confirmed; the start then goes on.</summary>
+        static void Choose(bool cloudCopy)
+        {
+            var scenes = App.Get<SceneTransitionManager>();
+            Assert.True(RunUntil(() => scenes.GetCurrentPopup<CloudConflictPopup>() != null, 10), "no conflict offered");
+            Assert.False(App.HasInitialized);
+            var popup = scenes.GetCurrentPopup<CloudConflictPopup>();
+            if (cloudCopy) popup.SelectCloudSave(); else popup.SelectLocalSave();
+            popup.ConfirmSelection();
+            Assert.True(RunUntil(() => App.HasInitialized, 30), "the start did not go on");
         }
 
         static double Counted(Currency currency, TrackingStorage.CurrencyChange change)
@@ -211,7 +237,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void LeavingTheGameSchedulesTheExpectedNotificationsAndComingBackClearsThem()
+        public void LeavingTheGameSchedulesTheExpectedNotificationsOnThePhoneAndComingBackClearsThem()
         {
             Boot();
             DeviceRegistersForPush();
@@ -253,59 +279,42 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void OfTwoCloudCopiesTheRicherIsKept()
+        public void CloudSaveIsWrittenWhenTheGameComesBackAndACloudCopyAheadIsOfferedOnTheNextStartWithTheChoiceApplied()
         {
             Boot();
-            var cloud = StartCloudSave();
-            SaveToCloud(cloud);
             BuyRooms(3);
+            var saved = new FileInfo(Path.Combine(SaveFolder, "SavedGames", "profile.save"));
+            Assert.Equal(0, saved.Length);
+            PauseAndResume();
+            saved.Refresh();
+            Assert.True(saved.Length > 0);
 
-            // The copy in the cloud is behind the device's: it is not offered, and the next save replaces it.
-            Run(cloud.Load());
+            // The same phone: the cloud copy is not ahead of its own, so the start offers nothing.
+            NewProcess();
             Assert.Null(DKCCloudSaveHelper.Instance.CurrentConflict);
-            SaveToCloud(cloud);
 
-            // A second phone starts a fresh game: the richer cloud copy is offered against it.
-            NewProcess(newDevice: true);
-            cloud = StartCloudSave();
-            CloudProfile chosen = null;
-            cloud.OnCloudConflictResolved += profile => chosen = profile;
-            Run(cloud.Load());
-            var conflict = DKCCloudSaveHelper.Instance.CurrentConflict;
-            Assert.NotNull(conflict);
-            Assert.True(cloud.IsResolvingConflict);
-            Assert.Equal("0", RoomUpgrades(conflict.LocalProfile));
-            Assert.Equal("3", RoomUpgrades(conflict.ServerProfile));
-
-            // The conflict screen's confirm with the cloud copy picked.
-            conflict.OnSelectedCallback(conflict.ServerProfile);
-            Assert.Same(conflict.ServerProfile, chosen);
-            Assert.False(cloud.IsResolvingConflict);
-            Assert.Null(DKCCloudSaveHelper.Instance.CurrentConflict);
+            // Another phone starts a fresh game: the cloud copy is offered, and picking it loads it.
+            NewProcess(newDevice: true, waitForTheStart: false);
+            Choose(cloudCopy: true);
+            Assert.Equal(3, RoomUpgrades());
+            Assert.False(CloudSaveManager.Platform.IsResolvingConflict);
         }
 
         [Fact]
-        public void ACopyNoFurtherOnIsNotOfferedAndKeepingTheDevicesCopyInAConflictReplacesTheCloudOne()
+        public void KeepingTheDevicesCopyInAConflictReplacesTheCloudOne()
         {
             Boot();
-            var cloud = StartCloudSave();
             BuyRooms(2);
-            SaveToCloud(cloud);
-            Run(cloud.Load());
-            Assert.Null(DKCCloudSaveHelper.Instance.CurrentConflict);
+            PauseAndResume();
 
-            NewProcess(newDevice: true);
-            cloud = StartCloudSave();
-            BuyRooms(1);
-            Run(cloud.Load());
-            var conflict = DKCCloudSaveHelper.Instance.CurrentConflict;
-            Assert.NotNull(conflict);
-            conflict.OnSelectedCallback(conflict.LocalProfile);
-            Assert.False(cloud.IsResolvingConflict);
+            NewProcess(newDevice: true, waitForTheStart: false);
+            Choose(cloudCopy: false);
+            Assert.Equal(0, RoomUpgrades());
 
-            // The cloud now holds this device's copy, so it is not offered again.
-            Run(cloud.Load());
+            // The cloud now holds this phone's copy, so the next start offers nothing.
+            NewProcess();
             Assert.Null(DKCCloudSaveHelper.Instance.CurrentConflict);
+            Assert.Equal(0, RoomUpgrades());
         }
 
         [Fact]

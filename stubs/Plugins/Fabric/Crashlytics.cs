@@ -11,7 +11,7 @@ namespace Fabric.Crashlytics
     {
         public static void Log(string message)
         {
-            UnityEngine.Debug.Log("[Crashlytics] " + message);
+            UnityEngine.Debug.Log("[Crashlytics] " + message.Replace('\n', ' '));
         }
 
         public static void RecordCustomException(string name, string reason, string stackTrace)
