@@ -6,7 +6,6 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using MelriLor.CloudSave;
 using MelriLor.Notifications;
-using MelriLor.Notifications.Platform;
 using MelriLor.PCubed;
 using UnityEngine;
 using Xunit;

@@ -1,4 +1,4 @@
-// Stand-in for ironSource's error report (IronSourceError): a plain holder, built by a test to raise a failure event.
+// Stand-in for ironSource's error report (IronSourceError): a plain holder of a failure event's code and description.
 
 public class IronSourceError
 {

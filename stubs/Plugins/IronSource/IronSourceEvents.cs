@@ -1,10 +1,11 @@
-// Stand-in for ironSource's callback hub (IronSourceEvents): the events exist; only a test raises them.
+// Stand-in for ironSource's callback hub (IronSourceEvents): the rewarded video's events are raised by the
+// IronSource stand-in (availability, rewarded, closed, show failed); the offerwall's only by a test.
 using System;
 using System.Collections.Generic;
 
 /// <summary>
-/// The ironSource events the game subscribes to. The stand-in never raises them on its own;
-/// a test raises one through the matching Raise method.
+/// The ironSource events the game subscribes to, raised through the matching Raise method: the
+/// rewarded video's by the IronSource stand-in, the offerwall's by a test.
 /// </summary>
 public static class IronSourceEvents
 {

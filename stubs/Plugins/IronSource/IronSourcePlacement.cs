@@ -1,4 +1,4 @@
-// Stand-in for ironSource's reward placement (IronSourcePlacement): a plain holder, built by a test to raise a reward event.
+// Stand-in for ironSource's reward placement (IronSourcePlacement): a plain holder of a reward event's placement and reward.
 
 public class IronSourcePlacement
 {
