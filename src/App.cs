@@ -200,18 +200,31 @@ public partial class App : MonoBehaviour, IManagerCollection
         CurrentLoadStep = LoadStep.ConnectToRemoteConfig;
         yield return null;
 
+        // The game screen opens over the start, so that the popups of the steps below open on it.
+        SceneTransitionManager sceneTransitionManager = GetManager<SceneTransitionManager>();
+        sceneTransitionManager.ChangeToScreen(SceneTransitionManager.ScreenType.Game);
+        yield return new WaitWhile(() => sceneTransitionManager.IsLoadInProgress);
+
         CurrentLoadStep = LoadStep.InitialisePlatformServices;
-        // Cloud save starts only where Google Play Games services are found on the device.
+        // Play Games and cloud save start only where Google Play Games services are found on the
+        // device: the player signs in, then cloud save loads their saved game; a cloud copy ahead of
+        // this device's is offered, and the game goes on once the player has chosen.
+        if (GetManager<RestrictionsManager>().IsGooglePlayGamesServicesAvailable)
+        {
+            PlatformServices platformServices = MelriLor.Core.Singleton<PlatformServices>.Instance;
+            platformServices.Initialise();
+            bool answered = false;
+            platformServices.Authenticate(true, signedIn => answered = true);
+            yield return new WaitUntil(() => answered);
+        }
         yield return StartCoroutine(GetManager<DKCCloudSaveHelper>().Initialise());
+        yield return new WaitWhile(() => MelriLor.CloudSave.CloudSaveManager.HasInstance && MelriLor.CloudSave.CloudSaveManager.Platform.IsResolvingConflict);
 
         updatableManager.StartUpdating();
         CurrentLoadStep = LoadStep.StartUpdating;
         yield return null;
 
-        // The game screen opens over the start; the intro sequence (the tutorial among it) runs on it.
-        SceneTransitionManager sceneTransitionManager = GetManager<SceneTransitionManager>();
-        sceneTransitionManager.ChangeToScreen(SceneTransitionManager.ScreenType.Game);
-        yield return new WaitWhile(() => sceneTransitionManager.IsLoadInProgress);
+        // The intro sequence (the tutorial among it) runs on the game screen.
         GetManager<IntroPopupManager>().OnGameStart();
 
         CurrentLoadStep = LoadStep.Done;
@@ -299,6 +312,10 @@ public partial class App : MonoBehaviour, IManagerCollection
             {
                 JsonUtility.FromJsonOverwrite(sceneValues.text, component);
             }
+        }
+        foreach (CourierPresent courier in m_templates.GetComponentsInChildren<CourierPresent>(true))
+        {
+            BuildCourierBox(courier);
         }
         // The ad providers that the scene's Advertising object lists for this platform: ironSource.
         var adProviders = new MelriLor.Advertising.SinglePlatformCollection_Providers { TargetPlatform = UnityEngine.Application.platform };
@@ -430,9 +447,26 @@ public partial class App : MonoBehaviour, IManagerCollection
     }
 
     /// <summary>
+    /// A courier's box: the courier's own animator drops it when tapped, and the drop's clip asks the
+    /// courier for the reward and hides the crate; the burst that shows the reward (for a second, over
+    /// the delay before a video courier's offer opens) ends in the idle state that the courier waits on.
+    /// </summary>
+    private static void BuildCourierBox(CourierPresent courier)
+    {
+        Destroy(((Animator)GetField(courier, "m_boxAnimator")).gameObject);
+        SetField(courier, "m_boxAnimator", courier.gameObject.AddComponent<Animator>());
+        courier.gameObject.AddComponent<BlankAnimatorController>().Clips = new[] { new BlankClip("Tapped", "BoxDropGiveReward", "BoxDropAnimFinished") };
+        Animator burst = (Animator)GetField(courier, "m_burstAnimation");
+        burst.gameObject.AddComponent<BlankAnimatorController>().Clips = Array.ConvertAll(new[] { "Coins", "Gems", "Chi", "IVI" },
+            trigger => new BlankClip(trigger) { EndState = "DeliveryBoxBurstIdle", Length = 1f });
+    }
+
+    /// <summary>
     /// A clip of blank art: the trigger that enters its state (none: the state the controller starts
-    /// in), and the animation events it sends at its end; the state's behaviour, where it has one,
-    /// hears that the state is entered and, at the clip's end, that it is played through.
+    /// in), the animation events it sends at its end, its length, and the state it then goes to
+    /// where the logic waits on one (while the clip plays, the animator is in a state named after its
+    /// trigger); the state's behaviour, where it has one, hears that the state is entered and, at the
+    /// clip's end, that it is played through.
     /// </summary>
     private sealed class BlankClip
     {
@@ -440,6 +474,8 @@ public partial class App : MonoBehaviour, IManagerCollection
         public readonly string Trigger;
         public readonly string[] Events;
         public StateMachineBehaviour Behaviour;
+        public float Length = LENGTH;
+        public string EndState;
 
         public BlankClip(string trigger, params string[] events)
         {
@@ -450,7 +486,7 @@ public partial class App : MonoBehaviour, IManagerCollection
 
     /// <summary>
     /// The animator controller of blank art that the game's logic waits on: a clip whose trigger is
-    /// set on the animator plays for BlankClip.LENGTH and then sends its events to the animator's
+    /// set on the animator plays for its length and then sends its events to the animator's
     /// object, as the engine does; the starting clip plays each time the object wakes.
     /// </summary>
     private sealed class BlankAnimatorController : MonoBehaviour
@@ -470,6 +506,10 @@ public partial class App : MonoBehaviour, IManagerCollection
         {
             m_playing = clip;
             m_time = 0f;
+            if (clip != null && clip.EndState != null)
+            {
+                m_animator.Play(clip.Trigger);
+            }
             if (clip != null && clip.Behaviour != null)
             {
                 clip.Behaviour.OnStateEnter(m_animator, m_animator.GetCurrentAnimatorStateInfo(0), 0);
@@ -487,10 +527,14 @@ public partial class App : MonoBehaviour, IManagerCollection
                 }
             }
             m_time += Time.deltaTime;
-            if (m_playing != null && m_time >= BlankClip.LENGTH)
+            if (m_playing != null && m_time >= m_playing.Length)
             {
                 BlankClip ended = m_playing;
                 m_playing = null;
+                if (ended.EndState != null)
+                {
+                    m_animator.Play(ended.EndState);
+                }
                 if (ended.Behaviour != null)
                 {
                     ended.Behaviour.OnStateUpdate(m_animator, m_animator.GetCurrentAnimatorStateInfo(0), 0);

@@ -91,6 +91,7 @@ namespace UnityEngine
             PlayerPrefs.Reload();
             Time.Reset();
             Input.ReleaseKeys();
+            Social.Reset();
             QuitRequested = false;
         }
 
@@ -184,6 +185,8 @@ namespace UnityEngine
                     Finish();
                     return;
                 }
+                // Stopped from within its own step (its object deactivated or destroyed).
+                if (m_done) return;
                 if (!moved)
                 {
                     m_stack.Pop();
