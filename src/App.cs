@@ -389,12 +389,21 @@ public partial class App : MonoBehaviour, IManagerCollection
         GameObject visual = Add(m_templates.gameObject, "CharacterVisual", typeof(Animator), typeof(BlankCharacterController),
             typeof(CharacterVisualComponents), typeof(CharacterAnimEvent), typeof(RaidCharacterSoundController), typeof(CharacterLocators));
         JoinReferences(visual.GetComponent<CharacterLocators>(), 1);
+        // The art's sprites, layered by the depth of the object that holds the visual.
+        Add(visual, "Sprites", typeof(CharacterSpriteOffsetter));
         FieldInfo prefab = typeof(ACollectableVisualDefinition).GetField("m_prefabResource", BindingFlags.Instance | BindingFlags.NonPublic);
         FieldInfo loaded = typeof(ResourcesObject).GetField("m_loadedObject", BindingFlags.Instance | BindingFlags.NonPublic);
         CharacterManager characters = GetManager<CharacterManager>();
         foreach (CharacterDefinition definition in characters.CharacterDatabase.Definitions)
         {
             loaded.SetValue(prefab.GetValue(characters.FindVisualsFromDefinition(definition)), visual);
+        }
+        // The traps' visual prefab: blank art with the parts a raid gives a trap that has none.
+        GameObject trapVisual = Add(m_templates.gameObject, "TrapVisual", typeof(Animator), typeof(CharacterVisualComponents), typeof(RaidCharacterSoundController));
+        Add(trapVisual, "Sprites", typeof(CharacterSpriteOffsetter));
+        foreach (Trap trap in GetManager<TrapManager>().Traps)
+        {
+            loaded.SetValue(prefab.GetValue(trap.Visuals), trapVisual);
         }
     }
 
@@ -569,6 +578,7 @@ public partial class App : MonoBehaviour, IManagerCollection
                     }
                     JoinMap(component, field.GetValue(component) as IDictionary, depth);
                     JoinArray(component, field, depth);
+                    JoinStruct(component, field, depth);
                     continue;
                 }
                 if ((UnityEngine.Object)field.GetValue(component) != null)
@@ -620,6 +630,28 @@ public partial class App : MonoBehaviour, IManagerCollection
                 map[key] = typeof(UnityEngine.Object).IsAssignableFrom(value) ? Placeholder(component.transform, key.ToString(), value, null, depth) : Activator.CreateInstance(value);
             }
         }
+    }
+
+    /// <summary>
+    /// A serialized struct's scene references (a list item's parts for each of its states) are
+    /// placeholders under the component, as its own fields' are.
+    /// </summary>
+    private void JoinStruct(Component component, FieldInfo field, int depth)
+    {
+        if (!field.FieldType.IsValueType || !field.FieldType.IsSerializable || depth >= PLACEHOLDER_DEPTH)
+        {
+            return;
+        }
+        object value = field.GetValue(component);
+        foreach (FieldInfo inner in field.FieldType.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+        {
+            if ((inner.IsPublic || inner.IsDefined(typeof(SerializeField), false)) && typeof(UnityEngine.Object).IsAssignableFrom(inner.FieldType)
+                && (UnityEngine.Object)inner.GetValue(value) == null)
+            {
+                inner.SetValue(value, (UnityEngine.Object)FindManager(inner.FieldType, component) ?? Placeholder(component.transform, inner.Name, inner.FieldType, null, depth));
+            }
+        }
+        field.SetValue(component, value);
     }
 
     /// <summary>

@@ -182,6 +182,7 @@ namespace UnityEngine
                     Finish();
                     return;
                 }
+                if (m_done) return;   // stopped from within its own step
                 if (!moved)
                 {
                     m_stack.Pop();
