@@ -64,17 +64,21 @@ public partial class App : MonoBehaviour, IManagerCollection
         { "RaidManager.m_projectileTemplate", new[] { typeof(RaidProjectile) } },
         { "LanguageSelectionPopup.m_languageTemplate", new[] { typeof(RectTransform), typeof(LanguageToggle) } },
         { "LanguageSelectionPopup.m_container", new[] { typeof(RectTransform), typeof(VerticalLayoutGroup) } },
+        { "MonsterCollectionDungeon.m_monsterCardTemplate", new[] { typeof(RectTransform), typeof(MonsterCollectionCell) } },
+        { "MonsterCollectionDungeon.m_trapCardTemplate", new[] { typeof(RectTransform), typeof(TrapCollectionCell) } },
+        { "MonsterCollectionDungeon.m_spellCardTemplate", new[] { typeof(RectTransform), typeof(SpellCardCollectionCell) } },
     };
 
     /// <summary>
     /// The scene objects' serialized arrays of components that the scene fills, by owner and field,
     /// with their length: the tap damage visual shows one of its images for each tap; the PvP attack
-    /// screen shows the opponent's level emblem.
+    /// screen shows the opponent's level emblem; the collection's location panels a banner each.
     /// </summary>
     private static readonly Dictionary<string, int> s_sceneArrays = new Dictionary<string, int>
     {
         { "TapDamageAnimator.m_images", 1 },
         { "PVPRaidUI.m_emblems", 1 },
+        { "MonsterCollectionDungeonBanner.m_dungeonBanners", CharacterSortUtility.LOCATIONS.Length },
     };
 
     private readonly Dictionary<Type, MonoBehaviour> m_managers = new Dictionary<Type, MonoBehaviour>();

@@ -77,5 +77,82 @@ namespace Game.Tests
             Assert.False(Scenes.IsPopupVisible);
             Assert.Same(second, setup.GetAssignedCharacter(0, 0));
         }
+    
+
+        [Fact]
+        public void TheCollectionShowsEachLocationsCardsAndAnOwnedDefenderLevelsUpOnItsInfoPanel()
+        {
+            Boot();
+            Grant(new RewardContent(characters: One("M000", 5)));
+            var defender = App.Get<CharacterManager>().GetDefenderByStringId("M000");
+
+            var bar = Object.FindObjectOfType<BottomBar>();
+            bar.OnMonstersPressed(true);                                       // the button's press, release and click
+            bar.OnMonstersPressed(false);
+            bar.OnMonstersClicked();
+            RunFor(0.5f);
+            var collection = Scenes.GetCurrentPopup<MonsterCollectionPopup>();
+            Assert.Equal(PopupType.MonsterManagement, Scenes.CurrentSectionType);
+            var cards = Object.FindObjectsOfType<MonsterCollectionCell>().Where(c => c.Defender != null).ToList();
+            Assert.NotEmpty(cards);
+            cards.First(c => c.Defender == defender).OnClicked();
+            RunFor(0.3f);
+            Assert.NotNull(Scenes.GetCurrentPopup<CollectableInfoPopup>());
+            int health = defender.MaxHealth;
+            Find<MonsterInfo>("MonsterInfo").OnLevelupClicked();
+            Assert.Equal(2, defender.Level);
+            Assert.True(defender.MaxHealth > health);
+        }
+    
+
+        static void TapBottomBar(string button)
+        {
+            var bar = Object.FindObjectOfType<BottomBar>();
+            bar.SendMessage("On" + button + "Pressed", true);                // the button's press, release and click
+            bar.SendMessage("On" + button + "Pressed", false);
+            bar.SendMessage("On" + button + "Clicked");
+            RunFor(0.3f);
+        }
+
+        [Fact]
+        public void ThePrestigeScreenPrestigesOnceThereIsARewardAndConjuresARelic()
+        {
+            Boot();
+            var prestige = App.Get<PrestigeManager>();
+            var currency = SingletonInstance<Profile>.Instance.GetWallet(Currency.PrestigeCurrency);
+            TapBottomBar("Prestige");
+            var screen = Scenes.GetCurrentPopup<PrestigeMenuScreen>();
+            Assert.Equal(PopupType.Prestige, Scenes.CurrentSectionType);
+            RunFor(1);
+            Assert.Equal(PrestigeMenuScreen.State.Start, screen.CurrentState);
+            Assert.Equal(0, prestige.GetCurrentPrestigeReward().Total);
+            Assert.Equal(DKCButton.ButtonStates.Disabled, Find<DKCButton>("m_prestigeButton").CurrentState);   // nothing to earn: refused
+
+            TapBottomBar("Prestige");                                          // the same button closes it
+            Assert.Equal(PopupType.None, Scenes.CurrentSectionType);
+            SingletonInstance<Profile>.Instance.GetWallet(Currency.SoftCurrency).Add(100000, EconomyTracking.Context.Debug);
+            for (int i = 0; i < 3; i++) { Find<RoomUIUnpurchasedState>("Unpurchased(Clone)").OnBuyButton(); RunFor(0.1f); }
+            double reward = prestige.GetCurrentPrestigeReward().Total;
+            Assert.True(reward >= 1);
+            TapBottomBar("Prestige");
+            screen = Scenes.GetCurrentPopup<PrestigeMenuScreen>();
+            RunFor(1);
+            Assert.Equal(DKCButton.ButtonStates.Normal, Find<DKCButton>("m_prestigeButton").CurrentState);
+            screen.Prestige();
+            RunFor(1);
+            Assert.Equal(PrestigeMenuScreen.State.Confirm, screen.CurrentState);
+            screen.ConfirmPrestige();
+            RunFor(1);
+            Assert.Equal(reward, currency.Value);
+            Assert.Equal(0, App.Get<Clicker.Core.CurrencyGeneratorManager>().GeneratorsUnlocked);
+            Assert.Equal(PrestigeMenuScreen.State.Start, screen.CurrentState);
+
+            currency.Add(1000, EconomyTracking.Context.Debug);
+            screen.OpenConjure();
+            screen.OpenConjureNewArtifact();
+            RunFor(0.5f);
+            Assert.Single(App.Get<ArtifactManager>().OwnedArtifacts);
+            Assert.NotNull(Scenes.GetCurrentPopup<ArtifactConjuredPopup>());
+        }
     }
 }
