@@ -72,13 +72,15 @@ public partial class App : MonoBehaviour, IManagerCollection
     /// <summary>
     /// The scene objects' serialized arrays of components that the scene fills, by owner and field,
     /// with their length: the tap damage visual shows one of its images for each tap; the PvP attack
-    /// screen shows the opponent's level emblem; the collection's location panels a banner each.
+    /// screen shows the opponent's level emblem, the player's level details the player's; the collection's
+    /// location panels a banner each.
     /// </summary>
     private static readonly Dictionary<string, int> s_sceneArrays = new Dictionary<string, int>
     {
         { "TapDamageAnimator.m_images", 1 },
         { "PVPRaidUI.m_emblems", 1 },
         { "MonsterCollectionDungeonBanner.m_dungeonBanners", CharacterSortUtility.LOCATIONS.Length },
+        { "PlayerLevelDetailsPopulator.m_levelEmblems", 1 },
     };
 
     private readonly Dictionary<Type, MonoBehaviour> m_managers = new Dictionary<Type, MonoBehaviour>();

@@ -154,5 +154,38 @@ namespace Game.Tests
             Assert.Single(App.Get<ArtifactManager>().OwnedArtifacts);
             Assert.NotNull(Scenes.GetCurrentPopup<ArtifactConjuredPopup>());
         }
+    
+
+        [Fact]
+        public void AChestIsBoughtWithGemsThroughItsInfoPopupAndRefusedWhenGemsAreShort()
+        {
+            Boot();
+            var gems = SingletonInstance<Profile>.Instance.GetWallet(Currency.PremiumCurrency);
+            gems.Spend(gems.Value, EconomyTracking.Context.Debug);
+            Find<TopBar>("m_topbar").OnHardCurrencyClicked();
+            RunFor(0.5f);
+            Find<MonsterChest>("GoldenChest").OnBuyButton();
+            RunFor(0.3f);
+            var info = Scenes.GetCurrentPopup<ChestInfoPopup>();
+            Assert.Equal(DKCButton.ButtonStates.Normal, Find<DKCButton>("m_gemBuyButton").CurrentState);
+            info._PurchasedPressed();
+            RunFor(0.3f);
+            Assert.Equal(PopupType.NotEnoughGems, Scenes.CurrentPopupType);   // short of gems: nothing bought
+            Assert.Equal(0, gems.Value);
+            Scenes.PopPopup();
+            RunFor(0.3f);
+
+            gems.Add(150, EconomyTracking.Context.Debug);
+            var shown = new List<PopupType>();
+            Scenes.OnPopupShown += shown.Add;
+            Find<MonsterChest>("GoldenChest").OnBuyButton();
+            RunFor(0.3f);
+            Assert.Equal(DKCButton.ButtonStates.CTA, Find<DKCButton>("m_gemBuyButton").CurrentState);
+            Scenes.GetCurrentPopup<ChestInfoPopup>()._PurchasedPressed();
+            RunFor(0.3f);
+            Assert.Equal(50, gems.Value);
+            Assert.True(RunOpeningChests(() => Scenes.CurrentSection is StorePopup && !Scenes.IsPopupVisible, 10));
+            Assert.Contains(PopupType.ChestSummary, shown);                    // the bought chest opened
+        }
     }
 }

@@ -373,7 +373,13 @@ namespace Game.Tests
                 raids.SpawnNextPvPRaider();
                 RunFor(1);
             }
-            Assert.True(RunUntil(() => pvp.CurrentState == PVPAttackRaidManager.State.Nothing, 20), "the raid did not end");
+            // The experience gained shows at the end; the player closes it.
+            Assert.True(RunUntil(() =>
+            {
+                var experience = App.Get<SceneTransitionManager>().GetCurrentPopup<ExpGainedPopup>();
+                if (experience != null && experience.IsOpen) experience._Close();
+                return pvp.CurrentState == PVPAttackRaidManager.State.Nothing;
+            }, 20), "the raid did not end");
         }
     }
 }

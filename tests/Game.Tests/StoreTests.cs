@@ -165,7 +165,9 @@ namespace Game.Tests
             OpenStore(boot: false);
             gems = Wallet(Currency.PremiumCurrency);
             double before = gems.Value;
-            BuyChest("MegaChest");
+            Find<MonsterChest>("MegaChest").PurchaseChest();
+            RunFor(0.2f);
+            ManagerCollection.Get<SceneTransitionManager>().GetCurrentPopup<GenericErrorPopup>().RetryClicked();   // capped: the error's continue
             Assert.Equal(before, gems.Value);
 
             BuyChest("GoldenChest");
