@@ -83,6 +83,20 @@ public partial class App : MonoBehaviour, IManagerCollection
         { "PlayerLevelDetailsPopulator.m_levelEmblems", 1 },
     };
 
+    /// <summary>
+    /// The clips of the game scene's blank animated parts, by part: the slide between locations plays
+    /// its first half (the location changes at its end), then its second (the slide hides).
+    /// </summary>
+    private static readonly Dictionary<string, BlankClip[]> s_sceneClips = new Dictionary<string, BlankClip[]>
+    {
+        { "EnvironmentTransition", new[]
+            {
+                new BlankClip("Left01") { Next = "Left02", ReportsEnd = true }, new BlankClip("Left02") { ReportsEnd = true },
+                new BlankClip("Right01") { Next = "Right02", ReportsEnd = true }, new BlankClip("Right02") { ReportsEnd = true },
+            }
+        },
+    };
+
     private readonly Dictionary<Type, MonoBehaviour> m_managers = new Dictionary<Type, MonoBehaviour>();
     private readonly List<MonoBehaviour> m_managerList = new List<MonoBehaviour>();
     private Transform m_templates;
@@ -186,6 +200,11 @@ public partial class App : MonoBehaviour, IManagerCollection
         multibuy.transform.SetParent(m_scene, false);
         JoinReferences(multibuy.AddComponent<MultiplierButton>(), 1);
         multibuy.SetActive(true);
+        // The game scene's parts that no manager refers to: the missions button, the free chest's
+        // button, and the slide between locations, whose two halves report their ends.
+        PlaceInScene("MissionButton", typeof(MissionButton));
+        PlaceInScene("FreeChestPopulator", typeof(FreeChestPopulator));
+        PlaceInScene("EnvironmentTransition", typeof(EnvironmentTransitionAnimator));
         CurrentLoadStep = LoadStep.InitialiseManagers;
 
         OnlineServiceManager online = GetManager<OnlineServiceManager>();
@@ -444,14 +463,17 @@ public partial class App : MonoBehaviour, IManagerCollection
     }
 
     /// <summary>
-    /// A clip of blank art: the trigger that enters its state (none: the state the controller starts
-    /// in), and the animation events it sends at its end.
+    /// A clip of blank art: the trigger that enters its state, named as the trigger (none: the state
+    /// the controller starts in), the animation events it sends at its end, the state that follows it
+    /// and whether its state reports its end (the game's AnimationStateComplete behaviour on it).
     /// </summary>
     private sealed class BlankClip
     {
         public const float LENGTH = 0.5f;
         public readonly string Trigger;
         public readonly string[] Events;
+        public string Next;
+        public bool ReportsEnd;
 
         public BlankClip(string trigger, params string[] events)
         {
@@ -471,10 +493,12 @@ public partial class App : MonoBehaviour, IManagerCollection
         private Animator m_animator;
         private BlankClip m_playing;
         private float m_time;
+        private AnimationStateComplete m_stateComplete;
 
         private void OnEnable()
         {
             m_animator = GetComponent<Animator>();
+            m_stateComplete = ScriptableObject.CreateInstance<AnimationStateComplete>();
             Play(Array.Find(Clips, clip => clip.Trigger == ""));
         }
 
@@ -482,6 +506,10 @@ public partial class App : MonoBehaviour, IManagerCollection
         {
             m_playing = clip;
             m_time = 0f;
+            if (clip != null && clip.Trigger != "")
+            {
+                m_animator.Play(clip.Trigger);
+            }
         }
 
         private void Update()
@@ -503,6 +531,15 @@ public partial class App : MonoBehaviour, IManagerCollection
                 {
                     SendMessage(animationEvent);
                 }
+                if (ended.ReportsEnd)
+                {
+                    m_stateComplete.OnStateEnter(m_animator, m_animator.GetCurrentAnimatorStateInfo(0), 0);
+                    m_stateComplete.OnStateUpdate(m_animator, m_animator.GetCurrentAnimatorStateInfo(0), 0);
+                }
+                if (ended.Next != null)
+                {
+                    Play(Array.Find(Clips, clip => clip.Trigger == ended.Next));
+                }
             }
         }
     }
@@ -518,6 +555,31 @@ public partial class App : MonoBehaviour, IManagerCollection
             JoinReferences(component, 1);
         }
         return template;
+    }
+
+    /// <summary>
+    /// A part of the game scene with the components, its references joined before it wakes; its
+    /// animator's blank controller plays the clips that s_sceneClips lists for the part.
+    /// </summary>
+    private GameObject PlaceInScene(string name, params Type[] components)
+    {
+        GameObject part = Add(m_scene.gameObject, name);
+        part.SetActive(false);
+        foreach (Type type in components)
+        {
+            part.AddComponent(type);
+        }
+        foreach (MonoBehaviour component in part.GetComponents<MonoBehaviour>())
+        {
+            JoinReferences(component, 1);
+        }
+        BlankClip[] clips;
+        if (s_sceneClips.TryGetValue(name, out clips))
+        {
+            part.GetComponentInChildren<Animator>(true).gameObject.AddComponent<BlankAnimatorController>().Clips = clips;
+        }
+        part.SetActive(true);
+        return part;
     }
 
     /// <summary>

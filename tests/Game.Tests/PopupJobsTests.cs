@@ -187,5 +187,63 @@ namespace Game.Tests
             Assert.True(RunOpeningChests(() => Scenes.CurrentSection is StorePopup && !Scenes.IsPopupVisible, 10));
             Assert.Contains(PopupType.ChestSummary, shown);                    // the bought chest opened
         }
+    
+
+        [Fact]
+        public void AMissionStageIsCollectedOnTheMissionsPopupThatTheMissionButtonOpens()
+        {
+            Boot();
+            var mission = App.Get<MissionManager>().FindMission("M3");
+            var gems = SingletonInstance<Profile>.Instance.GetWallet(Currency.PremiumCurrency);
+            App.Get<MissionManager>().Tracker.OnChestOpened();                 // M3's first stage: a chest opened
+            Assert.True(mission.CanClaimReward);
+            double before = gems.Value;
+
+            Find<MissionButton>("MissionButton").OnMissionButtonClicked();
+            RunFor(0.5f);
+            var popup = Scenes.GetCurrentPopup<MissionsPopup>();
+            popup.ShowTab(1);
+            var row = Object.FindObjectsOfType<MissionSelectItem>().Single(item => item.mission == mission);
+            row.CollectButtonPressed();
+            Assert.Equal(before + 5, gems.Value);
+            Assert.False(mission.CanClaimReward);
+            row.CollectButtonPressed();                                        // a stage pays once
+            Assert.Equal(before + 5, gems.Value);
+            popup.OnCloseClicked();
+            RunFor(0.2f);
+            Assert.False(Scenes.IsPopupVisible);
+        }
+
+        [Fact]
+        public void TheTopBarsArrowMovesToTheNextLocationWhichIsBoughtWithGoldAndAsksForARating()
+        {
+            Boot();
+            var gold = SingletonInstance<Profile>.Instance.GetWallet(Currency.SoftCurrency);
+            Find<TopBar>("m_topbar").NavigationRightPressed();
+            RunFor(1.2f);                                                      // both halves of the slide
+            Assert.Equal(1, EnvironmentManager.CurrentEnvironmentIndex);
+            Assert.False(EnvironmentTransitionAnimator.Instance.IsTransitioning);
+            Assert.False(EnvironmentTransitionAnimator.Instance.gameObject.activeSelf);
+
+            gold.Spend(gold.Value, EconomyTracking.Context.Debug);
+            Find<EnvironmentUI>("m_ui").BuyLocation();
+            RunFor(0.2f);
+            Assert.Equal(PopupType.NotEnoughGold, Scenes.CurrentPopupType);    // short of gold: refused
+            Scenes.CurrentPopup._Close();
+            RunFor(0.2f);
+            var location = App.Get<Clicker.Core.CurrencyGeneratorManager>().GetCurrencyGeneratorGroup(1);
+            Assert.False(location.IsPurchased);
+
+            gold.Add(location.Definition.BasePrice, EconomyTracking.Context.Debug);
+            Find<EnvironmentUI>("m_ui").BuyLocation();
+            RunFor(0.2f);
+            Assert.True(location.IsPurchased);
+            Assert.Equal(PopupType.RateGame, Scenes.CurrentPopupType);         // the rate trigger's point: the first location bought
+
+            Scenes.CurrentPopup._Close();
+            Find<TopBar>("m_topbar").NavigationLeftPressed();
+            RunFor(1.2f);
+            Assert.Equal(0, EnvironmentManager.CurrentEnvironmentIndex);
+        }
     }
 }

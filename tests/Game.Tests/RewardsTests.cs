@@ -397,7 +397,8 @@ namespace Game.Tests
 
         /// <summary>
         /// Opens the missions popup, presses the calendar's claim button, closes the chest popup if one
-        /// comes, and closes the missions popup once the claim is over. Returns the gems gained.
+        /// comes, and closes the missions popup once the claim is over (or a second has passed with
+        /// nothing to claim). Returns the gems gained.
         /// </summary>
         static int ClaimDailyReward()
         {
@@ -407,21 +408,17 @@ namespace Game.Tests
             Assert.True(RunUntil(() => Popups.CurrentPopupType == PopupType.Mission, 5));
 
             bool done = false;
-            daily.StartCoroutine(Then(daily.ClaimReward(), () => done = true));
-            RunUntil(() => done || Popups.CurrentPopupType == PopupType.ChestSummary, 5);
+            daily.OnDailyLoginClaimed += () => done = true;
+            Popups.GetCurrentPopup<MissionsPopup>().ShowTab(0);               // the calendar's tab
+            UnityEngine.Object.FindObjectOfType<DailyLoginScreen>().ClaimButtonPressed();
+            RunUntil(() => done || Popups.CurrentPopupType == PopupType.ChestSummary, 1);
             if (Popups.CurrentPopupType == PopupType.ChestSummary)
             {
                 ClosePopup();
+                Assert.True(RunUntil(() => done, 5));
             }
-            Assert.True(RunUntil(() => done, 5));
             ClosePopup();
             return (int)(Wallet(Currency.PremiumCurrency).Value - gems);
-        }
-
-        static System.Collections.IEnumerator Then(System.Collections.IEnumerator routine, Action then)
-        {
-            yield return routine;
-            then();
         }
 
         static int Copies(ICollectable collectable)

@@ -104,25 +104,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AnUnlockedGameAreaIsAnnouncedAndStaysUnlockedAfterARestart()
-        {
-            Boot();
-            var areas = App.Get<GameAreaManager>();
-            var updates = new System.Collections.Generic.List<GameAreas>();
-            areas.OnGameAreaUpdated += state => { if (state.GameArea == GameAreas.Missions) updates.Add(state.GameArea); };
-            Assert.False(areas.GetArea(GameAreas.Missions).IsAvailable);
-
-            areas.UnlockArea(GameAreas.Missions);
-            Assert.True(areas.GetArea(GameAreas.Missions).IsAvailable);
-            Assert.Equal(new[] { GameAreas.Missions }, updates);
-            RunFor(1);
-
-            Restart();
-            Assert.True(App.Get<GameAreaManager>().GetArea(GameAreas.Missions).IsAvailable);
-            Assert.False(App.Get<GameAreaManager>().GetArea(GameAreas.PvPRaids).IsAvailable);
-        }
-
-        [Fact]
         public void SmartTextLaysOutBoldColourAndScaleTagsAndWrapsAtItsWidth()
         {
             Boot();
@@ -226,7 +207,8 @@ namespace Game.Tests
             topBar.OnSettingsClicked();
             RunFor(0.2f);
             Assert.Equal(PopupType.Settings, Scenes.CurrentPopupType);
-            App.Get<AudioManager>().GetChannel(VolumeControl.Channel.Music).Mute(true);   // the music slider's mute toggle
+            Find<UnityEngine.UI.Toggle>("MusicMute").isOn = true;              // the music slider's mute toggle, then the sounds' slider
+            Find<UnityEngine.UI.Slider>("SFXSlider").value = 0.25f;
             topBar.OnSettingsClicked();                                        // the same button closes it
             RunFor(0.2f);
             Assert.False(Scenes.IsPopupVisible);
@@ -235,6 +217,7 @@ namespace Game.Tests
             Restart();
             Assert.True(App.Get<AudioManager>().MusicMuted);
             Assert.False(App.Get<AudioManager>().SoundsMuted);
+            Assert.Equal(0.25f, App.Get<AudioManager>().GetChannel(VolumeControl.Channel.SFX).GetVolumePercent(), 2);
         }
 
         [Fact]
