@@ -8,6 +8,7 @@
 //   call <GameObject> <Component> <Method> [argument]   invoke a handler (argument: int, float, bool or text)
 //   pause | resume                                       the OS sending the app to the background and back
 //   back                                                 the device's back key
+//   touch <N>                                            holds N fingers still on the screen (0 lifts them)
 //   quit
 using System;
 using System.Collections.Concurrent;
@@ -76,6 +77,11 @@ static class Program
             case "pause": FrameLoop.SendApplicationPause(true); return;
             case "resume": FrameLoop.SendApplicationPause(false); return;
             case "back": FrameLoop.PressKey(KeyCode.Escape); return;
+            case "touch":
+                int fingers;
+                if (words.Length < 2 || !int.TryParse(words[1], out fingers)) break;
+                FrameLoop.HoldFingers(fingers);
+                return;
             case "call":
                 if (words.Length < 4) break;
                 Call(words[1], words[2], words[3], words.Length > 4 ? words[4] : null);

@@ -205,6 +205,10 @@ public partial class App : MonoBehaviour, IManagerCollection
         PlaceInScene("MissionButton", typeof(MissionButton));
         PlaceInScene("FreeChestPopulator", typeof(FreeChestPopulator));
         PlaceInScene("EnvironmentTransition", typeof(EnvironmentTransitionAnimator));
+        // The debug overlay, whose trigger shows its buttons and the debug menu.
+        GameObject debugOverlay = PlaceInScene("DebugMenuOverlay", typeof(RectTransform), typeof(DebugMenuOverlay));
+        DebugMenuTrigger debugTrigger = (DebugMenuTrigger)GetField(debugOverlay.GetComponent<DebugMenuOverlay>(), "m_menuTrigger");
+        ((List<GameObject>)GetField(debugTrigger, "m_containers")).Add(Add(debugOverlay, "Buttons", typeof(RectTransform)));
         CurrentLoadStep = LoadStep.InitialiseManagers;
 
         OnlineServiceManager online = GetManager<OnlineServiceManager>();

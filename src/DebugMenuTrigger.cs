@@ -4,7 +4,7 @@ using UnityEngine;
 public class DebugMenuTrigger : MonoBehaviour
 {
     /// <summary>
-    /// The number of touching fingers is compared against this, although the Update shown is empty.
+    /// The number of touching fingers that toggles the debug menu.
     /// </summary>
     private const int Threshold = 4;
 
@@ -36,6 +36,22 @@ public class DebugMenuTrigger : MonoBehaviour
 
     private void Update()
     {
+        // The fingers reaching the threshold toggle the overlay and the menu, once per touch.
+        int numFingers = GetNumFingers();
+        if (numFingers >= Threshold && m_numFingers < Threshold)
+        {
+            Toggle();
+            SceneTransitionManager scenes = ManagerCollection.Get<SceneTransitionManager>();
+            if (m_enabled)
+            {
+                scenes.ShowPopup(PopupType.Debug);
+            }
+            else
+            {
+                scenes.CloseDebugMenu();
+            }
+        }
+        m_numFingers = numFingers;
     }
 
     public void RefreshAll()

@@ -268,12 +268,17 @@ public sealed class SceneTransitionManager : SingletonInstance<SceneTransitionMa
 
         if (foundDefinition)
         {
-            // The Debug type is never opened through this path, so the result stays FailedToShow.
+            // The Debug type opens the debug menu, which stays out of the popup stack.
             if (type != PopupType.Debug)
             {
                 // The cast on one branch gives the conditional expression a common delegate type
                 // for the method groups.
                 result = ShowScene(definition, (hasPopUp) ? PreLoadPopup : (Action)PreLoadSection, (hasPopUp) ? PostLoadPopup : (Action<PopupName, Scene>)PostLoadSection);
+            }
+            else
+            {
+                ShowDebugMenu(definition, PostOpenDebugMenu);
+                result = ShowPopupResult.Shown;
             }
         }
         return result;

@@ -43,6 +43,9 @@ namespace UnityEngine
         /// <summary>A key the device sends (the back key is Escape): down for the next frame.</summary>
         public static void PressKey(KeyCode key) { Input.PressKey(key); }
 
+        /// <summary>Fingers held on the screen, still, until another count is held (0 lifts them).</summary>
+        public static void HoldFingers(int count) { Input.HoldFingers(count); }
+
         static IEnumerable<MonoBehaviour> LiveBehaviours()
         {
             var list = new List<MonoBehaviour>();
@@ -89,6 +92,7 @@ namespace UnityEngine
             PlayerPrefs.Reload();
             Time.Reset();
             Input.ReleaseKeys();
+            Input.HoldFingers(0);
             QuitRequested = false;
         }
 

@@ -266,11 +266,21 @@ namespace UnityEngine
         public TouchPhase phase { get; set; }
     }
 
-    /// <summary>No input device: no touches, no keys.</summary>
+    /// <summary>The device's input: the fingers the host holds down, the keys it presses.</summary>
     public static class Input
     {
-        public static int touchCount { get { return 0; } }
-        public static Touch GetTouch(int index) { throw new ArgumentException("Index out of bounds."); }
+        static readonly List<Touch> s_touches = new List<Touch>();
+        public static int touchCount { get { return s_touches.Count; } }
+        public static Touch GetTouch(int index)
+        {
+            if (index < 0 || index >= s_touches.Count) throw new ArgumentException("Index out of bounds.");
+            return s_touches[index];
+        }
+        internal static void HoldFingers(int count)
+        {
+            s_touches.Clear();
+            for (int i = 0; i < count; i++) s_touches.Add(new Touch { fingerId = i, phase = TouchPhase.Stationary });
+        }
         static readonly HashSet<KeyCode> s_keysDown = new HashSet<KeyCode>();
         internal static void PressKey(KeyCode key) { s_keysDown.Add(key); }
         internal static void ReleaseKeys() { s_keysDown.Clear(); }

@@ -15,7 +15,7 @@ namespace UnityEngine.SceneManagement
         internal Scene(int handle) { m_Handle = handle; }
         internal SceneManager.SceneData Data { get { return SceneManager.Find(m_Handle); } }
         public int handle { get { return m_Handle; } }
-        public string name { get { var d = Data; return d != null ? d.Name : null; } }
+        public string name { get { var d = Data; return d != null ? d.Name : SceneManager.UnloadedName(m_Handle); } }
         public bool isLoaded { get { var d = Data; return d != null && d.Loaded; } }
         public int buildIndex { get { return -1; } }
         public int rootCount { get { return GetRootGameObjects().Length; } }
@@ -46,11 +46,15 @@ namespace UnityEngine.SceneManagement
         internal static void Reset()
         {
             s_scenes.Clear();
+            s_unloadedNames.Clear();
             s_scenes.Add(new SceneData { Handle = 1, Name = "Main", Loaded = true });
             s_active = 1;
         }
 
         internal static SceneData Find(int handle) { return s_scenes.FirstOrDefault(s => s.Handle == handle); }
+        // An unloaded scene keeps its name, as the engine's scene handle does.
+        static readonly Dictionary<int, string> s_unloadedNames = new Dictionary<int, string>();
+        internal static string UnloadedName(int handle) { string name; return s_unloadedNames.TryGetValue(handle, out name) ? name : null; }
         internal static int ActiveHandle { get { return s_active; } }
 
         public static int sceneCount { get { return s_scenes.Count; } }
@@ -100,6 +104,7 @@ namespace UnityEngine.SceneManagement
         {
             foreach (var root in new Scene(data.Handle).GetRootGameObjects()) if (now) root.DestroyNow(); else Object.Destroy(root);
             s_scenes.Remove(data);
+            s_unloadedNames[data.Handle] = data.Name;
             data.Loaded = false;
             if (s_active == data.Handle && s_scenes.Count > 0) s_active = s_scenes[0].Handle;
             var h = sceneUnloaded;

@@ -245,5 +245,36 @@ namespace Game.Tests
             RunFor(1.2f);
             Assert.Equal(0, EnvironmentManager.CurrentEnvironmentIndex);
         }
+    
+
+        /// <summary>Four fingers held on the screen for a moment, then lifted.</summary>
+        static void FourFingerTouch()
+        {
+            FrameLoop.HoldFingers(4);
+            RunFor(0.3f);
+            FrameLoop.HoldFingers(0);
+            RunFor(0.3f);
+        }
+
+        [Fact]
+        public void AFourFingerTouchOpensTheDebugMenuWhoseWalletTabAddsGemsAndAnotherClosesIt()
+        {
+            Boot();
+            var gems = SingletonInstance<Profile>.Instance.GetWallet(Currency.PremiumCurrency);
+            double before = gems.Value;
+            FourFingerTouch();
+            var wallet = Object.FindObjectOfType<DebugWalletScreen>();
+            Assert.NotNull(wallet);
+            Assert.False(Scenes.IsPopupVisible);                               // over the game, outside the popups
+
+            Find<UnityEngine.UI.Slider>("m_amountSlider").value = 1;
+            Find<UnityEngine.UI.Slider>("m_exponentSlider").value = 1;
+            wallet.DebugAddMoney((int)Currency.PremiumCurrency);
+            Assert.Equal(before + 1000, gems.Value);
+
+            FourFingerTouch();
+            Assert.Null(Object.FindObjectOfType<DebugWalletScreen>());
+            Assert.Equal(SceneTransitionManager.ScreenType.Game, Scenes.CurrentScreenType);
+        }
     }
 }
