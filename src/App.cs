@@ -73,7 +73,7 @@ public partial class App : MonoBehaviour, IManagerCollection
     /// The scene objects' serialized arrays of components that the scene fills, by owner and field,
     /// with their length: the tap damage visual shows one of its images for each tap; the PvP attack
     /// screen shows the opponent's level emblem, the player's level details the player's; the collection's
-    /// location panels a banner each.
+    /// location panels a banner each; the courier's popup names its two choices.
     /// </summary>
     private static readonly Dictionary<string, int> s_sceneArrays = new Dictionary<string, int>
     {
@@ -81,6 +81,7 @@ public partial class App : MonoBehaviour, IManagerCollection
         { "PVPRaidUI.m_emblems", 1 },
         { "MonsterCollectionDungeonBanner.m_dungeonBanners", CharacterSortUtility.LOCATIONS.Length },
         { "PlayerLevelDetailsPopulator.m_levelEmblems", 1 },
+        { "CourierSpellMenu.m_choiceTexts", 2 },
     };
 
     /// <summary>
@@ -333,6 +334,12 @@ public partial class App : MonoBehaviour, IManagerCollection
         adProviders.CollectionElements.Add(ScriptableObject.CreateInstance<MelriLor.Advertising.IronSourceProvider>());
         GetManager<MelriLor.Advertising.Advertising>().ProviderCollection = new MelriLor.Advertising.PlatformSpecificCollection_Providers();
         GetManager<MelriLor.Advertising.Advertising>().ProviderCollection.AllPlatformCollections.Add(adProviders);
+        // The share cards' title and message, as their prefabs hold them.
+        foreach (ShareObject share in m_templates.GetComponentsInChildren<ShareObject>(true))
+        {
+            SetField(share, "m_titleKey", "SHARE_TITLE");
+            SetField(share, "m_messageKeys", new[] { "SHARE_MESSAGE" });
+        }
         RegisterPopupScenes();
         root.SetActive(true);
     }
