@@ -1,6 +1,7 @@
 // The engine's frame loop, as a stand-in: one Step advances one frame of a given length
-// (Start, Update, Invoke, coroutines, LateUpdate, end of frame, deferred Destroy), plus the
-// coroutine machinery, the yield instructions and Time. The host and the tests drive it.
+// (Start, Update, Invoke, coroutines, LateUpdate, the marked UI layouts, end of frame, deferred
+// Destroy), plus the coroutine machinery, the yield instructions and Time. The host and the tests
+// drive it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -35,6 +36,7 @@ namespace UnityEngine
             RunInvokes();
             RunCoroutines(false);
             foreach (var b in LiveBehaviours()) if (b.m_started) Messages.Send(b, "LateUpdate");
+            UI.LayoutRebuilder.RebuildMarked();
             RunCoroutines(true);
             RunDestroys();
             Input.ReleaseKeys();

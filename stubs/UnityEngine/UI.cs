@@ -2,6 +2,7 @@
 // mesh effects as plain holders of their values and events, in Unity's class hierarchy. Nothing is drawn.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -32,9 +33,23 @@ namespace UnityEngine.UI
         public static bool IsRebuildingGraphics() { return false; }
     }
 
+    /// <summary>A marked layout is rebuilt once before the frame ends: its controllers set the horizontal, then the vertical layout.</summary>
     public class LayoutRebuilder
     {
-        public static void MarkLayoutForRebuild(RectTransform rect) { }
+        static readonly List<RectTransform> s_marked = new List<RectTransform>();
+        public static void MarkLayoutForRebuild(RectTransform rect) { if (!s_marked.Contains(rect)) s_marked.Add(rect); }
+        internal static void RebuildMarked()
+        {
+            var marked = s_marked.ToArray();
+            s_marked.Clear();
+            foreach (var rect in marked)
+            {
+                if (rect == null || !rect.gameObject.activeInHierarchy) continue;
+                var controllers = rect.GetComponents<ILayoutController>().Where(c => !(c is Behaviour) || ((Behaviour)c).isActiveAndEnabled).ToArray();
+                foreach (var controller in controllers) controller.SetLayoutHorizontal();
+                foreach (var controller in controllers) controller.SetLayoutVertical();
+            }
+        }
     }
 
     public class VertexHelper

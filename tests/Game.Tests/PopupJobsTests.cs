@@ -202,7 +202,9 @@ namespace Game.Tests
             Find<MissionButton>("MissionButton").OnMissionButtonClicked();
             RunFor(0.5f);
             var popup = Scenes.GetCurrentPopup<MissionsPopup>();
+            popup.ShowTab(0);                                                  // the calendar's tab, then the missions' again
             popup.ShowTab(1);
+            RunFor(0.1f);
             var row = Object.FindObjectsOfType<MissionSelectItem>().Single(item => item.mission == mission);
             row.CollectButtonPressed();
             Assert.Equal(before + 5, gems.Value);
