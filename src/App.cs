@@ -717,12 +717,13 @@ public partial class App : MonoBehaviour, IManagerCollection
     /// </summary>
     private void JoinStruct(Component component, FieldInfo field, int depth)
     {
-        if (!field.FieldType.IsValueType || !field.FieldType.IsSerializable || depth >= PLACEHOLDER_DEPTH)
+        Type type = field.FieldType;
+        if (!type.IsValueType || type.IsPrimitive || type.IsEnum || !type.IsSerializable || depth >= PLACEHOLDER_DEPTH)
         {
             return;
         }
         object value = field.GetValue(component);
-        foreach (FieldInfo inner in field.FieldType.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+        foreach (FieldInfo inner in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
         {
             if ((inner.IsPublic || inner.IsDefined(typeof(SerializeField), false)) && typeof(UnityEngine.Object).IsAssignableFrom(inner.FieldType)
                 && (UnityEngine.Object)inner.GetValue(value) == null)
