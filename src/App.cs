@@ -64,18 +64,42 @@ public partial class App : MonoBehaviour, IManagerCollection
         { "RaidManager.m_projectileTemplate", new[] { typeof(RaidProjectile) } },
         { "LanguageSelectionPopup.m_languageTemplate", new[] { typeof(RectTransform), typeof(LanguageToggle) } },
         { "LanguageSelectionPopup.m_container", new[] { typeof(RectTransform), typeof(VerticalLayoutGroup) } },
+        { "MonsterCollectionDungeon.m_monsterCardTemplate", new[] { typeof(RectTransform), typeof(MonsterCollectionCell) } },
+        { "MonsterCollectionDungeon.m_trapCardTemplate", new[] { typeof(RectTransform), typeof(TrapCollectionCell) } },
+        { "MonsterCollectionDungeon.m_spellCardTemplate", new[] { typeof(RectTransform), typeof(SpellCardCollectionCell) } },
     };
 
     /// <summary>
     /// The scene objects' serialized arrays of components that the scene fills, by owner and field,
     /// with their length: the tap damage visual shows one of its images for each tap; the PvP attack
-    /// screen shows the opponent's level emblem; a language row shows its language's name.
+    /// screen shows the opponent's level emblem, the player's level details the player's; the collection's
+    /// location panels a banner each; the courier's popup names its two choices; a language row shows
+    /// its language's name.
     /// </summary>
     private static readonly Dictionary<string, int> s_sceneArrays = new Dictionary<string, int>
     {
         { "TapDamageAnimator.m_images", 1 },
         { "PVPRaidUI.m_emblems", 1 },
         { "LanguageToggle.m_languageNames", 1 },
+        { "MonsterCollectionDungeonBanner.m_dungeonBanners", CharacterSortUtility.LOCATIONS.Length },
+        { "PlayerLevelDetailsPopulator.m_levelEmblems", 1 },
+        { "CourierSpellMenu.m_choiceTexts", 2 },
+    };
+
+    /// <summary>
+    /// The clips of the game scene's blank animated parts, by part: the slide between locations plays
+    /// its first half (the location changes at its end), then its second (the slide hides).
+    /// </summary>
+    private static readonly Dictionary<string, BlankClip[]> s_sceneClips = new Dictionary<string, BlankClip[]>
+    {
+        { "EnvironmentTransition", new[]
+            {
+                new BlankClip("Left01") { Next = "Left02", Behaviour = ScriptableObject.CreateInstance<AnimationStateComplete>() },
+                new BlankClip("Left02") { Behaviour = ScriptableObject.CreateInstance<AnimationStateComplete>() },
+                new BlankClip("Right01") { Next = "Right02", Behaviour = ScriptableObject.CreateInstance<AnimationStateComplete>() },
+                new BlankClip("Right02") { Behaviour = ScriptableObject.CreateInstance<AnimationStateComplete>() },
+            }
+        },
     };
 
     private readonly Dictionary<Type, MonoBehaviour> m_managers = new Dictionary<Type, MonoBehaviour>();
@@ -181,6 +205,15 @@ public partial class App : MonoBehaviour, IManagerCollection
         multibuy.transform.SetParent(m_scene, false);
         JoinReferences(multibuy.AddComponent<MultiplierButton>(), 1);
         multibuy.SetActive(true);
+        // The game scene's parts that no manager refers to: the missions button, the free chest's
+        // button, and the slide between locations, whose two halves report their ends.
+        PlaceInScene("MissionButton", typeof(MissionButton));
+        PlaceInScene("FreeChestPopulator", typeof(FreeChestPopulator));
+        PlaceInScene("EnvironmentTransition", typeof(EnvironmentTransitionAnimator));
+        // The debug overlay, whose trigger shows its buttons and the debug menu.
+        GameObject debugOverlay = PlaceInScene("DebugMenuOverlay", typeof(RectTransform), typeof(DebugMenuOverlay));
+        DebugMenuTrigger debugTrigger = (DebugMenuTrigger)GetField(debugOverlay.GetComponent<DebugMenuOverlay>(), "m_menuTrigger");
+        ((List<GameObject>)GetField(debugTrigger, "m_containers")).Add(Add(debugOverlay, "Buttons", typeof(RectTransform)));
         CurrentLoadStep = LoadStep.InitialiseManagers;
 
         OnlineServiceManager online = GetManager<OnlineServiceManager>();
@@ -322,6 +355,12 @@ public partial class App : MonoBehaviour, IManagerCollection
         adProviders.CollectionElements.Add(ScriptableObject.CreateInstance<MelriLor.Advertising.IronSourceProvider>());
         GetManager<MelriLor.Advertising.Advertising>().ProviderCollection = new MelriLor.Advertising.PlatformSpecificCollection_Providers();
         GetManager<MelriLor.Advertising.Advertising>().ProviderCollection.AllPlatformCollections.Add(adProviders);
+        // The share cards' title and message, as their prefabs hold them.
+        foreach (ShareObject share in m_templates.GetComponentsInChildren<ShareObject>(true))
+        {
+            SetField(share, "m_titleKey", "SHARE_TITLE");
+            SetField(share, "m_messageKeys", new[] { "SHARE_MESSAGE" });
+        }
         RegisterPopupScenes();
         root.SetActive(true);
     }
@@ -407,12 +446,21 @@ public partial class App : MonoBehaviour, IManagerCollection
         GameObject visual = Add(m_templates.gameObject, "CharacterVisual", typeof(Animator), typeof(BlankCharacterController),
             typeof(CharacterVisualComponents), typeof(CharacterAnimEvent), typeof(RaidCharacterSoundController), typeof(CharacterLocators));
         JoinReferences(visual.GetComponent<CharacterLocators>(), 1);
+        // The art's sprites, layered by the depth of the object that holds the visual.
+        Add(visual, "Sprites", typeof(CharacterSpriteOffsetter));
         FieldInfo prefab = typeof(ACollectableVisualDefinition).GetField("m_prefabResource", BindingFlags.Instance | BindingFlags.NonPublic);
         FieldInfo loaded = typeof(ResourcesObject).GetField("m_loadedObject", BindingFlags.Instance | BindingFlags.NonPublic);
         CharacterManager characters = GetManager<CharacterManager>();
         foreach (CharacterDefinition definition in characters.CharacterDatabase.Definitions)
         {
             loaded.SetValue(prefab.GetValue(characters.FindVisualsFromDefinition(definition)), visual);
+        }
+        // The traps' visual prefab: blank art with the parts a raid gives a trap that has none.
+        GameObject trapVisual = Add(m_templates.gameObject, "TrapVisual", typeof(Animator), typeof(CharacterVisualComponents), typeof(RaidCharacterSoundController));
+        Add(trapVisual, "Sprites", typeof(CharacterSpriteOffsetter));
+        foreach (Trap trap in GetManager<TrapManager>().Traps)
+        {
+            loaded.SetValue(prefab.GetValue(trap.Visuals), trapVisual);
         }
     }
 
@@ -458,15 +506,15 @@ public partial class App : MonoBehaviour, IManagerCollection
         courier.gameObject.AddComponent<BlankAnimatorController>().Clips = new[] { new BlankClip("Tapped", "BoxDropGiveReward", "BoxDropAnimFinished") };
         Animator burst = (Animator)GetField(courier, "m_burstAnimation");
         burst.gameObject.AddComponent<BlankAnimatorController>().Clips = Array.ConvertAll(new[] { "Coins", "Gems", "Chi", "IVI" },
-            trigger => new BlankClip(trigger) { EndState = "DeliveryBoxBurstIdle", Length = 1f });
+            trigger => new BlankClip(trigger) { Next = "DeliveryBoxBurstIdle", Length = 1f });
     }
 
     /// <summary>
-    /// A clip of blank art: the trigger that enters its state (none: the state the controller starts
-    /// in), the animation events it sends at its end, its length, and the state it then goes to
-    /// where the logic waits on one (while the clip plays, the animator is in a state named after its
-    /// trigger); the state's behaviour, where it has one, hears that the state is entered and, at the
-    /// clip's end, that it is played through.
+    /// A clip of blank art: the trigger that enters its state, named as the trigger (none: the state
+    /// the controller starts in), the animation events it sends at its end, its length, and the state
+    /// that follows it, played as a clip where one is listed under that trigger; the state's behaviour,
+    /// where it has one, hears that the state is entered and, at the clip's end, that it is played
+    /// through.
     /// </summary>
     private sealed class BlankClip
     {
@@ -475,7 +523,7 @@ public partial class App : MonoBehaviour, IManagerCollection
         public readonly string[] Events;
         public StateMachineBehaviour Behaviour;
         public float Length = LENGTH;
-        public string EndState;
+        public string Next;
 
         public BlankClip(string trigger, params string[] events)
         {
@@ -506,7 +554,7 @@ public partial class App : MonoBehaviour, IManagerCollection
         {
             m_playing = clip;
             m_time = 0f;
-            if (clip != null && clip.EndState != null)
+            if (clip != null && clip.Trigger != "")
             {
                 m_animator.Play(clip.Trigger);
             }
@@ -531,10 +579,6 @@ public partial class App : MonoBehaviour, IManagerCollection
             {
                 BlankClip ended = m_playing;
                 m_playing = null;
-                if (ended.EndState != null)
-                {
-                    m_animator.Play(ended.EndState);
-                }
                 if (ended.Behaviour != null)
                 {
                     ended.Behaviour.OnStateUpdate(m_animator, m_animator.GetCurrentAnimatorStateInfo(0), 0);
@@ -542,6 +586,11 @@ public partial class App : MonoBehaviour, IManagerCollection
                 foreach (string animationEvent in ended.Events)
                 {
                     SendMessage(animationEvent);
+                }
+                if (ended.Next != null)
+                {
+                    m_animator.Play(ended.Next);
+                    Play(Array.Find(Clips, clip => clip.Trigger == ended.Next));
                 }
             }
         }
@@ -558,6 +607,31 @@ public partial class App : MonoBehaviour, IManagerCollection
             JoinReferences(component, 1);
         }
         return template;
+    }
+
+    /// <summary>
+    /// A part of the game scene with the components, its references joined before it wakes; its
+    /// animator's blank controller plays the clips that s_sceneClips lists for the part.
+    /// </summary>
+    private GameObject PlaceInScene(string name, params Type[] components)
+    {
+        GameObject part = Add(m_scene.gameObject, name);
+        part.SetActive(false);
+        foreach (Type type in components)
+        {
+            part.AddComponent(type);
+        }
+        foreach (MonoBehaviour component in part.GetComponents<MonoBehaviour>())
+        {
+            JoinReferences(component, 1);
+        }
+        BlankClip[] clips;
+        if (s_sceneClips.TryGetValue(name, out clips))
+        {
+            part.GetComponentInChildren<Animator>(true).gameObject.AddComponent<BlankAnimatorController>().Clips = clips;
+        }
+        part.SetActive(true);
+        return part;
     }
 
     /// <summary>
@@ -630,6 +704,7 @@ public partial class App : MonoBehaviour, IManagerCollection
                     }
                     JoinMap(component, field.GetValue(component) as IDictionary, depth);
                     JoinArray(component, field, depth);
+                    JoinStruct(component, field, depth);
                     continue;
                 }
                 if ((UnityEngine.Object)field.GetValue(component) != null)
@@ -681,6 +756,29 @@ public partial class App : MonoBehaviour, IManagerCollection
                 map[key] = typeof(UnityEngine.Object).IsAssignableFrom(value) ? Placeholder(component.transform, key.ToString(), value, null, depth) : Activator.CreateInstance(value);
             }
         }
+    }
+
+    /// <summary>
+    /// A serialized struct's scene references (a list item's parts for each of its states) are
+    /// placeholders under the component, as its own fields' are.
+    /// </summary>
+    private void JoinStruct(Component component, FieldInfo field, int depth)
+    {
+        Type type = field.FieldType;
+        if (!type.IsValueType || type.IsPrimitive || type.IsEnum || !type.IsSerializable || depth >= PLACEHOLDER_DEPTH)
+        {
+            return;
+        }
+        object value = field.GetValue(component);
+        foreach (FieldInfo inner in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+        {
+            if ((inner.IsPublic || inner.IsDefined(typeof(SerializeField), false)) && typeof(UnityEngine.Object).IsAssignableFrom(inner.FieldType)
+                && (UnityEngine.Object)inner.GetValue(value) == null)
+            {
+                inner.SetValue(value, (UnityEngine.Object)FindManager(inner.FieldType, component) ?? Placeholder(component.transform, inner.Name, inner.FieldType, null, depth));
+            }
+        }
+        field.SetValue(component, value);
     }
 
     /// <summary>
@@ -748,7 +846,7 @@ public partial class App : MonoBehaviour, IManagerCollection
         foreach (Type kind in kinds ?? (type == typeof(GameObject) ? Type.EmptyTypes : new[] { type }))
         {
             Component component = go.GetComponent(kind) ?? go.AddComponent(kind);
-            if (LayOutContents(kind, go))
+            if (LayOutContents(kind.Name, go))
             {
                 foreach (MonoBehaviour content in go.GetComponentsInChildren<MonoBehaviour>(true))
                 {

@@ -1,6 +1,7 @@
 // The engine's frame loop, as a stand-in: one Step advances one frame of a given length
-// (Start, Update, Invoke, coroutines, LateUpdate, the canvas update, end of frame, deferred Destroy), plus the
-// coroutine machinery, the yield instructions and Time. The host and the tests drive it.
+// (Start, Update, Invoke, coroutines, LateUpdate, the canvas update (the marked UI layouts, then the
+// dirty graphics), end of frame, deferred Destroy), plus the coroutine machinery, the yield
+// instructions and Time. The host and the tests drive it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -43,6 +44,9 @@ namespace UnityEngine
 
         /// <summary>A key the device sends (the back key is Escape): down for the next frame.</summary>
         public static void PressKey(KeyCode key) { Input.PressKey(key); }
+
+        /// <summary>Fingers held on the screen, still, until another count is held (0 lifts them).</summary>
+        public static void HoldFingers(int count) { Input.HoldFingers(count); }
 
         static IEnumerable<MonoBehaviour> LiveBehaviours()
         {
@@ -92,6 +96,7 @@ namespace UnityEngine
             Time.Reset();
             Input.ReleaseKeys();
             Social.Reset();
+            Input.HoldFingers(0);
             QuitRequested = false;
         }
 
