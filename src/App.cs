@@ -64,17 +64,29 @@ public partial class App : MonoBehaviour, IManagerCollection
         { "RaidManager.m_projectileTemplate", new[] { typeof(RaidProjectile) } },
         { "LanguageSelectionPopup.m_languageTemplate", new[] { typeof(RectTransform), typeof(LanguageToggle) } },
         { "LanguageSelectionPopup.m_container", new[] { typeof(RectTransform), typeof(VerticalLayoutGroup) } },
+        { "LeaderboardPopulator.m_localEntry", new[] { typeof(LocalLeaderboardEntryPopulator), typeof(PVPPlayerNamePopulator) } },
     };
 
     /// <summary>
     /// The scene objects' serialized arrays of components that the scene fills, by owner and field,
     /// with their length: the tap damage visual shows one of its images for each tap; the PvP attack
-    /// screen shows the opponent's level emblem.
+    /// screen shows the opponent's level emblem and a portrait for each raider and spell card of the
+    /// party (five raiders and three cards, as the picker's decks hold); the matchmaking and the hub
+    /// show the players' level emblems; a leaderboard row an emblem and a logo and flag per faction.
     /// </summary>
     private static readonly Dictionary<string, int> s_sceneArrays = new Dictionary<string, int>
     {
         { "TapDamageAnimator.m_images", 1 },
         { "PVPRaidUI.m_emblems", 1 },
+        { "PVPRaidUI.m_raiderQueue", 5 },
+        { "PVPRaidUI.m_spellCardQueue", 3 },
+        { "RaiderPicker.m_slots", 5 },
+        { "RaiderPicker.m_spellCardSlots", 3 },
+        { "PVPMatchmakingPopup.m_levelEmblems", 1 },
+        { "PlayerLevelDetailsPopulator.m_levelEmblems", 1 },
+        { "LeaderboardEntryPopulator.m_powerLevelEmblems", 1 },
+        { "LeaderboardEntryPopulator.m_factionLogos", 4 },
+        { "LeaderboardEntryPopulator.m_factionFlags", 4 },
     };
 
     private readonly Dictionary<Type, MonoBehaviour> m_managers = new Dictionary<Type, MonoBehaviour>();
@@ -430,13 +442,15 @@ public partial class App : MonoBehaviour, IManagerCollection
 
     /// <summary>
     /// A clip of blank art: the trigger that enters its state (none: the state the controller starts
-    /// in), and the animation events it sends at its end.
+    /// in), and the animation events it sends at its end; its state's behaviours (the listeners of
+    /// AnimationStateComplete) are told of its start and of its end.
     /// </summary>
     private sealed class BlankClip
     {
         public const float LENGTH = 0.5f;
         public readonly string Trigger;
         public readonly string[] Events;
+        public StateMachineBehaviour[] Behaviours = new StateMachineBehaviour[0];
 
         public BlankClip(string trigger, params string[] events)
         {
@@ -467,6 +481,10 @@ public partial class App : MonoBehaviour, IManagerCollection
         {
             m_playing = clip;
             m_time = 0f;
+            foreach (StateMachineBehaviour behaviour in clip != null ? clip.Behaviours : new StateMachineBehaviour[0])
+            {
+                behaviour.OnStateEnter(m_animator, m_animator.GetCurrentAnimatorStateInfo(0), 0);
+            }
         }
 
         private void Update()
@@ -487,6 +505,10 @@ public partial class App : MonoBehaviour, IManagerCollection
                 foreach (string animationEvent in ended.Events)
                 {
                     SendMessage(animationEvent);
+                }
+                foreach (StateMachineBehaviour behaviour in ended.Behaviours)
+                {
+                    behaviour.OnStateUpdate(m_animator, m_animator.GetCurrentAnimatorStateInfo(0), 0);
                 }
             }
         }
@@ -550,7 +572,16 @@ public partial class App : MonoBehaviour, IManagerCollection
     /// </summary>
     private void JoinReferences(Component component, int depth)
     {
-        for (Type type = component.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
+        JoinFields(component, component, depth);
+    }
+
+    /// <summary>
+    /// The serialized fields of target: the component itself, or a serializable class or struct of
+    /// the game's that the component holds, whose references the scene fills too.
+    /// </summary>
+    private void JoinFields(object target, Component component, int depth)
+    {
+        for (Type type = target.GetType(); type != null && type != typeof(MonoBehaviour) && type != typeof(object) && type != typeof(ValueType); type = type.BaseType)
         {
             foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
@@ -562,16 +593,22 @@ public partial class App : MonoBehaviour, IManagerCollection
                 if (!typeof(UnityEngine.Object).IsAssignableFrom(fieldType))
                 {
                     // The engine never leaves a serialized list, array or serializable class empty-handed.
-                    if (field.GetValue(component) == null && (fieldType.IsArray || typeof(IList).IsAssignableFrom(fieldType)
+                    if (field.GetValue(target) == null && (fieldType.IsArray || typeof(IList).IsAssignableFrom(fieldType)
                         || (fieldType.IsClass && fieldType.IsSerializable && !fieldType.IsAbstract && fieldType != typeof(string) && fieldType.GetConstructor(Type.EmptyTypes) != null)))
                     {
-                        field.SetValue(component, fieldType.IsArray ? Array.CreateInstance(fieldType.GetElementType(), 0) : Activator.CreateInstance(fieldType));
+                        field.SetValue(target, fieldType.IsArray ? Array.CreateInstance(fieldType.GetElementType(), 0) : Activator.CreateInstance(fieldType));
                     }
-                    JoinMap(component, field.GetValue(component) as IDictionary, depth);
-                    JoinArray(component, field, depth);
+                    object nested = field.GetValue(target);
+                    if (nested != null && depth < PLACEHOLDER_DEPTH && fieldType.Assembly == typeof(App).Assembly && fieldType.IsSerializable && !fieldType.IsEnum && !(nested is IEnumerable))
+                    {
+                        JoinFields(nested, component, depth + 1);
+                        field.SetValue(target, nested);
+                    }
+                    JoinMap(component, nested as IDictionary, depth);
+                    JoinArray(target, component, field, depth);
                     continue;
                 }
-                if ((UnityEngine.Object)field.GetValue(component) != null)
+                if ((UnityEngine.Object)field.GetValue(target) != null)
                 {
                     continue;
                 }
@@ -590,7 +627,7 @@ public partial class App : MonoBehaviour, IManagerCollection
                 }
                 if (value != null)
                 {
-                    field.SetValue(component, value);
+                    field.SetValue(target, value);
                 }
             }
         }
@@ -625,10 +662,10 @@ public partial class App : MonoBehaviour, IManagerCollection
     /// <summary>
     /// An array of s_sceneArrays holds a placeholder in each of its places.
     /// </summary>
-    private void JoinArray(Component component, FieldInfo field, int depth)
+    private void JoinArray(object target, Component component, FieldInfo field, int depth)
     {
         int length;
-        Array array = field.GetValue(component) as Array;
+        Array array = field.GetValue(target) as Array;
         if (!s_sceneArrays.TryGetValue(field.DeclaringType.Name + "." + field.Name, out length) || array.Length > 0)
         {
             return;
@@ -638,7 +675,7 @@ public partial class App : MonoBehaviour, IManagerCollection
         {
             array.SetValue(Placeholder(component.transform, field.Name + i, field.FieldType.GetElementType(), null, depth), i);
         }
-        field.SetValue(component, array);
+        field.SetValue(target, array);
     }
 
     /// <summary>

@@ -182,6 +182,8 @@ namespace UnityEngine
                     Finish();
                     return;
                 }
+                // A coroutine may stop itself (StopAllCoroutines, its object destroyed) while it runs.
+                if (m_done) return;
                 if (!moved)
                 {
                     m_stack.Pop();

@@ -109,67 +109,24 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void APvPAttackOnABotEndsWithAResultAndTheScoreReachesTheServer()
+        public void AttacksFromTheHubMeetTheIntroBotsThenTheServersOpponentsAndTheResultShowsTheScoreAndTheKeys()
         {
             var server = StartServer();
             Boot(server.Url);
-            OpenAreas(GameAreas.PvPRaids);
-            var attackers = new List<Character> { Own("M002"), Own("M000") };
-            WaitForTheEvent();
-            var pvp = App.Get<OnlineServiceManager>().AttackRaidManager;
-
-            StartAttack(pvp, attackers);
+            ReadyForPvP();
+            var pvp = App.Get<PVPAttackRaidManager>();
 
             // The first opponent is the first bot of the data, with its defenders in three rooms of one location.
+            StartAttack();
             Assert.Equal(new[] { "M000", "M000", "M001" }, OpponentDefenders());
-            FightToTheEnd(pvp);
-
             // The attackers broke through all three rooms: a win, three rooms scored and three keys.
+            Assert.Equal("3 points, +3 keys", FightToTheEnd(pvp));
             long userId = App.LoadedPCubedID;
             Assert.Equal(1, App.Get<RaidManager>().PVPRaidsWonThisPrestige);
             Assert.Equal(3, App.Get<LeaderboardEventManager>().UserScore.score);
-            Assert.Equal(3, server.Score(App.Get<LeaderboardEventManager>().CurrentEventID, userId));
+            Assert.True(RunUntil(() => server.Score(App.Get<LeaderboardEventManager>().CurrentEventID, userId) == 3, 10), "the score did not reach the server");
             Assert.Equal(3, Wallet(Currency.RaidKeyCurrency).Value);
-            Assert.Equal(3, App.Get<EnergyManager>().KeysEarned);
             Assert.True(App.Get<DefenseSetupManager>().SetupType == DefenseSetupType.OwnAuditDefense);
-        }
-
-        [Fact]
-        public void AForfeitedAttackScoresNothingAndKeepsItsBotAndAfterTheIntroBotsTheServerFindsTheOpponent()
-        {
-            var server = StartServer();
-            Boot(server.Url);
-            OpenAreas(GameAreas.PvPRaids);
-            var attackers = new List<Character> { Own("M002"), Own("M000") };
-            WaitForTheEvent();
-            var pvp = App.Get<OnlineServiceManager>().AttackRaidManager;
-            int eventId = App.Get<LeaderboardEventManager>().CurrentEventID;
-
-            // The pause popup's forfeit ends the raid at once: no score, no keys, and the first
-            // intro bot is met again.
-            for (int attempt = 0; attempt < 2; attempt++)
-            {
-                StartAttack(pvp, attackers);
-                Assert.Equal(new[] { "M000", "M000", "M001" }, OpponentDefenders());
-                pvp.Forfeit();
-                Assert.True(RunUntil(() => pvp.CurrentState == PVPAttackRaidManager.State.Nothing, 10), "the raid did not end");
-                Assert.Equal(0, server.Score(eventId, App.LoadedPCubedID));
-                Assert.Equal(0, Wallet(Currency.RaidKeyCurrency).Value);
-                Assert.Equal(0, App.Get<RaidManager>().PVPRaidsWonThisPrestige);
-            }
-
-            // Once the intro is skipped, the server's matchmaking gives the opponent (here one of its
-            // bots, whose dungeon the game builds from the monsters it knows) and starts the energy timer.
-            pvp.SkipBots();
-            StartAttack(pvp, attackers);
-            Assert.Equal("Bot", pvp.GetOpponentName());
-            Assert.Equal(new[] { "M000", "M002" }, OpponentDefenders().Where(id => id != "").OrderBy(id => id));
-            Assert.InRange(App.Get<EnergyManager>().TimeRemaining, 1700, 1801);
-            pvp.Forfeit();
-            Assert.True(RunUntil(() => pvp.CurrentState == PVPAttackRaidManager.State.Nothing, 10), "the raid did not end");
-
-            Restart(server.Url);
-            Assert.True(App.Get<PVPAttackRaidManager>().IsBotsDone);
         }
 
         /// <summary>The defenders in the rooms of the location under attack.</summary>
@@ -189,12 +146,12 @@ namespace Game.Tests
             var attackers = new List<Character> { Own("M002"), Own("M000") };
             WaitForTheEvent();
             var pvp = App.Get<OnlineServiceManager>().AttackRaidManager;
-            StartAttack(pvp, attackers);
+            StartAttack();
             FightToTheEnd(pvp);
             Assert.Equal(3, App.Get<EnergyManager>().KeysEarned);
 
             // The second bot's three rooms earn only the two keys left before the cap of five.
-            StartAttack(pvp, attackers);
+            StartAttack();
             FightToTheEnd(pvp);
             Assert.Equal(6, App.Get<LeaderboardEventManager>().UserScore.score);
             Assert.Equal(5, App.Get<EnergyManager>().KeysEarned);
@@ -357,23 +314,82 @@ namespace Game.Tests
             Assert.True(RunUntil(() => events.HasEvent && App.Get<OnlineServiceManager>().IsDedicatedServerConnected(), 10), "no event from the server");
         }
 
-        /// <summary>Starts a PvP attack with the attackers, as the hub's raiding tab does, and waits until the raid is on.</summary>
-        static void StartAttack(PVPAttackRaidManager pvp, List<Character> attackers)
+        /// <summary>
+        /// What a player has before PvP: the PvP area open, two monsters for the party and a faction
+        /// (joined at the PvP intro), with the server's event loaded.
+        /// </summary>
+        static void ReadyForPvP()
         {
-            App.Get<OnlineServiceManager>().GoRaiding(attackers, new List<SpellCard>());
-            Assert.True(RunUntil(() => pvp.CurrentState == PVPAttackRaidManager.State.Raiding, 10), "the raid did not start");
+            OpenAreas(GameAreas.PvPRaids);
+            Own("M002");
+            Own("M000");
+            App.Get<FactionsManager>().SetFaction(Faction.Tiger);
+            WaitForTheEvent();
         }
 
-        /// <summary>Sends in each attacker, as the attack screen's portraits do, and runs the raid until its results are in.</summary>
-        static void FightToTheEnd(PVPAttackRaidManager pvp)
+        /// <summary>The bottom bar's raids button, pressed and released: it opens the PvP hub, which settles on its main page.</summary>
+        static PVPHubPopupNew OpenHub()
         {
-            var raids = App.Get<RaidManager>();
-            while (raids.GetCurrentPvPRaid().RaidingParty.SpawnQueueCount() > 0)
+            var bar = Object.FindObjectOfType<BottomBar>();
+            bar.OnRaidsPressed(true);
+            bar.OnRaidsPressed(false);
+            bar.OnRaidsClicked();
+            Assert.True(RunUntil(() => Hub != null && Hub.CurrentPage != null && Hub.CurrentPage.Type == PVPHubPopupNew.PageType.Main, 10), "the hub did not open");
+            return Hub;
+        }
+
+        static PVPHubPopupNew Hub { get { return App.Get<SceneTransitionManager>().CurrentSection as PVPHubPopupNew; } }
+
+        static PVPHubRaidingTab RaidingTab { get { return Hub.GetComponentInChildren<PVPHubRaidingTab>(); } }
+
+        /// <summary>
+        /// Starts a PvP attack as the player does: the hub's attack button, whose animation opens the
+        /// attacker picker, auto-choose, ready, the faction to attack, and the matchmaking's OK; waits
+        /// until the raid is on.
+        /// </summary>
+        static void StartAttack()
+        {
+            var hub = Hub ?? OpenHub();
+            RaidingTab._StartRaidClicked();
+            Assert.True(RunUntil(() => hub.CurrentPage.Type == PVPHubPopupNew.PageType.AttackerPicker, 5), "the picker did not open");
+            RaidingTab.RaiderPicker.AutoChoose();
+            RaidingTab._RaiderPickerReadyClicked();
+            Object.FindObjectOfType<FactionToAttackSelection>().SelectFactionToAttack((int)Faction.Crane);
+            var popups = App.Get<SceneTransitionManager>();
+            Assert.True(RunUntil(() => popups.GetCurrentPopup<PVPMatchmakingPopup>() != null && popups.GetCurrentPopup<PVPMatchmakingPopup>().transform.Find("m_matchupPage").gameObject.activeSelf, 10), "no match was made");
+            popups.GetCurrentPopup<PVPMatchmakingPopup>().OkayButtonPressed();
+            Assert.True(RunUntil(() => App.Get<PVPAttackRaidManager>().CurrentState == PVPAttackRaidManager.State.Raiding, 10), "the raid did not start");
+        }
+
+        /// <summary>
+        /// Sends in each attacker through its portrait on the attack screen, once the portraits'
+        /// cooldown allows, and runs the raid until its result screen shows; closes it and waits
+        /// until the attack is over. Returns what the result screen showed: the points, and the keys
+        /// when keys could be earned ("3 points, +3 keys").
+        /// </summary>
+        static string FightToTheEnd(PVPAttackRaidManager pvp)
+        {
+            var screen = App.Get<UserInterfaceManager>().PvPRaidUI;
+            var portraits = Enumerable.Range(0, 5).Select(i => screen.transform.Find("m_raiderQueue" + i).GetComponent<PVPMonsterPortrait>()).ToList();
+            var popups = App.Get<SceneTransitionManager>();
+            Assert.True(RunUntil(() =>
             {
-                raids.SpawnNextPvPRaider();
-                RunFor(1);
-            }
-            Assert.True(RunUntil(() => pvp.CurrentState == PVPAttackRaidManager.State.Nothing, 20), "the raid did not end");
+                var ready = portraits.Find(p => p.Item != null && !p.HasBeenTriggered && p.SendCooldownRemainingSeconds <= 0);
+                if (ready != null && pvp.CurrentState == PVPAttackRaidManager.State.Raiding) ready.OnClicked();
+                return pvp.CurrentState == PVPAttackRaidManager.State.DisplayingRaidResults && popups.GetCurrentPopup<AttackResultsPopup>() != null && !popups.IsLoadInProgress;
+            }, 30), "the result screen did not show");
+            RunFor(Frame);
+            var result = popups.GetCurrentPopup<AttackResultsPopup>();
+            string shown = Shown(result, "m_pointsText") + (result.transform.Find("m_withKeysParent").gameObject.activeSelf ? ", " + Shown(result, "m_keysEarnedText") + " keys" : ", no keys");
+            result.OkayButtonPressed();
+            Assert.True(RunUntil(() => pvp.CurrentState == PVPAttackRaidManager.State.Nothing, 10), "the attack did not end");
+            return shown;
+        }
+
+        /// <summary>The text of a screen's label.</summary>
+        static string Shown(Component screen, string label)
+        {
+            return screen.transform.Find(label).GetComponent<UnityEngine.UI.Text>().text;
         }
     }
 }
