@@ -199,7 +199,7 @@ namespace Server
                     { "id", ev.Id }, { "hash", ev.Hash }, { "type", UserEventType }, { "start_time", ev.Start }, { "end_time", ev.End },
                     { "data", new Dictionary<string, object>() },
                     { "leaderboards", new List<object> { new Dictionary<string, object> { { "id", ev.Id }, { "name", ev.LeaderboardName } } } },
-                    { "rewards", new List<object> { Tier(1, 1, 50), Tier(2, 10, 20), Tier(11, 1000000, 5) } }
+                    { "rewards", new List<object> { Tier(1, 1, 50, "CH_MEGA"), Tier(2, 10, 20, "CH_GEM"), Tier(11, 1000000, 5, "CH_RAID") } }
                 });
             }
             return events;
@@ -210,14 +210,14 @@ namespace Server
 
         /// <summary>
         /// A reward tier of partition 1 for ranks min..max; its item data is the JSON that
-        /// TopEmployeeReward reads.
+        /// TopEmployeeReward reads, naming the tier's chest.
         /// </summary>
-        static Dictionary<string, object> Tier(int minRank, int maxRank, int premiumCurrency)
+        static Dictionary<string, object> Tier(int minRank, int maxRank, int premiumCurrency, string chest)
         {
             var item = new Dictionary<string, object>
             {
                 { "type", 0 }, { "amount", 1 },
-                { "data", "{\"SoftCurrency\":0,\"PremiumCurrency\":" + premiumCurrency + ",\"ChestReward\":\"\"}" }
+                { "data", "{\"SoftCurrency\":0,\"PremiumCurrency\":" + premiumCurrency + ",\"ChestReward\":\"" + chest + "\"}" }
             };
             return new Dictionary<string, object>
             {

@@ -96,9 +96,10 @@ namespace UnityEngine.SceneManagement
             if (h != null) h(new Scene(data.Handle), mode);
         }
 
-        static void Unload(SceneData data)
+        /// <summary>An unload begun asynchronously leaves the scene's objects to the end of the frame, as Destroy does.</summary>
+        static void Unload(SceneData data, bool now = true)
         {
-            foreach (var root in new Scene(data.Handle).GetRootGameObjects()) root.DestroyNow();
+            foreach (var root in new Scene(data.Handle).GetRootGameObjects()) if (now) root.DestroyNow(); else Object.Destroy(root);
             s_scenes.Remove(data);
             data.Loaded = false;
             if (s_active == data.Handle && s_scenes.Count > 0) s_active = s_scenes[0].Handle;
@@ -111,7 +112,7 @@ namespace UnityEngine.SceneManagement
         {
             var data = scene.Data;
             if (data == null || s_scenes.Count <= 1) return null;
-            Unload(data);
+            Unload(data, false);
             return new AsyncOperation();
         }
     }

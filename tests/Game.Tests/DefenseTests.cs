@@ -75,25 +75,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ASpellCardUnlocksLevelsAndItsSpellHurtsTheDefenderItIsCastAt()
-        {
-            Boot();
-            var card = ManagerCollection.Get<SpellCardManager>().GetSpellCardByStringId("SC000");
-            GrantSpellCard("SC000", 1);
-            Assert.True(card.IsOwned);
-            GrantSpellCard("SC000", 4);
-            Assert.True(card.CanLevelUp());
-            card.LevelUp();                                      // the spell info screen's level-up button
-            Assert.Equal(2, card.Level);
-
-            var opponent = LoadOpponentDungeon("M002", 0, 0);
-            int health = opponent.Health;
-            card.CastSpell();                                    // the raid screen's card effect
-            // 5 damage at level 1; level 2 raises it to 6 and doubles the fireball's effect.
-            Assert.Equal(health - 12, opponent.Health);
-        }
-
-        [Fact]
         public void APetUnlocksAndSpeedsUpGoldInItsLocationDuringARaid()
         {
             Boot();
@@ -344,24 +325,5 @@ namespace Game.Tests
         static void GrantTrap(string id, int duplicates) { Grant(new RewardContent(traps: One(id, duplicates))); }
         static void GrantSpellCard(string id, int duplicates) { Grant(new RewardContent(spells: One(id, duplicates))); }
         static void GrantPet(string id) { Grant(new RewardContent(pets: One(id, 1))); }
-
-        /// <summary>Loads an opponent's dungeon as the PvP attack does with the opponent the server sends.</summary>
-        static Defender LoadOpponentDungeon(string monster, int location, int room)
-        {
-            var state = new AppServer.UserState
-            {
-                dloc = location,
-                level = 5,
-                mon = new List<AppServer.Monster> { new AppServer.Monster { id = monster, lvl = 1, loc = location, rm = room } },
-                rel = new List<AppServer.Relic>(),
-                tra = new List<AppServer.Trap>(),
-            };
-            var setups = ManagerCollection.Get<DefenseSetupManager>();
-            setups.ChangeActiveSetupType(DefenseSetupType.OpponentPvPDefense);
-            ManagerCollection.Get<CharacterManager>().LoadRemoteDungeon(state);
-            var setup = setups.GetDefenseSetup(DefenseSetupType.OpponentPvPDefense);
-            setup.LoadRemoteDungeon(state);
-            return setup.GetAssignedCharacter(location, room);
-        }
     }
 }

@@ -122,11 +122,121 @@ namespace Game.Tests
             // The attackers broke through all three rooms: a win, three rooms scored and three keys.
             Assert.Equal("3 points, +3 keys", FightToTheEnd(pvp));
             long userId = App.LoadedPCubedID;
+            int eventId = App.Get<LeaderboardEventManager>().CurrentEventID;
             Assert.Equal(1, App.Get<RaidManager>().PVPRaidsWonThisPrestige);
             Assert.Equal(3, App.Get<LeaderboardEventManager>().UserScore.score);
-            Assert.True(RunUntil(() => server.Score(App.Get<LeaderboardEventManager>().CurrentEventID, userId) == 3, 10), "the score did not reach the server");
+            Assert.True(RunUntil(() => server.Score(eventId, userId) == 3, 10), "the score did not reach the server");
             Assert.Equal(3, Wallet(Currency.RaidKeyCurrency).Value);
             Assert.True(App.Get<DefenseSetupManager>().SetupType == DefenseSetupType.OwnAuditDefense);
+
+            // The second bot's three rooms earn only the two keys left before the cap of five.
+            StartAttack();
+            Assert.Equal("3 points, +3 keys", FightToTheEnd(pvp));
+            Assert.Equal(5, App.Get<EnergyManager>().KeysEarned);
+            Assert.Equal(5, Wallet(Currency.RaidKeyCurrency).Value);
+
+            // With no keys left to find, the attack button asks to buy a refill; going back refuses
+            // the attack, and continuing attacks for points only. After the intro bots, the
+            // server's matchmaking finds the opponent (here one of its bots, whose dungeon the game
+            // builds from the monsters it knows) and starts the energy timer.
+            OpenHub();
+            RaidingTab._StartRaidClicked();
+            Shows<EnergyPurchasePopup>();
+            FrameLoop.PressKey(KeyCode.Escape);
+            RunFor(2);
+            Assert.Equal(PVPHubPopupNew.PageType.Main, Hub.CurrentPage.Type);
+            Assert.False(pvp.IsRaiding());
+            StartAttack(withoutKeys: true);
+            Assert.Equal("Bot", pvp.GetOpponentName());
+            Assert.InRange(App.Get<EnergyManager>().TimeRemaining, 1700, 1801);
+            Assert.EndsWith(", no keys", FightToTheEnd(pvp));
+            Assert.Equal(5, Wallet(Currency.RaidKeyCurrency).Value);
+        }
+
+        [Fact]
+        public void AnAttackForfeitedOnThePauseScreenScoresNothingAndTheSameBotIsMetAgain()
+        {
+            var server = StartServer();
+            Boot(server.Url);
+            ReadyForPvP();
+            var pvp = App.Get<PVPAttackRaidManager>();
+            int eventId = App.Get<LeaderboardEventManager>().CurrentEventID;
+
+            for (int attempt = 0; attempt < 2; attempt++)
+            {
+                StartAttack();
+                Assert.Equal(new[] { "M000", "M000", "M001" }, OpponentDefenders());
+                Forfeit(pvp);
+                Assert.Null(Popups.GetCurrentPopup<AttackResultsPopup>());
+                Assert.Equal(0, server.Score(eventId, App.LoadedPCubedID));
+                Assert.Equal(0, Wallet(Currency.RaidKeyCurrency).Value);
+                Assert.Equal(0, App.Get<RaidManager>().PVPRaidsWonThisPrestige);
+            }
+        }
+
+        [Fact]
+        public void ASpellCardOfThePartyIsCastFromItsSlotOnTheAttackScreenAndHurtsTheDefenders()
+        {
+            var server = StartServer();
+            Boot(server.Url);
+            ReadyForPvP();
+            var card = App.Get<SpellCardManager>().GetSpellCardByStringId("SC000");
+            card.Unlock();
+            card.Adopt();
+
+            // The card casts from its own place, the first room of the first location, so the
+            // attack is forfeited and started again until the bot stands in the first location.
+            var pvp = App.Get<PVPAttackRaidManager>();
+            StartAttack();
+            for (int attempt = 0; attempt < 20 && App.Get<RaidManager>().GetCurrentPvPRaid().Environment.Index != 0; attempt++)
+            {
+                Forfeit(pvp);
+                StartAttack();
+            }
+            var setup = App.Get<DefenseSetupManager>().GetDefenseSetup(DefenseSetupType.OpponentPvPDefense);
+            var health = setup.Defenders.ToDictionary(d => d, d => d.Health);
+            var slot = App.Get<UserInterfaceManager>().PvPRaidUI.transform.Find("m_spellCardQueue0").GetComponent<PVPSpellCardPortrait>();
+            Assert.Same(card, slot.Item);
+            RunFor(Frame);
+            slot.OnClicked();
+
+            // The fireball burns the defender of the first room (which the first bot's M000 holds
+            // with the second), and the party's only card is used up.
+            var first = setup.GetAssignedCharacter(0, 0);
+            Assert.True(first.Health < health[first], "the spell did not hurt the defender");
+            Assert.Equal(health.Where(d => d.Key != first), health.Where(d => d.Key != first).Select(d => new KeyValuePair<Defender, int>(d.Key, d.Key.Health)));
+            Assert.Null(slot.Item);
+        }
+
+        [Fact]
+        public void AFomoOfferOfTheHubIsBoughtWithRaidKeysThroughItsConfirmationAndRefusedWhenShort()
+        {
+            var server = StartServer();
+            Boot(server.Url);
+            WaitForTheEvent();
+            var fomo = App.Get<FomoStoreManager>();
+            // The offers are made from the seed in the app server's login reply.
+            Assert.True(RunUntil(() => fomo.Offers[0].Collectable != null, 10));
+            FomoOffer common = fomo.Offers[0];
+            ICollectable collectable = common.Collectable;
+            Assert.Equal(Rarity.Common, collectable.Rarity);
+            var keys = Wallet(Currency.RaidKeyCurrency);
+            keys.Add(15, EconomyTracking.Context.Debug);
+
+            // A common offer costs 10 keys, then 20 for the second.
+            var offer = OpenHub().transform.Find("PVPHubRaidingTab/Content/FomoStore/FomoItem0").GetComponent<FomoItemPopulator>();
+            offer._Pressed();
+            Shows<ConfirmCollectablePurchasePopup>()._ConfirmPressed();
+            Assert.Equal(5, keys.Value);
+            Assert.True(collectable.IsOwned);
+            Assert.Equal(1, common.PurchaseCount);
+
+            offer._Pressed();
+            Shows<ConfirmCollectablePurchasePopup>()._ConfirmPressed();
+            Shows<NotEnoughRaidKeysPopup>();
+            Assert.Equal(5, keys.Value);
+            Assert.Equal(1, common.PurchaseCount);
+            Assert.Equal(0, collectable.Duplicates);
         }
 
         /// <summary>The defenders in the rooms of the location under attack.</summary>
@@ -138,46 +248,43 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void RaidKeysStopAtTheCapAndResetAtTheServersTimeAndAKeyChestOpensOnlyOnceTheServerAllowsIt()
+        public void RaidKeysResetAtTheServersTimeAndTheHubsKeyChestOpensOnceTheServerAllowsItAndIsRefusedWhenKeysAreShort()
         {
             var server = StartServer();
             Boot(server.Url);
-            OpenAreas(GameAreas.PvPRaids);
-            var attackers = new List<Character> { Own("M002"), Own("M000") };
-            WaitForTheEvent();
-            var pvp = App.Get<OnlineServiceManager>().AttackRaidManager;
+            ReadyForPvP();
+            var pvp = App.Get<PVPAttackRaidManager>();
             StartAttack();
             FightToTheEnd(pvp);
             Assert.Equal(3, App.Get<EnergyManager>().KeysEarned);
 
-            // The second bot's three rooms earn only the two keys left before the cap of five.
-            StartAttack();
-            FightToTheEnd(pvp);
-            Assert.Equal(6, App.Get<LeaderboardEventManager>().UserScore.score);
-            Assert.Equal(5, App.Get<EnergyManager>().KeysEarned);
-            Assert.Equal(5, Wallet(Currency.RaidKeyCurrency).Value);
-            Assert.False(App.Get<EnergyManager>().CanEarnMoreKeys());
+            // The key chest costs ten keys: short of them, its buy button shows the not-enough-keys popup.
+            var keys = Wallet(Currency.RaidKeyCurrency);
+            var brutes = App.Get<CharacterManager>().GetDefenderByStringId("M002").Duplicates;
+            BuyKeyChest();
+            Shows<NotEnoughRaidKeysPopup>();
+            Assert.Equal(3, keys.Value);
+            FrameLoop.PressKey(KeyCode.Escape);
+            RunFor(Frame);
 
             // The first key chest of the event: the server allows it, the keys pay for it and its
             // monster joins the collection; the next one waits for the server's cooldown.
-            var keys = Wallet(Currency.RaidKeyCurrency);
             keys.Add(10, EconomyTracking.Context.Debug);
-            var brutes = App.Get<CharacterManager>().GetDefenderByStringId("M002").Duplicates;
-            OpenKeyChest();
-            Assert.Equal(5, keys.Value);
+            BuyKeyChest();
+            Assert.Equal(3, keys.Value);
             Assert.Equal(brutes + 1, App.Get<CharacterManager>().GetDefenderByStringId("M002").Duplicates);
             Assert.InRange(App.Get<RaidChestManager>().TimeRemaining, 2 * 3600 - 60, 2 * 3600);
 
             keys.Add(10, EconomyTracking.Context.Debug);
-            OpenKeyChest();
-            Assert.Equal(15, keys.Value);
+            BuyKeyChest();
+            Assert.Equal(13, keys.Value);
             Assert.Equal(brutes + 1, App.Get<CharacterManager>().GetDefenderByStringId("M002").Duplicates);
 
             // The keys earned stay until the server's clock reaches the energy timer set with the raid.
             Restart(server.Url);
             WaitForTheEvent();
             RunFor(1);
-            Assert.Equal(5, App.Get<EnergyManager>().KeysEarned);
+            Assert.Equal(3, App.Get<EnergyManager>().KeysEarned);
             Assert.True(App.Get<RaidChestManager>().IsTimerActive);
 
             server.AdvanceTime(2 * 3600 + 1);
@@ -185,36 +292,48 @@ namespace Game.Tests
             WaitForTheEvent();
             Assert.True(RunUntil(() => App.Get<EnergyManager>().KeysEarned == 0, 10), "the keys earned were not reset");
             Assert.False(App.Get<RaidChestManager>().IsTimerActive);
-            OpenKeyChest();
-            Assert.Equal(5, Wallet(Currency.RaidKeyCurrency).Value);
+            BuyKeyChest();
+            Assert.Equal(3, Wallet(Currency.RaidKeyCurrency).Value);
             Assert.Equal(brutes + 2, App.Get<CharacterManager>().GetDefenderByStringId("M002").Duplicates);
         }
 
         [Fact]
-        public void ThePvPDefenceIsSavedAndSentWithTheUserStateForOpponentsToRaid()
+        public void TheHubsDefenceSetupSendsTheDefenceAndTheHubCollectsTheKeysOfTheRaidsItHeld()
         {
             var server = StartServer();
             Boot(server.Url);
-            OpenAreas(GameAreas.PvPRaids);
+            OpenAreas(GameAreas.PvPRaids, GameAreas.RaidedMessages);
             Own("M002");
             Own("M001");
             WaitForTheEvent();
 
             // The hub's defence button opens the setup over the dungeon; auto-choose fills the rooms
-            // with the strongest monsters, and Done sends the dungeon.
-            SingletonInstance<UserInterfaceManager>.Instance.EnterPvPDefenseSetup();
-            var setupScreen = Object.FindObjectOfType<PVPDefenseSetupUI>();
+            // with the strongest monsters, and Done sends the dungeon and goes back to the hub.
+            OpenHub();
+            RaidingTab._DefenceButtonClicked();
+            var setupScreen = App.Get<UserInterfaceManager>().PVPDefenseSetupUI;
+            Assert.True(setupScreen.gameObject.activeSelf);
             setupScreen.AutoChooseClicked();
             setupScreen.DoneClicked();
             long userId = App.LoadedPCubedID;
             Assert.True(RunUntil(() => server.SentDungeon(userId) != null && SentMonsters(server, userId).Count == 2, 10), "the defence was not sent");
-
             int location = EnvironmentManager.PvPDefenseLocationIndex;
             var sent = SentMonsters(server, userId);
             Assert.Equal(new[] { "M002:0", "M001:1" }, sent.Select(m => m["id"] + ":" + m["rm"]));
             Assert.All(sent, m => Assert.Equal((long)location, m["loc"]));
+            Assert.True(RunUntil(() => Hub != null, 5), "the hub did not come back");
 
+            // Another player raided the defence and reached one room of three: the defence holds two
+            // keys, which the hub's collect button hands over through the defence results.
+            server.AddMessage(userId, 100, new Dictionary<string, object> { { "score", 2L }, { "alias", "RIVAL" }, { "raid_location", (long)location } });
             Restart(server.Url);
+            WaitForTheEvent();
+            Assert.True(RunUntil(() => App.Get<LeaderboardEventManager>().HasDefenseResultsWithKeys, 10), "the raid was not reported");
+            OpenHub();
+            RaidingTab._CollectDefenseResultsClicked();
+            Shows<DefenseResultsPopup>().CollectClicked();
+            Assert.Equal(2, Wallet(Currency.RaidKeyCurrency).Value);
+            Assert.False(App.Get<LeaderboardEventManager>().HasDefenseResultsWithKeys);
 
             var defence = App.Get<DefenseSetupManager>().GetDefenseSetup(DefenseSetupType.OwnPvPDefense);
             Assert.Equal("M002", defence.GetAssignedCharacterID(location, 0));
@@ -222,7 +341,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void JoiningAFactionIsSavedAndSentToTheServer()
+        public void AFactionJoinedThroughItsPopupIsSavedAndSentToTheServer()
         {
             var server = StartServer();
             Boot(server.Url);
@@ -230,8 +349,13 @@ namespace Game.Tests
             WaitForTheEvent();
             Assert.Equal(Faction.Null, App.Get<FactionsManager>().GetFaction());
 
-            // The faction select popup commits the faction once the joined popup closes.
-            App.Get<FactionsManager>().SetFaction(Faction.Crane);
+            // The PvP intro opens the faction choice; the faction is committed once the joined popup closes.
+            Popups.ShowPopup(PopupType.FactionSelect);
+            Shows<FactionSelectPopup>().ChooseFactionCrane();
+            Assert.Equal(Faction.Null, App.Get<FactionsManager>().GetFaction());
+            Object.FindObjectOfType<FactionJoinedPopup>().Close();
+            Assert.Equal(Faction.Crane, App.Get<FactionsManager>().GetFaction());
+            Assert.True(RunUntil(() => Popups.CurrentPopupType == PopupType.None, 5), "the faction choice did not close");
             long userId = App.LoadedPCubedID;
             Assert.True(RunUntil(() => server.SentDungeon(userId) != null && System.Convert.ToInt32(server.SentDungeon(userId)["fac"]) == (int)Faction.Crane, 10),
                 "the faction was not sent");
@@ -241,27 +365,71 @@ namespace Game.Tests
             Assert.Equal(Faction.Crane, App.Get<FactionsManager>().GetFaction());
         }
 
+        [Fact]
+        public void AnEventThePlayerScoredInShowsItsResultInTheHubOnceItEndsAndItsChestsAreGiven()
+        {
+            var server = StartServer();
+            server.RemoveEvent(1);
+            int ending = server.AddEvent(server.Now - 60, server.Now + 600);
+            server.AddEvent(server.Now - 60, server.Now + 7 * 24 * 3600);
+            server.FactionRewardItem = "CH_KEY";
+            Boot(server.Url);
+            ReadyForPvP();
+            var pvp = App.Get<PVPAttackRaidManager>();
+            StartAttack();
+            FightToTheEnd(pvp);
+            Assert.Equal(ending, App.Get<LeaderboardEventManager>().CurrentEventID);
+            var brutes = App.Get<CharacterManager>().GetDefenderByStringId("M002").Duplicates;
+
+            // The event ends; the next refresh of the online services fetches its final standing.
+            server.AdvanceTime(601);
+            FrameLoop.Step(601);
+            App.Get<OnlineServiceManager>().RefreshServicesImmediately();
+            Assert.True(RunUntil(() => App.Get<LeaderboardEventManager>().HasUndisplayedEventResults, 10), "no result came");
+
+            // The hub shows the result: the schools' standing and the player's school's chest, then
+            // the player's rank, whose claim gives the rank's chest (for the first, a mega chest,
+            // which holds copies of the common monster the player owns).
+            OpenHub();
+            var result = Shows<TopEmployeeEventResultPopup>();
+            Assert.True(RunUntil(() => !result.transform.Find("Results").gameObject.activeSelf, 5), "the schools' standing did not show");
+            result.ContinueClickedFromSchoolRank();
+            result.ClaimClickedFromSchoolRank();
+            Assert.True(RunOpeningChests(() => result.transform.Find("Results").gameObject.activeSelf, 10), "the player's rank did not show");
+            Assert.Equal(brutes + 1, App.Get<CharacterManager>().GetDefenderByStringId("M002").Duplicates);
+            Assert.Equal("#1", Shown(result, "m_localEntry/m_rankText"));
+            var grunts = App.Get<CharacterManager>().GetDefenderByStringId("M000").Duplicates;
+            result.ContinueClicked();
+            result.ClaimClicked();
+            Assert.True(RunOpeningChests(() => App.Get<CharacterManager>().GetDefenderByStringId("M000").Duplicates > grunts && Popups.CurrentPopup == null, 10), "the first rank's chest was not given");
+            Assert.False(App.Get<LeaderboardEventManager>().HasEventResult);
+        }
+
         static List<Dictionary<string, object>> SentMonsters(Server.GameServer server, long userId)
         {
             return ((List<object>)server.SentDungeon(userId)["mon"]).Cast<Dictionary<string, object>>().ToList();
         }
 
-        /// <summary>The key chest's buy button, as the hub's chest panel and its info popup pass it on.</summary>
-        static void OpenKeyChest()
+        /// <summary>
+        /// The hub's key chest: its buy button opens the chest's info, whose buy button buys it with
+        /// keys when the server's cooldown allows; a chest bought opens and is tapped through.
+        /// </summary>
+        static void BuyKeyChest()
         {
+            var hub = OpenHub();
             var chests = App.Get<RaidChestManager>();
-            chests.CheckForEventChange();
-            Assert.True(chests.CanAffordPurchase());
-            bool done = false;
-            chests.StartCoroutine(Then(chests.PurchaseChestRoutine(chests.CurrentChest), () => done = true));
-            Assert.True(RunUntil(() => done, 10), "the chest purchase did not finish");
+            bool waiting = chests.IsTimerActive;
+            hub.GetComponentInChildren<RaidChestPopulator>()._PurchaseButtonPressed();
+            Shows<ChestInfoPopup>()._PurchasedPressed();
+            if (waiting)
+            {
+                FrameLoop.PressKey(KeyCode.Escape);
+            }
+            else if (chests.CanAffordPurchase())
+            {
+                Assert.True(RunOpeningChests(() => chests.IsTimerActive && Popups.CurrentPopup == null, 10), "the chest purchase did not finish");
+            }
             RunFor(1);
-        }
-
-        static System.Collections.IEnumerator Then(System.Collections.IEnumerator routine, System.Action then)
-        {
-            yield return routine;
-            then();
         }
 
         /// <summary>Owns the monsters, as a chest gives them.</summary>
@@ -327,18 +495,34 @@ namespace Game.Tests
             WaitForTheEvent();
         }
 
-        /// <summary>The bottom bar's raids button, pressed and released: it opens the PvP hub, which settles on its main page.</summary>
+        /// <summary>
+        /// The PvP hub on its main page: unless it is open, the bottom bar's raids button, pressed and
+        /// released, opens it.
+        /// </summary>
         static PVPHubPopupNew OpenHub()
         {
-            var bar = Object.FindObjectOfType<BottomBar>();
-            bar.OnRaidsPressed(true);
-            bar.OnRaidsPressed(false);
-            bar.OnRaidsClicked();
+            if (Hub == null)
+            {
+                var bar = Object.FindObjectOfType<BottomBar>();
+                bar.OnRaidsPressed(true);
+                bar.OnRaidsPressed(false);
+                bar.OnRaidsClicked();
+            }
             Assert.True(RunUntil(() => Hub != null && Hub.CurrentPage != null && Hub.CurrentPage.Type == PVPHubPopupNew.PageType.Main, 10), "the hub did not open");
             return Hub;
         }
 
-        static PVPHubPopupNew Hub { get { return App.Get<SceneTransitionManager>().CurrentSection as PVPHubPopupNew; } }
+        static PVPHubPopupNew Hub { get { return Popups.CurrentSection as PVPHubPopupNew; } }
+
+        static SceneTransitionManager Popups { get { return App.Get<SceneTransitionManager>(); } }
+
+        /// <summary>Waits until the popup has loaded on top, and a frame more, as a player would before tapping it.</summary>
+        static T Shows<T>() where T : Popup
+        {
+            Assert.True(RunUntil(() => Popups.GetCurrentPopup<T>() != null && !Popups.IsLoadInProgress, 10), typeof(T).Name + " did not show");
+            RunFor(Frame);
+            return Popups.GetCurrentPopup<T>();
+        }
 
         static PVPHubRaidingTab RaidingTab { get { return Hub.GetComponentInChildren<PVPHubRaidingTab>(); } }
 
@@ -347,17 +531,20 @@ namespace Game.Tests
         /// attacker picker, auto-choose, ready, the faction to attack, and the matchmaking's OK; waits
         /// until the raid is on.
         /// </summary>
-        static void StartAttack()
+        static void StartAttack(bool withoutKeys = false)
         {
-            var hub = Hub ?? OpenHub();
+            var hub = OpenHub();
             RaidingTab._StartRaidClicked();
+            if (withoutKeys)
+            {
+                Shows<EnergyPurchasePopup>()._ContinueButtonPressed();
+            }
             Assert.True(RunUntil(() => hub.CurrentPage.Type == PVPHubPopupNew.PageType.AttackerPicker, 5), "the picker did not open");
             RaidingTab.RaiderPicker.AutoChoose();
             RaidingTab._RaiderPickerReadyClicked();
             Object.FindObjectOfType<FactionToAttackSelection>().SelectFactionToAttack((int)Faction.Crane);
-            var popups = App.Get<SceneTransitionManager>();
-            Assert.True(RunUntil(() => popups.GetCurrentPopup<PVPMatchmakingPopup>() != null && popups.GetCurrentPopup<PVPMatchmakingPopup>().transform.Find("m_matchupPage").gameObject.activeSelf, 10), "no match was made");
-            popups.GetCurrentPopup<PVPMatchmakingPopup>().OkayButtonPressed();
+            Assert.True(RunUntil(() => Popups.GetCurrentPopup<PVPMatchmakingPopup>() != null && Popups.GetCurrentPopup<PVPMatchmakingPopup>().transform.Find("m_matchupPage").gameObject.activeSelf, 10), "no match was made");
+            Popups.GetCurrentPopup<PVPMatchmakingPopup>().OkayButtonPressed();
             Assert.True(RunUntil(() => App.Get<PVPAttackRaidManager>().CurrentState == PVPAttackRaidManager.State.Raiding, 10), "the raid did not start");
         }
 
@@ -371,19 +558,26 @@ namespace Game.Tests
         {
             var screen = App.Get<UserInterfaceManager>().PvPRaidUI;
             var portraits = Enumerable.Range(0, 5).Select(i => screen.transform.Find("m_raiderQueue" + i).GetComponent<PVPMonsterPortrait>()).ToList();
-            var popups = App.Get<SceneTransitionManager>();
             Assert.True(RunUntil(() =>
             {
                 var ready = portraits.Find(p => p.Item != null && !p.HasBeenTriggered && p.SendCooldownRemainingSeconds <= 0);
                 if (ready != null && pvp.CurrentState == PVPAttackRaidManager.State.Raiding) ready.OnClicked();
-                return pvp.CurrentState == PVPAttackRaidManager.State.DisplayingRaidResults && popups.GetCurrentPopup<AttackResultsPopup>() != null && !popups.IsLoadInProgress;
+                return pvp.CurrentState == PVPAttackRaidManager.State.DisplayingRaidResults && Popups.GetCurrentPopup<AttackResultsPopup>() != null && !Popups.IsLoadInProgress;
             }, 30), "the result screen did not show");
             RunFor(Frame);
-            var result = popups.GetCurrentPopup<AttackResultsPopup>();
+            var result = Popups.GetCurrentPopup<AttackResultsPopup>();
             string shown = Shown(result, "m_pointsText") + (result.transform.Find("m_withKeysParent").gameObject.activeSelf ? ", " + Shown(result, "m_keysEarnedText") + " keys" : ", no keys");
             result.OkayButtonPressed();
             Assert.True(RunUntil(() => pvp.CurrentState == PVPAttackRaidManager.State.Nothing, 10), "the attack did not end");
             return shown;
+        }
+
+        /// <summary>The attack screen's pause button, then the pause screen's forfeit; waits until the attack is over.</summary>
+        static void Forfeit(PVPAttackRaidManager pvp)
+        {
+            App.Get<UserInterfaceManager>().PvPRaidUI.Pause();
+            Shows<PVPBattlePausePopup>().ForfeitClicked();
+            Assert.True(RunUntil(() => pvp.CurrentState == PVPAttackRaidManager.State.Nothing, 10), "the raid did not end");
         }
 
         /// <summary>The text of a screen's label.</summary>

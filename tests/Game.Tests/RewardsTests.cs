@@ -192,33 +192,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AFomoOfferIsBoughtWithRaidKeysAndRefusedWhenShort()
-        {
-            var server = StartServer();
-            Boot(server.Url);
-            var fomo = App.Get<FomoStoreManager>();
-            // The offers are made from the seed in the app server's login reply.
-            Assert.True(RunUntil(() => fomo.Offers[0].Collectable != null, 10));
-            FomoOffer common = fomo.Offers[0];
-            ICollectable collectable = common.Collectable;
-            Assert.Equal(Rarity.Common, collectable.Rarity);
-            var keys = Wallet(Currency.RaidKeyCurrency);
-            keys.Add(15, EconomyTracking.Context.Debug);
-
-            // A common offer costs 10 keys, then 20 for the second.
-            Assert.True(fomo.PurchaseOffer(common));
-            Assert.Equal(5, keys.Value);
-            Assert.True(collectable.IsOwned);
-            Assert.Equal(1, common.PurchaseCount);
-
-            Assert.False(fomo.PurchaseOffer(common));
-            Assert.True(RunUntil(() => Popups.CurrentPopupType == PopupType.NotEnoughRaidKeys, 5));
-            Assert.Equal(5, keys.Value);
-            Assert.Equal(1, common.PurchaseCount);
-            Assert.Equal(0, collectable.Duplicates);
-        }
-
-        [Fact]
         public void AChestGivesItsNamedCollectableEvenLockedButPicksRandomOnesOnlyAmongTheUnlockedOfTheRarity()
         {
             Boot();
