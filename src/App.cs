@@ -52,7 +52,8 @@ public partial class App : MonoBehaviour, IManagerCollection
 
     /// <summary>
     /// The components of the prefabs that a field declares by a base type or as a bare GameObject,
-    /// by owner and field.
+    /// and of scene objects that hold another component beside the declared one (the player's own
+    /// leaderboard row shows the name the player taps to change), by owner and field.
     /// </summary>
     private static readonly Dictionary<string, Type[]> s_prefabKinds = new Dictionary<string, Type[]>
     {

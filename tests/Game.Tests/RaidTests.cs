@@ -121,6 +121,7 @@ namespace Game.Tests
             Assert.Equal(new[] { "M000", "M000", "M001" }, OpponentDefenders());
             // The attackers broke through all three rooms: a win, three rooms scored and three keys.
             Assert.Equal("3 points, +3 keys", FightToTheEnd(pvp));
+            Assert.Equal("3", Shown(App.Get<UserInterfaceManager>().PvPRaidUI, "m_scoreText"));
             long userId = App.LoadedPCubedID;
             int eventId = App.Get<LeaderboardEventManager>().CurrentEventID;
             Assert.Equal(1, App.Get<RaidManager>().PVPRaidsWonThisPrestige);
