@@ -130,7 +130,8 @@ namespace Game.Tests
             Assert.Equal(3, Wallet(Currency.RaidKeyCurrency).Value);
             Assert.True(App.Get<DefenseSetupManager>().SetupType == DefenseSetupType.OwnAuditDefense);
 
-            // The second bot's three rooms earn only the two keys left before the cap of five.
+            // The second bot's three rooms earn only the two keys left before the cap of five (the
+            // result shows the three rooms as keys).
             StartAttack();
             Assert.Equal("3 points, +3 keys", FightToTheEnd(pvp));
             Assert.Equal(5, App.Get<EnergyManager>().KeysEarned);
@@ -569,7 +570,15 @@ namespace Game.Tests
             var result = Popups.GetCurrentPopup<AttackResultsPopup>();
             string shown = Shown(result, "m_pointsText") + (result.transform.Find("m_withKeysParent").gameObject.activeSelf ? ", " + Shown(result, "m_keysEarnedText") + " keys" : ", no keys");
             result.OkayButtonPressed();
-            Assert.True(RunUntil(() => pvp.CurrentState == PVPAttackRaidManager.State.Nothing, 10), "the attack did not end");
+            // The experience gained shows next while the day's experience allows; its OK closes it.
+            ExpGainedPopup seen = null;
+            Assert.True(RunUntil(() =>
+            {
+                var exp = Popups.GetCurrentPopup<ExpGainedPopup>();
+                if (exp != null && exp == seen && exp.IsOpen) exp._Close();
+                seen = exp;
+                return pvp.CurrentState == PVPAttackRaidManager.State.Nothing;
+            }, 10), "the attack did not end");
             return shown;
         }
 
