@@ -52,7 +52,8 @@ public partial class App : MonoBehaviour, IManagerCollection
 
     /// <summary>
     /// The components of the prefabs that a field declares by a base type or as a bare GameObject,
-    /// by owner and field.
+    /// and of scene objects that hold another component beside the declared one (the player's own
+    /// leaderboard row shows the name the player taps to change), by owner and field.
     /// </summary>
     private static readonly Dictionary<string, Type[]> s_prefabKinds = new Dictionary<string, Type[]>
     {
@@ -67,14 +68,17 @@ public partial class App : MonoBehaviour, IManagerCollection
         { "MonsterCollectionDungeon.m_monsterCardTemplate", new[] { typeof(RectTransform), typeof(MonsterCollectionCell) } },
         { "MonsterCollectionDungeon.m_trapCardTemplate", new[] { typeof(RectTransform), typeof(TrapCollectionCell) } },
         { "MonsterCollectionDungeon.m_spellCardTemplate", new[] { typeof(RectTransform), typeof(SpellCardCollectionCell) } },
+        { "LeaderboardPopulator.m_localEntry", new[] { typeof(LocalLeaderboardEntryPopulator), typeof(PVPPlayerNamePopulator) } },
     };
 
     /// <summary>
     /// The scene objects' serialized arrays of components that the scene fills, by owner and field,
     /// with their length: the tap damage visual shows one of its images for each tap; the PvP attack
-    /// screen shows the opponent's level emblem, the player's level details the player's; the collection's
-    /// location panels a banner each; the courier's popup names its two choices; a language row shows
-    /// its language's name.
+    /// screen shows the opponent's level emblem and a portrait for each raider and spell card of the
+    /// party (five raiders and three cards, as the picker's decks hold); the matchmaking, the hub and
+    /// the player's level details show the players' level emblems; a leaderboard row an emblem and a
+    /// logo and flag per faction; the collection's location panels a banner each; the courier's popup
+    /// names its two choices; a language row shows its language's name.
     /// </summary>
     private static readonly Dictionary<string, int> s_sceneArrays = new Dictionary<string, int>
     {
@@ -84,6 +88,14 @@ public partial class App : MonoBehaviour, IManagerCollection
         { "MonsterCollectionDungeonBanner.m_dungeonBanners", CharacterSortUtility.LOCATIONS.Length },
         { "PlayerLevelDetailsPopulator.m_levelEmblems", 1 },
         { "CourierSpellMenu.m_choiceTexts", 2 },
+        { "PVPRaidUI.m_raiderQueue", 5 },
+        { "PVPRaidUI.m_spellCardQueue", 3 },
+        { "RaiderPicker.m_slots", 5 },
+        { "RaiderPicker.m_spellCardSlots", 3 },
+        { "PVPMatchmakingPopup.m_levelEmblems", 1 },
+        { "LeaderboardEntryPopulator.m_powerLevelEmblems", 1 },
+        { "LeaderboardEntryPopulator.m_factionLogos", 4 },
+        { "LeaderboardEntryPopulator.m_factionFlags", 4 },
     };
 
     /// <summary>
@@ -94,10 +106,7 @@ public partial class App : MonoBehaviour, IManagerCollection
     {
         { "EnvironmentTransition", new[]
             {
-                new BlankClip("Left01") { Next = "Left02", Behaviour = ScriptableObject.CreateInstance<AnimationStateComplete>() },
-                new BlankClip("Left02") { Behaviour = ScriptableObject.CreateInstance<AnimationStateComplete>() },
-                new BlankClip("Right01") { Next = "Right02", Behaviour = ScriptableObject.CreateInstance<AnimationStateComplete>() },
-                new BlankClip("Right02") { Behaviour = ScriptableObject.CreateInstance<AnimationStateComplete>() },
+                CompletingClip("Left01", "Left02"), CompletingClip("Left02"), CompletingClip("Right01", "Right02"), CompletingClip("Right02"),
             }
         },
     };
@@ -679,7 +688,16 @@ public partial class App : MonoBehaviour, IManagerCollection
     /// </summary>
     private void JoinReferences(Component component, int depth)
     {
-        for (Type type = component.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
+        JoinFields(component, component, depth);
+    }
+
+    /// <summary>
+    /// The serialized fields of target: the component itself, or a serializable class or struct of
+    /// the game's that the component holds, whose references the scene fills too.
+    /// </summary>
+    private void JoinFields(object target, Component component, int depth)
+    {
+        for (Type type = target.GetType(); type != null && type != typeof(MonoBehaviour) && type != typeof(object) && type != typeof(ValueType); type = type.BaseType)
         {
             foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
@@ -691,23 +709,28 @@ public partial class App : MonoBehaviour, IManagerCollection
                 if (!typeof(UnityEngine.Object).IsAssignableFrom(fieldType))
                 {
                     // The engine never leaves a serialized list, array or serializable class empty-handed.
-                    if (field.GetValue(component) == null && (fieldType.IsArray || typeof(IList).IsAssignableFrom(fieldType)
+                    if (field.GetValue(target) == null && (fieldType.IsArray || typeof(IList).IsAssignableFrom(fieldType)
                         || (fieldType.IsClass && fieldType.IsSerializable && !fieldType.IsAbstract && fieldType != typeof(string) && fieldType.GetConstructor(Type.EmptyTypes) != null)))
                     {
-                        field.SetValue(component, fieldType.IsArray ? Array.CreateInstance(fieldType.GetElementType(), 0) : Activator.CreateInstance(fieldType));
+                        field.SetValue(target, fieldType.IsArray ? Array.CreateInstance(fieldType.GetElementType(), 0) : Activator.CreateInstance(fieldType));
                     }
+                    object nested = field.GetValue(target);
                     // The scene's texts are set in the blank font asset, which has the stand-in's metrics.
-                    FontData fontData = field.GetValue(component) as FontData;
+                    FontData fontData = nested as FontData;
                     if (fontData != null && fontData.font == null)
                     {
                         fontData.font = Resources.Load<Font>("Fonts/Blank");
                     }
-                    JoinMap(component, field.GetValue(component) as IDictionary, depth);
-                    JoinArray(component, field, depth);
-                    JoinStruct(component, field, depth);
+                    if (nested != null && depth < PLACEHOLDER_DEPTH && fieldType.Assembly == typeof(App).Assembly && fieldType.IsSerializable && !fieldType.IsEnum && !(nested is IEnumerable))
+                    {
+                        JoinFields(nested, component, depth + 1);
+                        field.SetValue(target, nested);
+                    }
+                    JoinMap(component, nested as IDictionary, depth);
+                    JoinArray(target, component, field, depth);
                     continue;
                 }
-                if ((UnityEngine.Object)field.GetValue(component) != null)
+                if ((UnityEngine.Object)field.GetValue(target) != null)
                 {
                     continue;
                 }
@@ -726,7 +749,7 @@ public partial class App : MonoBehaviour, IManagerCollection
                 }
                 if (value != null)
                 {
-                    field.SetValue(component, value);
+                    field.SetValue(target, value);
                 }
             }
         }
@@ -759,35 +782,12 @@ public partial class App : MonoBehaviour, IManagerCollection
     }
 
     /// <summary>
-    /// A serialized struct's scene references (a list item's parts for each of its states) are
-    /// placeholders under the component, as its own fields' are.
-    /// </summary>
-    private void JoinStruct(Component component, FieldInfo field, int depth)
-    {
-        Type type = field.FieldType;
-        if (!type.IsValueType || type.IsPrimitive || type.IsEnum || !type.IsSerializable || depth >= PLACEHOLDER_DEPTH)
-        {
-            return;
-        }
-        object value = field.GetValue(component);
-        foreach (FieldInfo inner in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-        {
-            if ((inner.IsPublic || inner.IsDefined(typeof(SerializeField), false)) && typeof(UnityEngine.Object).IsAssignableFrom(inner.FieldType)
-                && (UnityEngine.Object)inner.GetValue(value) == null)
-            {
-                inner.SetValue(value, (UnityEngine.Object)FindManager(inner.FieldType, component) ?? Placeholder(component.transform, inner.Name, inner.FieldType, null, depth));
-            }
-        }
-        field.SetValue(component, value);
-    }
-
-    /// <summary>
     /// An array of s_sceneArrays holds a placeholder in each of its places.
     /// </summary>
-    private void JoinArray(Component component, FieldInfo field, int depth)
+    private void JoinArray(object target, Component component, FieldInfo field, int depth)
     {
         int length;
-        Array array = field.GetValue(component) as Array;
+        Array array = field.GetValue(target) as Array;
         if (!s_sceneArrays.TryGetValue(field.DeclaringType.Name + "." + field.Name, out length) || array.Length > 0)
         {
             return;
@@ -797,7 +797,7 @@ public partial class App : MonoBehaviour, IManagerCollection
         {
             array.SetValue(Placeholder(component.transform, field.Name + i, field.FieldType.GetElementType(), null, depth), i);
         }
-        field.SetValue(component, array);
+        field.SetValue(target, array);
     }
 
     /// <summary>

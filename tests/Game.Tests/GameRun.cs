@@ -41,6 +41,21 @@ namespace Game.Tests
             return app;
         }
 
+        /// <summary>
+        /// Starts over the save of a player who has finished the tutorial (each one saved as done, as the
+        /// tutorial saves it): the back key works as it does outside the tutorial.
+        /// </summary>
+        protected App BootAfterTheTutorial(string serverUrl = null)
+        {
+            foreach (var tutorial in Resources.Load<TutorialDataSO>("Data/TutorialData").AllTutorials)
+            {
+                MelriLor.Core.Storage.KeyValueStorage.SetValue("NUF." + tutorial.TutorialID, true);
+            }
+            MelriLor.Core.Storage.KeyValueStorage.Flush();
+            CloseStorage();
+            return Boot(serverUrl);
+        }
+
         /// <summary>Quits as the player would, then starts a fresh engine over the same save folder.</summary>
         protected App Restart(string serverUrl = null)
         {

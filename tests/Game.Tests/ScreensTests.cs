@@ -22,21 +22,6 @@ namespace Game.Tests
             return Object.FindObjectsOfType<T>().First(c => c.gameObject.name == name);
         }
 
-        /// <summary>
-        /// Starts over the save of a player who has finished the tutorial (each one saved as done, as the
-        /// tutorial saves it): the back key works as it does outside the tutorial.
-        /// </summary>
-        void BootAfterTheTutorial()
-        {
-            foreach (var tutorial in Resources.Load<TutorialDataSO>("Data/TutorialData").AllTutorials)
-            {
-                MelriLor.Core.Storage.KeyValueStorage.SetValue("NUF." + tutorial.TutorialID, true);
-            }
-            MelriLor.Core.Storage.KeyValueStorage.Flush();
-            CloseStorage();
-            Boot();
-        }
-
         [Fact]
         public void PopupsStackOverTheGameScreenAndTheBackKeyClosesThemTopFirstThenAsksToExit()
         {
