@@ -26,6 +26,36 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheWelcomeBackMessageShowsTheGoldEarnedAwayAndAVideoDoublesIt()
+        {
+            BootAfterTheTutorial();
+            Find<RoomUIUnpurchasedState>("Unpurchased(Clone)").OnBuyButton();
+            RunFor(1);
+
+            // An hour passes between the quit and the next start.
+            UnityEngine.Application.Quit();
+            CloseStorage();
+            System.DateTime saved;
+            Assert.True(MelriLor.Core.Storage.KeyValueStorage.TryGetValue("LastSaveTime", out saved));
+            MelriLor.Core.Storage.KeyValueStorage.SetValue("LastSaveTime", saved.AddHours(-1));
+            MelriLor.Core.Storage.KeyValueStorage.Flush();
+            CloseStorage();
+            FrameLoop.Reset();
+            Boot();
+            Assert.True(RunUntil(() => Scenes.GetCurrentPopup<WelcomeBackMessagePopup>() != null && !Scenes.IsLoadInProgress, 5));
+            var gold = SingletonInstance<Profile>.Instance.GetWallet(Currency.SoftCurrency);
+            double earned = SingletonInstance<Profile>.Instance.LastAwayEarnings.earnings, before = gold.Value;
+            Assert.InRange(earned, 3600, 3602);
+
+            var popup = Scenes.GetCurrentPopup<WelcomeBackMessagePopup>();
+            popup.DoubleEarnings();
+            RunFor(0.5f);
+            Assert.InRange(gold.Value - before, earned, earned + 1);
+            popup._Close();
+            Assert.True(RunUntil(() => !Scenes.IsPopupVisible, 5));
+        }
+
+        [Fact]
         public void TheRoomsPickerPlacesADefenderAndATrapOneOfEachPerRoom()
         {
             Boot();
