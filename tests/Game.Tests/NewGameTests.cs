@@ -102,9 +102,45 @@ namespace Game.Tests
             EnvironmentManager.UI.BuyLocation();
             RunFor(0.5f);
 
-            // The missions step waits for the missions popup, which the game screen's mission button opens.
             areas.AddRange(new[] { GameAreas.Missions, GameAreas.DailyLogin });
             Reached("NUF_MISSIONS", areas);
+            Tap();
+            Find<MissionButton>("MissionButton").OnMissionButtonClicked();  // each screen's step waits for it to open, then to close
+            Assert.True(RunUntil(() => Scenes.GetCurrentPopup<MissionsPopup>() != null, 5));
+            Scenes.GetCurrentPopup<MissionsPopup>().OnCloseClicked();
+            RunFor(0.3f);
+
+            areas.AddRange(new[] { GameAreas.MonsterCollection, GameAreas.RoomDefenders });
+            Reached("NUF_MONSTERS", areas);
+            Tap();
+            TapBottomBar("Monsters");
+            Assert.Equal(PopupType.MonsterManagement, Scenes.CurrentSectionType);
+            TapBottomBar("Monsters");
+
+            areas.AddRange(new[] { GameAreas.PvPRaids, GameAreas.RaidedMessages });
+            Reached("NUF_PVP", areas);
+            Tap();                                                       // the step opens the faction choice
+            Assert.True(RunUntil(() => Scenes.GetCurrentPopup<FactionSelectPopup>() != null, 5));
+            Scenes.GetCurrentPopup<FactionSelectPopup>().ChooseFactionCrane();
+            Object.FindObjectOfType<FactionJoinedPopup>().Close();
+            RunFor(0.3f);
+            TapBottomBar("Raids");
+            Assert.Equal(PopupType.PvPHub, Scenes.CurrentSectionType);
+            TapBottomBar("Raids");
+
+            areas.Add(GameAreas.Prestige);
+            Reached("NUF_PRESTIGE", areas);
+            Tap();
+            TapBottomBar("Prestige");
+            Assert.Equal(PopupType.Prestige, Scenes.CurrentSectionType);
+            Assert.True(RunUntil(() => !Tutorials.IsTutorialActive(), 5), "the last step did not end");
+            Assert.Equal(System.Enum.GetValues(typeof(GameAreas)).Cast<GameAreas>().Where(a => a != GameAreas.Invalid), areas.OrderBy(a => a));
+            RunFor(1);
+            Restart();                                                   // every step saved as done: none runs again
+            RunFor(1);
+            Assert.False(Tutorials.IsTutorialActive());
+            Assert.All(Tutorials.TutorialData.AllTutorials, t => Assert.True(Tutorials.IsTutorialFinished(t.TutorialID)));
+            Assert.Equal(areas.OrderBy(a => a), App.Get<GameAreaManager>().GameAreaStates.Where(a => a.IsAvailable).Select(a => a.GameArea));
         }
 
         [Fact]
@@ -191,6 +227,16 @@ namespace Game.Tests
         {
             FrameLoop.PressKey(KeyCode.Escape);
             RunFor(0.2f);
+        }
+
+        /// <summary>A bottom bar button pressed, released and clicked.</summary>
+        static void TapBottomBar(string button)
+        {
+            var bar = Object.FindObjectOfType<BottomBar>();
+            bar.SendMessage("On" + button + "Pressed", true);
+            bar.SendMessage("On" + button + "Pressed", false);
+            bar.SendMessage("On" + button + "Clicked");
+            RunFor(0.3f);
         }
 
         static void BuyRoom()
