@@ -66,6 +66,20 @@ namespace Game.Tests
             return Boot(serverUrl);
         }
 
+        /// <summary>Quits as the player would, then starts again as if an hour had passed since the game last saved.</summary>
+        protected App RestartAnHourLater()
+        {
+            UnityEngine.Application.Quit();
+            CloseStorage();
+            DateTime saved;
+            Assert(MelriLor.Core.Storage.KeyValueStorage.TryGetValue("LastSaveTime", out saved), "the game saved no time");
+            MelriLor.Core.Storage.KeyValueStorage.SetValue("LastSaveTime", saved.AddHours(-1));
+            MelriLor.Core.Storage.KeyValueStorage.Flush();
+            CloseStorage();
+            FrameLoop.Reset();
+            return Boot();
+        }
+
         /// <summary>Runs frames until the condition holds or the real time runs out (replies from a server take real time).</summary>
         protected static bool RunUntil(Func<bool> condition, double seconds)
         {

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Clicker.Core;
-using MelriLor.Core.Storage;
 using Xunit;
 
 namespace Game.Tests
@@ -49,15 +48,7 @@ namespace Game.Tests
             Assert.Equal(10, Gold.Value);
 
             // An hour passes between the quit and the next start.
-            UnityEngine.Application.Quit();
-            CloseStorage();
-            DateTime saved;
-            Assert.True(KeyValueStorage.TryGetValue("LastSaveTime", out saved));
-            KeyValueStorage.SetValue("LastSaveTime", saved.AddHours(-1));
-            KeyValueStorage.Flush();
-            CloseStorage();
-            UnityEngine.FrameLoop.Reset();
-            Boot();
+            RestartAnHourLater();
 
             Assert.Equal(1, Generators.GetGenerator(0, 0).Count);
             Profile.AwayEarnings away = SingletonInstance<Profile>.Instance.LastAwayEarnings;

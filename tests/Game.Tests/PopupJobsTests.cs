@@ -33,15 +33,7 @@ namespace Game.Tests
             RunFor(1);
 
             // An hour passes between the quit and the next start.
-            UnityEngine.Application.Quit();
-            CloseStorage();
-            System.DateTime saved;
-            Assert.True(MelriLor.Core.Storage.KeyValueStorage.TryGetValue("LastSaveTime", out saved));
-            MelriLor.Core.Storage.KeyValueStorage.SetValue("LastSaveTime", saved.AddHours(-1));
-            MelriLor.Core.Storage.KeyValueStorage.Flush();
-            CloseStorage();
-            FrameLoop.Reset();
-            Boot();
+            RestartAnHourLater();
             Assert.True(RunUntil(() => Scenes.GetCurrentPopup<WelcomeBackMessagePopup>() != null && !Scenes.IsLoadInProgress, 5));
             var gold = SingletonInstance<Profile>.Instance.GetWallet(Currency.SoftCurrency);
             double earned = SingletonInstance<Profile>.Instance.LastAwayEarnings.earnings, before = gold.Value;
