@@ -802,11 +802,16 @@ public partial class App : MonoBehaviour, IManagerCollection
 
     /// <summary>
     /// The manager of the field's type; for a base type (a handler declared by its base class) the
-    /// one on the same object, otherwise the only one of that kind.
+    /// one on the same object, otherwise the only one of that kind. A popup scene's objects refer to
+    /// none: the engine keeps no references between scenes.
     /// </summary>
     private MonoBehaviour FindManager(Type type, Component owner)
     {
         MonoBehaviour manager;
+        if (owner.gameObject.scene != gameObject.scene)
+        {
+            return null;
+        }
         if (m_managers.TryGetValue(type, out manager) || type == typeof(MonoBehaviour) || type == typeof(Behaviour) || type == typeof(Component))
         {
             return manager;

@@ -98,6 +98,10 @@ namespace Game.Tests
             RunFor(0.3f);
             Assert.False(Scenes.IsPopupVisible);
             Assert.Same(second, setup.GetAssignedCharacter(0, 0));
+            Find<RoomUIPurchasedState>("Purchased(Clone)").StartDefenderSelection();   // opened again: its tabs leave the dungeon on
+            RunFor(0.3f);
+            Assert.NotNull(Scenes.GetCurrentPopup<DefenderSelection>());
+            Assert.True(App.Get<EnvironmentManager>().ScrollRect.gameObject.activeInHierarchy);
         }
     
 
