@@ -183,8 +183,12 @@ namespace Game.Tests
             double gems = Gems.Value;
             Assert.False(Owned("M002"));
 
-            // The inbox item's collect button.
-            Assert.True(Inbox.ClaimMessage(Shown(guid)));
+            // The gift's own row on the settings' inbox tab: its collect button.
+            Call("m_topbar", "TopBar", "OnSettingsClicked");
+            RunFor(1);
+            Call("SettingsPopup", "SettingsPopup", "ShowTab", 1);
+            UnityEngine.Object.FindObjectsOfType<InboxItem>()
+                .First(row => row.transform.Find("m_nameText").GetComponent<UnityEngine.UI.Text>().text == "A gift").OnCollectButtonPressed();
             RunFor(1);
 
             Assert.Equal(gems + 25, Gems.Value);
