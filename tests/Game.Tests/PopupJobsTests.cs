@@ -43,6 +43,7 @@ namespace Game.Tests
             popup.DoubleEarnings();
             RunFor(0.5f);
             Assert.InRange(gold.Value - before, earned, earned + 1);
+            Assert.Matches(@"^Welcome back! In 1h 0m away, your rooms earned 3,60\d gold\.$", popup.transform.Find("m_messageText").GetComponent<MelriLor.UI.SmartText>().text);
             popup._Close();
             Assert.True(RunUntil(() => !Scenes.IsPopupVisible, 5));
         }
