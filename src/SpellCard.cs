@@ -418,8 +418,8 @@ public class SpellCard : ISpellCaster, IProfileDelegate, ICollectable, ISpellLoc
     public Teams Team
     {
         // Evaluated on every access, so the team follows whichever dungeon is current at cast
-        // time.
-        get { return ManagerCollection.Get<CharacterManager>().InOwnDungeon ? Teams.Player : Teams.Enemy; }
+        // time. A card is cast with the raiders, so its team is theirs (Raider.Team).
+        get { return ManagerCollection.Get<CharacterManager>().InOwnDungeon ? Teams.Enemy : Teams.Player; }
     }
 
     public bool IsAllowedToCastSpells()

@@ -177,7 +177,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ASpellCardOfThePartyIsCastFromItsSlotOnTheAttackScreenAndHurtsTheDefenders()
+        public void ASpellCardOfThePartyIsCastFromItsSlotOnTheAttackScreenAndHurtsTheRaidedRoomsDefender()
         {
             var server = StartServer();
             Boot(server.Url);
@@ -186,27 +186,19 @@ namespace Game.Tests
             card.Unlock();
             card.Adopt();
 
-            // The card casts from its own place, the first room of the first location, so the
-            // attack is forfeited and started again until the bot stands in the first location.
-            var pvp = App.Get<PVPAttackRaidManager>();
+            // The raiders are sent in until one reaches the third room, which the first bot's M001 holds.
             StartAttack();
-            for (int attempt = 0; attempt < 20 && App.Get<RaidManager>().GetCurrentPvPRaid().Environment.Index != 0; attempt++)
-            {
-                Forfeit(pvp);
-                StartAttack();
-            }
-            var setup = App.Get<DefenseSetupManager>().GetDefenseSetup(DefenseSetupType.OpponentPvPDefense);
-            var health = setup.Defenders.ToDictionary(d => d, d => d.Health);
+            var raid = App.Get<RaidManager>().GetCurrentPvPRaid();
+            Assert.True(SendRaidersUntil(() => raid.RaidingParty.AliveRaiders.Exists(r => r.RoomIndex == 2)), "no raider reached the third room");
             var slot = App.Get<UserInterfaceManager>().PvPRaidUI.transform.Find("m_spellCardQueue0").GetComponent<PVPSpellCardPortrait>();
             Assert.Same(card, slot.Item);
-            RunFor(Frame);
+            var defender = App.Get<DefenseSetupManager>().GetDefenseSetup(DefenseSetupType.OpponentPvPDefense).GetAssignedCharacter(raid.Environment.Index, 2);
+            int health = defender.Health;
             slot.OnClicked();
 
-            // The fireball burns the defender of the first room (which the first bot's M000 holds
-            // with the second), and the party's only card is used up.
-            var first = setup.GetAssignedCharacter(0, 0);
-            Assert.True(first.Health < health[first], "the spell did not hurt the defender");
-            Assert.Equal(health.Where(d => d.Key != first), health.Where(d => d.Key != first).Select(d => new KeyValuePair<Defender, int>(d.Key, d.Key.Health)));
+            // The fireball hits the opponent's dungeon: it burns the defender of the raided room, and
+            // the party's only card is used up.
+            Assert.True(defender.Health < health, "the spell did not hurt the raided room's defender");
             Assert.Null(slot.Item);
         }
 
@@ -552,20 +544,28 @@ namespace Game.Tests
 
         /// <summary>
         /// Sends in each attacker through its portrait on the attack screen, once the portraits'
-        /// cooldown allows, and runs the raid until its result screen shows; closes it and waits
+        /// cooldown allows, running the raid until the condition holds.
+        /// </summary>
+        static bool SendRaidersUntil(System.Func<bool> condition)
+        {
+            var screen = App.Get<UserInterfaceManager>().PvPRaidUI;
+            var portraits = Enumerable.Range(0, 5).Select(i => screen.transform.Find("m_raiderQueue" + i).GetComponent<PVPMonsterPortrait>()).ToList();
+            return RunUntil(() =>
+            {
+                var ready = portraits.Find(p => p.Item != null && !p.HasBeenTriggered && p.SendCooldownRemainingSeconds <= 0);
+                if (ready != null && App.Get<PVPAttackRaidManager>().CurrentState == PVPAttackRaidManager.State.Raiding) ready.OnClicked();
+                return condition();
+            }, 30);
+        }
+
+        /// <summary>
+        /// Sends in the attackers and runs the raid until its result screen shows; closes it and waits
         /// until the attack is over. Returns what the result screen showed: the points, and the keys
         /// when keys could be earned ("3 points, +3 keys").
         /// </summary>
         static string FightToTheEnd(PVPAttackRaidManager pvp)
         {
-            var screen = App.Get<UserInterfaceManager>().PvPRaidUI;
-            var portraits = Enumerable.Range(0, 5).Select(i => screen.transform.Find("m_raiderQueue" + i).GetComponent<PVPMonsterPortrait>()).ToList();
-            Assert.True(RunUntil(() =>
-            {
-                var ready = portraits.Find(p => p.Item != null && !p.HasBeenTriggered && p.SendCooldownRemainingSeconds <= 0);
-                if (ready != null && pvp.CurrentState == PVPAttackRaidManager.State.Raiding) ready.OnClicked();
-                return pvp.CurrentState == PVPAttackRaidManager.State.DisplayingRaidResults && Popups.GetCurrentPopup<AttackResultsPopup>() != null && !Popups.IsLoadInProgress;
-            }, 30), "the result screen did not show");
+            Assert.True(SendRaidersUntil(() => pvp.CurrentState == PVPAttackRaidManager.State.DisplayingRaidResults && Popups.GetCurrentPopup<AttackResultsPopup>() != null && !Popups.IsLoadInProgress), "the result screen did not show");
             RunFor(Frame);
             var result = Popups.GetCurrentPopup<AttackResultsPopup>();
             string shown = Shown(result, "m_pointsText") + (result.transform.Find("m_withKeysParent").gameObject.activeSelf ? ", " + Shown(result, "m_keysEarnedText") + " keys" : ", no keys");
