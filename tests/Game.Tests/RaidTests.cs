@@ -137,6 +137,13 @@ namespace Game.Tests
             Assert.Equal(5, App.Get<EnergyManager>().KeysEarned);
             Assert.Equal(5, Wallet(Currency.RaidKeyCurrency).Value);
 
+            // The hub's level display opens the perks list, whose first row is the first perk's.
+            OpenHub().GetComponentInChildren<PlayerLevelDetailsPopulator>().OpenPopup();
+            var perk = Shows<PlayerLevelPopup>().GetComponentInChildren<PlayerLevelPerkListItem>();
+            Assert.Contains("Gold speed", perk.GetComponentsInChildren<UnityEngine.UI.Text>(true).Select(text => text.text));
+            FrameLoop.PressKey(KeyCode.Escape);
+            RunFor(1);
+
             // With no keys left to find, the attack button asks to buy a refill; going back refuses
             // the attack, and continuing attacks for points only. After the intro bots, the
             // server's matchmaking finds the opponent (here one of its bots, whose dungeon the game
