@@ -163,6 +163,7 @@ namespace Game.Tests
             screen.Prestige();
             RunFor(1);
             Assert.Equal(PrestigeMenuScreen.State.Confirm, screen.CurrentState);
+            Assert.Equal("Fire sale", Find<MelriLor.Localisation.LocaliseText>("m_contractTitleText").GetComponent<UnityEngine.UI.Text>().text);
             screen.ConfirmPrestige();
             RunFor(1);
             Assert.Equal(reward, currency.Value);

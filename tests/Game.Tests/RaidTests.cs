@@ -119,6 +119,7 @@ namespace Game.Tests
             // The first opponent is the first bot of the data, with its defenders in three rooms of one location.
             StartAttack();
             Assert.Equal(new[] { "M000", "M000", "M001" }, OpponentDefenders());
+            Assert.Equal("Goblin King", pvp.GetOpponentName());
             // The attackers broke through all three rooms: a win, three rooms scored and three keys.
             Assert.Equal("3 points, +3 keys", FightToTheEnd(pvp));
             Assert.Equal("3", Shown(App.Get<UserInterfaceManager>().PvPRaidUI, "m_scoreText"));
