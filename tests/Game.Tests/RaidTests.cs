@@ -119,6 +119,7 @@ namespace Game.Tests
             // The first opponent is the first bot of the data, with its defenders in three rooms of one location.
             StartAttack();
             Assert.Equal(new[] { "M000", "M000", "M001" }, OpponentDefenders());
+            Assert.Equal("Goblin King", pvp.GetOpponentName());
             // The attackers broke through all three rooms: a win, three rooms scored and three keys.
             Assert.Equal("3 points, +3 keys", FightToTheEnd(pvp));
             Assert.Equal("3", Shown(App.Get<UserInterfaceManager>().PvPRaidUI, "m_scoreText"));
@@ -136,6 +137,13 @@ namespace Game.Tests
             Assert.Equal("3 points, +3 keys", FightToTheEnd(pvp));
             Assert.Equal(5, App.Get<EnergyManager>().KeysEarned);
             Assert.Equal(5, Wallet(Currency.RaidKeyCurrency).Value);
+
+            // The hub's level display opens the perks list, whose first row is the first perk's.
+            OpenHub().GetComponentInChildren<PlayerLevelDetailsPopulator>().OpenPopup();
+            var perk = Shows<PlayerLevelPopup>().GetComponentInChildren<PlayerLevelPerkListItem>();
+            Assert.Contains("Gold speed", perk.GetComponentsInChildren<UnityEngine.UI.Text>(true).Select(text => text.text));
+            FrameLoop.PressKey(KeyCode.Escape);
+            RunFor(1);
 
             // With no keys left to find, the attack button asks to buy a refill; going back refuses
             // the attack, and continuing attacks for points only. After the intro bots, the
