@@ -76,7 +76,12 @@ namespace Game.Tests
             var packs = Enumerable.Range(0, 4).Select(slot => Find<IAPGemStoreItemPopulator>("GemPackSlot" + slot)).ToList();
             Assert.Equal(new[] { "GemPack2", "GemPack3", "GemPack4", "GemPack5" }, packs.Select(pack => pack.Product.Identifier));
             var offer = store.GetComponentsInChildren<IAPChestStoreItemPopulator>().Single();   // the offer's section
-            var buttons = packs.Select(pack => (Action)pack._Purchase).Concat(new Action[] { Find<SubscriptionPopulator>("m_subscription").Purchase, offer._Purchase });
+            // Each button is priced from the billing stand-in's listing and enabled.
+            var subscription = Find<SubscriptionPopulator>("m_subscription");
+            Assert.All(packs.Select(pack => (MonoBehaviour)pack).Append(subscription),
+                item => Assert.NotEqual(DKCButton.ButtonStates.Disabled, item.GetComponentsInChildren<DKCButton>().Single().CurrentState));
+            Assert.Contains("9.99 USD a week", subscription.GetComponentsInChildren<UnityEngine.UI.Text>().Select(text => text.text));
+            var buttons = packs.Select(pack => (Action)pack._Purchase).Concat(new Action[] { subscription.Purchase, offer._Purchase });
             foreach (var buy in buttons)
             {
                 m_purchaseFailure = null;

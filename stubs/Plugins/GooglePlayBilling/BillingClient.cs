@@ -2,7 +2,9 @@
 // (IAPManager_AndroidNative) talks to. Nothing is ever charged and no store is reached.
 //
 // - StartConnection answers OK at once; the store is then ready.
-// - QuerySkuDetails answers OK with no details: the stand-in knows no prices.
+// - QuerySkuDetails answers OK with the details of each asked identifier that its listing file,
+//   Listings.json beside this file (built into it), lists as a store console holds it:
+//   identifier, price, currency, title.
 // - LaunchBillingFlow answers USER_CANCELED (unpaid) for every purchase. Only a test's own call
 //   to BillingClient.SucceedNextPurchase() makes the NEXT purchase answer OK, once; the purchase
 //   record it returns is then owned until ConsumePurchase is called with its token, and
@@ -12,6 +14,9 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace GooglePlayBilling
 {
@@ -78,10 +83,29 @@ namespace GooglePlayBilling
             onSetupFinished(BillingResponseCode.OK);
         }
 
-        /// <summary>Answers OK with no SKU details (JSON strings): the stand-in knows no prices.</summary>
+        /// <summary>
+        /// Answers OK with the SKU details (JSON strings, as the library gives them) of each asked
+        /// identifier the listing file holds.
+        /// </summary>
         public static void QuerySkuDetails(List<string> skus, Action<BillingResponseCode, List<string>> onResponse)
         {
-            onResponse(IsReady ? BillingResponseCode.OK : BillingResponseCode.SERVICE_UNAVAILABLE, new List<string>());
+            var details = new List<string>();
+            using (var stream = typeof(BillingClient).Assembly.GetManifestResourceStream("GooglePlayBilling.Listings.json"))
+            using (var reader = new StreamReader(stream))
+            {
+                foreach (JToken listing in JArray.Parse(reader.ReadToEnd()))
+                {
+                    if (!IsReady || !skus.Contains((string)listing["identifier"])) continue;
+                    decimal price = (decimal)listing["price"];
+                    details.Add(JsonConvert.SerializeObject(new Dictionary<string, object>
+                    {
+                        { "productId", (string)listing["identifier"] }, { "title", (string)listing["title"] },
+                        { "price", price.ToString("0.00", CultureInfo.InvariantCulture) + " " + listing["currency"] },
+                        { "price_amount_micros", (long)(price * 1000000) }, { "price_currency_code", (string)listing["currency"] }
+                    }));
+                }
+            }
+            onResponse(IsReady ? BillingResponseCode.OK : BillingResponseCode.SERVICE_UNAVAILABLE, details);
         }
 
         /// <summary>
