@@ -1,6 +1,8 @@
 // Stand-in for the engine's platform services: the phone's Java side (AndroidJavaObject/Class: each
 // call logged as one line, answering the type's default, except the game's own Java helpers'
-// questions, answered from the call's arguments as a phone with Google Play services would),
+// questions, answered from the call's arguments as a phone with Google Play services would, and
+// an object answer: a stand-in object named after the call or field that gave it, whose own
+// calls are logged alike),
 // Social going to the active social platform (the engine's own: a local user never signed in),
 // Unity Analytics (each event logged as one line),
 // AutoTune (doing nothing) and Assertions.
@@ -22,8 +24,9 @@ namespace UnityEngine
             { "com.melrilor.Utilities.DoesGooglePlayServicesExist", args => (bool)args[0] },
         };
 
-        readonly string m_className;
+        string m_className;
 
+        AndroidJavaObject() { }
         public AndroidJavaObject(string className, params object[] args) { m_className = className; Log("new " + className, args); }
         public void Call(string methodName, params object[] args) { Answer<object>(methodName, args); }
         public ReturnType Call<ReturnType>(string methodName, params object[] args) { return Answer<ReturnType>(methodName, args); }
@@ -36,7 +39,8 @@ namespace UnityEngine
         {
             Log(m_className + "." + methodName, args);
             Func<object[], object> answer;
-            return s_answers.TryGetValue(m_className + "." + methodName, out answer) ? (ReturnType)answer(args) : default(ReturnType);
+            if (s_answers.TryGetValue(m_className + "." + methodName, out answer)) return (ReturnType)answer(args);
+            return typeof(ReturnType) == typeof(AndroidJavaObject) ? (ReturnType)(object)new AndroidJavaObject { m_className = m_className + "." + methodName } : default(ReturnType);
         }
 
         /// <summary>A method's call with its arguments; a field's read (no arguments) by its name alone.</summary>

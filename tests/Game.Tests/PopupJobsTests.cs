@@ -102,7 +102,7 @@ namespace Game.Tests
     
 
         [Fact]
-        public void TheCollectionShowsEachLocationsCardsAndAnOwnedDefenderLevelsUpOnItsInfoPanel()
+        public void TheCollectionShowsEachLocationsCardsAndAnOwnedDefenderLevelsUpOnItsInfoPanelAndIsSharedToThePhone()
         {
             Boot();
             Grant(new RewardContent(characters: One("M000", 5)));
@@ -124,6 +124,16 @@ namespace Game.Tests
             Find<MonsterInfo>("MonsterInfo").OnLevelupClicked();
             Assert.Equal(2, defender.Level);
             Assert.True(defender.MaxHealth > health);
+
+            // Shared: the card goes to the phone's share sheet.
+            var phone = new List<string>();
+            Application.LogCallback log = (message, stack, type) => phone.Add(message);
+            Application.logMessageReceived += log;
+            Find<MonsterInfo>("MonsterInfo")._Share();
+            Assert.True(RunUntil(() => Scenes.GetCurrentPopup<SocialSharePopup>() != null && !Scenes.IsLoadInProgress, 5));
+            Scenes.GetCurrentPopup<SocialSharePopup>().ShareToPlatform("twitter");
+            Application.logMessageReceived -= log;
+            Assert.Contains(phone, line => line.StartsWith("AndroidJava: com.unity3d.player.UnityPlayer.currentActivity.startActivity("));
         }
     
 
