@@ -751,6 +751,11 @@ public partial class App : MonoBehaviour, IManagerCollection
                 {
                     field.SetValue(target, value);
                 }
+                // A popup's close and back buttons close it, as its prefab binds them.
+                if (value is Button && component is Popup && (field.Name.EndsWith("CloseButton") || field.Name == "m_backButton"))
+                {
+                    ((Button)value).onClick.AddListener(((Popup)component)._Close);
+                }
             }
         }
     }

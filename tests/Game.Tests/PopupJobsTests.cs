@@ -245,7 +245,7 @@ namespace Game.Tests
         [Fact]
         public void TheTopBarsArrowMovesToTheNextLocationWhichIsBoughtWithGoldAndAsksForARating()
         {
-            Boot();
+            BootAfterTheTutorial();
             var gold = SingletonInstance<Profile>.Instance.GetWallet(Currency.SoftCurrency);
             Find<TopBar>("m_topbar").NavigationRightPressed();
             RunFor(1.2f);                                                      // both halves of the slide
@@ -268,7 +268,9 @@ namespace Game.Tests
             Assert.True(location.IsPurchased);
             Assert.Equal(PopupType.RateGame, Scenes.CurrentPopupType);         // the rate trigger's point: the first location bought
 
-            Scenes.CurrentPopup._Close();
+            FrameLoop.PressKey(KeyCode.Escape);                                // back closes it, as its close button does
+            RunFor(0.2f);
+            Assert.False(Scenes.IsPopupVisible);
             Find<TopBar>("m_topbar").NavigationLeftPressed();
             RunFor(1.2f);
             Assert.Equal(0, EnvironmentManager.CurrentEnvironmentIndex);
