@@ -302,6 +302,8 @@ public sealed class SceneTransitionManager : SingletonInstance<SceneTransitionMa
                 if (preLoadCallback != null)
                     preLoadCallback();
 
+                // The post-load callback pushes the popup again, so it leaves the stack first.
+                m_popUpStack.RemoveAt(m_popUpStack.Count - 1);
                 if (postLoadCallback != null)
                     postLoadCallback(definition, SceneManager.GetActiveScene());
 

@@ -112,7 +112,8 @@ namespace Game.Tests
             settings.OnCloseClicked();                                         // not on top: it stays
             Assert.Equal(PopupType.Credits, Scenes.CurrentPopupType);
             Assert.True(settings != null && settings.IsOpen);
-            Back();
+            topBar.OnSettingsClicked();                                        // over the credits: closes down to the settings, once in the stack
+            RunFor(0.2f);
             Assert.Same(settings, Scenes.CurrentPopup);
 
             settings.ShowTab(1);                                               // the inbox tab
