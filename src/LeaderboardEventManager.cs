@@ -548,7 +548,7 @@ public class LeaderboardEventManager : MonoBehaviour, IInitialised, IProfileDele
     }
 
     /// <summary>
-    /// Claims an event result: its reward message leaves the inbox and its chest is given.
+    /// Claims an event result: its reward message leaves the inbox and its currencies and chest are given.
     /// </summary>
     public void ClaimLeaderboardReward(TopEmployeeResult result)
     {
@@ -565,6 +565,11 @@ public class LeaderboardEventManager : MonoBehaviour, IInitialised, IProfileDele
         }
 
         ForgetEvent(result.Event.ID);
+
+        if (result.Reward != null)
+        {
+            ManagerCollection.Get<RewardManager>().ApplyRewardContents(new RewardContent(result.Reward.SoftCurrency, result.Reward.PremiumCurrency), EconomyTracking.Context.LeaderboardChest);
+        }
 
         if (result.Reward != null && !string.IsNullOrEmpty(result.Reward.ChestReward))
         {

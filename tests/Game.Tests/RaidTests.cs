@@ -398,8 +398,8 @@ namespace Game.Tests
             Assert.True(RunUntil(() => App.Get<LeaderboardEventManager>().HasUndisplayedEventResults, 10), "no result came");
 
             // The hub shows the result: the schools' standing and the player's school's chest, then
-            // the player's rank, whose claim gives the rank's chest (for the first, a mega chest,
-            // which holds copies of the common monster the player owns).
+            // the player's rank, whose claim gives the rank's gems and chest (for the first, 50 gems
+            // and a mega chest, which holds copies of the common monster the player owns).
             OpenHub();
             var result = Shows<TopEmployeeEventResultPopup>();
             Assert.True(RunUntil(() => !result.transform.Find("Results").gameObject.activeSelf, 5), "the schools' standing did not show");
@@ -409,9 +409,11 @@ namespace Game.Tests
             Assert.Equal(brutes + 1, App.Get<CharacterManager>().GetDefenderByStringId("M002").Duplicates);
             Assert.Equal("#1", Shown(result, "m_localEntry/m_rankText"));
             var grunts = App.Get<CharacterManager>().GetDefenderByStringId("M000").Duplicates;
+            double gems = Wallet(Currency.PremiumCurrency).Value;
             result.ContinueClicked();
             result.ClaimClicked();
             Assert.True(RunOpeningChests(() => App.Get<CharacterManager>().GetDefenderByStringId("M000").Duplicates > grunts && Popups.CurrentPopup == null, 10), "the first rank's chest was not given");
+            Assert.Equal(gems + 50, Wallet(Currency.PremiumCurrency).Value);
             Assert.False(App.Get<LeaderboardEventManager>().HasEventResult);
         }
 
