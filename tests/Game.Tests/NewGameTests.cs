@@ -133,7 +133,21 @@ namespace Game.Tests
             Tap();
             TapBottomBar("Prestige");
             Assert.Equal(PopupType.Prestige, Scenes.CurrentSectionType);
-            Assert.True(RunUntil(() => !Tutorials.IsTutorialActive(), 5), "the last step did not end");
+            TapBottomBar("Prestige");
+
+            Reached("NUF_PET_OFFER", areas);                             // back on the game screen, the pet offer shows
+            Assert.True(RunUntil(() => Scenes.GetCurrentPopup<LimitedTimeOfferPopup>() != null && Scenes.GetCurrentPopup<LimitedTimeOfferPopup>().Offer != null, 5));
+            var offer = Scenes.GetCurrentPopup<LimitedTimeOfferPopup>();
+            Assert.Equal("PetPigOffer", offer.Offer.ProductId);
+            offer._Purchase();                                           // unpaid: refused
+            RunFor(1);
+            Assert.False(App.Get<PetManager>().IsPetOwned());
+            GooglePlayBilling.BillingClient.SucceedNextPurchase();
+            offer._Purchase();
+            Assert.True(RunOpeningChests(() => !Tutorials.IsTutorialActive(), 10), "the last step did not end");
+            Assert.True(App.Get<PetManager>().IsPetOwned());
+            Find<TopBar>("m_topbar").NavigationLeftPressed();            // the pet shows in its location, the first
+            Assert.True(RunUntil(() => Object.FindObjectOfType<BasePet>() != null, 5), "no pet in the dungeon");
             Assert.Equal(System.Enum.GetValues(typeof(GameAreas)).Cast<GameAreas>().Where(a => a != GameAreas.Invalid), areas.OrderBy(a => a));
             RunFor(1);
             Restart();                                                   // every step saved as done: none runs again
