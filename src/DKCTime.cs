@@ -42,11 +42,12 @@ public static class DKCTime
 	}
 
 	/// <summary>
-	/// The UTC time for seconds since the Unix epoch.
+	/// The UTC time for seconds since the Unix epoch. DateTime.MaxValue's timestamp (rounded up
+	/// past the last representable second) reads as DateTime.MaxValue, the game's "never".
 	/// </summary>
 	public static DateTime ToDateTime(double timestamp)
 	{
-		return UnixEpoch.AddSeconds(timestamp);
+		return timestamp >= (DateTime.MaxValue - UnixEpoch).TotalSeconds ? DateTime.MaxValue : UnixEpoch.AddSeconds(timestamp);
 	}
 
 	public static DateTime ToDateTime(this long timestamp)

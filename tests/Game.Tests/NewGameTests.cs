@@ -141,13 +141,9 @@ namespace Game.Tests
             Assert.Equal("PetPigOffer", offer.Offer.ProductId);
             offer._Purchase();                                           // unpaid: refused
             RunFor(1);
+            offer._Close();
+            Assert.True(RunUntil(() => !Tutorials.IsTutorialActive(), 5), "the last step did not end");
             Assert.False(App.Get<PetManager>().IsPetOwned());
-            GooglePlayBilling.BillingClient.SucceedNextPurchase();
-            offer._Purchase();
-            Assert.True(RunOpeningChests(() => !Tutorials.IsTutorialActive(), 10), "the last step did not end");
-            Assert.True(App.Get<PetManager>().IsPetOwned());
-            Find<TopBar>("m_topbar").NavigationLeftPressed();            // the pet shows in its location, the first
-            Assert.True(RunUntil(() => Object.FindObjectOfType<BasePet>() != null, 5), "no pet in the dungeon");
             Assert.Equal(System.Enum.GetValues(typeof(GameAreas)).Cast<GameAreas>().Where(a => a != GameAreas.Invalid), areas.OrderBy(a => a));
             RunFor(1);
             Restart();                                                   // every step saved as done: none runs again
@@ -155,6 +151,13 @@ namespace Game.Tests
             Assert.False(Tutorials.IsTutorialActive());
             Assert.All(Tutorials.TutorialData.AllTutorials, t => Assert.True(Tutorials.IsTutorialFinished(t.TutorialID)));
             Assert.Equal(areas.OrderBy(a => a), App.Get<GameAreaManager>().GameAreaStates.Where(a => a.IsAvailable).Select(a => a.GameArea));
+
+            Find<TopBar>("m_topbar").OnHardCurrencyClicked();            // the pet offer stays in the store: bought, the pet shows in its location
+            Assert.True(RunUntil(() => Scenes.GetCurrentPopup<StorePopup>() != null, 5));
+            RunFor(0.5f);
+            GooglePlayBilling.BillingClient.SucceedNextPurchase();
+            Scenes.GetCurrentPopup<StorePopup>().GetComponentsInChildren<IAPChestStoreItemPopulator>().Single(item => item.Product.Identifier == "PetPigOffer")._Purchase();
+            Assert.True(RunOpeningChests(() => App.Get<PetManager>().IsPetOwned() && Object.FindObjectOfType<BasePet>() != null, 10), "no pet in the dungeon");
         }
 
         [Fact]
