@@ -464,8 +464,11 @@ public partial class App : MonoBehaviour, IManagerCollection
         {
             loaded.SetValue(prefab.GetValue(characters.FindVisualsFromDefinition(definition)), visual);
         }
-        // The traps' visual prefab: blank art with the parts a raid gives a trap that has none.
-        GameObject trapVisual = Add(m_templates.gameObject, "TrapVisual", typeof(Animator), typeof(CharacterVisualComponents), typeof(RaidCharacterSoundController));
+        // The traps' visual prefab: blank art with the parts a raid gives a trap that has none; its
+        // triggered clip sends the damage event, as the characters' attack does.
+        GameObject trapVisual = Add(m_templates.gameObject, "TrapVisual", typeof(Animator), typeof(CharacterVisualComponents), typeof(RaidCharacterSoundController),
+            typeof(TrapAnimEvent), typeof(BlankAnimatorController));
+        trapVisual.GetComponent<BlankAnimatorController>().Clips = new[] { new BlankClip("Triggered", "DealDamage") { Length = 0.25f } };
         Add(trapVisual, "Sprites", typeof(CharacterSpriteOffsetter));
         foreach (Trap trap in GetManager<TrapManager>().Traps)
         {
@@ -544,7 +547,8 @@ public partial class App : MonoBehaviour, IManagerCollection
     /// <summary>
     /// The animator controller of blank art that the game's logic waits on: a clip whose trigger is
     /// set on the animator plays for its length and then sends its events to the animator's
-    /// object, as the engine does; the starting clip plays each time the object wakes.
+    /// object, as the engine does; the starting clip plays each time the object wakes, and the
+    /// controller has a parameter for each clip's trigger.
     /// </summary>
     private sealed class BlankAnimatorController : MonoBehaviour
     {
@@ -556,6 +560,13 @@ public partial class App : MonoBehaviour, IManagerCollection
         private void OnEnable()
         {
             m_animator = GetComponent<Animator>();
+            foreach (BlankClip clip in Clips)
+            {
+                if (clip.Trigger != "" && !CharacterAnimator.HasParameter(m_animator, Animator.StringToHash(clip.Trigger)))
+                {
+                    m_animator.ResetTrigger(clip.Trigger);
+                }
+            }
             Play(Array.Find(Clips, clip => clip.Trigger == ""));
         }
 

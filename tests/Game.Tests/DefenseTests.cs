@@ -65,8 +65,7 @@ namespace Game.Tests
             var target = raiders.Find(r => r.RoomIndex == 1);
             Assert.NotNull(target);
             int health = target.Health;
-            trap.HandleAnimDealDamage();                         // the trap animation's damage event
-            Assert.True(target.Health < health, "the trap's spell did not hurt the raider");
+            Assert.True(RunUntil(() => target.Health < health, 2), "the trap's spell did not hurt the raider");  // its clip's damage event
 
             Assert.True(RunUntilTheRaidEnds(15), "the raid did not end");
             int spent = maxCharges - trap.Charges;
