@@ -100,7 +100,12 @@ static class Program
         if (method == null) { Console.WriteLine("no " + methodName + " on " + componentName); return; }
         var parameters = method.GetParameters();
         var values = parameters.Length == 0 ? null : new[] { Convert(argument, parameters[0].ParameterType) };
-        try { method.Invoke(target, values); }
+        try
+        {
+            object answer = method.Invoke(target, values);
+            // A method that answers (a getter: the state of a button) prints its answer.
+            if (method.ReturnType != typeof(void)) Console.WriteLine(objectName + " " + componentName + " " + methodName + ": " + answer);
+        }
         catch (TargetInvocationException e) { UnityEngine.Debug.LogException(e.InnerException); }
     }
 

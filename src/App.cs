@@ -111,6 +111,27 @@ public partial class App : MonoBehaviour, IManagerCollection
         },
     };
 
+    /// <summary>
+    /// The game scene's parts that follow a game area, as the scene holds them: the object, its area,
+    /// the components, and the child a hider shows or the parameter an animator's bool is: the bottom
+    /// bar's section buttons and the wheel's button (disabled while their area is locked, a call to
+    /// action while it is one), the missions and free chest buttons (hidden while locked), the
+    /// multibuy button's hit area, the settings button's inbox badge and the location arrows.
+    /// </summary>
+    private static readonly (string Path, GameAreas Area, Type[] Components, string Value)[] s_gameAreaParts =
+    {
+        ("m_bottombar/CEO", GameAreas.Prestige, new[] { typeof(Button), typeof(GameAreaButton), typeof(GameAreaCTAAnimBool) }, "CTA"),
+        ("m_bottombar/Monsters", GameAreas.MonsterCollection, new[] { typeof(Button), typeof(GameAreaButton), typeof(GameAreaCTAAnimBool) }, "CTA"),
+        ("m_bottombar/Store", GameAreas.IAPStore, new[] { typeof(Button), typeof(GameAreaButton), typeof(GameAreaCTAAnimBool) }, "CTA"),
+        ("m_bottombar/PVP", GameAreas.PvPRaids, new[] { typeof(Button), typeof(GameAreaButton), typeof(GameAreaCTAAnimBool) }, "CTA"),
+        ("m_topbar/m_superChargerDisplay/m_button", GameAreas.IVIWheel, new[] { typeof(GameAreaButton) }, null),
+        ("MissionButton", GameAreas.Missions, new[] { typeof(GameAreaHider) }, "m_button"),
+        ("FreeChestPopulator", GameAreas.FreeChest, new[] { typeof(GameAreaHider) }, "m_collectButton"),
+        ("MultiplierButton/m_hitArea", GameAreas.Multibuy, new[] { typeof(GameAreaEnabledHitArea) }, null),
+        ("m_topbar/m_settingsButton", GameAreas.Inbox, new[] { typeof(BadgeUI), typeof(GameAreaBadge) }, null),
+        ("m_topbar/m_navigationBar", GameAreas.LocationNavigation, new[] { typeof(GameAreaAnimBool) }, "Show"),
+    };
+
     private readonly Dictionary<Type, MonoBehaviour> m_managers = new Dictionary<Type, MonoBehaviour>();
     private readonly List<MonoBehaviour> m_managerList = new List<MonoBehaviour>();
     private Transform m_templates;
@@ -223,6 +244,10 @@ public partial class App : MonoBehaviour, IManagerCollection
         GameObject debugOverlay = PlaceInScene("DebugMenuOverlay", typeof(RectTransform), typeof(DebugMenuOverlay));
         DebugMenuTrigger debugTrigger = (DebugMenuTrigger)GetField(debugOverlay.GetComponent<DebugMenuOverlay>(), "m_menuTrigger");
         ((List<GameObject>)GetField(debugTrigger, "m_containers")).Add(Add(debugOverlay, "Buttons", typeof(RectTransform)));
+        foreach (var part in s_gameAreaParts)
+        {
+            JoinGameAreaPart(part.Path, part.Area, part.Components, part.Value);
+        }
         CurrentLoadStep = LoadStep.InitialiseManagers;
 
         OnlineServiceManager online = GetManager<OnlineServiceManager>();
@@ -652,6 +677,33 @@ public partial class App : MonoBehaviour, IManagerCollection
         }
         part.SetActive(true);
         return part;
+    }
+
+    /// <summary>
+    /// A part of s_gameAreaParts: its components join the object, set to its area before they wake.
+    /// </summary>
+    private void JoinGameAreaPart(string path, GameAreas area, Type[] components, string value)
+    {
+        GameObject part = m_scene.Find(path).gameObject;
+        part.SetActive(false);
+        foreach (Type type in components)
+        {
+            Component component = part.GetComponent(type) ?? part.AddComponent(type);
+            if (component is GameAreaComponent)
+            {
+                SetField(component, "m_gameArea", area);
+            }
+            if (component is GameAreaHider)
+            {
+                SetField(component, "m_target", part.transform.Find(value).gameObject);
+            }
+            if (component is GameAreaAnimBool || component is GameAreaCTAAnimBool)
+            {
+                SetField(component, component is GameAreaAnimBool ? "m_animFlag" : "m_animParameter", value);
+            }
+            JoinReferences(component, 1);
+        }
+        part.SetActive(true);
     }
 
     /// <summary>

@@ -81,10 +81,12 @@ namespace Game.Tests
             Upgrade(12);                                                 // twenty rooms' worth of upgrades
             areas.AddRange(new[] { GameAreas.BasicPresents, GameAreas.IVIPresents });
             Reached("NUF_PRESENTS", areas);
+            Assert.False(Find<UnityEngine.UI.Button>("Store").interactable);   // the bottom bar's store button, locked
             Tap();
 
             areas.Add(GameAreas.IAPStore);
             Reached("NUF_STORE", areas);
+            Assert.True(Find<UnityEngine.UI.Button>("Store").interactable);
             Tap();
             Find<TopBar>("m_topbar").OnHardCurrencyClicked();
             Assert.True(RunUntil(() => Scenes.GetCurrentPopup<StorePopup>() != null, 5));
