@@ -192,6 +192,8 @@ public partial class App : MonoBehaviour, IManagerCollection
         // Up to the online connection the steps run before any manager's first Update.
         KeyValueStorage storage = KeyValueStorage.Instance;
         SetPCubedIdTracker();
+        // The session starts as the game boots (its count, play time and cohort kept in the save).
+        GetManager<SessionTracking>().Boot();
         CurrentLoadStep = LoadStep.OpenStorage;
 
         DataManager dataManager = GetManager<DataManager>();
@@ -295,6 +297,7 @@ public partial class App : MonoBehaviour, IManagerCollection
         GetManager<IntroPopupManager>().OnGameStart();
 
         CurrentLoadStep = LoadStep.Done;
+        GetManager<SessionTracking>().BootFinished();
         Debug.Log("App: started");
     }
 

@@ -17,11 +17,13 @@ namespace Game.Tests
             Assert.NotNull(ManagerCollection.Get<OnlineServiceManager>());
             Assert.NotNull(ManagerCollection.Get<SceneTransitionManager>());
             Assert.NotNull(App.Get<RaidManager>());
+            Assert.Equal(1, App.Get<SessionTracking>().SessionCount);   // the analytics' session values
             KeyValueStorage.SetValue("StartTests.Marker", 42);
 
             Restart();
 
             Assert.Equal(42, (int)KeyValueStorage.GetValue("StartTests.Marker", 0));
+            Assert.Equal(2, App.Get<SessionTracking>().SessionCount);
         }
     }
 }
