@@ -1,7 +1,8 @@
-// Stands in for the game's back end: the HTTP listener on 127.0.0.1, the routing, and the calls tests use to set its state.
+// Stands in for the game's back end: the HTTP listener on 127.0.0.1, the routing, its state file, and the calls tests use to set its state.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -13,9 +14,9 @@ namespace Server
 {
     /// <summary>
     /// Answers the PCubed calls (paths at the root) and the app server calls (paths under /dojo)
-    /// from in-memory state. Signatures and app keys are not checked; a call that needs a session
-    /// only needs a known, unexpired one. Errors are sent with status 200 as {"error": {"code",
-    /// "message"}}, which is how both clients read them.
+    /// from its state (in memory, and in its state file when it has one). Signatures and app keys
+    /// are not checked; a call that needs a session only needs a known, unexpired one. Errors are
+    /// sent with status 200 as {"error": {"code", "message"}}, which is how both clients read them.
     /// </summary>
     public partial class GameServer : IDisposable
     {
@@ -43,15 +44,49 @@ namespace Server
         long m_nextUserId = 1;
         long m_nextMessageId = 1;
         int m_nextEventId = 1;
+        readonly string m_statePath;
 
         /// <summary>
-        /// Starts with one running leaderboard event (id 1, ending a week from now) and a remote config
-        /// holding the store catalogue.
+        /// Starts from the state file when one is given and exists (it is written after each call; none:
+        /// memory only), with a running leaderboard event (a new one ending a week from now when none
+        /// runs) and a remote config holding the store catalogue.
         /// </summary>
-        public GameServer()
+        public GameServer(string statePath = null)
         {
-            AddEvent(Now - 3600, Now + 7 * SecondsPerDay);
+            m_statePath = statePath;
+            if (statePath != null && File.Exists(statePath))
+            {
+                var settings = new JsonSerializerSettings { DateParseHandling = DateParseHandling.None, Converters = { new PlainConverter() } };
+                Load(JsonConvert.DeserializeObject<SavedState>(File.ReadAllText(statePath), settings));
+            }
+            if (!m_events.Exists(e => e.Start <= Now && e.End > Now)) AddEvent(Now - 3600, Now + 7 * SecondsPerDay);
             SetConfigResource("ProductCatalogueData", 1, new Dictionary<string, object> { { "catalogue", DefaultCatalogue } });
+        }
+
+        void Load(SavedState state)
+        {
+            foreach (var user in state.Users) m_users[user.Id] = user;
+            foreach (var session in state.Sessions) m_sessions[session.Id] = session;
+            m_messages.AddRange(state.Messages);
+            m_events.AddRange(state.Events);
+            foreach (var scores in state.Scores) m_scores[scores.Key] = scores.Value;
+            m_factionClaims.UnionWith(state.FactionClaims);
+            FactionRewardItem = state.FactionRewardItem;
+            m_nextUserId = m_users.Keys.DefaultIfEmpty().Max() + 1;
+            m_nextMessageId = m_messages.Select(m => m.MessageId).DefaultIfEmpty().Max() + 1;
+            m_nextEventId = m_events.Select(e => e.Id).DefaultIfEmpty().Max() + 1;
+        }
+
+        void Save()
+        {
+            if (m_statePath == null) return;
+            var state = new SavedState
+            {
+                Users = m_users.Values.ToList(), Sessions = m_sessions.Values.ToList(), Messages = m_messages, Events = m_events,
+                Scores = m_scores, FactionClaims = m_factionClaims, FactionRewardItem = FactionRewardItem
+            };
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(m_statePath)));
+            File.WriteAllText(m_statePath, JsonConvert.SerializeObject(state, Formatting.Indented));
         }
 
         /// <summary>The base URL, e.g. "http://127.0.0.1:5123", without a trailing slash; null until started.</summary>
@@ -288,6 +323,7 @@ namespace Server
                     {
                         reply = AnswerPCubed(path, parsed);
                     }
+                    Save();
                 }
                 if (reply == null)
                 {
@@ -369,6 +405,22 @@ namespace Server
             using (var reader = new JsonTextReader(new StringReader(json)) { DateParseHandling = DateParseHandling.None })
             {
                 return Plain(JToken.ReadFrom(reader));
+            }
+        }
+
+        /// <summary>The state file's values (a dungeon, a message's data) read as a request's are.</summary>
+        class PlainConverter : JsonConverter<Dictionary<string, object>>
+        {
+            public override bool CanWrite { get { return false; } }
+
+            public override Dictionary<string, object> ReadJson(JsonReader reader, Type objectType, Dictionary<string, object> existingValue, bool hasExistingValue, JsonSerializer serializer)
+            {
+                return Plain(JToken.ReadFrom(reader)) as Dictionary<string, object>;
+            }
+
+            public override void WriteJson(JsonWriter writer, Dictionary<string, object> value, JsonSerializer serializer)
+            {
+                throw new NotSupportedException();
             }
         }
 

@@ -1,4 +1,4 @@
-// Stands in for the game's back end: the in-memory records it keeps (users, sessions, messages, events, scores).
+// Stands in for the game's back end: the records it keeps (users, sessions, messages, events, scores), in memory and in its state file.
 using System.Collections.Generic;
 
 namespace Server
@@ -71,5 +71,22 @@ namespace Server
         public long Start;
         public long End;
         public string LeaderboardName;
+    }
+
+    /// <summary>
+    /// The state file (--state): the records as JSON, read when the stand-in starts and written after
+    /// each call it answers. A gift or a faction reward is put in by editing it while it is stopped.
+    /// </summary>
+    class SavedState
+    {
+        public List<UserRecord> Users = new List<UserRecord>();
+        public List<SessionRecord> Sessions = new List<SessionRecord>();
+        public List<MessageRecord> Messages = new List<MessageRecord>();
+        public List<EventRecord> Events = new List<EventRecord>();
+        /// <summary>Scores by event id, then by user id.</summary>
+        public Dictionary<long, Dictionary<long, long>> Scores = new Dictionary<long, Dictionary<long, long>>();
+        public HashSet<string> FactionClaims = new HashSet<string>();
+        /// <summary>The faction event's reward chest (GameServer.FactionRewardItem).</summary>
+        public string FactionRewardItem;
     }
 }

@@ -12,10 +12,10 @@ namespace Game.Tests
 
         Server.GameServer m_server;
 
-        /// <summary>The back-end stand-in on a free loopback port, stopped with the test.</summary>
-        protected Server.GameServer StartServer()
+        /// <summary>The back-end stand-in on a free loopback port (in memory, or over a state file), stopped with the test.</summary>
+        protected Server.GameServer StartServer(string statePath = null)
         {
-            m_server = new Server.GameServer();
+            m_server = new Server.GameServer(statePath);
             m_server.Start();
             return m_server;
         }

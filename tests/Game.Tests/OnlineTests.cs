@@ -52,9 +52,10 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AFreshStoreCreatesAnAnonymousUserSignsInToBothServersSyncsTimeAndTheNextStartSignsInWithTheSavedUser()
+        public void AFreshStoreCreatesAnAnonymousUserSignsInToBothServersSyncsTimeAndTheNextStartSignsInWithTheSavedUserEvenOnARestartedServer()
         {
-            var server = StartServer();
+            string state = System.IO.Path.Combine(SaveFolder, "server-state.json");
+            var server = StartServer(state);
             long serverTime = new DateTimeOffset(2031, 3, 1, 12, 0, 0, TimeSpan.Zero).ToUnixTimeSeconds();
             server.SetTime(serverTime);
             Assert.Null(SavedToken());
@@ -83,6 +84,14 @@ namespace Game.Tests
             Assert.Equal(user.PrimaryAuthService.Token, again.PrimaryAuthService.Token);
             Assert.NotEqual(session, again.SessionID);
             Assert.Equal(user.PCubedID, App.Get<ServerManager>().UserService.User.PCubedID);
+            RunUntil(Settled, 10);
+
+            // The stand-in restarted over its state file, as its start line does each time.
+            server.Stop();
+            server = StartServer(state);
+            Restart(server.Url);
+            Assert.True(RunUntil(SignedIn, 10), "not signed in on the restarted server");
+            Assert.Equal(user.PrimaryAuthService.Token, PCubed.UserService.CurrentUser.PrimaryAuthService.Token);
             RunUntil(Settled, 10);
         }
 
