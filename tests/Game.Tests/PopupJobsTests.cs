@@ -299,7 +299,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AFourFingerTouchOpensTheDebugMenuWhoseWalletTabAddsGemsAndAnotherClosesIt()
+        public void AFourFingerTouchOpensTheDebugMenuWhoseWalletTabAddsGemsWhoseTutorialTabStepsOnAndAnotherClosesIt()
         {
             Boot();
             var gems = SingletonInstance<Profile>.Instance.GetWallet(Currency.PremiumCurrency);
@@ -313,6 +313,11 @@ namespace Game.Tests
             Find<UnityEngine.UI.Slider>("m_exponentSlider").value = 1;
             wallet.DebugAddMoney((int)Currency.PremiumCurrency);
             Assert.Equal(before + 1000, gems.Value);
+
+            // The tutorial tab's next button shows the second tutorial.
+            var tutorials = Object.FindObjectOfType<DebugNufScreen>();
+            tutorials.IncreaseTutorialIndex(true);
+            Assert.Equal(App.Get<TutorialManager>().TutorialData.AllTutorials[1].TutorialID, tutorials.transform.Find("m_idText").GetComponent<UnityEngine.UI.Text>().text);
 
             FourFingerTouch();
             Assert.Null(Object.FindObjectOfType<DebugWalletScreen>());
