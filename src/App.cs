@@ -78,7 +78,7 @@ public partial class App : MonoBehaviour, IManagerCollection
     /// party (five raiders and three cards, as the picker's decks hold); the matchmaking, the hub and
     /// the player's level details show the players' level emblems; a leaderboard row an emblem and a
     /// logo and flag per faction; the collection's location panels a banner each; the courier's popup
-    /// names its two choices; a language row shows its language's name.
+    /// names its two choices; a language row shows its language's name; a store item shows its price.
     /// </summary>
     private static readonly Dictionary<string, int> s_sceneArrays = new Dictionary<string, int>
     {
@@ -96,6 +96,7 @@ public partial class App : MonoBehaviour, IManagerCollection
         { "LeaderboardEntryPopulator.m_powerLevelEmblems", 1 },
         { "LeaderboardEntryPopulator.m_factionLogos", 4 },
         { "LeaderboardEntryPopulator.m_factionFlags", 4 },
+        { "StoreItemText.m_costText", 1 },
     };
 
     /// <summary>
@@ -208,6 +209,7 @@ public partial class App : MonoBehaviour, IManagerCollection
         dataManager.LoadData(new ResourceDataLoader());
         BuildRoomTemplates();
         BuildCharacterVisuals();
+        BuildOfferVisuals();
         CurrentLoadStep = LoadStep.LoadData;
 
         // The game-wide managers are set up before the profile loads into them; the views of the
@@ -501,6 +503,27 @@ public partial class App : MonoBehaviour, IManagerCollection
         foreach (Trap trap in GetManager<TrapManager>().Traps)
         {
             loaded.SetValue(prefab.GetValue(trap.Visuals), trapVisual);
+        }
+    }
+
+    /// <summary>
+    /// The offers' visual prefabs (the offer popup's, the store's offer section): each a template of
+    /// its prefab's components with the parts that their references name, as the prefab holds them.
+    /// </summary>
+    private void BuildOfferVisuals()
+    {
+        FieldInfo loaded = typeof(ResourcesObject).GetField("m_loadedObject", BindingFlags.Instance | BindingFlags.NonPublic);
+        FieldInfo prefab = typeof(OfferVisualDefinition).GetField("m_prefabResource", BindingFlags.Instance | BindingFlags.NonPublic);
+        foreach (OfferVisualDefinition definition in Resources.Load<OfferVisualCollection>(OfferVisualCollection.ResourcesDataFile).Definitions)
+        {
+            GameObject asset = definition.Template;
+            GameObject template = Instantiate(asset, m_templates);
+            template.name = asset.name;
+            foreach (MonoBehaviour component in template.GetComponents<MonoBehaviour>())
+            {
+                JoinReferences(component, 1);
+            }
+            loaded.SetValue(prefab.GetValue(definition), template);
         }
     }
 

@@ -116,7 +116,8 @@ namespace UnityEngine
                         yield return f;
         }
 
-        static void CopySerializedFields(Object from, Object to, Dictionary<Object, Object> map)
+        /// <summary>A serializable class's value is copied as a new instance of its own, as the engine copies it.</summary>
+        static void CopySerializedFields(object from, object to, Dictionary<Object, Object> map)
         {
             foreach (var f in SerializedFields(from.GetType()))
             {
@@ -124,6 +125,12 @@ namespace UnityEngine
                 Object mapped;
                 if (map != null && value is Object && map.TryGetValue((Object)value, out mapped)) value = mapped;
                 else if (map != null && (value is Array || value is IList) && typeof(Object).IsAssignableFrom(ElementType(value.GetType()))) value = CopyReferences((IList)value, map);
+                else if (value != null && !(value is Object) && !(value is IEnumerable) && value.GetType().IsClass && value.GetType().IsSerializable)
+                {
+                    var copy = Activator.CreateInstance(value.GetType(), true);
+                    CopySerializedFields(value, copy, map);
+                    value = copy;
+                }
                 f.SetValue(to, value);
             }
         }

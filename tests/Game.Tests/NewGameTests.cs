@@ -141,6 +141,7 @@ namespace Game.Tests
             Assert.True(RunUntil(() => Scenes.GetCurrentPopup<LimitedTimeOfferPopup>() != null && Scenes.GetCurrentPopup<LimitedTimeOfferPopup>().Offer != null, 5));
             var offer = Scenes.GetCurrentPopup<LimitedTimeOfferPopup>();
             Assert.Equal("PetPigOffer", offer.Offer.ProductId);
+            Assert.Contains("Lucky pig", offer.GetComponentsInChildren<UnityEngine.UI.Text>().Select(text => text.text));   // its visuals' title (offline: no price)
             offer._Purchase();                                           // unpaid: refused
             RunFor(1);
             offer._Close();

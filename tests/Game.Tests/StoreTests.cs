@@ -81,6 +81,10 @@ namespace Game.Tests
             Assert.All(packs.Select(pack => (MonoBehaviour)pack).Append(subscription),
                 item => Assert.NotEqual(DKCButton.ButtonStates.Disabled, item.GetComponentsInChildren<DKCButton>().Single().CurrentState));
             Assert.Contains("9.99 USD a week", subscription.GetComponentsInChildren<UnityEngine.UI.Text>().Select(text => text.text));
+            Assert.Contains("2.99 USD", packs[0].GetComponentsInChildren<UnityEngine.UI.Text>().Select(text => text.text));   // gempack2's listing
+            // The offer's section shows its title, price and time left.
+            Assert.Superset(new System.Collections.Generic.HashSet<string> { "Starter pack", "1.99 USD", "2d 23h" },
+                offer.GetComponentsInChildren<UnityEngine.UI.Text>().Select(text => text.text).ToHashSet());
             var buttons = packs.Select(pack => (Action)pack._Purchase).Concat(new Action[] { subscription.Purchase, offer._Purchase });
             foreach (var buy in buttons)
             {
