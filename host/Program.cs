@@ -6,6 +6,7 @@
 //
 // Input, one command a line on stdin:
 //   call <GameObject> <Component> <Method> [argument]   invoke a handler (argument: int, float, bool or text)
+//   click <GameObject>                                   tap the active object of that name or path end (m_superChargerDisplay/m_button)
 //   pause | resume                                       the OS sending the app to the background and back
 //   back                                                 the device's back key
 //   touch <N>                                            holds N fingers still on the screen (0 lifts them)
@@ -82,6 +83,10 @@ static class Program
                 if (words.Length < 2 || !int.TryParse(words[1], out fingers)) break;
                 FrameLoop.HoldFingers(fingers);
                 return;
+            case "click":
+                if (words.Length < 2) break;
+                Click(words[1]);
+                return;
             case "call":
                 if (words.Length < 4) break;
                 Call(words[1], words[2], words[3], words.Length > 4 ? words[4] : null);
@@ -107,6 +112,20 @@ static class Program
             if (method.ReturnType != typeof(void)) Console.WriteLine(objectName + " " + componentName + " " + methodName + ": " + answer);
         }
         catch (TargetInvocationException e) { UnityEngine.Debug.LogException(e.InnerException); }
+    }
+
+    /// <summary>Taps the active object named so, or whose path ends so, as a finger would.</summary>
+    static void Click(string path)
+    {
+        var target = UnityEngine.Object.FindObjectsOfType<Transform>().FirstOrDefault(t => PathOf(t).EndsWith("/" + path));
+        if (target == null) { Console.WriteLine("no " + path); return; }
+        FrameLoop.Tap(target.gameObject);
+    }
+
+    /// <summary>The object's path from its root, "/m_topbar/m_superChargerDisplay/m_button".</summary>
+    static string PathOf(Transform transform)
+    {
+        return transform == null ? "" : PathOf(transform.parent) + "/" + transform.name;
     }
 
     static object Convert(string text, Type type)

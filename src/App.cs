@@ -113,23 +113,24 @@ public partial class App : MonoBehaviour, IManagerCollection
 
     /// <summary>
     /// The game scene's parts that follow a game area, as the scene holds them: the object, its area,
-    /// the components, and the child a hider shows or the parameter an animator's bool is: the bottom
-    /// bar's section buttons and the wheel's button (disabled while their area is locked, a call to
-    /// action while it is one), the missions and free chest buttons (hidden while locked), the
-    /// multibuy button's hit area, the settings button's inbox badge and the location arrows.
+    /// the components, the child a hider shows or the parameter an animator's bool is, and the handler
+    /// its button calls: the bottom bar's section buttons and the wheel's button (disabled while their
+    /// area is locked, a call to action while it is one), the missions and free chest buttons (hidden
+    /// while locked), the multibuy button's hit area, the settings button's inbox badge and the
+    /// location arrows.
     /// </summary>
-    private static readonly (string Path, GameAreas Area, Type[] Components, string Value)[] s_gameAreaParts =
+    private static readonly (string Path, GameAreas Area, Type[] Components, string Value, string Handler)[] s_gameAreaParts =
     {
-        ("m_bottombar/CEO", GameAreas.Prestige, new[] { typeof(Button), typeof(GameAreaButton), typeof(GameAreaCTAAnimBool) }, "CTA"),
-        ("m_bottombar/Monsters", GameAreas.MonsterCollection, new[] { typeof(Button), typeof(GameAreaButton), typeof(GameAreaCTAAnimBool) }, "CTA"),
-        ("m_bottombar/Store", GameAreas.IAPStore, new[] { typeof(Button), typeof(GameAreaButton), typeof(GameAreaCTAAnimBool) }, "CTA"),
-        ("m_bottombar/PVP", GameAreas.PvPRaids, new[] { typeof(Button), typeof(GameAreaButton), typeof(GameAreaCTAAnimBool) }, "CTA"),
-        ("m_topbar/m_superChargerDisplay/m_button", GameAreas.IVIWheel, new[] { typeof(GameAreaButton) }, null),
-        ("MissionButton", GameAreas.Missions, new[] { typeof(GameAreaHider) }, "m_button"),
-        ("FreeChestPopulator", GameAreas.FreeChest, new[] { typeof(GameAreaHider) }, "m_collectButton"),
-        ("MultiplierButton/m_hitArea", GameAreas.Multibuy, new[] { typeof(GameAreaEnabledHitArea) }, null),
-        ("m_topbar/m_settingsButton", GameAreas.Inbox, new[] { typeof(BadgeUI), typeof(GameAreaBadge) }, null),
-        ("m_topbar/m_navigationBar", GameAreas.LocationNavigation, new[] { typeof(GameAreaAnimBool) }, "Show"),
+        ("m_bottombar/CEO", GameAreas.Prestige, new[] { typeof(Button), typeof(GameAreaButton), typeof(GameAreaCTAAnimBool) }, "CTA", "OnPrestigeClicked"),
+        ("m_bottombar/Monsters", GameAreas.MonsterCollection, new[] { typeof(Button), typeof(GameAreaButton), typeof(GameAreaCTAAnimBool) }, "CTA", "OnMonstersClicked"),
+        ("m_bottombar/Store", GameAreas.IAPStore, new[] { typeof(Button), typeof(GameAreaButton), typeof(GameAreaCTAAnimBool) }, "CTA", "OnStoreClicked"),
+        ("m_bottombar/PVP", GameAreas.PvPRaids, new[] { typeof(Button), typeof(GameAreaButton), typeof(GameAreaCTAAnimBool) }, "CTA", "OnRaidsClicked"),
+        ("m_topbar/m_superChargerDisplay/m_button", GameAreas.IVIWheel, new[] { typeof(GameAreaButton) }, null, "OnSuperChargerClicked"),
+        ("MissionButton", GameAreas.Missions, new[] { typeof(GameAreaHider) }, "m_button", "OnMissionButtonClicked"),
+        ("FreeChestPopulator", GameAreas.FreeChest, new[] { typeof(GameAreaHider) }, "m_collectButton", "_Open"),
+        ("MultiplierButton/m_hitArea", GameAreas.Multibuy, new[] { typeof(GameAreaEnabledHitArea) }, null, null),
+        ("m_topbar/m_settingsButton", GameAreas.Inbox, new[] { typeof(BadgeUI), typeof(GameAreaBadge) }, null, null),
+        ("m_topbar/m_navigationBar", GameAreas.LocationNavigation, new[] { typeof(GameAreaAnimBool) }, "Show", null),
     };
 
     private readonly Dictionary<Type, MonoBehaviour> m_managers = new Dictionary<Type, MonoBehaviour>();
@@ -248,7 +249,7 @@ public partial class App : MonoBehaviour, IManagerCollection
         ((List<GameObject>)GetField(debugTrigger, "m_containers")).Add(Add(debugOverlay, "Buttons", typeof(RectTransform)));
         foreach (var part in s_gameAreaParts)
         {
-            JoinGameAreaPart(part.Path, part.Area, part.Components, part.Value);
+            JoinGameAreaPart(part.Path, part.Area, part.Components, part.Value, part.Handler);
         }
         CurrentLoadStep = LoadStep.InitialiseManagers;
 
@@ -683,11 +684,13 @@ public partial class App : MonoBehaviour, IManagerCollection
     }
 
     /// <summary>
-    /// A part of s_gameAreaParts: its components join the object, set to its area before they wake.
+    /// A part of s_gameAreaParts: its components join the object, set to its area before they wake, and
+    /// its button (the object, or the child a hider shows) calls its handler.
     /// </summary>
-    private void JoinGameAreaPart(string path, GameAreas area, Type[] components, string value)
+    private void JoinGameAreaPart(string path, GameAreas area, Type[] components, string value, string handler)
     {
         GameObject part = m_scene.Find(path).gameObject;
+        GameObject button = part;
         part.SetActive(false);
         foreach (Type type in components)
         {
@@ -698,7 +701,8 @@ public partial class App : MonoBehaviour, IManagerCollection
             }
             if (component is GameAreaHider)
             {
-                SetField(component, "m_target", part.transform.Find(value).gameObject);
+                button = part.transform.Find(value).gameObject;
+                SetField(component, "m_target", button);
             }
             if (component is GameAreaAnimBool || component is GameAreaCTAAnimBool)
             {
@@ -706,7 +710,31 @@ public partial class App : MonoBehaviour, IManagerCollection
             }
             JoinReferences(component, 1);
         }
+        if (handler != null)
+        {
+            BindButton(button, handler);
+        }
         part.SetActive(true);
+    }
+
+    /// <summary>
+    /// The button calls the handler on a component of its parent, as the scene binds it: its Button's
+    /// onClick the handler, and a bottom bar button's press and release (its DKCButton's events) the
+    /// On<X>Pressed beside it. The DKCButton's state goes to that Button, so a Disabled one refuses.
+    /// </summary>
+    private static void BindButton(GameObject button, string handler)
+    {
+        Button clicks = button.GetComponent<Button>() ?? button.AddComponent<Button>();
+        MonoBehaviour owner = Array.Find(button.transform.parent.GetComponents<MonoBehaviour>(), component => component.GetType().GetMethod(handler) != null);
+        clicks.onClick.AddListener((UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), owner, handler));
+        DKCButton dkcButton = button.GetComponent<DKCButton>();
+        dkcButton.SetActiveSelectable(button);
+        Action<bool> pressed = (Action<bool>)Delegate.CreateDelegate(typeof(Action<bool>), owner, handler.Replace("Clicked", "Pressed"), false, false);
+        if (pressed != null)
+        {
+            dkcButton.OnButtonPressed += () => pressed(true);
+            dkcButton.OnButtonReleased += () => pressed(false);
+        }
     }
 
     /// <summary>

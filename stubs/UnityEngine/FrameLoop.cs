@@ -48,6 +48,20 @@ namespace UnityEngine
         /// <summary>Fingers held on the screen, still, until another count is held (0 lifts them).</summary>
         public static void HoldFingers(int count) { Input.HoldFingers(count); }
 
+        /// <summary>A tap on the object, as the event system sends it: pointer down, up, then click, to its active handlers.</summary>
+        public static void Tap(GameObject target)
+        {
+            var data = new EventSystems.PointerEventData(EventSystems.EventSystem.current);
+            foreach (var handler in Handlers<EventSystems.IPointerDownHandler>(target)) handler.OnPointerDown(data);
+            foreach (var handler in Handlers<EventSystems.IPointerUpHandler>(target)) handler.OnPointerUp(data);
+            foreach (var handler in Handlers<EventSystems.IPointerClickHandler>(target)) handler.OnPointerClick(data);
+        }
+
+        static IEnumerable<T> Handlers<T>(GameObject target)
+        {
+            return target.GetComponents<T>().Where(h => ((Behaviour)(object)h).isActiveAndEnabled).ToArray();
+        }
+
         static IEnumerable<MonoBehaviour> LiveBehaviours()
         {
             var list = new List<MonoBehaviour>();

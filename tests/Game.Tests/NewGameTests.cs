@@ -70,7 +70,7 @@ namespace Game.Tests
             Reached("NUF_WHEEL", areas);
             Assert.True(App.Get<SuperChargerManager>().HasFreeSpin());
             Tap();
-            Find<IVIDisplay>("m_superChargerDisplay").OnSuperChargerClicked();
+            FrameLoop.Tap(Find<IVIDisplay>("m_superChargerDisplay").transform.Find("m_button").gameObject);
             Assert.True(RunUntil(() => Scenes.GetCurrentPopup<SuperChargerPopup>() != null, 5));
             Scenes.GetCurrentPopup<SuperChargerPopup>().Spin();
             RunFor(0.3f);
@@ -81,14 +81,16 @@ namespace Game.Tests
             Upgrade(12);                                                 // twenty rooms' worth of upgrades
             areas.AddRange(new[] { GameAreas.BasicPresents, GameAreas.IVIPresents });
             Reached("NUF_PRESENTS", areas);
-            Assert.False(Find<UnityEngine.UI.Button>("Store").interactable);   // the bottom bar's store button, locked
+            Assert.False(Find<UnityEngine.UI.Button>("Store").interactable);   // the bottom bar's store button, locked: a tap opens nothing
+            TapBottomBar("Store");
+            Assert.Null(Scenes.GetCurrentPopup<StorePopup>());
             Tap();
 
             areas.Add(GameAreas.IAPStore);
             Reached("NUF_STORE", areas);
             Assert.True(Find<UnityEngine.UI.Button>("Store").interactable);
             Tap();
-            Find<TopBar>("m_topbar").OnHardCurrencyClicked();
+            TapBottomBar("Store");
             Assert.True(RunUntil(() => Scenes.GetCurrentPopup<StorePopup>() != null, 5));
             Scenes.GetCurrentPopup<StorePopup>()._Close();               // then the first-time offer shows
             Assert.True(RunUntil(() => Scenes.GetCurrentPopup<LimitedTimeOfferPopup>() != null && Scenes.GetCurrentPopup<LimitedTimeOfferPopup>().Offer != null, 5));
@@ -107,7 +109,7 @@ namespace Game.Tests
             areas.AddRange(new[] { GameAreas.Missions, GameAreas.DailyLogin });
             Reached("NUF_MISSIONS", areas);
             Tap();
-            Find<MissionButton>("MissionButton").OnMissionButtonClicked();  // each screen's step waits for it to open, then to close
+            FrameLoop.Tap(Find<MissionButton>("MissionButton").transform.Find("m_button").gameObject);  // each screen's step waits for it to open, then to close
             Assert.True(RunUntil(() => Scenes.GetCurrentPopup<MissionsPopup>() != null, 5));
             Scenes.GetCurrentPopup<MissionsPopup>().OnCloseClicked();
             RunFor(0.3f);
@@ -126,16 +128,16 @@ namespace Game.Tests
             Scenes.GetCurrentPopup<FactionSelectPopup>().ChooseFactionCrane();
             Object.FindObjectOfType<FactionJoinedPopup>().Close();
             RunFor(0.3f);
-            TapBottomBar("Raids");
+            TapBottomBar("PVP");
             Assert.Equal(PopupType.PvPHub, Scenes.CurrentSectionType);
-            TapBottomBar("Raids");
+            TapBottomBar("PVP");
 
             areas.Add(GameAreas.Prestige);
             Reached("NUF_PRESTIGE", areas);
             Tap();
-            TapBottomBar("Prestige");
+            TapBottomBar("CEO");
             Assert.Equal(PopupType.Prestige, Scenes.CurrentSectionType);
-            TapBottomBar("Prestige");
+            TapBottomBar("CEO");
 
             Reached("NUF_PET_OFFER", areas);                             // back on the game screen, the pet offer shows
             Assert.True(RunUntil(() => Scenes.GetCurrentPopup<LimitedTimeOfferPopup>() != null && Scenes.GetCurrentPopup<LimitedTimeOfferPopup>().Offer != null, 5));
@@ -248,13 +250,10 @@ namespace Game.Tests
             RunFor(0.2f);
         }
 
-        /// <summary>A bottom bar button pressed, released and clicked.</summary>
+        /// <summary>A bottom bar button tapped: pressed, released and clicked.</summary>
         static void TapBottomBar(string button)
         {
-            var bar = Object.FindObjectOfType<BottomBar>();
-            bar.SendMessage("On" + button + "Pressed", true);
-            bar.SendMessage("On" + button + "Pressed", false);
-            bar.SendMessage("On" + button + "Clicked");
+            FrameLoop.Tap(Object.FindObjectOfType<BottomBar>().transform.Find(button).gameObject);
             RunFor(0.3f);
         }
 

@@ -215,6 +215,7 @@ namespace Game.Tests
         {
             var server = StartServer();
             Boot(server.Url);
+            OpenAreas(GameAreas.PvPRaids);                                     // the hub's button refuses while PvP is locked
             WaitForTheEvent();
             var fomo = App.Get<FomoStoreManager>();
             // The offers are made from the seed in the app server's login reply.
@@ -500,17 +501,13 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// The PvP hub on its main page: unless it is open, the bottom bar's raids button, pressed and
-        /// released, opens it.
+        /// The PvP hub on its main page: unless it is open, a tap on the bottom bar's raids button opens it.
         /// </summary>
         static PVPHubPopupNew OpenHub()
         {
             if (Hub == null)
             {
-                var bar = Object.FindObjectOfType<BottomBar>();
-                bar.OnRaidsPressed(true);
-                bar.OnRaidsPressed(false);
-                bar.OnRaidsClicked();
+                FrameLoop.Tap(Object.FindObjectOfType<BottomBar>().transform.Find("PVP").gameObject);
             }
             Assert.True(RunUntil(() => Hub != null && Hub.CurrentPage != null && Hub.CurrentPage.Type == PVPHubPopupNew.PageType.Main, 10), "the hub did not open");
             return Hub;
