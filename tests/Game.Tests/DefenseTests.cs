@@ -50,6 +50,8 @@ namespace Game.Tests
             GrantTrap("T000", 1);
             var trap = ManagerCollection.Get<TrapManager>().GetTrapByStringId("T000");
             ManagerCollection.Get<DefenseSetupManager>().GetCurrentDefenseSetup().AssignTrap(trap.Definition.ID, 0, 1);
+            GrantTrap("T002", 1);                                // the frost trap, in the first room
+            ManagerCollection.Get<DefenseSetupManager>().GetCurrentDefenseSetup().AssignTrap("T002", 0, 0);
             RunFor(0.5f);
             Assert.Equal(0, trap.EnvironmentIndex);
             Assert.Equal(1, trap.RoomIndex);
@@ -59,6 +61,7 @@ namespace Game.Tests
             ManagerCollection.Get<AuditManager>().StartAudit();
             var raid = ManagerCollection.Get<RaidManager>().GetCurrentRaid();
             var raiders = new List<Raider>(raid.RaidingParty.AliveRaiders);
+            Assert.True(RunUntil(() => raiders.Exists(r => r.RoomIndex == 0 && r.CurrentState == Raider.State.Stunned), 10), "the frost trap did not stun a raider");
             Assert.True(RunUntil(() => trap.Charges < maxCharges, 10), "the trap never fired");
             var firedAt = System.DateTime.UtcNow;
             Assert.Equal(trap.RechargeTimePerCharge, trap.CalculateRemainingSecondsToFullyRecharge(), 1.0);
