@@ -116,9 +116,9 @@ namespace Game.Tests
             ReadyForPvP();
             var pvp = App.Get<PVPAttackRaidManager>();
 
-            // The first opponent is the first bot of the data, with its defenders in three rooms of one location.
+            // The first opponent is the first bot of the data, with its defenders in the rooms of one location.
             StartAttack();
-            Assert.Equal(new[] { "M000", "M000", "M001" }, OpponentDefenders());
+            Assert.Equal(new[] { "M000", "", "M001" }, OpponentDefenders());
             Assert.Equal("Goblin King", pvp.GetOpponentName());
             // The attackers broke through all three rooms: a win, three rooms scored and three keys.
             Assert.Equal("3 points, +3 keys", FightToTheEnd(pvp));
@@ -175,7 +175,7 @@ namespace Game.Tests
             for (int attempt = 0; attempt < 2; attempt++)
             {
                 StartAttack();
-                Assert.Equal(new[] { "M000", "M000", "M001" }, OpponentDefenders());
+                Assert.Equal(new[] { "M000", "", "M001" }, OpponentDefenders());
                 Forfeit(pvp);
                 Assert.Null(Popups.GetCurrentPopup<AttackResultsPopup>());
                 Assert.Equal(0, server.Score(eventId, App.LoadedPCubedID));
@@ -205,8 +205,9 @@ namespace Game.Tests
             slot.OnClicked();
 
             // The fireball hits the opponent's dungeon: it burns the defender of the raided room, and
-            // the party's only card is used up.
+            // the party's only card is used up. No defender holds two rooms, so none is burnt twice.
             Assert.True(defender.Health < health, "the spell did not hurt the raided room's defender");
+            Assert.Equal(3, OpponentDefenders().Distinct().Count());
             Assert.Null(slot.Item);
         }
 
