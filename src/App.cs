@@ -78,13 +78,16 @@ public partial class App : MonoBehaviour, IManagerCollection
     /// party (five raiders and three cards, as the picker's decks hold); the matchmaking, the hub and
     /// the player's level details show the players' level emblems; a leaderboard row an emblem and a
     /// logo and flag per faction; the collection's location panels a banner each; the courier's popup
-    /// names its two choices; a language row shows its language's name; a store item shows its price.
+    /// names its two choices; a language row shows its language's name; a store item shows its price;
+    /// the gem conversions their gem price.
     /// </summary>
     private static readonly Dictionary<string, int> s_sceneArrays = new Dictionary<string, int>
     {
         { "TapDamageAnimator.m_images", 1 },
         { "PVPRaidUI.m_emblems", 1 },
         { "LanguageToggle.m_languageNames", 1 },
+        { "ConvertGemsToGoldPopup.m_premiumTexts", 1 },
+        { "ConvertGemsToKeysPopup.m_premiumTexts", 1 },
         { "MonsterCollectionDungeonBanner.m_dungeonBanners", CharacterSortUtility.LOCATIONS.Length },
         { "PlayerLevelDetailsPopulator.m_levelEmblems", 1 },
         { "CourierSpellMenu.m_choiceTexts", 2 },
@@ -714,6 +717,7 @@ public partial class App : MonoBehaviour, IManagerCollection
     {
         GameObject part = m_scene.Find(path).gameObject;
         GameObject button = part;
+        bool labelled = part.GetComponent<DKCButton>() != null;
         part.SetActive(false);
         foreach (Type type in components)
         {
@@ -732,6 +736,12 @@ public partial class App : MonoBehaviour, IManagerCollection
                 SetField(component, component is GameAreaAnimBool ? "m_animFlag" : "m_animParameter", value);
             }
             JoinReferences(component, 1);
+        }
+        // A bottom bar button's DKCButton, which its GameAreaButton brings, holds its label as a placeholder's does.
+        if (!labelled && part.GetComponent<DKCButton>() != null)
+        {
+            DKCButtonContents(part);
+            JoinReferences(part.transform.Find("Label").GetComponent<Text>(), 1);
         }
         if (handler != null)
         {

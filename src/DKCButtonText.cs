@@ -6,6 +6,7 @@ using UnityEngine.UI;
 /// <summary>
 /// Pairs a button state with a Text or a SmartText. Each constructor fills only one of them.
 /// </summary>
+[System.Serializable]
 public class DKCButtonText
 {
     [SerializeField]

@@ -124,8 +124,8 @@ namespace UnityEngine
                 var value = f.GetValue(from);
                 Object mapped;
                 if (map != null && value is Object && map.TryGetValue((Object)value, out mapped)) value = mapped;
-                else if (map != null && (value is Array || value is IList) && typeof(Object).IsAssignableFrom(ElementType(value.GetType()))) value = CopyReferences((IList)value, map);
-                else if (value != null && !(value is Object) && !(value is IEnumerable) && value.GetType().IsClass && value.GetType().IsSerializable)
+                else if ((value is Array || value is IList) && (map != null && typeof(Object).IsAssignableFrom(ElementType(value.GetType())) || IsValueClass(ElementType(value.GetType())))) value = CopyList((IList)value, map);
+                else if (value != null && IsValueClass(value.GetType()))
                 {
                     var copy = Activator.CreateInstance(value.GetType(), true);
                     CopySerializedFields(value, copy, map);
@@ -140,14 +140,26 @@ namespace UnityEngine
             return listType.IsArray ? listType.GetElementType() : listType.IsGenericType ? listType.GetGenericArguments()[0] : typeof(object);
         }
 
-        /// <summary>An array or list of object references is copied, each reference into the copied hierarchy remapped.</summary>
-        static IList CopyReferences(IList source, Dictionary<Object, Object> map)
+        static bool IsValueClass(Type type)
+        {
+            return type.IsClass && type.IsSerializable && type != typeof(object) && !typeof(Object).IsAssignableFrom(type) && !typeof(IEnumerable).IsAssignableFrom(type);
+        }
+
+        /// <summary>An array or list of object references is copied, each reference into the copied hierarchy remapped;
+        /// one of serializable class values, each value copied as an instance of its own, made without a constructor as the engine does.</summary>
+        static IList CopyList(IList source, Dictionary<Object, Object> map)
         {
             var copy = source is Array ? (IList)Array.CreateInstance(source.GetType().GetElementType(), source.Count) : (IList)Activator.CreateInstance(source.GetType());
             for (int i = 0; i < source.Count; i++)
             {
                 Object item = source[i] as Object, mapped;
                 object value = item != null && map.TryGetValue(item, out mapped) ? mapped : source[i];
+                if (value != null && IsValueClass(value.GetType()))
+                {
+                    object element = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(value.GetType());
+                    CopySerializedFields(value, element, map);
+                    value = element;
+                }
                 if (copy is Array) copy[i] = value; else copy.Add(value);
             }
             return copy;

@@ -30,6 +30,14 @@ namespace Game.Tests
             state.OnBuyButton();
         }
 
+        /// <summary>The price that the purchase button of the room's state on screen shows on its label.</summary>
+        static string Price(App app, int index)
+        {
+            RoomUI room = Room(app, index);
+            RoomUIState state = room.IsPurchased ? (RoomUIState)room.PurchasedState : room.GetComponentInChildren<RoomUIUnpurchasedState>(true);
+            return state.transform.Find("m_purchaseButton/Label").GetComponent<UnityEngine.UI.Text>().text;
+        }
+
         static void GiveGold(double amount)
         {
             Gold.Add(amount, EconomyTracking.Context.Debug);
@@ -62,10 +70,13 @@ namespace Game.Tests
         public void TheRoomButtonsBuyAndUpgradeRoomsForTheirPriceAndRefuseWhenGoldIsShort()
         {
             App app = Boot();
+            Assert.Equal("1.000", Price(app, 0));
 
             PressBuy(app, 0);
             Assert.Equal(1, Generators.GetGenerator(0, 0).Count);
             Assert.Equal(0, Gold.Value);
+            Assert.Equal("1.070", Price(app, 0));
+            Assert.Equal("60.000", Price(app, 1));
 
             // Short of the upgrade's price: nothing is spent or bought.
             GiveGold(1);

@@ -202,10 +202,12 @@ namespace Game.Tests
             gems.Spend(gems.Value, EconomyTracking.Context.Debug);
             Find<TopBar>("m_topbar").OnHardCurrencyClicked();
             RunFor(0.5f);
+            Assert.Equal("100", Find<MonsterChest>("GoldenChest").GetComponentInChildren<DKCButton>().GetComponentInChildren<UnityEngine.UI.Text>().text);
             Find<MonsterChest>("GoldenChest").OnBuyButton();
             RunFor(0.3f);
             var info = Scenes.GetCurrentPopup<ChestInfoPopup>();
             Assert.Equal(DKCButton.ButtonStates.Normal, Find<DKCButton>("m_gemBuyButton").CurrentState);
+            Assert.Equal("<img=premium/> 100", Find<DKCButton>("m_gemBuyButton").GetComponentInChildren<UnityEngine.UI.Text>().text);
             info._PurchasedPressed();
             RunFor(0.3f);
             Assert.Equal(PopupType.NotEnoughGems, Scenes.CurrentPopupType);   // short of gems: nothing bought

@@ -115,6 +115,7 @@ namespace Game.Tests
             Convert("G2G_S");
 
             // G2G_S: 10 gems for 60 minutes of output; the rooms earn a little more meanwhile.
+            Assert.Equal("10", GemPrice("G2G_S"));
             Assert.Equal(5, gems.Value);
             Assert.InRange(gold.Value - goldBefore, perSecond * 3600, perSecond * 3610);
             goldBefore = gold.Value;
@@ -183,6 +184,7 @@ namespace Game.Tests
             Assert.IsType<NotEnoughGemsPopup>(Convert("G2K_S"));
 
             // G2K_S: 20 gems for 5 keys.
+            Assert.Equal("20", GemPrice("G2K_S"));
             Assert.Equal(10, gems.Value);
             Assert.Equal(keysBefore + 5, keys.Value);
         }
@@ -288,10 +290,17 @@ namespace Game.Tests
             Assert.True(RunUntil(() => scenes.GetCurrentPopup<Popup>() is ConvertGemsToGoldPopup || scenes.GetCurrentPopup<Popup>() is ConvertGemsToKeysPopup, 5));
             RunFor(0.2f);
             var popup = scenes.CurrentPopup;
+            Assert.Equal("<img=premium/> " + GemPrice(tile), popup.transform.Find("m_premiumTexts0").GetComponent<MelriLor.UI.SmartText>().text);
             if (popup is ConvertGemsToGoldPopup) ((ConvertGemsToGoldPopup)popup)._ConvertPressed();
             else ((ConvertGemsToKeysPopup)popup)._ConvertPressed();
             Assert.True(RunUntil(() => !ReferenceEquals(scenes.CurrentPopup, popup) && !scenes.IsLoadInProgress, 5));
             return scenes.CurrentPopup;
+        }
+
+        /// <summary>The gems a conversion tile's button shows on its label.</summary>
+        static string GemPrice(string tile)
+        {
+            return Find<GemConversionItemPopulator>(tile).GetComponentInChildren<DKCButton>().GetComponentInChildren<UnityEngine.UI.Text>().text;
         }
 
         /// <summary>Days pass on the server's clock and in the game, in frames of four hours.</summary>
