@@ -53,7 +53,8 @@ public partial class App : MonoBehaviour, IManagerCollection
     /// <summary>
     /// The components of the prefabs that a field declares by a base type or as a bare GameObject,
     /// and of scene objects that hold another component beside the declared one (the player's own
-    /// leaderboard row shows the name the player taps to change), by owner and field.
+    /// leaderboard row shows the name the player taps to change; the top bar's wallets and its offer
+    /// icons), by owner and field.
     /// </summary>
     private static readonly Dictionary<string, Type[]> s_prefabKinds = new Dictionary<string, Type[]>
     {
@@ -69,6 +70,9 @@ public partial class App : MonoBehaviour, IManagerCollection
         { "MonsterCollectionDungeon.m_trapCardTemplate", new[] { typeof(RectTransform), typeof(TrapCollectionCell) } },
         { "MonsterCollectionDungeon.m_spellCardTemplate", new[] { typeof(RectTransform), typeof(SpellCardCollectionCell) } },
         { "LeaderboardPopulator.m_localEntry", new[] { typeof(LocalLeaderboardEntryPopulator), typeof(PVPPlayerNamePopulator) } },
+        { "TopBar.m_walletContainer", new[] { typeof(RectTransform), typeof(WalletWatcher) } },
+        { "TopBar.m_limitedTimeOfferContainer", new[] { typeof(RectTransform), typeof(LimitedTimeOfferDisplaySpawner) } },
+        { "LimitedTimeOfferDisplaySpawner.m_defaultIconVisualsTemplate", new[] { typeof(RectTransform), typeof(LimitedTimeOfferDisplayVisuals) } },
     };
 
     /// <summary>
@@ -78,7 +82,8 @@ public partial class App : MonoBehaviour, IManagerCollection
     /// party (five raiders and three cards, as the picker's decks hold); the matchmaking, the hub and
     /// the player's level details show the players' level emblems; a leaderboard row an emblem and a
     /// logo and flag per faction; the collection's location panels a banner each; the courier's popup
-    /// names its two choices; a language row shows its language's name; a store item shows its price.
+    /// names its two choices; a language row shows its language's name; a store item shows its price;
+    /// the collection's tabs a badge each.
     /// </summary>
     private static readonly Dictionary<string, int> s_sceneArrays = new Dictionary<string, int>
     {
@@ -97,6 +102,9 @@ public partial class App : MonoBehaviour, IManagerCollection
         { "LeaderboardEntryPopulator.m_factionLogos", 4 },
         { "LeaderboardEntryPopulator.m_factionFlags", 4 },
         { "StoreItemText.m_costText", 1 },
+        { "MonsterCollectionPopup.m_monsterTabBadges", 1 },
+        { "MonsterCollectionPopup.m_spellCardTabBadges", 1 },
+        { "MonsterCollectionPopup.m_trapTabBadges", 1 },
     };
 
     /// <summary>
@@ -116,16 +124,16 @@ public partial class App : MonoBehaviour, IManagerCollection
     /// The game scene's parts that follow a game area, as the scene holds them: the object, its area,
     /// the components, the child a hider shows or the parameter an animator's bool is, and the handler
     /// its button calls: the bottom bar's section buttons and the wheel's button (disabled while their
-    /// area is locked, a call to action while it is one), the missions and free chest buttons (hidden
-    /// while locked), the multibuy button's hit area, the settings button's inbox badge and the
-    /// location arrows.
+    /// area is locked, a call to action while it is one; the Monsters and PVP ones with their badges),
+    /// the missions and free chest buttons (hidden while locked), the multibuy button's hit area, the
+    /// settings button's inbox badge and the location arrows.
     /// </summary>
     private static readonly (string Path, GameAreas Area, Type[] Components, string Value, string Handler)[] s_gameAreaParts =
     {
         ("m_bottombar/CEO", GameAreas.Prestige, new[] { typeof(Button), typeof(GameAreaButton), typeof(GameAreaCTAAnimBool) }, "CTA", "OnPrestigeClicked"),
-        ("m_bottombar/Monsters", GameAreas.MonsterCollection, new[] { typeof(Button), typeof(GameAreaButton), typeof(GameAreaCTAAnimBool) }, "CTA", "OnMonstersClicked"),
+        ("m_bottombar/Monsters", GameAreas.MonsterCollection, new[] { typeof(Button), typeof(GameAreaButton), typeof(GameAreaCTAAnimBool), typeof(BadgeUI), typeof(MonsterCollectionBadging) }, "CTA", "OnMonstersClicked"),
         ("m_bottombar/Store", GameAreas.IAPStore, new[] { typeof(Button), typeof(GameAreaButton), typeof(GameAreaCTAAnimBool) }, "CTA", "OnStoreClicked"),
-        ("m_bottombar/PVP", GameAreas.PvPRaids, new[] { typeof(Button), typeof(GameAreaButton), typeof(GameAreaCTAAnimBool) }, "CTA", "OnRaidsClicked"),
+        ("m_bottombar/PVP", GameAreas.PvPRaids, new[] { typeof(Button), typeof(GameAreaButton), typeof(GameAreaCTAAnimBool), typeof(BadgeUI), typeof(PVPBadging) }, "CTA", "OnRaidsClicked"),
         ("m_topbar/m_superChargerDisplay/m_button", GameAreas.IVIWheel, new[] { typeof(GameAreaButton) }, null, "OnSuperChargerClicked"),
         ("MissionButton", GameAreas.Missions, new[] { typeof(GameAreaHider) }, "m_button", "OnMissionButtonClicked"),
         ("FreeChestPopulator", GameAreas.FreeChest, new[] { typeof(GameAreaHider) }, "m_collectButton", "_Open"),

@@ -314,7 +314,8 @@ public class LimitedTimeOfferManager : MonoBehaviour, IProfileDelegate, IInitial
             return;
         }
             
-        m_popupController.QueueToDisplayOfferPopup(offer, origin);
+        // A tap on the offer's icon shows its popup at once, however often it has shown before.
+        m_popupController.QueueToDisplayOfferPopup(offer, origin, origin == LimitedTimeOfferPopup.Origin.icon);
     }
 
     /// <summary>

@@ -30,6 +30,12 @@ namespace Game.Tests
             state.OnBuyButton();
         }
 
+        /// <summary>The top bar's label of a currency: of the wallets, or of the gold earned a second.</summary>
+        static string Label(App app, string display, Currency currency)
+        {
+            return app.GetComponentsInChildren<WalletWatcher>().Single().transform.Find(display + "/" + currency).GetComponent<UnityEngine.UI.Text>().text;
+        }
+
         static void GiveGold(double amount)
         {
             Gold.Add(amount, EconomyTracking.Context.Debug);
@@ -42,10 +48,16 @@ namespace Game.Tests
             Assert.Equal(1, Gold.Value);
 
             // The first room of the first location costs the starting gold and pays 1 a second.
+            // The top bar shows the gold as it is spent and earned, and what the rooms earn a second.
+            Assert.Equal("1", Label(app, "m_currentDisplay", Currency.SoftCurrency));
             PressBuy(app, 0);
             Assert.Equal(0, Gold.Value);
+            RunFor(Frame);
+            Assert.Equal("0", Label(app, "m_currentDisplay", Currency.SoftCurrency));
             RunFor(10.5f);
             Assert.Equal(10, Gold.Value);
+            Assert.Equal("10", Label(app, "m_currentDisplay", Currency.SoftCurrency));
+            Assert.Equal("1", Label(app, "m_goldPerSecondDisplay", Currency.SoftCurrency));
 
             // An hour passes between the quit and the next start.
             RestartAnHourLater();

@@ -110,15 +110,20 @@ namespace Game.Tests
         public void TheCollectionShowsEachLocationsCardsAndAnOwnedDefenderLevelsUpOnItsInfoPanelAndIsSharedToThePhone()
         {
             Boot();
+            App.Get<GameAreaManager>().UnlockArea(GameAreas.MonsterCollection);   // as its tutorial step unlocks it
             Grant(new RewardContent(characters: One("M000", 5)));
             var defender = App.Get<CharacterManager>().GetDefenderByStringId("M000");
 
             var bar = Object.FindObjectOfType<BottomBar>();
+            System.Func<string, bool> badgeShown = badge => bar.transform.Find("Monsters/" + badge).gameObject.activeSelf;
+            Assert.True(badgeShown("m_newBadge"));                            // the Monsters button's badge: a new defender
             bar.OnMonstersPressed(true);                                       // the button's press, release and click
             bar.OnMonstersPressed(false);
             bar.OnMonstersClicked();
             RunFor(0.5f);
             var collection = Scenes.GetCurrentPopup<MonsterCollectionPopup>();
+            Assert.True(badgeShown("m_countBadge"));                          // seen, it is one to level, as its tab's badge shows
+            Assert.True(collection.transform.Find("m_monsterTabBadges0/m_countBadge").gameObject.activeSelf);
             Assert.Equal(PopupType.MonsterManagement, Scenes.CurrentSectionType);
             var cards = Object.FindObjectsOfType<MonsterCollectionCell>().Where(c => c.Defender != null).ToList();
             Assert.NotEmpty(cards);

@@ -67,8 +67,21 @@ namespace Game.Tests
             // The server's inbox gives every player a limited-time offer, the starter pack, for its three days.
             Server().AddMessage(0, (int)InboxMessageType.LimitedTimeOffer, new System.Collections.Generic.Dictionary<string, object> { { "EventID", "FirstTimeOffer" }, { "ProductID", "StarterPack" } },
                 Server().Now + 3 * 24 * 3600);
-            Boot(Server().Url);
+            BootAfterTheTutorial(Server().Url);
             Assert.True(RunUntil(() => ManagerCollection.Get<LimitedTimeOfferManager>().GetTodaysOffers().Count == 1, 10));
+            // The top bar's icon shows the offer's time left; a tap on it opens the offer.
+            var scenes = ManagerCollection.Get<SceneTransitionManager>();
+            Func<LimitedTimeOfferPopup> popup = () => scenes.GetCurrentPopup<LimitedTimeOfferPopup>();
+            RunFor(1.1f);                                                      // the timer's text changes each second
+            Assert.Null(popup());
+            var icon = UnityEngine.Object.FindObjectsOfType<LimitedTimeOfferDisplayVisuals>().Single();
+            Assert.True(icon.m_timerParent.activeInHierarchy);
+            Assert.Equal("2d 23h", icon.m_timerText.text);
+            FrameLoop.Tap(icon.m_button.gameObject);
+            Assert.True(RunUntil(() => popup() != null && popup().Offer != null, 5));
+            Assert.Equal("StarterPack", popup().Offer.ProductId);
+            popup()._Close();
+            RunFor(0.3f);
             var store = OpenStore(boot: false);
             var gems = Wallet(Currency.PremiumCurrency);
             double start = gems.Value;
