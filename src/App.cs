@@ -233,6 +233,9 @@ public partial class App : MonoBehaviour, IManagerCollection
                 ((IInitialised)manager).Initialise();
             }
         }
+        // The loading screen shows over the rest of the load, from as soon as the scene manager is set up.
+        SceneTransitionManager sceneTransitionManager = GetManager<SceneTransitionManager>();
+        sceneTransitionManager.ChangeToScreen(SceneTransitionManager.ScreenType.Loading);
         // The HUD's multibuy button (how many counts a room's purchase button buys) reads the
         // dungeon's context, so it wakes once the dungeon is set up.
         GameObject multibuy = new GameObject("MultiplierButton");
@@ -272,8 +275,10 @@ public partial class App : MonoBehaviour, IManagerCollection
         CurrentLoadStep = LoadStep.ConnectToRemoteConfig;
         yield return null;
 
-        // The game screen opens over the start, so that the popups of the steps below open on it.
-        SceneTransitionManager sceneTransitionManager = GetManager<SceneTransitionManager>();
+        // The game screen opens over the start (once the loading screen has loaded), so that the popups
+        // of the steps below open on it.
+        yield return new WaitWhile(() => sceneTransitionManager.IsLoadInProgress);
+        string loadingScreen = sceneTransitionManager.CurrentScreenName;
         sceneTransitionManager.ChangeToScreen(SceneTransitionManager.ScreenType.Game);
         yield return new WaitWhile(() => sceneTransitionManager.IsLoadInProgress);
 
@@ -300,6 +305,8 @@ public partial class App : MonoBehaviour, IManagerCollection
         GetManager<IntroPopupManager>().OnGameStart();
 
         CurrentLoadStep = LoadStep.Done;
+        // The loading screen gives way to the game.
+        sceneTransitionManager.UnloadScreen(loadingScreen);
         GetManager<SessionTracking>().BootFinished();
         Debug.Log("App: started");
     }

@@ -1,4 +1,6 @@
 using MelriLor.Core.Storage;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
@@ -6,9 +8,22 @@ namespace Game.Tests
     public class StartTests : GameRun
     {
         [Fact]
-        public void TheGameStartsOverTheShippedDataWithEveryManagerReachableAndKeepsWhatItSaved()
+        public void TheGameStartsOverTheShippedDataBehindALoadingScreenWithEveryManagerReachableAndKeepsWhatItSaved()
         {
-            Boot();
+            var server = StartServer();
+            MelriLor.Core.ConfigManager.Instance.GetConfig<MelriLor.PCubed.ConnectionConfig>().ServerURL = server.Url;
+            MelriLor.Core.ConfigManager.Instance.GetConfig<AppServer.ConnectionConfig>().ServerURL = server.Url;
+            new GameObject("App").AddComponent<App>();
+            LoadingScreen loading = null;
+            System.Func<string, string> shown = text => loading.transform.Find(text).GetComponent<Text>().text;
+            Assert.True(RunUntil(() => (loading = Object.FindObjectOfType<LoadingScreen>()) != null && shown("m_text").EndsWith("%"), 30));
+            Assert.False(App.HasInitialized);                                   // during the load: its percent, the version, the player's id
+            Assert.StartsWith("v" + UnityEngine.Application.version + " (", shown("m_appVersionText"));
+            Assert.True(App.LoadedPCubedID > 0);
+            Assert.Equal("MelriLorPlus ID: " + App.LoadedPCubedID, shown("m_pCubeIDText"));
+            Assert.True(RunUntil(() => App.HasInitialized, 30));
+            RunFor(Frame);
+            Assert.True(loading == null);                                       // gone once the start is done
 
             Assert.Equal(App.LoadStep.Done, App.CurrentLoadStep);
             Assert.NotNull(ManagerCollection.Get<Profile>());
