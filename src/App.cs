@@ -345,7 +345,7 @@ public partial class App : MonoBehaviour, IManagerCollection
             typeof(SessionTracking), typeof(GameAreaManager), typeof(MelriLor.Store.StoreManager),
             typeof(SceneTransitionManager), typeof(UserInterfaceManager), typeof(TutorialManager), typeof(InputManager),
             typeof(IntroPopupManager), typeof(BackButtonManager),
-            typeof(AudioManager), typeof(SoundManager), typeof(MusicManager),
+            typeof(AudioManager), typeof(SoundManager), typeof(MusicManager), typeof(GameSceneInitialiser),
             typeof(RemoteSettingsManager), typeof(RestrictionsManager), typeof(DatabaseManager), typeof(MiscValuesManager),
             typeof(CurrencyGeneratorManager), typeof(TapDamageManager), typeof(PrestigeManager), typeof(TrophyManager),
             // Data loads in this order: the defence setups index the defender and trap lists, so they come after.
@@ -393,6 +393,9 @@ public partial class App : MonoBehaviour, IManagerCollection
                 JsonUtility.FromJsonOverwrite(sceneValues.text, component);
             }
         }
+        // The game scene's initialiser sets up the scene objects it lists: the music controller.
+        MusicController musicController = (MusicController)GetField(GetManager<MusicManager>(), "m_musicController");
+        ((List<GameObject>)GetField(GetManager<GameSceneInitialiser>(), "m_objectsToInitialise")).Add(musicController.gameObject);
         foreach (CourierPresent courier in m_templates.GetComponentsInChildren<CourierPresent>(true))
         {
             BuildCourierBox(courier);

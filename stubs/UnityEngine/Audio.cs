@@ -1,5 +1,6 @@
 // Stand-in for the engine's audio: AudioSource, AudioClip, AudioListener and UnityEngine.Audio's mixer types.
-// Settings are held; no sound is played, so a source never reports itself playing.
+// Settings are held; no sound is played: a source given a clip plays it from Play until Stop (the
+// stand-in's clips have no end), and is not playing while paused.
 using System.Collections.Generic;
 using UnityEngine.Audio;
 
@@ -21,10 +22,12 @@ namespace UnityEngine
     public sealed class AudioSource : Behaviour
     {
         readonly Dictionary<AudioSourceCurveType, AnimationCurve> m_curves = new Dictionary<AudioSourceCurveType, AnimationCurve>();
+        bool m_playing;
+        bool m_paused;
 
         public AudioClip clip { get; set; }
         public AudioMixerGroup outputAudioMixerGroup { get; set; }
-        public bool isPlaying { get { return false; } }
+        public bool isPlaying { get { return m_playing && !m_paused; } }
         public bool loop { get; set; }
         public bool playOnAwake { get; set; } = true;
         public float volume { get; set; } = 1f;
@@ -38,11 +41,11 @@ namespace UnityEngine
         public float spread { get; set; }
         public float spatialBlend { get; set; }
 
-        public void Play() { }
+        public void Play() { m_playing = clip != null; m_paused = false; }
         public void PlayOneShot(AudioClip clip) { }
-        public void Stop() { }
-        public void Pause() { }
-        public void UnPause() { }
+        public void Stop() { m_playing = m_paused = false; }
+        public void Pause() { m_paused = true; }
+        public void UnPause() { m_paused = false; }
         public void SetCustomCurve(AudioSourceCurveType type, AnimationCurve curve) { m_curves[type] = curve; }
         public AnimationCurve GetCustomCurve(AudioSourceCurveType type) { AnimationCurve c; return m_curves.TryGetValue(type, out c) ? c : new AnimationCurve(); }
     }

@@ -90,7 +90,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheSettingsButtonTogglesThePopupAPopupUnderAnotherCannotCloseAndTheInboxTabTakesTheFirstBackAndSoundSettingsAreKept()
+        public void TheSettingsButtonTogglesThePopupAPopupUnderAnotherCannotCloseAndTheInboxTabTakesTheFirstBackSoundSettingsAreKeptAndTheMusicFollowsTheMute()
         {
             BootAfterTheTutorial();
             var topBar = Find<TopBar>("m_topbar");
@@ -122,6 +122,8 @@ namespace Game.Tests
             Back();
             Assert.False(Scenes.IsPopupVisible);
             Assert.True(bottomBar.activeInHierarchy);
+            var music = Find<MusicController>("m_musicController");
+            Assert.Equal(MusicKey.Dungeon, music.CurrentTrackType);           // back in the dungeon: the game's music
 
             topBar.OnSettingsClicked();
             RunFor(0.2f);
@@ -137,6 +139,19 @@ namespace Game.Tests
             Assert.True(App.Get<AudioManager>().MusicMuted);
             Assert.False(App.Get<AudioManager>().SoundsMuted);
             Assert.Equal(0.25f, App.Get<AudioManager>().GetChannel(VolumeControl.Channel.SFX).GetVolumePercent(), 2);
+            music = Find<MusicController>("m_musicController");
+            topBar = Find<TopBar>("m_topbar");
+            topBar.OnSettingsClicked();
+            RunFor(0.2f);
+            topBar.OnSettingsClicked();
+            RunFor(0.2f);
+            Assert.Equal(MusicKey.NotPlaying, music.CurrentTrackType);        // back in the dungeon with the music muted: none plays
+            topBar.OnSettingsClicked();
+            RunFor(0.2f);
+            Find<UnityEngine.UI.Toggle>("MusicMute").isOn = false;
+            Assert.Equal(MusicKey.Dungeon, music.CurrentTrackType);           // unmuted, it plays again
+            RunFor(2.5f);
+            Assert.Equal(MusicPlayer.PlayerState.Playing, music.GetComponentInChildren<MusicPlayer>().CurrentState);   // faded in, its song plays on
         }
 
         [Fact]
