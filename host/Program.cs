@@ -10,6 +10,7 @@
 //   pause | resume                                       the OS sending the app to the background and back
 //   back                                                 the device's back key
 //   touch <N>                                            holds N fingers still on the screen (0 lifts them)
+//   swipe left|right <GameObject>                        swipes a finger across the middle of the screen over that object, leftwards or rightwards
 //   quit
 using System;
 using System.Collections.Concurrent;
@@ -87,6 +88,10 @@ static class Program
                 if (words.Length < 2) break;
                 Click(words[1]);
                 return;
+            case "swipe":
+                if (words.Length < 3 || (words[1] != "left" && words[1] != "right")) break;
+                Swipe(words[2], words[1] == "left");
+                return;
             case "call":
                 if (words.Length < 4) break;
                 Call(words[1], words[2], words[3], words.Length > 4 ? words[4] : null);
@@ -117,9 +122,23 @@ static class Program
     /// <summary>Taps the active object named so, or whose path ends so, as a finger would.</summary>
     static void Click(string path)
     {
-        var target = UnityEngine.Object.FindObjectsOfType<Transform>().FirstOrDefault(t => PathOf(t).EndsWith("/" + path));
+        var target = FindActive(path);
         if (target == null) { Console.WriteLine("no " + path); return; }
         FrameLoop.Tap(target.gameObject);
+    }
+
+    /// <summary>Swipes a finger across the middle of the screen over the active object named so, or whose path ends so.</summary>
+    static void Swipe(string path, bool leftwards)
+    {
+        var target = FindActive(path);
+        if (target == null) { Console.WriteLine("no " + path); return; }
+        float y = Screen.height / 2f, right = Screen.width * 0.75f, left = Screen.width * 0.25f;
+        FrameLoop.Swipe(target.gameObject, new Vector2(leftwards ? right : left, y), new Vector2(leftwards ? left : right, y));
+    }
+
+    static Transform FindActive(string path)
+    {
+        return UnityEngine.Object.FindObjectsOfType<Transform>().FirstOrDefault(t => PathOf(t).EndsWith("/" + path));
     }
 
     /// <summary>The object's path from its root, "/m_topbar/m_superChargerDisplay/m_button".</summary>

@@ -417,11 +417,11 @@ public partial class App : MonoBehaviour, IManagerCollection
 
     /// <summary>
     /// The dungeon view: the environment under its scroll view, camera scroll and swipe input (a tap
-    /// on a raider holds the swipe off).
+    /// on a raider holds the swipe off), whose swipe across the scroll view moves between locations.
     /// </summary>
     private void BuildDungeon(GameObject root)
     {
-        GameObject dungeon = Add(root, "Dungeon", typeof(SproingyScrollRect), typeof(CameraScroll), typeof(SwipeController));
+        GameObject dungeon = Add(root, "Dungeon", typeof(SproingyScrollRect), typeof(CameraScroll), typeof(SwipeController), typeof(SwipeGesture));
         GameObject environment = Add(dungeon, "Environment", typeof(EnvironmentManager), typeof(EnvironmentConstructor));
         Add(environment, "Rooms", typeof(RoomCollection));
     }

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 /// reports whether the player is dragging it. A drag moves the normalized position by the pointer
 /// movement over the scrollable length, kept within 0..1.
 /// </summary>
-public class SproingyScrollRect : ScrollRect
+public class SproingyScrollRect : ScrollRect, IBeginDragHandler, IDragHandler, IEndDragHandler
 {
     [SerializeField]
     private bool m_canScroll = true;

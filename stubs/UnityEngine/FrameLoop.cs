@@ -1,7 +1,7 @@
 // The engine's frame loop, as a stand-in: one Step advances one frame of a given length
-// (Start, Update, Invoke, coroutines, LateUpdate, the canvas update (the marked UI layouts, then the
-// dirty graphics), end of frame, deferred Destroy), plus the coroutine machinery, the yield
-// instructions and Time. The host and the tests drive it.
+// (a swiping finger's step, Start, Update, Invoke, coroutines, LateUpdate, the canvas update (the
+// marked UI layouts, then the dirty graphics), end of frame, deferred Destroy), plus the coroutine
+// machinery, the yield instructions and Time. The host and the tests drive it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -30,6 +30,7 @@ namespace UnityEngine
         {
             Time.Advance(deltaTime);
             foreach (var op in s_pending.ToArray()) if (op.isDone) s_pending.Remove(op);
+            if (s_gesture.Count > 0) s_gesture.Dequeue()();
             foreach (var b in LiveBehaviours())
                 if (b.m_awakened && !b.m_started) { b.m_started = true; Messages.Send(b, "Start"); }
             foreach (var b in LiveBehaviours()) if (b.m_started) Messages.Send(b, "Update");
@@ -55,6 +56,43 @@ namespace UnityEngine
             foreach (var handler in Handlers<EventSystems.IPointerDownHandler>(target)) handler.OnPointerDown(data);
             foreach (var handler in Handlers<EventSystems.IPointerUpHandler>(target)) handler.OnPointerUp(data);
             foreach (var handler in Handlers<EventSystems.IPointerClickHandler>(target)) handler.OnPointerClick(data);
+        }
+
+        static readonly Queue<Action> s_gesture = new Queue<Action>();
+
+        /// <summary>
+        /// A finger swiped across the object, a step a frame before the frame's updates, as the device
+        /// and the event system report it: the touch begins at from (pointer down), moves to to over the
+        /// frames (the object's drag begins, then follows it) and ends (pointer up, the drag ends); the
+        /// next frame it is lifted.
+        /// </summary>
+        public static void Swipe(GameObject target, Vector2 from, Vector2 to, int frames = 6)
+        {
+            var data = new EventSystems.PointerEventData(EventSystems.EventSystem.current) { position = from };
+            s_gesture.Enqueue(() =>
+            {
+                Input.SetTouch(TouchPhase.Began, from);
+                foreach (var handler in Handlers<EventSystems.IPointerDownHandler>(target)) handler.OnPointerDown(data);
+            });
+            for (int i = 1; i <= frames; i++)
+            {
+                var position = Vector2.Lerp(from, to, (float)i / frames);
+                bool first = i == 1;
+                s_gesture.Enqueue(() =>
+                {
+                    Input.SetTouch(TouchPhase.Moved, position);
+                    data.position = position;
+                    if (first) foreach (var handler in Handlers<EventSystems.IBeginDragHandler>(target)) handler.OnBeginDrag(data);
+                    foreach (var handler in Handlers<EventSystems.IDragHandler>(target)) handler.OnDrag(data);
+                });
+            }
+            s_gesture.Enqueue(() =>
+            {
+                Input.SetTouch(TouchPhase.Ended, to);
+                foreach (var handler in Handlers<EventSystems.IPointerUpHandler>(target)) handler.OnPointerUp(data);
+                foreach (var handler in Handlers<EventSystems.IEndDragHandler>(target)) handler.OnEndDrag(data);
+            });
+            s_gesture.Enqueue(() => Input.HoldFingers(0));
         }
 
         static IEnumerable<T> Handlers<T>(GameObject target)
@@ -103,6 +141,7 @@ namespace UnityEngine
             s_destroys.Clear();
             s_invokers.Clear();
             s_pending.Clear();
+            s_gesture.Clear();
             Resources.ClearCache();
             SceneManagement.SceneManager.Reset();
             UI.CanvasUpdateRegistry.Reset();

@@ -266,7 +266,7 @@ namespace UnityEngine
         public TouchPhase phase { get; set; }
     }
 
-    /// <summary>The device's input: the fingers the host holds down, the keys it presses.</summary>
+    /// <summary>The device's input: the fingers the host holds down or swipes, the keys it presses.</summary>
     public static class Input
     {
         static readonly List<Touch> s_touches = new List<Touch>();
@@ -280,6 +280,11 @@ namespace UnityEngine
         {
             s_touches.Clear();
             for (int i = 0; i < count; i++) s_touches.Add(new Touch { fingerId = i, phase = TouchPhase.Stationary });
+        }
+        internal static void SetTouch(TouchPhase phase, Vector2 position)
+        {
+            s_touches.Clear();
+            s_touches.Add(new Touch { fingerId = 0, phase = phase, position = position });
         }
         static readonly HashSet<KeyCode> s_keysDown = new HashSet<KeyCode>();
         internal static void PressKey(KeyCode key) { s_keysDown.Add(key); }

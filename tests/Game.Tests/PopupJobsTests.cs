@@ -255,7 +255,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheTopBarsArrowMovesToTheNextLocationWhichIsBoughtWithGoldAndAsksForARating()
+        public void TheTopBarsArrowMovesToTheNextLocationWhichIsBoughtWithGoldAndAsksForARatingAndASwipeMovesAsTheArrows()
         {
             BootAfterTheTutorial();
             var gold = SingletonInstance<Profile>.Instance.GetWallet(Currency.SoftCurrency);
@@ -286,6 +286,15 @@ namespace Game.Tests
             Find<TopBar>("m_topbar").NavigationLeftPressed();
             RunFor(1.2f);
             Assert.Equal(0, EnvironmentManager.CurrentEnvironmentIndex);
+
+            var dungeon = Find<SwipeGesture>("Dungeon").gameObject;             // a finger swiped left across the dungeon: the next location
+            FrameLoop.Swipe(dungeon, new Vector2(Screen.width * 0.75f, Screen.height / 2f), new Vector2(Screen.width * 0.25f, Screen.height / 2f));
+            RunFor(1.5f);
+            Assert.Equal(1, EnvironmentManager.CurrentEnvironmentIndex);
+            App.Get<GameAreaManager>().LockArea(GameAreas.LocationNavigation);   // with the navigation locked, a swipe right does nothing
+            FrameLoop.Swipe(dungeon, new Vector2(Screen.width * 0.25f, Screen.height / 2f), new Vector2(Screen.width * 0.75f, Screen.height / 2f));
+            RunFor(1.5f);
+            Assert.Equal(1, EnvironmentManager.CurrentEnvironmentIndex);
         }
     
 
