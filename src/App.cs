@@ -243,6 +243,9 @@ public partial class App : MonoBehaviour, IManagerCollection
                 ((IInitialised)manager).Initialise();
             }
         }
+        // The loading screen shows over the rest of the load, from as soon as the scene manager is set up.
+        SceneTransitionManager sceneTransitionManager = GetManager<SceneTransitionManager>();
+        sceneTransitionManager.ChangeToScreen(SceneTransitionManager.ScreenType.Loading);
         // The HUD's multibuy button (how many counts a room's purchase button buys) reads the
         // dungeon's context, so it wakes once the dungeon is set up.
         GameObject multibuy = new GameObject("MultiplierButton");
@@ -282,8 +285,10 @@ public partial class App : MonoBehaviour, IManagerCollection
         CurrentLoadStep = LoadStep.ConnectToRemoteConfig;
         yield return null;
 
-        // The game screen opens over the start, so that the popups of the steps below open on it.
-        SceneTransitionManager sceneTransitionManager = GetManager<SceneTransitionManager>();
+        // The game screen opens over the start (once the loading screen has loaded), so that the popups
+        // of the steps below open on it.
+        yield return new WaitWhile(() => sceneTransitionManager.IsLoadInProgress);
+        string loadingScreen = sceneTransitionManager.CurrentScreenName;
         sceneTransitionManager.ChangeToScreen(SceneTransitionManager.ScreenType.Game);
         yield return new WaitWhile(() => sceneTransitionManager.IsLoadInProgress);
 
@@ -310,6 +315,8 @@ public partial class App : MonoBehaviour, IManagerCollection
         GetManager<IntroPopupManager>().OnGameStart();
 
         CurrentLoadStep = LoadStep.Done;
+        // The loading screen gives way to the game.
+        sceneTransitionManager.UnloadScreen(loadingScreen);
         GetManager<SessionTracking>().BootFinished();
         Debug.Log("App: started");
     }
@@ -348,7 +355,7 @@ public partial class App : MonoBehaviour, IManagerCollection
             typeof(SessionTracking), typeof(GameAreaManager), typeof(MelriLor.Store.StoreManager),
             typeof(SceneTransitionManager), typeof(UserInterfaceManager), typeof(TutorialManager), typeof(InputManager),
             typeof(IntroPopupManager), typeof(BackButtonManager),
-            typeof(AudioManager), typeof(SoundManager), typeof(MusicManager),
+            typeof(AudioManager), typeof(SoundManager), typeof(MusicManager), typeof(GameSceneInitialiser),
             typeof(RemoteSettingsManager), typeof(RestrictionsManager), typeof(DatabaseManager), typeof(MiscValuesManager),
             typeof(CurrencyGeneratorManager), typeof(TapDamageManager), typeof(PrestigeManager), typeof(TrophyManager),
             // Data loads in this order: the defence setups index the defender and trap lists, so they come after.
@@ -396,6 +403,9 @@ public partial class App : MonoBehaviour, IManagerCollection
                 JsonUtility.FromJsonOverwrite(sceneValues.text, component);
             }
         }
+        // The game scene's initialiser sets up the scene objects it lists: the music controller.
+        MusicController musicController = (MusicController)GetField(GetManager<MusicManager>(), "m_musicController");
+        ((List<GameObject>)GetField(GetManager<GameSceneInitialiser>(), "m_objectsToInitialise")).Add(musicController.gameObject);
         foreach (CourierPresent courier in m_templates.GetComponentsInChildren<CourierPresent>(true))
         {
             BuildCourierBox(courier);
@@ -417,11 +427,11 @@ public partial class App : MonoBehaviour, IManagerCollection
 
     /// <summary>
     /// The dungeon view: the environment under its scroll view, camera scroll and swipe input (a tap
-    /// on a raider holds the swipe off).
+    /// on a raider holds the swipe off), whose swipe across the scroll view moves between locations.
     /// </summary>
     private void BuildDungeon(GameObject root)
     {
-        GameObject dungeon = Add(root, "Dungeon", typeof(SproingyScrollRect), typeof(CameraScroll), typeof(SwipeController));
+        GameObject dungeon = Add(root, "Dungeon", typeof(SproingyScrollRect), typeof(CameraScroll), typeof(SwipeController), typeof(SwipeGesture));
         GameObject environment = Add(dungeon, "Environment", typeof(EnvironmentManager), typeof(EnvironmentConstructor));
         Add(environment, "Rooms", typeof(RoomCollection));
     }
