@@ -433,6 +433,10 @@ public partial class App : MonoBehaviour, IManagerCollection
             JoinReferences(component, 1);
         }
         data.PurchasedTemplate = Template("Purchased", typeof(RectTransform), typeof(RoomUIPurchasedState));
+        // The defender panel's spell icon, shown while the defender's spell is charged, casts it when tapped.
+        GameObject spellIcon = (GameObject)GetField(data.PurchasedTemplate.GetComponentInChildren<SpellButton>(true), "m_spellIconContainer");
+        spellIcon.AddComponent<Button>();
+        spellIcon.AddComponent<BoundButton>().Handler = "OnCastSpell";
         data.UnPurchasedTemplate = Template("Unpurchased", typeof(RectTransform), typeof(RoomUIUnpurchasedState));
         data.RaidLocatorsTemplate = Template("RaidLocators", typeof(RaidLocators));
         LayOutRaidLocators(data.RaidLocatorsTemplate.GetComponent<RaidLocators>());
@@ -665,6 +669,21 @@ public partial class App : MonoBehaviour, IManagerCollection
                     Play(Array.Find(Clips, clip => clip.Trigger == ended.Next));
                 }
             }
+        }
+    }
+
+    /// <summary>
+    /// A prefab's button bound to the handler on a component of its parent, as the prefab binds it:
+    /// each copy binds its own Button's onClick as it wakes, so it calls its own copy's handler.
+    /// </summary>
+    private sealed class BoundButton : MonoBehaviour
+    {
+        public string Handler;
+
+        private void Awake()
+        {
+            MonoBehaviour owner = Array.Find(transform.parent.GetComponents<MonoBehaviour>(), component => component.GetType().GetMethod(Handler) != null);
+            GetComponent<Button>().onClick.AddListener((UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), owner, Handler));
         }
     }
 

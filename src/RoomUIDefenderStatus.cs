@@ -4,8 +4,8 @@ using UnityEngine.UI;
 
 /// <summary>
 /// Room panel part for the room's defender and trap: the defender portrait (a button that opens
-/// the defender picker), its health, and the trap with its charge window. Follows assignments
-/// through the DefenseSetupManager events.
+/// the defender picker), its health, its spell button, and the trap with its charge window. Follows
+/// assignments through the DefenseSetupManager events.
 /// </summary>
 public class RoomUIDefenderStatus : MonoBehaviour
 {
@@ -21,6 +21,9 @@ public class RoomUIDefenderStatus : MonoBehaviour
 
     [SerializeField]
     private MonsterHealthDisplay m_defenderHealth;
+
+    [SerializeField]
+    private SpellButton         m_spellButton;
 
     [SerializeField]
     private GameObject          m_trapContainer;
@@ -129,6 +132,8 @@ public class RoomUIDefenderStatus : MonoBehaviour
                 m_defenderHealth.SetDefender(m_defender);
             }
         }
+
+        m_spellButton.SetDefender(m_defender);
 
         bool hasTrap = m_trap != null;
         m_trapContainer.SetActive(hasTrap);

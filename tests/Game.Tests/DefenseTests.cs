@@ -77,6 +77,33 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ARoomsSpellButtonCastsItsDefendersSpellInARaidAndATapWhileItRechargesDoesNothing()
+        {
+            var app = Boot();
+            BuyRooms(0, 2);
+            GrantDefender("M002", 1);                            // the brute, whose spell is its rage
+            var brute = ManagerCollection.Get<CharacterManager>().GetDefenderByStringId("M002");
+            ManagerCollection.Get<DefenseSetupManager>().GetCurrentDefenseSetup().AssignCharacter(brute, 0, 0);
+            ManagerCollection.Get<AuditManager>().StartAudit();
+            RunFor(0.5f);
+            var room = System.Array.Find(app.GetComponentsInChildren<RoomUI>(true), r => r.name == "Room_0").GetComponentInChildren<RoomUIPurchasedState>();
+            var icon = room.DefenderUI.transform.Find("m_spellButton/m_spellIconContainer").gameObject;
+            Assert.True(icon.activeInHierarchy, "the charged spell's icon does not show");
+            int casts = 0;
+            brute.SpecialAttack += () => casts++;                // the defender's cast, as its raid visual hears it
+            float damage = brute.ModifyAttackDamage(10f);
+
+            UnityEngine.FrameLoop.Tap(icon);
+            Assert.Equal(damage * 1.5f, brute.ModifyAttackDamage(10f), 3);
+            Assert.True(casts > 0);
+            int cast = casts;
+            UnityEngine.FrameLoop.Tap(icon);                     // recharging: nothing is cast
+            Assert.Equal(cast, casts);
+            RunFor(Frame);
+            Assert.False(icon.activeSelf);
+        }
+
+        [Fact]
         public void APetUnlocksAndSpeedsUpGoldInItsLocationDuringARaid()
         {
             Boot();
