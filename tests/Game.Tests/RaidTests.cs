@@ -115,6 +115,13 @@ namespace Game.Tests
             BootAfterTheTutorial(server.Url);
             ReadyForPvP();
             var pvp = App.Get<PVPAttackRaidManager>();
+            var events = App.Get<LeaderboardEventManager>();
+
+            // The hub's raiding tab counts down the event and, before any score, asks for an attack.
+            OpenHub();
+            RunFor(Frame);
+            Assert.Equal(TimeFormatter.TimeToString(events.RemainingSecondsInCurrentEvent), Shown(RaidingTab, "Content/PaydayTimer/m_timerText"));
+            Assert.Equal("Attack to compete", Shown(RaidingTab, "Content/PlayerRank/m_rankNameAndRangeText"));
 
             // The first opponent is the first bot of the data, with its defenders in the rooms of one location.
             StartAttack();
@@ -138,8 +145,12 @@ namespace Game.Tests
             Assert.Equal(5, App.Get<EnergyManager>().KeysEarned);
             Assert.Equal(5, Wallet(Currency.RaidKeyCurrency).Value);
 
-            // The hub's level display opens the perks list, whose first row is the first perk's.
-            OpenHub().GetComponentInChildren<PlayerLevelDetailsPopulator>().OpenPopup();
+            // The hub shows the player's rank and its tier's band; its level display opens the perks
+            // list, whose first row is the first perk's.
+            OpenHub();
+            Assert.Equal("#1", Shown(RaidingTab, "Content/PlayerRank/m_rankNumberText"));
+            Assert.Equal("Silver #1 - #1", Shown(RaidingTab, "Content/PlayerRank/m_rankNameAndRangeText"));
+            Hub.GetComponentInChildren<PlayerLevelDetailsPopulator>().OpenPopup();
             var perk = Shows<PlayerLevelPopup>().GetComponentInChildren<PlayerLevelPerkListItem>();
             Assert.Contains("Gold speed", perk.GetComponentsInChildren<UnityEngine.UI.Text>(true).Select(text => text.text));
             FrameLoop.PressKey(KeyCode.Escape);
