@@ -75,10 +75,11 @@ public partial class App : MonoBehaviour, IManagerCollection
     /// The scene objects' serialized arrays of components that the scene fills, by owner and field,
     /// with their length: the tap damage visual shows one of its images for each tap; the PvP attack
     /// screen shows the opponent's level emblem and a portrait for each raider and spell card of the
-    /// party (five raiders and three cards, as the picker's decks hold); the matchmaking, the hub and
-    /// the player's level details show the players' level emblems; a leaderboard row an emblem and a
-    /// logo and flag per faction; the collection's location panels a banner each; the courier's popup
-    /// names its two choices; a language row shows its language's name; a store item shows its price.
+    /// party (five raiders and three cards, as the picker's decks hold); the matchmaking, the hub, the
+    /// player's level details and the defence results show the players' level emblems; a leaderboard
+    /// row an emblem and a logo and flag per faction; the collection's location panels a banner each;
+    /// the courier's popup names its two choices; a language row shows its language's name; a store
+    /// item shows its price.
     /// </summary>
     private static readonly Dictionary<string, int> s_sceneArrays = new Dictionary<string, int>
     {
@@ -87,6 +88,7 @@ public partial class App : MonoBehaviour, IManagerCollection
         { "LanguageToggle.m_languageNames", 1 },
         { "MonsterCollectionDungeonBanner.m_dungeonBanners", CharacterSortUtility.LOCATIONS.Length },
         { "PlayerLevelDetailsPopulator.m_levelEmblems", 1 },
+        { "PVPResultPlayerPopulator.m_levelEmblems", 1 },
         { "CourierSpellMenu.m_choiceTexts", 2 },
         { "PVPRaidUI.m_raiderQueue", 5 },
         { "PVPRaidUI.m_spellCardQueue", 3 },

@@ -346,7 +346,12 @@ namespace Game.Tests
             Assert.True(RunUntil(() => App.Get<LeaderboardEventManager>().HasDefenseResultsWithKeys, 10), "the raid was not reported");
             OpenHub();
             RaidingTab._CollectDefenseResultsClicked();
-            Shows<DefenseResultsPopup>().CollectClicked();
+            var results = Shows<DefenseResultsPopup>();
+            // Its row shows both players and their scores: the two rooms the defence held, the one the rival took.
+            var row = results.transform.Find("Scroll/List/PVPResultPopulator0");
+            Assert.Equal(new[] { "You", "2", "RIVAL", "1" },
+                new[] { "m_localPlayer/m_nameText", "m_localPlayer/m_scoreText", "m_remotePlayer/m_nameText", "m_remotePlayer/m_scoreText" }.Select(label => Shown(row, label)));
+            results.CollectClicked();
             Assert.Equal(2, Wallet(Currency.RaidKeyCurrency).Value);
             Assert.False(App.Get<LeaderboardEventManager>().HasDefenseResultsWithKeys);
 
