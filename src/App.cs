@@ -69,6 +69,7 @@ public partial class App : MonoBehaviour, IManagerCollection
         { "MonsterCollectionDungeon.m_trapCardTemplate", new[] { typeof(RectTransform), typeof(TrapCollectionCell) } },
         { "MonsterCollectionDungeon.m_spellCardTemplate", new[] { typeof(RectTransform), typeof(SpellCardCollectionCell) } },
         { "LeaderboardPopulator.m_localEntry", new[] { typeof(LocalLeaderboardEntryPopulator), typeof(PVPPlayerNamePopulator) } },
+        { "ChestInfoPopup.m_chestPurchaseLimit", new[] { typeof(RectTransform), typeof(GachaLimitPopulator) } },
     };
 
     /// <summary>

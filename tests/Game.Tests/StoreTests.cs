@@ -208,6 +208,16 @@ namespace Game.Tests
             ManagerCollection.Get<SceneTransitionManager>().GetCurrentPopup<GenericErrorPopup>().RetryClicked();   // capped: the error's continue
             Assert.Equal(before, gems.Value);
 
+            // The chest's info shows how many of the day's cap were bought.
+            Find<MonsterChest>("MegaChest").OnBuyButton();
+            var scenes = ManagerCollection.Get<SceneTransitionManager>();
+            Assert.True(RunUntil(() => scenes.GetCurrentPopup<ChestInfoPopup>() != null, 5));
+            RunFor(0.2f);
+            var info = scenes.GetCurrentPopup<ChestInfoPopup>();
+            Assert.Equal("Chests bought today: 3/3", info.transform.Find("m_chestPurchaseLimit/m_text").GetComponent<UnityEngine.UI.Text>().text);
+            info._Close();
+            RunFor(0.2f);
+
             BuyChest("GoldenChest");
             Assert.Equal(before - 100, gems.Value);
         }
