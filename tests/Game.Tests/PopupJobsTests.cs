@@ -311,6 +311,7 @@ namespace Game.Tests
 
             Find<UnityEngine.UI.Slider>("m_amountSlider").value = 1;
             Find<UnityEngine.UI.Slider>("m_exponentSlider").value = 1;
+            Assert.Equal("1,000", wallet.transform.Find("m_amountText").GetComponent<UnityEngine.UI.Text>().text);   // the amount its buttons use
             wallet.DebugAddMoney((int)Currency.PremiumCurrency);
             Assert.Equal(before + 1000, gems.Value);
 
