@@ -228,8 +228,9 @@ namespace Server
         }
 
         /// <summary>
-        /// A player's leaderboard row as LeaderboardEntry.Parse reads it; rank 0 when the user has
-        /// no score in the event. "u" is the dungeon the user last sent, if any.
+        /// A player's leaderboard row as LeaderboardEntry.Parse reads it; rank -1 (no placing, as the
+        /// game holds an entry without one) when the user has no score in the event. "u" is the dungeon
+        /// the user last sent, if any.
         /// </summary>
         Dictionary<string, object> Entry(UserRecord user, long eventId, List<long> ranking)
         {
@@ -237,7 +238,7 @@ namespace Server
             Scores(eventId).TryGetValue(user.Id, out score);
             var entry = new Dictionary<string, object>
             {
-                { "id", user.Id }, { "alias", user.Alias }, { "score", score }, { "rank", ranking.IndexOf(user.Id) + 1 },
+                { "id", user.Id }, { "alias", user.Alias }, { "score", score }, { "rank", ranking.Contains(user.Id) ? ranking.IndexOf(user.Id) + 1 : -1 },
                 { "partition", 1 }, { "faction", user.Faction }, { "bot_type", "None" }, { "monster_id", user.MonsterId },
                 { "raided_count", user.RaidedCount }
             };

@@ -117,7 +117,9 @@ namespace Game.Tests
             var pvp = App.Get<PVPAttackRaidManager>();
             var events = App.Get<LeaderboardEventManager>();
 
-            // The hub's raiding tab counts down the event and, before any score, asks for an attack.
+            // The hub's raiding tab counts down the event and, before any score (the server's entry
+            // for the player holds none), asks for an attack.
+            Assert.True(RunUntil(() => events.UserScore.id == App.LoadedPCubedID, 10), "the player's entry did not come");
             OpenHub();
             RunFor(Frame);
             Assert.Equal(TimeFormatter.TimeToString(events.RemainingSecondsInCurrentEvent), Shown(RaidingTab, "Content/PaydayTimer/m_timerText"));
