@@ -73,17 +73,18 @@ public partial class App : MonoBehaviour, IManagerCollection
         { "TopBar.m_walletContainer", new[] { typeof(RectTransform), typeof(WalletWatcher) } },
         { "TopBar.m_limitedTimeOfferContainer", new[] { typeof(RectTransform), typeof(LimitedTimeOfferDisplaySpawner) } },
         { "LimitedTimeOfferDisplaySpawner.m_defaultIconVisualsTemplate", new[] { typeof(RectTransform), typeof(LimitedTimeOfferDisplayVisuals) } },
+        { "ChestInfoPopup.m_chestPurchaseLimit", new[] { typeof(RectTransform), typeof(GachaLimitPopulator) } },
     };
 
     /// <summary>
     /// The scene objects' serialized arrays of components that the scene fills, by owner and field,
     /// with their length: the tap damage visual shows one of its images for each tap; the PvP attack
     /// screen shows the opponent's level emblem and a portrait for each raider and spell card of the
-    /// party (five raiders and three cards, as the picker's decks hold); the matchmaking, the hub and
-    /// the player's level details show the players' level emblems; a leaderboard row an emblem and a
-    /// logo and flag per faction; the collection's location panels a banner each; the courier's popup
-    /// names its two choices; a language row shows its language's name; a store item shows its price;
-    /// the gem conversions their gem price; the collection's tabs a badge each.
+    /// party (five raiders and three cards, as the picker's decks hold); the matchmaking, the hub, the
+    /// player's level details and the defence results show the players' level emblems; a leaderboard
+    /// row an emblem and a logo and flag per faction; the collection's location panels a banner each;
+    /// the courier's popup names its two choices; a language row shows its language's name; a store
+    /// item shows its price; the gem conversions their gem price; the collection's tabs a badge each.
     /// </summary>
     private static readonly Dictionary<string, int> s_sceneArrays = new Dictionary<string, int>
     {
@@ -94,6 +95,7 @@ public partial class App : MonoBehaviour, IManagerCollection
         { "ConvertGemsToKeysPopup.m_premiumTexts", 1 },
         { "MonsterCollectionDungeonBanner.m_dungeonBanners", CharacterSortUtility.LOCATIONS.Length },
         { "PlayerLevelDetailsPopulator.m_levelEmblems", 1 },
+        { "PVPResultPlayerPopulator.m_levelEmblems", 1 },
         { "CourierSpellMenu.m_choiceTexts", 2 },
         { "PVPRaidUI.m_raiderQueue", 5 },
         { "PVPRaidUI.m_spellCardQueue", 3 },
@@ -453,6 +455,10 @@ public partial class App : MonoBehaviour, IManagerCollection
             JoinReferences(component, 1);
         }
         data.PurchasedTemplate = Template("Purchased", typeof(RectTransform), typeof(RoomUIPurchasedState));
+        // The defender panel's spell icon, shown while the defender's spell is charged, casts it when tapped.
+        GameObject spellIcon = (GameObject)GetField(data.PurchasedTemplate.GetComponentInChildren<SpellButton>(true), "m_spellIconContainer");
+        spellIcon.AddComponent<Button>();
+        spellIcon.AddComponent<BoundButton>().Handler = "OnCastSpell";
         data.UnPurchasedTemplate = Template("Unpurchased", typeof(RectTransform), typeof(RoomUIUnpurchasedState));
         data.RaidLocatorsTemplate = Template("RaidLocators", typeof(RaidLocators));
         LayOutRaidLocators(data.RaidLocatorsTemplate.GetComponent<RaidLocators>());
@@ -685,6 +691,21 @@ public partial class App : MonoBehaviour, IManagerCollection
                     Play(Array.Find(Clips, clip => clip.Trigger == ended.Next));
                 }
             }
+        }
+    }
+
+    /// <summary>
+    /// A prefab's button bound to the handler on a component of its parent, as the prefab binds it:
+    /// each copy binds its own Button's onClick as it wakes, so it calls its own copy's handler.
+    /// </summary>
+    private sealed class BoundButton : MonoBehaviour
+    {
+        public string Handler;
+
+        private void Awake()
+        {
+            MonoBehaviour owner = Array.Find(transform.parent.GetComponents<MonoBehaviour>(), component => component.GetType().GetMethod(Handler) != null);
+            GetComponent<Button>().onClick.AddListener((UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), owner, Handler));
         }
     }
 
