@@ -704,8 +704,7 @@ public partial class App : MonoBehaviour, IManagerCollection
 
         private void Awake()
         {
-            MonoBehaviour owner = Array.Find(transform.parent.GetComponents<MonoBehaviour>(), component => component.GetType().GetMethod(Handler) != null);
-            GetComponent<Button>().onClick.AddListener((UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), owner, Handler));
+            BindClick(GetComponent<Button>(), Handler);
         }
     }
 
@@ -795,9 +794,7 @@ public partial class App : MonoBehaviour, IManagerCollection
     /// </summary>
     private static void BindButton(GameObject button, string handler)
     {
-        Button clicks = button.GetComponent<Button>() ?? button.AddComponent<Button>();
-        MonoBehaviour owner = Array.Find(button.transform.parent.GetComponents<MonoBehaviour>(), component => component.GetType().GetMethod(handler) != null);
-        clicks.onClick.AddListener((UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), owner, handler));
+        MonoBehaviour owner = BindClick(button.GetComponent<Button>() ?? button.AddComponent<Button>(), handler);
         DKCButton dkcButton = button.GetComponent<DKCButton>();
         dkcButton.SetActiveSelectable(button);
         Action<bool> pressed = (Action<bool>)Delegate.CreateDelegate(typeof(Action<bool>), owner, handler.Replace("Clicked", "Pressed"), false, false);
@@ -806,6 +803,16 @@ public partial class App : MonoBehaviour, IManagerCollection
             dkcButton.OnButtonPressed += () => pressed(true);
             dkcButton.OnButtonReleased += () => pressed(false);
         }
+    }
+
+    /// <summary>
+    /// The Button's onClick calls the handler on the component of its parent that has it; that component.
+    /// </summary>
+    private static MonoBehaviour BindClick(Button clicks, string handler)
+    {
+        MonoBehaviour owner = Array.Find(clicks.transform.parent.GetComponents<MonoBehaviour>(), component => component.GetType().GetMethod(handler) != null);
+        clicks.onClick.AddListener((UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), owner, handler));
+        return owner;
     }
 
     /// <summary>
