@@ -156,7 +156,7 @@ namespace UnityEngine
                 object value = item != null && map.TryGetValue(item, out mapped) ? mapped : source[i];
                 if (value != null && IsValueClass(value.GetType()))
                 {
-                    object element = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(value.GetType());
+                    object element = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(value.GetType());
                     CopySerializedFields(value, element, map);
                     value = element;
                 }
