@@ -148,6 +148,10 @@ namespace Game.Tests
             RunFor(1);
             offer._Close();
             Assert.True(RunUntil(() => !Tutorials.IsTutorialActive(), 5), "the last step did not end");
+            TapBottomBar("PVP");                                         // the hub's step about keys
+            Reached("PVP_ABOUT_KEYS", areas);
+            Tap();
+            TapBottomBar("PVP");
             Assert.False(App.Get<PetManager>().IsPetOwned());
             Assert.Equal(System.Enum.GetValues(typeof(GameAreas)).Cast<GameAreas>().Where(a => a != GameAreas.Invalid), areas.OrderBy(a => a));
             RunFor(1);

@@ -239,6 +239,10 @@ namespace Game.Tests
             Assert.Equal(Rarity.Common, collectable.Rarity);
             var keys = Wallet(Currency.RaidKeyCurrency);
             keys.Add(15, EconomyTracking.Context.Debug);
+            Assert.False(fomo.HasSeenNewOffers);
+            App.Get<TutorialManager>().MarkAndSaveCompleted("PVP_ABOUT_KEYS");  // after the hub's step about keys, the hub shows its new offers
+            OpenHub();
+            Assert.True(RunUntil(() => fomo.HasSeenNewOffers, 5), "the new offers were not seen");
 
             // A common offer costs 10 keys, then 20 for the second.
             var offer = OpenHub().transform.Find("PVPHubRaidingTab/Content/FomoStore/FomoItem0").GetComponent<FomoItemPopulator>();
@@ -353,6 +357,7 @@ namespace Game.Tests
             var row = results.transform.Find("Scroll/List/PVPResultPopulator0");
             Assert.Equal(new[] { "You", "2", "RIVAL", "1" },
                 new[] { "m_localPlayer/m_nameText", "m_localPlayer/m_scoreText", "m_remotePlayer/m_nameText", "m_remotePlayer/m_scoreText" }.Select(label => Shown(row, label)));
+            Assert.Equal("Collect 2", Shown(results, "m_collectButton/Label"));
             results.CollectClicked();
             Assert.Equal(2, Wallet(Currency.RaidKeyCurrency).Value);
             Assert.False(App.Get<LeaderboardEventManager>().HasDefenseResultsWithKeys);
