@@ -134,10 +134,10 @@ public partial class App : MonoBehaviour, IManagerCollection
     /// </summary>
     private static readonly (string Path, GameAreas Area, Type[] Components, string Value, string Handler)[] s_gameAreaParts =
     {
-        ("m_bottombar/CEO", GameAreas.Prestige, new[] { typeof(Button), typeof(GameAreaButton), typeof(GameAreaCTAAnimBool) }, "CTA", "OnPrestigeClicked"),
-        ("m_bottombar/Monsters", GameAreas.MonsterCollection, new[] { typeof(Button), typeof(GameAreaButton), typeof(GameAreaCTAAnimBool), typeof(BadgeUI), typeof(MonsterCollectionBadging) }, "CTA", "OnMonstersClicked"),
-        ("m_bottombar/Store", GameAreas.IAPStore, new[] { typeof(Button), typeof(GameAreaButton), typeof(GameAreaCTAAnimBool) }, "CTA", "OnStoreClicked"),
-        ("m_bottombar/PVP", GameAreas.PvPRaids, new[] { typeof(Button), typeof(GameAreaButton), typeof(GameAreaCTAAnimBool), typeof(BadgeUI), typeof(PVPBadging) }, "CTA", "OnRaidsClicked"),
+        ("m_bottombar/m_contentParent/CEO", GameAreas.Prestige, new[] { typeof(Button), typeof(GameAreaButton), typeof(GameAreaCTAAnimBool) }, "CTA", "OnPrestigeClicked"),
+        ("m_bottombar/m_contentParent/Monsters", GameAreas.MonsterCollection, new[] { typeof(Button), typeof(GameAreaButton), typeof(GameAreaCTAAnimBool), typeof(BadgeUI), typeof(MonsterCollectionBadging) }, "CTA", "OnMonstersClicked"),
+        ("m_bottombar/m_contentParent/Store", GameAreas.IAPStore, new[] { typeof(Button), typeof(GameAreaButton), typeof(GameAreaCTAAnimBool) }, "CTA", "OnStoreClicked"),
+        ("m_bottombar/m_contentParent/PVP", GameAreas.PvPRaids, new[] { typeof(Button), typeof(GameAreaButton), typeof(GameAreaCTAAnimBool), typeof(BadgeUI), typeof(PVPBadging) }, "CTA", "OnRaidsClicked"),
         ("m_topbar/m_superChargerDisplay/m_button", GameAreas.IVIWheel, new[] { typeof(GameAreaButton) }, null, "OnSuperChargerClicked"),
         ("MissionButton", GameAreas.Missions, new[] { typeof(GameAreaHider) }, "m_button", "OnMissionButtonClicked"),
         ("FreeChestPopulator", GameAreas.FreeChest, new[] { typeof(GameAreaHider) }, "m_collectButton", "_Open"),
@@ -788,7 +788,7 @@ public partial class App : MonoBehaviour, IManagerCollection
     }
 
     /// <summary>
-    /// The button calls the handler on a component of its parent, as the scene binds it: its Button's
+    /// The button calls the handler on a component above it, as the scene binds it: its Button's
     /// onClick the handler, and a bottom bar button's press and release (its DKCButton's events) the
     /// On<X>Pressed beside it. The DKCButton's state goes to that Button, so a Disabled one refuses.
     /// </summary>
@@ -806,11 +806,12 @@ public partial class App : MonoBehaviour, IManagerCollection
     }
 
     /// <summary>
-    /// The Button's onClick calls the handler on the component of its parent that has it; that component.
+    /// The Button's onClick calls the handler on the nearest component above it that has it (on its
+    /// parent, or the bottom bar above its content); that component.
     /// </summary>
     private static MonoBehaviour BindClick(Button clicks, string handler)
     {
-        MonoBehaviour owner = Array.Find(clicks.transform.parent.GetComponents<MonoBehaviour>(), component => component.GetType().GetMethod(handler) != null);
+        MonoBehaviour owner = Array.Find(clicks.transform.parent.GetComponentsInParent<MonoBehaviour>(true), component => component.GetType().GetMethod(handler) != null);
         clicks.onClick.AddListener((UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), owner, handler));
         return owner;
     }
@@ -934,7 +935,8 @@ public partial class App : MonoBehaviour, IManagerCollection
 
     /// <summary>
     /// A scene map from an enum to scene objects or serialized values (the bottom bar's button for each
-    /// state, the chest screen's look for each chest type) holds a placeholder for each key.
+    /// state, in the bar's content so that it hides with the bar; the chest screen's look for each chest
+    /// type) holds a placeholder for each key.
     /// </summary>
     private void JoinMap(Component component, IDictionary map, int depth)
     {
@@ -949,11 +951,12 @@ public partial class App : MonoBehaviour, IManagerCollection
         {
             return;
         }
+        Transform parent = component is BottomBar ? (Transform)GetField(component, "m_contentParent") : component.transform;
         foreach (object key in Enum.GetValues(type.GetGenericArguments()[0]))
         {
             if (Convert.ToInt64(key) >= 0)
             {
-                map[key] = typeof(UnityEngine.Object).IsAssignableFrom(value) ? Placeholder(component.transform, key.ToString(), value, null, depth) : Activator.CreateInstance(value);
+                map[key] = typeof(UnityEngine.Object).IsAssignableFrom(value) ? Placeholder(parent, key.ToString(), value, null, depth) : Activator.CreateInstance(value);
             }
         }
     }

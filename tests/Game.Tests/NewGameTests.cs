@@ -254,7 +254,7 @@ namespace Game.Tests
         /// <summary>A bottom bar button tapped: pressed, released and clicked.</summary>
         static void TapBottomBar(string button)
         {
-            FrameLoop.Tap(Object.FindObjectOfType<BottomBar>().transform.Find(button).gameObject);
+            FrameLoop.Tap(Object.FindObjectOfType<BottomBar>().transform.Find("m_contentParent/" + button).gameObject);
             RunFor(0.3f);
         }
 

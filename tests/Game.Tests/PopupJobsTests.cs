@@ -115,7 +115,7 @@ namespace Game.Tests
             var defender = App.Get<CharacterManager>().GetDefenderByStringId("M000");
 
             var bar = Object.FindObjectOfType<BottomBar>();
-            System.Func<string, bool> badgeShown = badge => bar.transform.Find("Monsters/" + badge).gameObject.activeSelf;
+            System.Func<string, bool> badgeShown = badge => bar.transform.Find("m_contentParent/Monsters/" + badge).gameObject.activeSelf;
             Assert.True(badgeShown("m_newBadge"));                            // the Monsters button's badge: a new defender
             bar.OnMonstersPressed(true);                                       // the button's press, release and click
             bar.OnMonstersPressed(false);

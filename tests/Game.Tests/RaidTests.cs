@@ -129,6 +129,11 @@ namespace Game.Tests
             StartAttack();
             Assert.Equal(new[] { "M000", "", "M001" }, OpponentDefenders());
             Assert.Equal("Goblin King", pvp.GetOpponentName());
+            // The bottom bar hides in the attack with its buttons; a defender made ready to level meanwhile
+            // (no event tells the Monsters badge) shows on the badge once the bar is back.
+            var bar = Object.FindObjectOfType<BottomBar>().transform.Find("m_contentParent");
+            Assert.False(bar.Find("Store").gameObject.activeInHierarchy);
+            App.Get<CharacterManager>().GetDefenderByStringId("M000").AddDuplicates(5);
             // The attackers broke through all three rooms: a win, three rooms scored and three keys.
             Assert.Equal("3 points, +3 keys", FightToTheEnd(pvp));
             Assert.Equal("3", Shown(App.Get<UserInterfaceManager>().PvPRaidUI, "m_scoreText"));
@@ -139,6 +144,9 @@ namespace Game.Tests
             Assert.True(RunUntil(() => server.Score(eventId, userId) == 3, 10), "the score did not reach the server");
             Assert.Equal(3, Wallet(Currency.RaidKeyCurrency).Value);
             Assert.True(App.Get<DefenseSetupManager>().SetupType == DefenseSetupType.OwnAuditDefense);
+            OpenHub();                                                         // back on the hub, the bar and its badge
+            Assert.True(bar.Find("Store").gameObject.activeInHierarchy);
+            Assert.True(bar.Find("Monsters/m_countBadge").gameObject.activeSelf);
 
             // The second bot's three rooms earn only the two keys left before the cap of five (the
             // result shows the three rooms as keys).
@@ -526,7 +534,7 @@ namespace Game.Tests
         {
             if (Hub == null)
             {
-                FrameLoop.Tap(Object.FindObjectOfType<BottomBar>().transform.Find("PVP").gameObject);
+                FrameLoop.Tap(Object.FindObjectOfType<BottomBar>().transform.Find("m_contentParent/PVP").gameObject);
             }
             Assert.True(RunUntil(() => Hub != null && Hub.CurrentPage != null && Hub.CurrentPage.Type == PVPHubPopupNew.PageType.Main, 10), "the hub did not open");
             return Hub;
