@@ -293,6 +293,8 @@ public partial class App : MonoBehaviour, IManagerCollection
         string loadingScreen = sceneTransitionManager.CurrentScreenName;
         sceneTransitionManager.ChangeToScreen(SceneTransitionManager.ScreenType.Game);
         yield return new WaitWhile(() => sceneTransitionManager.IsLoadInProgress);
+        // On it the player is in the dungeon, as the bottom bar's Dungeon button puts them: its music plays.
+        sceneTransitionManager.EnterDungeon();
 
         CurrentLoadStep = LoadStep.InitialisePlatformServices;
         // Play Games and cloud save start only where Google Play Games services are found on the

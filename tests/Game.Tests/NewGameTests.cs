@@ -156,6 +156,15 @@ namespace Game.Tests
             Assert.False(Tutorials.IsTutorialActive());
             Assert.All(Tutorials.TutorialData.AllTutorials, t => Assert.True(Tutorials.IsTutorialFinished(t.TutorialID)));
             Assert.Equal(areas.OrderBy(a => a), App.Get<GameAreaManager>().GameAreaStates.Where(a => a.IsAvailable).Select(a => a.GameArea));
+            offer = Scenes.GetCurrentPopup<LimitedTimeOfferPopup>();     // a running offer shows at the start
+            Assert.Equal("StarterPack", offer.Offer.ProductId);
+            offer._Close();
+            RunFor(0.3f);
+            FrameLoop.Tap(Object.FindObjectsOfType<LimitedTimeOfferDisplayVisuals>().Single(icon => icon.gameObject.activeInHierarchy && !icon.m_timerParent.activeSelf).m_button.gameObject);
+            Assert.True(RunUntil(() => Scenes.GetCurrentPopup<LimitedTimeOfferPopup>() != null && Scenes.GetCurrentPopup<LimitedTimeOfferPopup>().Offer != null, 5));
+            Assert.Equal("PetPigOffer", Scenes.GetCurrentPopup<LimitedTimeOfferPopup>().Offer.ProductId);   // a tap on the pet offer's icon (no timer) opens it
+            Scenes.GetCurrentPopup<LimitedTimeOfferPopup>()._Close();
+            RunFor(0.3f);
 
             Find<TopBar>("m_topbar").OnHardCurrencyClicked();            // the pet offer stays in the store: bought, the pet shows in its location
             Assert.True(RunUntil(() => Scenes.GetCurrentPopup<StorePopup>() != null, 5));

@@ -24,6 +24,7 @@ namespace Game.Tests
             Assert.True(RunUntil(() => App.HasInitialized, 30));
             RunFor(Frame);
             Assert.True(loading == null);                                       // gone once the start is done
+            Assert.Equal(MusicKey.Dungeon, Object.FindObjectOfType<MusicController>().CurrentTrackType);   // in the dungeon: its music plays
 
             Assert.Equal(App.LoadStep.Done, App.CurrentLoadStep);
             Assert.NotNull(ManagerCollection.Get<Profile>());
