@@ -146,6 +146,17 @@ public partial class App : MonoBehaviour, IManagerCollection
         ("m_topbar/m_navigationBar", GameAreas.LocationNavigation, new[] { typeof(GameAreaAnimBool) }, "Show", null),
     };
 
+    /// <summary>
+    /// The bottom bar's buttons that follow no area, as the scene binds them: the tap that leads back to
+    /// the dungeon (the multibuy button has none of its own) and each button's own press.
+    /// </summary>
+    private static readonly (string Name, string Clicked, string Pressed)[] s_bottomBarDungeonButtons =
+    {
+        ("Dungeon", "OnDungeonClicked", "OnDungeonPressed"),
+        ("GoToRaid", "OnDungeonClicked", "OnDungeonGoToRaidPressed"),
+        ("Multibuy", null, "OnDungeonMultibuyPressed"),
+    };
+
     private readonly Dictionary<Type, MonoBehaviour> m_managers = new Dictionary<Type, MonoBehaviour>();
     private readonly List<MonoBehaviour> m_managerList = new List<MonoBehaviour>();
     private Transform m_templates;
@@ -267,6 +278,12 @@ public partial class App : MonoBehaviour, IManagerCollection
         foreach (var part in s_gameAreaParts)
         {
             JoinGameAreaPart(part.Path, part.Area, part.Components, part.Value, part.Handler);
+        }
+        foreach (var button in s_bottomBarDungeonButtons)
+        {
+            GameObject part = m_scene.Find("m_bottombar/m_contentParent/" + button.Name).gameObject;
+            part.AddComponent<DKCButton>();
+            BindButton(part, button.Clicked, button.Pressed);
         }
         CurrentLoadStep = LoadStep.InitialiseManagers;
 
@@ -792,14 +809,17 @@ public partial class App : MonoBehaviour, IManagerCollection
     /// <summary>
     /// The button calls the handler on a component above it, as the scene binds it: its Button's
     /// onClick the handler, and a bottom bar button's press and release (its DKCButton's events) the
-    /// On<X>Pressed beside it. The DKCButton's state goes to that Button, so a Disabled one refuses.
+    /// On<X>Pressed beside it, or the press handler given (alone, with no handler). The DKCButton's
+    /// state goes to that Button, so a Disabled one refuses.
     /// </summary>
-    private static void BindButton(GameObject button, string handler)
+    private static void BindButton(GameObject button, string handler, string pressedHandler = null)
     {
-        MonoBehaviour owner = BindClick(button.GetComponent<Button>() ?? button.AddComponent<Button>(), handler);
+        Button clicks = button.GetComponent<Button>() ?? button.AddComponent<Button>();
+        pressedHandler = pressedHandler ?? handler.Replace("Clicked", "Pressed");
+        MonoBehaviour owner = handler != null ? BindClick(clicks, handler) : HandlerOwner(clicks, pressedHandler);
         DKCButton dkcButton = button.GetComponent<DKCButton>();
         dkcButton.SetActiveSelectable(button);
-        Action<bool> pressed = (Action<bool>)Delegate.CreateDelegate(typeof(Action<bool>), owner, handler.Replace("Clicked", "Pressed"), false, false);
+        Action<bool> pressed = (Action<bool>)Delegate.CreateDelegate(typeof(Action<bool>), owner, pressedHandler, false, false);
         if (pressed != null)
         {
             dkcButton.OnButtonPressed += () => pressed(true);
@@ -808,14 +828,22 @@ public partial class App : MonoBehaviour, IManagerCollection
     }
 
     /// <summary>
-    /// The Button's onClick calls the handler on the nearest component above it that has it (on its
-    /// parent, or the bottom bar above its content); that component.
+    /// The Button's onClick calls the handler on its HandlerOwner; that component.
     /// </summary>
     private static MonoBehaviour BindClick(Button clicks, string handler)
     {
-        MonoBehaviour owner = Array.Find(clicks.transform.parent.GetComponentsInParent<MonoBehaviour>(true), component => component.GetType().GetMethod(handler) != null);
+        MonoBehaviour owner = HandlerOwner(clicks, handler);
         clicks.onClick.AddListener((UnityEngine.Events.UnityAction)Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction), owner, handler));
         return owner;
+    }
+
+    /// <summary>
+    /// The nearest component above the button that has the handler (its parent's, or the bottom bar's
+    /// above its content).
+    /// </summary>
+    private static MonoBehaviour HandlerOwner(Component button, string handler)
+    {
+        return Array.Find(button.transform.parent.GetComponentsInParent<MonoBehaviour>(true), component => component.GetType().GetMethod(handler) != null);
     }
 
     /// <summary>

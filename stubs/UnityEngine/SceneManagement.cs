@@ -71,10 +71,12 @@ namespace UnityEngine.SceneManagement
             var data = Begin(sceneName, mode);
             int frame = Time.frameCount;
             var op = new AsyncOperation();
+            bool done = false;
+            // Completes its scene once, a frame later, and then stays done, whether its scene stays loaded or not.
             op.m_isDone = () =>
             {
-                if (!data.Loaded && Time.frameCount > frame) { Complete(data, mode); op.InvokeCompleted(); }
-                return data.Loaded;
+                if (!done && Time.frameCount > frame) { done = true; Complete(data, mode); op.InvokeCompleted(); }
+                return done;
             };
             FrameLoop.Pending(op);
             return op;

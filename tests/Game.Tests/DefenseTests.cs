@@ -77,7 +77,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ARoomsSpellButtonCastsItsDefendersSpellInARaidAndATapWhileItRechargesDoesNothing()
+        public void ARoomsSpellButtonCastsItsDefendersSpellInARaidAndATapWhileItRechargesDoesNothingAndAHealRestoresAPart()
         {
             var app = Boot();
             BuyRooms(0, 2);
@@ -101,6 +101,15 @@ namespace Game.Tests
             Assert.Equal(cast, casts);
             RunFor(Frame);
             Assert.False(icon.activeSelf);
+
+            GrantDefender("M001", 1);                            // the shaman, whose spell heals it by a part of its health
+            var shaman = ManagerCollection.Get<CharacterManager>().GetDefenderByStringId("M001");
+            ManagerCollection.Get<DefenseSetupManager>().GetCurrentDefenseSetup().AssignCharacter(shaman, 0, 1);
+            RunFor(0.5f);
+            var healer = System.Array.Find(app.GetComponentsInChildren<RoomUI>(true), r => r.name == "Room_1").GetComponentInChildren<RoomUIPurchasedState>();
+            shaman.Damage(new DamageInfo(shaman.MaxHealth - 5, DamageType.None));
+            UnityEngine.FrameLoop.Tap(healer.DefenderUI.transform.Find("m_spellButton/m_spellIconContainer").gameObject);
+            Assert.InRange(shaman.Health, 6, shaman.MaxHealth - 1);
         }
 
         [Fact]

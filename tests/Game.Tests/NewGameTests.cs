@@ -92,7 +92,7 @@ namespace Game.Tests
             Tap();
             TapBottomBar("Store");
             Assert.True(RunUntil(() => Scenes.GetCurrentPopup<StorePopup>() != null, 5));
-            Scenes.GetCurrentPopup<StorePopup>()._Close();               // then the first-time offer shows
+            TapBottomBar("Dungeon");                                     // the bar's way back closes it; then the first-time offer shows
             Assert.True(RunUntil(() => Scenes.GetCurrentPopup<LimitedTimeOfferPopup>() != null && Scenes.GetCurrentPopup<LimitedTimeOfferPopup>().Offer != null, 5));
             Assert.Equal("StarterPack", Scenes.GetCurrentPopup<LimitedTimeOfferPopup>().Offer.ProductId);
             Scenes.GetCurrentPopup<LimitedTimeOfferPopup>()._Close();

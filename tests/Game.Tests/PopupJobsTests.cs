@@ -262,7 +262,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheTopBarsArrowMovesToTheNextLocationWhichIsBoughtWithGoldAndAsksForARatingAndASwipeMovesAsTheArrows()
+        public void TheTopBarsArrowMovesToTheNextLocationWhichIsBoughtWithGoldAndAsksForARatingAndASwipeMovesAsTheArrowsAndTheBarsRaidButtonLeadsToTheRaid()
         {
             BootAfterTheTutorial();
             var gold = SingletonInstance<Profile>.Instance.GetWallet(Currency.SoftCurrency);
@@ -302,6 +302,13 @@ namespace Game.Tests
             FrameLoop.Swipe(dungeon, new Vector2(Screen.width * 0.25f, Screen.height / 2f), new Vector2(Screen.width * 0.75f, Screen.height / 2f));
             RunFor(1.5f);
             Assert.Equal(1, EnvironmentManager.CurrentEnvironmentIndex);
+
+            App.Get<AuditManager>().ForceSetNextAuditEnvironment(0);          // an AI raid in the first location: the bar's raid button leads there
+            App.Get<AuditManager>().StartAudit();
+            RunFor(0.5f);
+            FrameLoop.Tap(Object.FindObjectOfType<BottomBar>().transform.Find("m_contentParent/GoToRaid").gameObject);
+            RunFor(1.5f);
+            Assert.Equal(0, EnvironmentManager.CurrentEnvironmentIndex);
         }
     
 

@@ -165,6 +165,8 @@ namespace Game.Tests
             if (cloudCopy) popup.SelectCloudSave(); else popup.SelectLocalSave();
             popup.ConfirmSelection();
             Assert.True(RunUntil(() => App.HasInitialized, 30), "the start did not go on");
+            RunFor(1);
+            Assert.Empty(UnityEngine.Object.FindObjectsOfType<CloudConflictPopup>());   // the conflict screen is gone, not built again
         }
 
         static double Counted(Currency currency, TrackingStorage.CurrencyChange change)
