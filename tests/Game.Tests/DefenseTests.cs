@@ -83,11 +83,13 @@ namespace Game.Tests
             BuyRooms(0, 2);
             GrantDefender("M002", 1);                            // the brute, whose spell is its rage
             var brute = ManagerCollection.Get<CharacterManager>().GetDefenderByStringId("M002");
-            ManagerCollection.Get<DefenseSetupManager>().GetCurrentDefenseSetup().AssignCharacter(brute, 0, 0);
+            var setup = ManagerCollection.Get<DefenseSetupManager>().GetCurrentDefenseSetup();
+            setup.AssignCharacter(brute, 0, 0);
             ManagerCollection.Get<AuditManager>().StartAudit();
             RunFor(0.5f);
-            var room = System.Array.Find(app.GetComponentsInChildren<RoomUI>(true), r => r.name == "Room_0").GetComponentInChildren<RoomUIPurchasedState>();
-            var icon = room.DefenderUI.transform.Find("m_spellButton/m_spellIconContainer").gameObject;
+            System.Func<string, UnityEngine.GameObject> spellIcon = room => System.Array.Find(app.GetComponentsInChildren<RoomUI>(true), r => r.name == room)
+                .GetComponentInChildren<RoomUIPurchasedState>().DefenderUI.transform.Find("m_spellButton/m_spellIconContainer").gameObject;
+            var icon = spellIcon("Room_0");
             Assert.True(icon.activeInHierarchy, "the charged spell's icon does not show");
             int casts = 0;
             brute.SpecialAttack += () => casts++;                // the defender's cast, as its raid visual hears it
@@ -104,11 +106,10 @@ namespace Game.Tests
 
             GrantDefender("M001", 1);                            // the shaman, whose spell heals it by a part of its health
             var shaman = ManagerCollection.Get<CharacterManager>().GetDefenderByStringId("M001");
-            ManagerCollection.Get<DefenseSetupManager>().GetCurrentDefenseSetup().AssignCharacter(shaman, 0, 1);
+            setup.AssignCharacter(shaman, 0, 1);
             RunFor(0.5f);
-            var healer = System.Array.Find(app.GetComponentsInChildren<RoomUI>(true), r => r.name == "Room_1").GetComponentInChildren<RoomUIPurchasedState>();
             shaman.Damage(new DamageInfo(shaman.MaxHealth - 5, DamageType.None));
-            UnityEngine.FrameLoop.Tap(healer.DefenderUI.transform.Find("m_spellButton/m_spellIconContainer").gameObject);
+            UnityEngine.FrameLoop.Tap(spellIcon("Room_1"));
             Assert.InRange(shaman.Health, 6, shaman.MaxHealth - 1);
         }
 
