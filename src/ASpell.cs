@@ -270,6 +270,7 @@ public abstract class ASpell : ISpell
                 }
 
                 m_nextCastTime                         =  DKCTime.UtcNow.AddSeconds(remaining);
+                m_prevCastTime                         =  DKCTime.UtcNow.AddSeconds(-initialElapsedTime);
             }
         }
 
