@@ -48,14 +48,17 @@ public abstract class ATutorialView : MonoBehaviour
 			return;
 		}
 		
-		// A null worldCamera, as on a screen-space overlay canvas, is not handled here.
+		// A null worldCamera, as on a screen-space overlay canvas, means the world corners are
+		// already in screen pixels, so they are divided by the screen size instead.
 		Camera targetCamera = targetCanvas.worldCamera;
 		
 		for (int i = 0; i < 4; i++)
 		{
 			// Viewport coordinates run from 0 to 1, so multiplying by the size of m_bounds maps
 			// them into the overlay's own rect, whatever the target canvas's scale.
-			Vector2 screenPoint = targetCamera.WorldToViewportPoint(worldCornerCache[i]);
+			Vector2 screenPoint = targetCamera != null
+				? (Vector2)targetCamera.WorldToViewportPoint(worldCornerCache[i])
+				: new Vector2(worldCornerCache[i].x / Screen.width, worldCornerCache[i].y / Screen.height);
 			screenpointCache[i] = screenPoint;
 		}
 
