@@ -287,7 +287,9 @@ namespace AppServer
 							//If HTML is returned - make RequestStatus with HTTP code.
 
 							Dictionary<string, object> HTTP = new Dictionary<string, object>();
-							HTTP.Add("code", Convert.ToInt32(error.Substring(0,3)));
+							int httpCode;
+							if (error.Length < 3 || !int.TryParse(error.Substring(0,3), out httpCode)) httpCode = -1;
+							HTTP.Add("code", httpCode);
 							
 							if(text.Contains("<title>"))
 							{
