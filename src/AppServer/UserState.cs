@@ -123,16 +123,15 @@ namespace AppServer
 			Helpers.TryGetTypedValue <int> 		(data, "lvl",	1,			out parsed.level);
 			Helpers.TryGetTypedValue <int> 		(data, "fac",	0,			out parsed.fac);
 
-			// A nonzero level marks a player dungeon. Level 0 forces dloc to -1 and is the only
-			// case in which loc is read.
+			// A nonzero level marks a player dungeon. Level 0 forces dloc to -1.
 			bool playerDungeon = (parsed.level != 0);
 			if( parsed.level == 0 )
 				parsed.dloc = -1;
 
 			List<System.Object> loc_list;
-			// For player dungeons loc stays an empty array, so RoomsUnlockedCount returns 0 and
+			// Without a "loc" key loc stays an empty array, so RoomsUnlockedCount returns 0 and
 			// IsValidRaidLocation returns false for every index.
-			if( playerDungeon == false && Helpers.TryGetTypedValue <List<System.Object>> (data, "loc", out loc_list) )
+			if( Helpers.TryGetTypedValue <List<System.Object>> (data, "loc", out loc_list) )
 			{
 				parsed.loc = new int[loc_list.Count][];
 
