@@ -569,7 +569,10 @@ public class BasePet : MonoBehaviour
     public void OnJumpFinished()
     {
         DKCLog.Warning("Jump finished");
-        m_currentTarget.PresentTapped();
+        if (m_currentTarget != null)
+        {
+            m_currentTarget.PresentTapped();
+        }
         m_currentTarget = null;
 
         CurrentState = PetState.Idle;
