@@ -8,7 +8,7 @@ public class Cameras : SingletonInstance<Cameras>
 {
     Rect safeArea;
     float viewY;
-    float viewH;
+    float viewH = 1f;
 
     public bool isDebugSafeArea;
     public bool isIphoneXDebug;
@@ -50,8 +50,8 @@ public class Cameras : SingletonInstance<Cameras>
     }
 
     /// <summary>
-    /// Reads the values from the last ConformToViewportRect call; before any call both are zero and
-    /// only the debug flag counts.
+    /// Reads the values from the last ConformToViewportRect call; before any call viewY is zero and
+    /// viewH is one, so only the debug flag counts.
     /// </summary>
     public bool IsIphoneX()
     {
