@@ -47,8 +47,8 @@ public static class CharacterSortUtility
     public static int SortByRarity<T>(T a, T b) where T : DatabaseDefinition
     {
         // Strips a leading match of the pattern built from RARITIES before comparing.
-        string aNameOnly = System.Text.RegularExpressions.Regex.Replace(a.ID, "^[" + string.Join("|", RARITIES) + "]", string.Empty);
-        string bNameOnly = System.Text.RegularExpressions.Regex.Replace(b.ID, "^[" + string.Join("|", RARITIES) + "]", string.Empty);
+        string aNameOnly = System.Text.RegularExpressions.Regex.Replace(a.ID, "^(" + string.Join("|", RARITIES) + ")", string.Empty);
+        string bNameOnly = System.Text.RegularExpressions.Regex.Replace(b.ID, "^(" + string.Join("|", RARITIES) + ")", string.Empty);
         return aNameOnly.CompareTo(bNameOnly);
     }
 
@@ -81,13 +81,19 @@ public static class CharacterSortUtility
         }
 
         // Only the last character of UnlockLocation is parsed as the area number, e.g. "L003"
-        // gives 3.
-        int firstUnlockArea = int.Parse(firstCharacter.UnlockLocation[firstCharacter.UnlockLocation.Length - 1].ToString());
-        int secondUnlockArea = int.Parse(secondCharacter.UnlockLocation[secondCharacter.UnlockLocation.Length - 1].ToString());
+        // gives 3; a non-numeric last character uses the location's index in LOCATIONS.
+        int firstUnlockArea = GetUnlockArea(firstCharacter.UnlockLocation);
+        int secondUnlockArea = GetUnlockArea(secondCharacter.UnlockLocation);
         
         return firstUnlockArea.CompareTo(secondUnlockArea);
     }
     
+    private static int GetUnlockArea(string location)
+    {
+        int area;
+        return int.TryParse(location[location.Length - 1].ToString(), out area) ? area : Array.IndexOf(LOCATIONS, location);
+    }
+
     public static int SortByType<T>(T a, T b) where T : DatabaseDefinition
     {
         // Removes every match of the rarity pattern anywhere in the ID, not only a leading one.
