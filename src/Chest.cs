@@ -222,14 +222,13 @@ public class RewardContent
 					    currReward.Type == CharacterReward.RewardType.Set)
 					{
 						// Both are absolute "set" rewards for the same ID, so the higher one wins:
-						// more levels, or equal levels with more duplicates. The winner's values
-						// are copied into otherReward, which is a local copy of the incoming entry
-						// and is never added to the list.
-						if ((currReward.Levels > otherReward.Levels) ||
-						    (currReward.Levels == otherReward.Levels && currReward.Duplicates > otherReward.Duplicates))
+						// more levels, or equal levels with more duplicates. If the incoming entry
+						// wins, its values are copied into the entry already in the list.
+						if ((otherReward.Levels > currReward.Levels) ||
+						    (otherReward.Levels == currReward.Levels && otherReward.Duplicates > currReward.Duplicates))
 						{
-							otherReward.Levels = currReward.Levels;
-							otherReward.Duplicates = currReward.Duplicates;
+							currReward.Levels = otherReward.Levels;
+							currReward.Duplicates = otherReward.Duplicates;
 						}
 
 						appended = true;
@@ -377,9 +376,9 @@ public class LimitedTimeOffer
 	{
 		get
 		{
-			// An offer ending at MaxValue is treated as having no start, so subtracting the event
-			// length cannot underflow.
-			if (EndTime == DateTime.MaxValue)
+			// An offer ending at MaxValue or MinValue is treated as having no start, so subtracting
+			// the event length cannot underflow.
+			if (EndTime == DateTime.MaxValue || EndTime == DateTime.MinValue)
 			{
 				return DateTime.MinValue;
 			}
@@ -595,8 +594,8 @@ public class LimitedTimeOffer
 		m_eventID = eventID;
 		m_guid = guid;
 		m_endTime = endTime;
-		// This stores the current server time, not endTime, in the timestamp.
-		m_endTimeStamp = TimeService.ComputedCurrentServerTimeRaw;
+		// The timestamp is kept in step with endTime so it survives the JSON round trip.
+		m_endTimeStamp = DKCTime.ToTimestamp(endTime);
 		m_purchasedState = purchasedState;
 		m_consumable = consumable;
 		m_bundleName = bundleName;
@@ -631,7 +630,7 @@ public class LimitedTimeOffer
 	public void DisableOffer()
 	{
 		// Any end time in the past makes IsExpired true and SecondsRemaining negative.
-		m_endTime = DateTime.MinValue;
+		EndTime = DateTime.MinValue;
 	}
 
 	public void DebugSetEndTime(DateTime time)
