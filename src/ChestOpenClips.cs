@@ -70,6 +70,12 @@ public class ChestOpenClips : MonoBehaviour
         // is disabled
         m_animator.runtimeAnimatorController = defaultOverride;
 
+        AnimatorOverrideController clipSet;
+        if (m_clipSets.TryGetValue(type, out clipSet) && clipSet != null)
+        {
+            m_animator.runtimeAnimatorController = clipSet;
+        }
+
         // Each target is optional and skipped when unassigned, but the type must exist in
         // m_chestSets or the lookup fails.
         if (openChestImage != null)
