@@ -116,12 +116,12 @@ namespace Clicker.Core
         }
 
         /// <summary>
-        /// Offline catch-up. The whole span is computed from the current moment with only offline
-        /// multipliers allowed.
+        /// Offline catch-up. The whole span is taken as ending at the current moment with only
+        /// offline multipliers allowed.
         /// </summary>
         public void AddTime(double deltaTime)
         {
-            double startTimestamp = VALVANIATime.UtcNowTimestamp;
+            double startTimestamp = VALVANIATime.UtcNowTimestamp - deltaTime;
             AddTime(startTimestamp, deltaTime, MultiplierTypes.AllOffline);
         }
 
