@@ -33,8 +33,11 @@ public class CollectablePopulator : MonoBehaviour
         int level = m_collectable.Level;       
         m_levelText.SetText(level.ToStringStandard());
 
-        // m_framePopulator is marked optional but is used with no null check.
-        m_framePopulator.Populate(m_collectable);
+        // m_framePopulator is marked optional, so it is used only when assigned.
+        if (m_framePopulator != null)
+        {
+            m_framePopulator.Populate(m_collectable);
+        }
 
         if (m_typeLabelText != null)
         {
