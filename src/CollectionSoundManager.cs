@@ -61,8 +61,6 @@ public class CollectionSoundManager : SingletonInstance<CollectionSoundManager>,
         // to the sound manager.
         AudioClip clip = GetRandomSound(group);
 
-        m_soundManager.PlaySound(clip, group.Mixer);
-
         if(caller != null) {
             return caller.PlaySound(clip, group.Mixer, source);
         }
@@ -253,8 +251,6 @@ public class CollectionSoundManager : SingletonInstance<CollectionSoundManager>,
             m_soundManager.Play3DSoundType(group.RedirectSoundKey, source);
         } else {
             AudioClip clip = GetRandomSound(group);
-
-            m_soundManager.PlayPokeSound(clip, group.Mixer);
 
             if(caller != null) {
                 caller.PlaySound(clip, group.Mixer, source);
