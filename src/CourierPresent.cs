@@ -163,6 +163,7 @@ public class CourierPresent : BasePresent
         if(reward == null)
         {
             Fabric.Crashlytics.Crashlytics.RecordCustomException("CourierPresent", string.Format("Unknown RewardID: {0}", m_definition.RewardID), new System.Diagnostics.StackTrace(true));
+            SetBoxState(BoxState.Bursting);
             return;
         }
 
