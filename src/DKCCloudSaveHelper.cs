@@ -78,10 +78,6 @@ public class DKCCloudSaveHelper : SingletonInstance<DKCCloudSaveHelper>
     private void OnCloudConflictResolved(CloudProfile saveData)
     {
         DKCLog.Log("DKCCloudSaveHelper.OnCloudConflictResolved (loading profile: " + saveData + ")");
-        // Imports the chosen save before loading the profile, so Profile.Load reads the chosen
-        // data.
-        KeyValueStorage.Instance.Import(saveData.ProfileSaveData);
-
         // When the server copy wins, the id is read before the import overwrites it, then again
         // afterwards; if a different non-zero id arrives, PlayerPrefs are wiped so settings from
         // the previous account are not kept.
@@ -89,8 +85,16 @@ public class DKCCloudSaveHelper : SingletonInstance<DKCCloudSaveHelper>
 
         if (!saveData.IsLocal)
         {
-            KeyValueStorage.BumpSaveVersionVerificationMinCutoff();
             currentPCubedId = AppServer.PCubedLoginRequest.LoadPCubedId(AppServer.PCubedLoginRequest.PCubedIDSource.Any);
+        }
+
+        // Imports the chosen save before loading the profile, so Profile.Load reads the chosen
+        // data.
+        KeyValueStorage.Instance.Import(saveData.ProfileSaveData);
+
+        if (!saveData.IsLocal)
+        {
+            KeyValueStorage.BumpSaveVersionVerificationMinCutoff();
         }
 
         Profile.Instance.Load();
