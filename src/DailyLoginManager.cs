@@ -189,6 +189,8 @@ public class DailyLoginManager : MonoBehaviour, IDataLoadable, IProfileDelegate,
             {
                 yield break;
             }
+
+            def = CurrentCalendarDefinition;
         }
 
         // The reward is picked by the index before it is incremented. Claiming day 0 grants
@@ -204,9 +206,9 @@ public class DailyLoginManager : MonoBehaviour, IDataLoadable, IProfileDelegate,
 
         // Wait for the reward popup to be displayed and concluded
         yield return new WaitWhile(() => ManagerCollection.Get<SceneTransitionManager>().CurrentPopupType == PopupType.Mission);
-        // First waits for any Mission popup already showing to close, then for the reward popup of
-        // that type to appear, and then this line ends. The two waits must stay in this order.
-        yield return new WaitWhile(() => ManagerCollection.Get<SceneTransitionManager>().CurrentPopupType != PopupType.Mission);
+        // First waits for the chest popup to cover the Mission popup the claim was made from (or
+        // for that popup to close), then for the chest popup to close.
+        yield return new WaitWhile(() => ManagerCollection.Get<SceneTransitionManager>().CurrentPopupType == PopupType.ChestSummary);
 
         if (!EventIsActive)
         {
