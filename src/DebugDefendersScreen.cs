@@ -127,7 +127,7 @@ public class DebugDefendersScreen : DebugMenuTab
 
 		// The options are rebuilt on every call so the owned markers stay current. The selected
 		// index is reused.
-		m_defenderNameDropdown.ClearOptions ();
+		m_defenderNameDropdown.options.Clear ();
 		m_defenderNameDropdown.AddOptions (names);
 
 		var currentDefender = CurrentDefender ();
