@@ -73,7 +73,7 @@ public class DebugTrapsScreen : DebugMenuTab
             options.Add(name);
         }
 
-        m_trapNameDropdown.ClearOptions();
+        m_trapNameDropdown.options.Clear();
         m_trapNameDropdown.AddOptions(options);
 
         // The list is not re-sorted here, so a trap bought during this session keeps its slot even
