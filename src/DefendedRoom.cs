@@ -71,9 +71,8 @@ public class DefendedRoom
 		if (raider.SlotRangeBand > raider.Definition.AttackRange)
 		{
 			Range range = raider.SlotRangeBand;
-			// Walks every other band once, wrapping through DecrementRange, and stops on returning
-			// to the start band.
-			for (Range decrementedRange = DecrementRange(range); decrementedRange != range; decrementedRange = DecrementRange(decrementedRange))
+			// Walks each closer band once, down to Melee, without wrapping.
+			for (Range decrementedRange = range - 1; decrementedRange >= Range.Melee; decrementedRange = decrementedRange - 1)
 			{
 				bool slotInSpecificRangeEmpty = IsSlotEmptyInSpecificRange(decrementedRange);
 				if (slotInSpecificRangeEmpty == true)
