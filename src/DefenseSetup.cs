@@ -369,15 +369,17 @@ public class DefenseSetup
 
                 if (!string.IsNullOrEmpty(id))
                 {
-                    // Unlike the trap loop, there is no null check here. An assigned ID missing
-                    // from the collection would throw at DirtyLocationCache.
+                    // As in the trap loop, an assigned ID missing from the collection is
+                    // cleared without notification.
                     var defender = m_characterCollection.GetDefenderByStringId(id);
+                    if (defender != null)
+                    {
+                        defender.DirtyLocationCache();
 
-                    defender.DirtyLocationCache();
+                        defender.OnUnassigned();
 
-                    defender.OnUnassigned();
-
-                    OnDefenderAssigned(defender, i, j);
+                        OnDefenderAssigned(defender, i, j);
+                    }
                 }
             }
         }
