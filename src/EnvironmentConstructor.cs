@@ -88,7 +88,7 @@ public class EnvironmentConstructor : MonoBehaviour
             {
                 s = location.EntranceSeparatorImage;
             }
-            else if (i == num && location.RoofSeparatorImage != null)
+            else if (i == num - 1 && location.RoofSeparatorImage != null)
             {
                 s = location.RoofSeparatorImage;
             }
