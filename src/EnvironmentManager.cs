@@ -570,7 +570,7 @@ public class EnvironmentManager : SingletonInstance<EnvironmentManager>, IInitia
     {  
         // -1 is the top floor. Indices above the last room clamp to it.
         roomIndex = Mathf.Clamp(roomIndex, -1, m_adjustedRoomHeights.Length-2); //only support up to total # of rooms
-        var targetIndex = Mathf.Clamp(m_adjustedRoomHeights.Length - 1 - roomIndex, 0, m_adjustedRoomHeights.Length - 1);
+        var targetIndex = roomIndex < 0 ? 0 : Mathf.Clamp(m_adjustedRoomHeights.Length - 1 - roomIndex, 0, m_adjustedRoomHeights.Length - 1);
         Debug.Log("inverted index " + targetIndex);
 
         float normalizedPosition = 1 - (m_adjustedRoomHeights[targetIndex] / m_adjustedRoomHeights[m_adjustedRoomHeights.Length - 1]);
