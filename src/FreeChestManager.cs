@@ -87,9 +87,9 @@ public class FreeChestManager : MonoBehaviour, IProfileDelegate, IDataLoadable
     //=============================================================================================
     public void SetChestAvailable()
     {
-        // MinValue makes SecondsRemaining zero. However, Update ignores MinValue, so no chest is
-        // generated from this alone.
-        m_lastChestCollectedTime = DateTime.MinValue;
+        // A collect time one whole timer ago makes SecondsRemaining zero, and Update generates a
+        // chest; MinValue stays the mark of a profile not yet loaded, which Update ignores.
+        m_lastChestCollectedTime = DKCTime.UtcNow.AddSeconds(-m_timerSeconds);
         Profile.Instance.QueueSave(this);
     }
 
