@@ -19,6 +19,11 @@ public class FullScreenDarkenator : MonoBehaviour, IInitialised
 	/// </summary>
 	private uint m_disabledDarkenatorFlags;
 
+	/// <summary>
+	/// Hold flags in case multiple object disable the spinner.
+	/// </summary>
+	private uint m_disabledSpinnerFlags;
+
 	// controlling variables
     private bool m_isDarkenatorEnabled;
     private bool m_isSpinnerEnabled;
@@ -57,8 +62,8 @@ public class FullScreenDarkenator : MonoBehaviour, IInitialised
     /// <param name="flag">Flag that is causing the darkenator to be shown</param>
 	public void ShowDarkenator(DarkenatorFlag flag)
     {
-        // The darkening and the spinner share this flag field, so showing or hiding one changes
-        // what the other will show next.
+        // The darkening keeps its own flag field, separate from the spinner's, so showing or
+        // hiding one does not change what the other will show next.
         m_disabledDarkenatorFlags &= ~((uint)flag);
         SetDarkenatorEnabled(m_disabledDarkenatorFlags == 0);
     }
@@ -89,8 +94,8 @@ public class FullScreenDarkenator : MonoBehaviour, IInitialised
     /// <param name="flag">Flag that is causing the spinner to be shown</param>
     public void ShowSpinner(DarkenatorFlag flag)
     {
-        m_disabledDarkenatorFlags &= ~((uint)flag);
-        SetSpinnerEnabled(m_disabledDarkenatorFlags == 0);
+        m_disabledSpinnerFlags &= ~((uint)flag);
+        SetSpinnerEnabled(m_disabledSpinnerFlags == 0);
     }
 
     /// <summary>
@@ -99,8 +104,8 @@ public class FullScreenDarkenator : MonoBehaviour, IInitialised
     /// <param name="flag">Flag that is no longer present causing the spinner to be shown</param>
     public void HideSpinner(DarkenatorFlag flag)
     {
-        m_disabledDarkenatorFlags |= ((uint)flag);
-        SetSpinnerEnabled(m_disabledDarkenatorFlags == 0);
+        m_disabledSpinnerFlags |= ((uint)flag);
+        SetSpinnerEnabled(m_disabledSpinnerFlags == 0);
     }
 
     private void SetSpinnerEnabled(bool enabled)
