@@ -75,9 +75,8 @@ public class HitFlashShaderController : MonoBehaviour
 			childRenderers.Add(sprs[cntr]);
 		}
 		
-		// Reads transform.parent.name, so a root object without a parent throws here before the
-		// list is marked built.
-		DKCLog.Debug ("childRenderer size for {0}: {1}", transform.parent.name, childRenderers.Count);
+		// Reads the parent's name, or this object's name when it has no parent.
+		DKCLog.Debug ("childRenderer size for {0}: {1}", transform.parent != null ? transform.parent.name : name, childRenderers.Count);
 
 		hasBuiltList = true;
 	}
