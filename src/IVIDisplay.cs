@@ -172,7 +172,7 @@ public class IVIDisplay : MonoBehaviour, IAnimationStateCompleteListener
 
     public void Show(bool show)
     {
-        Show(ShowWhen.Always);
+        Show(show ? ShowWhen.Always : ShowWhen.Never);
     }
 
     public void Show(ShowWhen when)
