@@ -228,7 +228,7 @@ public class InboxManager : MonoBehaviour, IProfileDelegate,IInitialised
 
 					// Autoclaim if necessary
 					bool autoclaim = message.IsBoolToggled(Fields.AutoClaim);
-					if (autoclaim) {
+					if (autoclaim && m_messages.Contains(message)) {
 						ClaimMessage(message);
 					}
 				}
@@ -392,7 +392,7 @@ public class InboxManager : MonoBehaviour, IProfileDelegate,IInitialised
 			RemoveMessage(message);
 		}
 
-		return true;
+		return processed;
 	}
 
 	private bool ClaimCustomerSupportMessage(IInboxMessage message)
@@ -650,6 +650,7 @@ public class InboxManager : MonoBehaviour, IProfileDelegate,IInitialised
 			savedMessage.RecipientType = (int)message.RecipientType;
 			savedMessage.MessageType = (int)message.MessageType;
 			savedMessage.EventID = message.EventID;
+			savedMessage.TypedMessageID = message.TypedMessageID;
 			savedMessage.Data = new InboxData();
 			savedMessage.ExpiryTime = message.ExpiryTime;
 
