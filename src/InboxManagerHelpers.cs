@@ -399,13 +399,6 @@ public class InboxManagerHelpers
 		rewardContent.PremiumCurrency = message.GetOrNull<int>(InboxManager.Fields.PremiumCurrency);
 		rewardContent.PrestigeCurrency = message.GetOrNull<int>(InboxManager.Fields.PrestigeCurrency);
 		rewardContent.RaidKeysCurrency = message.GetOrNull<int>(InboxManager.Fields.RaidKeyCurrency);
-		// Character rewards are resolved before the chests are made, so a bad defender field
-		// aborts the claim before any chest is granted. Relic levels, though, are applied
-		// immediately inside that call.
-		if (!CreateCharacterRewards(message, rewardContent))
-		{
-			return false;
-		}
 		ChestType type = ChestType.GiftBox;
 		ChestMode chestMode = ChestMode.Inbox;
 		string chestID = message.Get(InboxManager.Fields.ChestID, string.Empty);
@@ -413,6 +406,13 @@ public class InboxManagerHelpers
 		if (chests == null)
 		{
 			Crashlytics.RecordCustomException("CanNotClaimMessageException", "Something went wrong getting the chests", string.Empty);
+			return false;
+		}
+		// Chests are made before character rewards are resolved, so a bad chest id aborts the
+		// claim before any relic is levelled. Relic levels are applied immediately inside that
+		// call.
+		if (!CreateCharacterRewards(message, rewardContent))
+		{
 			return false;
 		}
 		for (int i = 0; i < chests.Count; i++)
@@ -488,6 +488,15 @@ public class InboxManagerHelpers
 		// Enum.Parse throws on an assign type that does not name a RewardType member. The match is
 		// case-sensitive.
 		CharacterReward.RewardType type = (CharacterReward.RewardType)Enum.Parse(typeof(CharacterReward.RewardType), left);
+		for (int k = 0; k < array.Length; k++)
+		{
+			string typeText = array4[Mathf.Min(k, array4.Length - 1)];
+			if (!IsKnownDefenderType(typeText))
+			{
+				Crashlytics.RecordCustomException("CanNotClaimMessageException", "Unknown Defender Type '" + typeText + "'", new System.Diagnostics.StackTrace(fNeedFileInfo: true));
+				return false;
+			}
+		}
 		for (int i = 0; i < array.Length; i++)
 		{
 			CharacterReward characterReward = new CharacterReward(array[i].ToLower());
@@ -556,6 +565,14 @@ public class InboxManagerHelpers
 			}
 		}
 		return true;
+	}
+
+	private static bool IsKnownDefenderType(string typeText)
+	{
+		return typeText.Equals(InboxManager.Fields.DefenderTypeDefender, StringComparison.OrdinalIgnoreCase)
+			|| typeText.Equals(InboxManager.Fields.DefenderTypeSpellCard, StringComparison.OrdinalIgnoreCase)
+			|| typeText.Equals(InboxManager.Fields.DefenderTypeTrap, StringComparison.OrdinalIgnoreCase)
+			|| typeText.Equals(InboxManager.Fields.DefenderTypeRelic, StringComparison.OrdinalIgnoreCase);
 	}
 
 	public static bool MeetsRequiredVersion(IInboxMessage message)
