@@ -571,6 +571,8 @@ public class LimitedTimeOfferManager : MonoBehaviour, IProfileDelegate, IInitial
     public void Shutdown()
     {
         m_transitionManager.OnSectionExited -= SectionExited;
+        StoreManager.StoreUpdated -= CatalogueUpdated;
+        m_inboxManager.OnMessagesChanged -= RefreshCachedMessages;
     }
 
     /// <inheritdoc/>
