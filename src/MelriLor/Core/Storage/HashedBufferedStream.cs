@@ -30,6 +30,8 @@ namespace MelriLor.Core.Storage
 		{
 			// ran out of data stopping
 			if (m_fileStream.Position == m_fileStream.Length) {
+				m_stream.SetLength(0);
+				m_stream.Position = 0;
 				return false;
 			}
 			int read = m_fileStream.Read(m_buffer, 0, m_buffer.Length);
@@ -55,8 +57,10 @@ namespace MelriLor.Core.Storage
 				// if the read was different from what we wanted then that means we have to get more data
 				if (read != readCount) {
 					// failed to get more data, stop
-					if (FillBuffer() == false)
+					if (FillBuffer() == false) {
+						totalRead += read;
 						break;
+					}
 				}
 				totalRead += read;
 				readCount -= read;
