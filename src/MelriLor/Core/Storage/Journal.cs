@@ -599,6 +599,7 @@ namespace MelriLor.Core.Storage
 				// arguments start at 0, first is command name, second is key, rest are pairs of argc
 				m_bufferWriter.WriteCompressedInt32(0); // write 0 to get a place that we can write argument count later
 			}
+			long argsStart = m_buffer.Position;
 
 			// The command name and key are always the first two arguments.
 			SerializeValue(command);
@@ -630,7 +631,12 @@ namespace MelriLor.Core.Storage
 			if(argumentWriter is DictionaryValue == false && argumentWriter is ListValue == false)
 			{
 				var argc =  m_valuesSerializedByWriter + 2;
+				// The count may need more bytes than the placeholder, so the arguments are moved after it.
+				byte[] args = new byte[(int)(afterSizeBenchmark - argsStart)];
+				Array.Copy(m_buffer.GetBuffer(), (int)argsStart, args, 0, args.Length);
 				m_bufferWriter.WriteCompressedInt32(argc);
+				m_bufferWriter.Write(args, 0, args.Length);
+				afterSizeBenchmark = m_buffer.Position;
 			}
 			m_buffer.Position = afterSizeBenchmark;
 			m_bufferWriter.Write('@');
