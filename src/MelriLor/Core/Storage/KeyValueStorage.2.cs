@@ -144,7 +144,7 @@ namespace MelriLor.Core.Storage
             {
                 List<KeyValuePair<string, Value>> enumerable = new List<KeyValuePair<string, Value>>();
 
-                for (int i = 0; i < command.Arguments.Count; i += 2)
+                for (int i = 0; i + 1 < command.Arguments.Count; i += 2)
                 {
                     enumerable.Add(new KeyValuePair<string, Value>(command.Arguments[i], command.Arguments[i + 1]));
                 }
@@ -326,8 +326,8 @@ namespace MelriLor.Core.Storage
         public Value this[int index]
         {
             get { return m_collection[index]; }
-            // Sends the write through Insert, so the journal records a list insert.
-            set { Insert(index, value); }
+            // Sends the write through RemoveAt and Insert, so the journal records both steps.
+            set { RemoveAt(index); Insert(index, value); }
         }
 
         //--------------------------------
@@ -565,12 +565,12 @@ namespace MelriLor.Core.Storage
 
             if (previous == null || !previous.Equals(value))
             {
+                m_collection.Add(key, value);
+
                 if (m_journal != null)
                 {
                     m_journal.AddCommand(Command.Dictionary.Add, Key, new KeyValuePairArg(key, value));
                 }
-
-                m_collection.Add(key, value);
             }
         }
 
@@ -711,14 +711,14 @@ namespace MelriLor.Core.Storage
             return m_collection.GetEnumerator();
         }
         /// <summary>
-        /// This non-generic IDictionary path writes straight to m_collection and records no journal
-        /// command. The same holds for Remove(object).
+        /// This non-generic IDictionary path goes through Add(string, Value), which journals the
+        /// change. Remove(object) likewise goes through Remove(string).
         /// </summary>
         public void Add(object key, object value)
         {
             if (key is string && value is Value)
             {
-                m_collection.Add(key as string, value as Value);
+                Add(key as string, value as Value);
             }
         }
 
@@ -748,7 +748,7 @@ namespace MelriLor.Core.Storage
         {
             if (key is string)
             {
-                m_collection.Remove(key as string);
+                Remove(key as string);
             }
         }
 
@@ -758,7 +758,7 @@ namespace MelriLor.Core.Storage
         }
 
         /// <summary>
-        /// The setter goes through Add(string, Value), which journals the change.
+        /// The setter goes through the string indexer, which journals the change.
         /// </summary>
         public object this[object key]
         {
@@ -775,7 +775,7 @@ namespace MelriLor.Core.Storage
             {
                 if (key is string && value is Value)
                 {
-                    Add(key as string, value as Value);
+                    this[key as string] = value as Value;
                 }
             }
         }
