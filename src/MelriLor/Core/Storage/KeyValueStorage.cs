@@ -880,7 +880,7 @@ namespace MelriLor.Core.Storage
                 }
                 else if (yLen > xLen)
                 {
-                    return y[i];
+                    return -y[i];
                 }
                 return 0;
 			}
