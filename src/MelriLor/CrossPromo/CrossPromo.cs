@@ -86,7 +86,9 @@ namespace MelriLor.CrossPromo
 
 		public void Stop()
 		{
-			m_webView.Hide();
+			if (m_webView != null) {
+				m_webView.Hide();
+			}
 			m_shown = false;
 			m_webView = null;;
 		}
