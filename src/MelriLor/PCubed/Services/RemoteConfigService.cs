@@ -71,6 +71,7 @@ namespace MelriLor.PCubed.Services
         {
             // Passing online = false means a completed download does not set
             // ConfigLoadedFromServer.
+            m_configPayloadsLoaded = false;
             var op = new AsyncPCubedOperation<bool>(null);
             DownloadConfigPayloads(false, op, onPayloadsRetrieved);
             return op;
