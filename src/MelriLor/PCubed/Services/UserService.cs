@@ -104,7 +104,21 @@ namespace MelriLor.PCubed.Services
 			Request request = new Request("/user/alias", CurrentUser);
 
 			AsyncPCubedOperation<UserOpCompleted> op = new AsyncPCubedOperation<UserOpCompleted>(request);
-			request.SetCompleteCallback((r) => { OnModifyUserComplete(r, op, callback); });
+			User user = CurrentUser;
+			request.SetCompleteCallback((r) =>
+			{
+				if (r == null || user == CurrentUser)
+				{
+					OnModifyUserComplete(r, op, callback);
+					return;
+				}
+				// The user changed while the request was pending; the result is not applied to the new user.
+				op.Complete(new UserOpCompleted() { Success = false, User = user, RequestStatus = r.Status });
+				if (callback != null)
+				{
+					callback(false, user, r.Status);
+				}
+			});
 			request.SetArgument("alias", alias);
 
 			m_requestManager.SendRequest(request);
@@ -209,7 +223,7 @@ namespace MelriLor.PCubed.Services
 		{
 			Request request = new Request("/user/login/attach", m_currentUser);
 			AsyncPCubedOperation<UserOpCompleted> op = new AsyncPCubedOperation<UserOpCompleted>(request);
-			request.SetCompleteCallback((r) => { OnUpgradeComplete(r, op, callback); });
+			request.SetCompleteCallback((r) => { OnAttachComplete(r, op, callback); });
 			request.SetArgument("login",
 				new Dictionary<string, object>() 
 				{ 
