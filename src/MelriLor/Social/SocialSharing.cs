@@ -27,6 +27,7 @@ namespace MelriLor.Social
 			AndroidJavaObject intentobj = new AndroidJavaObject("android.content.Intent", new object[1] { "android.intent.action.SEND" });
 			// The text extra is twitter_message, a space, then app_url.
 			intentobj.Call<AndroidJavaObject>("putExtra", new object[2] { "android.intent.extra.TEXT", twitter_message + " " + app_url });
+			intentobj.Call<AndroidJavaObject>("setType", new object[1] { "text/plain" });
 			// createChooser is a static Intent method, reached through the intent object. The
 			// chooser title is "Share".
 			unactivity.Call("startActivity", new object[1] { intentobj.CallStatic<AndroidJavaObject>("createChooser", intentobj, "Share") });
