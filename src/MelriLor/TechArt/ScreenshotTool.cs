@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Collections;
 using System.IO;
 
 namespace MelriLor.TechArt
@@ -42,11 +43,18 @@ namespace MelriLor.TechArt
 
         private void TakeScreenshot()
         {
-            // The objects are never made visible again after capture.
+            // The objects are made visible again on the frame after capture.
             ShowObjects(ObjectsToHide, false);
             string path = GenerateFilePath();
             ScreenCapture.CaptureScreenshot(path, SizeMultiplier);
             Debug.Log("Screenshot saved at " + path);
+            StartCoroutine(ShowObjectsNextFrame());
+        }
+
+        private IEnumerator ShowObjectsNextFrame()
+        {
+            yield return null;
+            ShowObjects(ObjectsToHide, true);
         }
 
         private string GenerateFilePath()
