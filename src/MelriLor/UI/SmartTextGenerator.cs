@@ -508,6 +508,8 @@ namespace MelriLor.UI
                 m_text = text;
                 m_settings = settings;
                 m_imageSet = imageSet;
+                m_sizeIsCached = false;
+                m_geometryIsCached = false;
 
                 if (settings.richText)
                 {
@@ -566,7 +568,7 @@ namespace MelriLor.UI
             {
                 int mid = (min + max) / 2;
                 // The font size is changed temporarily for CalculateDimension and then restored.
-                // That call also overwrites the cached size and sets m_sizeIsCached.
+                // That call also overwrites the cached size, so m_sizeIsCached is cleared afterwards.
                 m_settings.fontSize = mid;
                 CalculateDimension();
 
@@ -575,6 +577,7 @@ namespace MelriLor.UI
 
                 size = (int)(mid * (sw < sh ? sw : sh));
                 m_settings.fontSize = fontSize;
+                m_sizeIsCached = false;
                 return size < m_settings.resizeTextMaxSize
                     ? size : m_settings.resizeTextMaxSize;
             }
@@ -608,7 +611,8 @@ namespace MelriLor.UI
                     min = mid + 1;
                 }
             }
-            return size;
+            return size < m_settings.resizeTextMaxSize
+                ? size : m_settings.resizeTextMaxSize;
         }
 
         private void ResetStyle(int baseFontSize)
