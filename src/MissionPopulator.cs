@@ -10,9 +10,8 @@ public class MissionPopulator : ScrollRectContentPopulator
         // Sorts a copy, so the caller's list keeps its own order.
         m_missions = new List<Mission>(missions);
 
-        // Claimable missions go first and completed, unclaimable ones go last. This comparison can
-        // disagree with itself, for example when both missions are claimable, so the relative
-        // order within a group is not guaranteed.
+        // Claimable missions go first and completed, unclaimable ones go last. The sort is not
+        // stable, so the relative order within a group is not guaranteed.
         m_missions.Sort((Mission a, Mission b) => 
         {
             if (a.IsCompleted && !b.IsCompleted && !a.CanClaimReward)
@@ -25,12 +24,12 @@ public class MissionPopulator : ScrollRectContentPopulator
                 return -1;
             }
 
-            if (a.CanClaimReward)
+            if (a.CanClaimReward && !b.CanClaimReward)
             {
                 return -1;
             }
 
-            if (b.CanClaimReward)
+            if (b.CanClaimReward && !a.CanClaimReward)
             {
                 return 1;
             }
