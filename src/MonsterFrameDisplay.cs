@@ -80,6 +80,8 @@ public class MonsterFrameDisplay : MonoBehaviour
 
     public void RefreshDisplay()
     {
+        m_isUnknown = false;
+
         if (m_name != null)
         {
             m_name.SetLocalisedText(LocalisationStrings.GetCharacterName(m_character.Definition.ID));
@@ -122,9 +124,9 @@ public class MonsterFrameDisplay : MonoBehaviour
 
     public void DisplayUnknownMonster()
     {
-        // Skipped only when a real character is already shown; the first call with no character
+        // Skipped only when the unknown view is already showing; the first call with no character
         // still applies the unknown view.
-        if (!m_isUnknown && m_character != null)
+        if (m_isUnknown)
         {
             return;
         }
