@@ -220,19 +220,20 @@ public class MonsterInfo : MonoBehaviour
     }
 
     /// <summary>
-    /// Runs until this behaviour is stopped or destroyed and is restarted on every victory, so each
-    /// level-up adds another loop that keeps polling every frame.
+    /// Waits for the victory state, which the animator enters on a later update, then for it to
+    /// complete, returns the model to idle once and ends; it is started again on every victory.
     /// </summary>
     private IEnumerator UpgradeVictoryOnce()
     {
-        while (true)
+        while (!m_selectedCharacterAnimator.IsCurrentState("Victory"))
         {
-            if (!m_selectedCharacterAnimator.IsComplete("Victory"))
-            {
-				m_selectedCharacterAnimator.Idle();
-            }
             yield return true;
         }
+        while (!m_selectedCharacterAnimator.IsComplete("Victory"))
+        {
+            yield return true;
+        }
+        m_selectedCharacterAnimator.Idle();
     }
 
 	void OnDefenderExitVictory()
@@ -246,6 +247,7 @@ public class MonsterInfo : MonoBehaviour
 	/// </summary>
 	void RefreshPromoteButton()
 	{
+		m_levelUpNA.SetActive(false);
 		if (m_defender.IsBusy() && m_defender.CanLevelUp())
 		{
 			m_promoteButton.SetState(DKCButton.ButtonStates.Disabled);
