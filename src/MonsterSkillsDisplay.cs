@@ -88,9 +88,13 @@ public class MonsterSkillsDisplay : MonoBehaviour
         }
         else if (m_hasPassive)
         {
-            // When the defender has neither skill, the field types are not reset here and keep the
-            // values from the previous call.
             m_skillField1Type = SkillType.Passive;
+            m_skillField2Type = SkillType.None;
+        }
+        else
+        {
+            // When the defender has neither skill, both fields are set to None.
+            m_skillField1Type = SkillType.None;
             m_skillField2Type = SkillType.None;
         }
 
@@ -111,10 +115,15 @@ public class MonsterSkillsDisplay : MonoBehaviour
         m_hasPassive = !string.IsNullOrEmpty(m_trap.Definition.SpellID);
         m_hasActive = false;
 
-        // With no spell, field 1 keeps its previous type.
+        // With no spell, both fields are set to None.
         if (m_hasPassive)
         {
             m_skillField1Type = SkillType.Passive;
+            m_skillField2Type = SkillType.None;
+        }
+        else
+        {
+            m_skillField1Type = SkillType.None;
             m_skillField2Type = SkillType.None;
         }
 
@@ -138,6 +147,11 @@ public class MonsterSkillsDisplay : MonoBehaviour
             m_skillField1Type = SkillType.Passive;
             m_skillField2Type = SkillType.None;
         }
+        else
+        {
+            m_skillField1Type = SkillType.None;
+            m_skillField2Type = SkillType.None;
+        }
 
         m_skillField1.SetVisible(m_skillField1Type != SkillType.None);
         m_skillField2.SetVisible(false);
@@ -158,6 +172,11 @@ public class MonsterSkillsDisplay : MonoBehaviour
         if(m_hasActive)
         {
             m_skillField1Type = SkillType.Active;
+            m_skillField2Type = SkillType.None;
+        }
+        else
+        {
+            m_skillField1Type = SkillType.None;
             m_skillField2Type = SkillType.None;
         }
 
