@@ -196,6 +196,7 @@ public class MusicController : MonoBehaviour, IInitialised
 
                 // Unsubscribed when the player leaves the top, so only the current track's end is
                 // handled.
+                player.OnMusicFinishedPlaying -= MusicFinishedPlaying;
                 player.OnMusicFinishedPlaying += MusicFinishedPlaying;
             }
             else if (difference <= MaxTracksPlaying && shouldFadeNextSong)
