@@ -152,12 +152,12 @@ public class MusicPlayer : MonoBehaviour
         {
             float fadeInTime = CurrentFadeInTime();
             float fadeOutTime = CurrentFadeOutTime();
-            if (fadeInTime > 0.0f && Math.Abs(m_audioSource.time - fadeInTime) < 0.0f)
+            if (fadeInTime > 0.0f && m_audioSource.time < fadeInTime)
             {
                 CurrentState = PlayerState.Fading;
                 CurrentFadeState = FadeState.FadeIn;
-                // Clamping to zero keeps a negative delta from stretching the fade.
-                m_fadeDelta = Mathf.Max(0.0f, m_fadeDelta);
+                // Starting from the playback position keeps the fade in step with the track and never below zero.
+                m_fadeDelta = Mathf.Max(m_audioSource.time, m_fadeDelta);
             }
             else if (fadeOutTime > 0.0f && m_audioSource.time >= m_audioSource.clip.length - fadeOutTime)
             {
