@@ -251,7 +251,7 @@ public sealed class OnlineServiceManager : MonoBehaviour, IInitialised
 
         public AsyncOperation<EventService.OpenChestResult>  AttemptToOpenChest(long eventId, int cooldownSeconds)
         {
-            AsyncOperation<EventService.OpenChestResult> op = m_appServer.EventService.OpenChest(0, 0);
+            AsyncOperation<EventService.OpenChestResult> op = m_appServer.EventService.OpenChest(eventId, cooldownSeconds);
             StartCoroutine(ProcessOpenChestOperation(op));
             return op;
         }
