@@ -232,6 +232,7 @@ public class PVPHubPopupNew : Popup
                     Darkenate(true, DarkenatorState.LoadingEvent);
                     return;
                 }
+                Darkenate(false, DarkenatorState.LoadingEvent);
             }
             else
             {
