@@ -131,7 +131,7 @@ public class PVPResultsDisplayer : MonoBehaviour
         float elapsed = 0f;
         // Polls for at most about one second; if no load starts in that time, no chest screen is
         // expected.
-        while (m_sceneManager.IsLoadInProgress)
+        while (!m_sceneManager.IsLoadInProgress && m_sceneManager.GetCurrentPopup<ChestOpenScreen>() == null)
         {
             elapsed += Time.deltaTime;
 
@@ -143,6 +143,8 @@ public class PVPResultsDisplayer : MonoBehaviour
 
             yield return null;
         }
+
+        yield return new WaitUntil(() => !m_sceneManager.IsLoadInProgress);
 
         // The darkening is removed before the chest screen is shown.
         m_pvpHub.Darkenate(false, PVPHubPopupNew.DarkenatorState.TournamentResultsReward);
