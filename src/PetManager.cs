@@ -163,7 +163,7 @@ public class PetManager : MonoBehaviour, IUpdatable, IDataLoadable, IProfileDele
 			{
 				m_activePet.Return();
 			}
-			m_petSpells.StopSpells();
+			StopPetSpell();
 		}
 	}
 
