@@ -88,7 +88,7 @@ public class PlatformServices : Singleton<PlatformServices>
 
             // Quit waits until every quit listener has removed itself from OnQuittingGame; one
             // that stays subscribed keeps the game from quitting.
-            yield return new WaitUntil(() => OnQuittingGame.GetInvocationList().Length == 0);
+            yield return new WaitUntil(() => OnQuittingGame == null);
         }
 
         UnityEngine.Application.Quit();
