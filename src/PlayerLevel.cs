@@ -173,6 +173,7 @@ public class PlayerLevel : MonoBehaviour, IInitialised, IProfileDelegate, IDataL
         m_viewedLevelUp = false;
         m_viewedLevel = level;
         m_viewedXp = m_totalXpAvailable;
+        ApplyPerks();
         XpAdded(this);
         Profile.Instance.QueueSave(this);
     }
