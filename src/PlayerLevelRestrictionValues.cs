@@ -23,16 +23,16 @@ public class PlayerLevelRestrictionValues : DataValues
     [SerializeField] private int m_keyPVPBattlesBeforeExpGain = 1;
 
     /// <summary>
-    /// The date comes from local DateTime.Now while the hour and minute are labelled UTC, and the
-    /// result has Kind Unspecified; Now is read three times, so a call made exactly at midnight can
-    /// mix two dates.
+    /// The date comes from a single read of DateTime.UtcNow, combined with the UTC hour and minute,
+    /// and the result has Kind Utc.
     /// </summary>
     public System.DateTime ResetTime
     {
         get
         {
-            return new System.DateTime(System.DateTime.Now.Year, System.DateTime.Now.Month, System.DateTime.Now.Day,
-                                       m_keyUtcResetTimeHour, m_keyUtcResetTimeMinute, 0);
+            System.DateTime utcNow = System.DateTime.UtcNow;
+            return new System.DateTime(utcNow.Year, utcNow.Month, utcNow.Day,
+                                       m_keyUtcResetTimeHour, m_keyUtcResetTimeMinute, 0, System.DateTimeKind.Utc);
         }
     }
 
