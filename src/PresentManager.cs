@@ -465,9 +465,9 @@ public class PresentManager : MonoBehaviour, IInitialised, IUpdatable, IDataLoad
     public bool PresentAreaTapped(Vector3 tappedScreenPosition)
     {
         int envIndex = EnvironmentManager.CurrentEnvironmentIndex;
-        // Early out only when this environment has no basic couriers and the IVI list count is at
-        // most the index.
-        if(!m_presentsLookup.ContainsKey(envIndex) && m_iviPresents.Count <= envIndex)
+        // Early out only when this environment has no basic couriers and no IVI courier is in
+        // this environment.
+        if(!m_presentsLookup.ContainsKey(envIndex) && !m_iviPresents.Exists(p => p.EnvironmentIndex == envIndex))
             return false;
 
         Vector3 position = transform.position;
