@@ -541,6 +541,7 @@ public class PrestigeMenuScreen : Popup
         {
             ManagerCollection.Get<SceneTransitionManager>().ShowPopup(PopupType.ArtifactConjured);
             m_prestigeAnimator.SetBool("ConjurePopup", false);
+            SetState(State.Start);
             ManagerCollection.Get<SoundManager>().PlaySoundType(SFXAudioKey.UI_Button_Conjure);
         }
     }
