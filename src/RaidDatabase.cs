@@ -66,6 +66,11 @@ public class RaidDatabase : SerializableDatabase<RaidDefinition>
     public RaidDefinition FindRaidDefinition(string envId, int raidIndex)
     {
         RaidDefinition raidDefinition = null;
+        if (!m_raidsByEnvironment.ContainsKey(envId))
+        {
+            DKCLog.Error("No raids in environment {0}", envId);
+            return null;
+        }
         if (raidIndex < m_raidsByEnvironment[envId].Count)
         {
             raidDefinition = m_raidsByEnvironment[envId][raidIndex];
