@@ -219,7 +219,7 @@ public sealed class RaidProjectile : RaidCharacter, IAnimationStateCompleteListe
     public void OnAnimationComplete(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
     {
         m_projectile.OnAnimationComplete();
-        if (m_visuals.HideInMidRange)
+        if (m_visuals != null && m_visuals.HideInMidRange)
         {
             // For a defender target the attacker is cast to Raider, so an attacker of another type
             // would fail this cast.
