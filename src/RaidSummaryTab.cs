@@ -26,7 +26,7 @@ public abstract class RaidSummaryTab : MonoBehaviour
         // With 2 dead and 3 alive the line reads "2/5" with the 2 tinted.
         int total = alive + dead;
 
-        string deadTextHex = ColorUtility.ToHtmlStringRGB(m_killAmountColor);
+        string deadTextHex = "#" + ColorUtility.ToHtmlStringRGB(m_killAmountColor);
         m_raidersDefeated.SetLocalisedTextParams(string.Format("<color={0}>{1}</color>/{2}", deadTextHex, dead, total));
 
         AuditManager auditManager = ManagerCollection.Get<AuditManager>();
