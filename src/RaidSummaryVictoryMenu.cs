@@ -35,6 +35,10 @@ public class RaidSummaryVictoryMenu : RaidSummaryTab
         {
             m_prestigeParent.Hide();
         }
+        else if (m_prestigeParent != null)
+        {
+            m_prestigeParent.Show();
+        }
 
         // Make a string for gained prestige, set it to the text
         if (m_prestigeGainedText != null)
