@@ -150,9 +150,7 @@ public class RaiderPicker : MonoBehaviour
         {
             m_raiderContainer.Hide();
 
-            // The pool is never shrunk, so a count above zero means cards were owned at some
-            // point, even if fewer are owned now.
-            if (m_pickableSpellCards.Count == 0)
+            if (m_allSpellCards.Count == 0)
             {
                 m_noSpellsText.Show();
                 m_spellCardContainer.Hide();
@@ -209,6 +207,12 @@ public class RaiderPicker : MonoBehaviour
 
             item.Initialise(spellCard);
             item.MarkPicked(m_pickedSpellCards);
+            item.gameObject.SetVisible(true);
+        }
+
+        for (int i = m_allSpellCards.Count; i < m_pickableSpellCards.Count; i++)
+        {
+            m_pickableSpellCards[i].gameObject.SetVisible(false);
         }
 
         if (!m_initialisedSpellSlots)
@@ -270,6 +274,12 @@ public class RaiderPicker : MonoBehaviour
 
             item.Initialise(defender);
             item.MarkPicked(m_pickedCharacters);
+            item.gameObject.SetVisible(true);
+        }
+
+        for (int i = m_allDefenders.Count; i < m_pickableMonsters.Count; i++)
+        {
+            m_pickableMonsters[i].gameObject.SetVisible(false);
         }
 
         if (!m_initialisedRaiderSlots)
@@ -364,7 +374,7 @@ public class RaiderPicker : MonoBehaviour
     public void AutoChoose()
     {
         // Set all the raiders we have
-        for (int i = 0; i < m_pickableMonsters.Count && m_pickedCharacters.Count < m_slots.Length; i++)
+        for (int i = 0; i < m_pickableMonsters.Count && i < m_allDefenders.Count && m_pickedCharacters.Count < m_slots.Length; i++)
         {
             RaiderPickerItem item = m_pickableMonsters[i];
 
@@ -383,7 +393,7 @@ public class RaiderPicker : MonoBehaviour
         }
 
         // Set all the spell cards we have
-        for (int i = 0; i < m_pickableSpellCards.Count && m_pickedSpellCards.Count < m_spellCardSlots.Length; i++)
+        for (int i = 0; i < m_pickableSpellCards.Count && i < m_allSpellCards.Count && m_pickedSpellCards.Count < m_spellCardSlots.Length; i++)
         {
             SpellCardPickerItem item = m_pickableSpellCards[i];
 
