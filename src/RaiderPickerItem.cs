@@ -33,6 +33,8 @@ public class RaiderPickerItem : APickerItem<Character>
         if (m_item != null)
         {
             m_monsterFrameDisplay.SetDefender(m_item);
+            UnRegisterEvents();
+            m_defender = null;
 
             // Items that are not Defenders get the frame only: no badge, no events and no rarity.
             if (m_item is Defender)
