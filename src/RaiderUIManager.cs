@@ -106,12 +106,12 @@ public class RaiderUIManager : MonoBehaviour, IInitialised
                 RaiderUI ui = m_trackingUis[i];
                 m_trackingUis.RemoveAt(i);
 
-                // The pool is picked from the raider passed in, not from the entry being removed.
-                if(raider is RaidDefender)
+                // The pool is picked from the entry being removed; entries with no target are attacker bars.
+                if(ui.Target != null && ui.Target is RaidDefender)
                 {
                     m_defenderPool.Despawn(ui);
                 }
-                else if(raider is RaidAttacker)
+                else if(ui.Target == null || ui.Target is RaidAttacker)
                 {
                     m_attackerPool.Despawn(ui);
                 }
