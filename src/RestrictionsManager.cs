@@ -107,6 +107,7 @@ public class RestrictionsManager : MonoBehaviour, IInitialised, IDataLoadable, I
     void CheckForGooglePlayGamesServices()
     {
         // Android-only JNI calls; every Java handle is disposed by the using blocks.
+#if UNITY_ANDROID && !UNITY_EDITOR
         using(var actClass = new AndroidJavaClass( "com.unity3d.player.UnityPlayer" ))
         {
             using(var activity = actClass.GetStatic<AndroidJavaObject>("currentActivity"))
@@ -118,6 +119,7 @@ public class RestrictionsManager : MonoBehaviour, IInitialised, IDataLoadable, I
                 }
             }
         }
+#endif
 
         DKCLog.Log("m_isGooglePlayGameServicesAvailable: {0}", m_isGooglePlayGameServicesAvailable);
     }
