@@ -252,7 +252,7 @@ public class ScrollRectContentLayout : MonoBehaviour, ILayoutSelfController, ILa
             Vector3 finalPos = Rect.localPosition;
             if (horizontal)
             {
-                finalPos.x = newPos;
+                finalPos.x = -newPos;
             }
             else
             {
@@ -271,9 +271,9 @@ public class ScrollRectContentLayout : MonoBehaviour, ILayoutSelfController, ILa
 
     private int GetLayoutElementCount()
     {
-        // Integer division: with 10 elements in 3 lanes only 3 rows are sized, so the leftover
-        // element gets no row.
-        int elementCount = ElementCount / m_numLanes;
+        // Rounds up: with 10 elements in 3 lanes 4 rows are sized, so the leftover element gets
+        // its own row.
+        int elementCount = (ElementCount + m_numLanes - 1) / m_numLanes;
 
         return elementCount;
     }
