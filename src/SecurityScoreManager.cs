@@ -210,7 +210,7 @@ public class SecurityScoreManager : MonoBehaviour, IInitialised, IProfileDelegat
     public void LoadProfile()
     {
         // A missing key loads as 0, meaning no flags.
-        m_securityScore = (int)KeyValueStorage.GetValue("dojo:ssm", 0);
+        m_securityScore |= (int)KeyValueStorage.GetValue("dojo:ssm", 0);
         Parameters.SecurityScore |= m_securityScore;
         DKCLog.Log("SecurityScore | Security score loaded: " + m_securityScore);
     }
