@@ -273,6 +273,10 @@ public class SoundManager : MonoBehaviour, IInitialised
     public void StopSound(SFXAudioKey value, float fadeTime = 0.0f)
     {
         AudioDatabase.SFXClipGroup group = m_database.Find(value);
+        if (group == null)
+        {
+            return;
+        }
         // The returned list is the shared m_listCache, so it is only valid until the next
         // GetAudioSource call.
         List<AudioSource> sources = GetAudioSource(group);
