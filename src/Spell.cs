@@ -202,24 +202,24 @@ public class Spell : ASpell
                 {
                     m_delayedEffects.Add(firstEffect);
                 }
+            }
+            else
+            {
+                m_spellEffects.BeginEffect(effect, target, castPosition, createVisuals, initialElapsedTime);
+            }
 
-                for (int i = 1; i <= effect.RepeatCount; i++)
-                {
-                    DelayedEffect repeatedEffect       =  new DelayedEffect()
+            for (int i = 1; i <= effect.RepeatCount; i++)
+            {
+                DelayedEffect repeatedEffect           =  new DelayedEffect()
                                                           {
                                                               RemainingTime                =  delay + effect.DurationSeconds * i,
-                                                              InitialElapsedTime           =  initialElapsedTime,
+                                                              InitialElapsedTime           =  System.Math.Max(0.0d, -(delay + effect.DurationSeconds * i)),
                                                               CastPosition                 =  castPosition,
                                                               Effect                       =  effect,
                                                               CreateVisuals                =  createVisuals,
                                                               Target                       =  target,
                                                           };
-                    m_delayedEffects.Add(repeatedEffect);
-                }
-            }
-            else
-            {
-                m_spellEffects.BeginEffect(effect, target, castPosition, createVisuals, initialElapsedTime);
+                m_delayedEffects.Add(repeatedEffect);
             }
         }
     }
