@@ -20,6 +20,7 @@ public class StarChestPopulator : MonoBehaviour
 
     void OnEnable()
     {
+        m_updateLockTimerCoroutine = null;
     }
 
     public void ShowSpinner()
@@ -44,14 +45,14 @@ public class StarChestPopulator : MonoBehaviour
             m_chestImage.sprite = ManagerCollection.Get<ChestManager>().Visuals.GetClosedSpriteForChestType(chest.Definition.Type);
             // The purchase cost is rounded up, so a cost of 12.2 shows as 13.
             double cost = System.Math.Ceiling(chest.Definition.PurchaseCost);
-            m_countText.SetText(string.Format("{0}/{1}", m_wallet.Value, cost.CurrencyToString(0)));
+            m_countText.SetText(string.Format("{0}/{1}", m_wallet?.Value, cost.CurrencyToString(0)));
         }
         else
         {
             // Without a chest the closed sprite for ChestType.None is shown and the target count
             // is unknown.
             m_chestImage.sprite = ManagerCollection.Get<ChestManager>().Visuals.GetClosedSpriteForChestType(ChestType.None);
-            m_countText.SetText(string.Format("{0}/???", m_wallet.Value));
+            m_countText.SetText(string.Format("{0}/???", m_wallet?.Value));
         }
 
         // Begin countdown to unlock, if we're not already
