@@ -463,6 +463,11 @@ public class StorePopup : Popup
                     }
                 }
 
+                while (m_ltoDealPopulators.Count < ltoIndex)
+                {
+                    m_ltoDealPopulators.Add(null);
+                }
+
                 if (m_ltoDealPopulators.Count > ltoIndex)
                 {
                     m_ltoDealPopulators[ltoIndex] = factoredStore;
@@ -487,7 +492,10 @@ public class StorePopup : Popup
         // Destroy any excess populators
         for (int i = m_ltoDealPopulators.Count - 1; i >= todaysOffers.Count; --i)
         {
-            Destroy(m_ltoDealPopulators[i].gameObject);
+            if (m_ltoDealPopulators[i] != null)
+            {
+                Destroy(m_ltoDealPopulators[i].gameObject);
+            }
             m_ltoDealPopulators.RemoveAt(i);
         }
 
@@ -509,6 +517,7 @@ public class StorePopup : Popup
         else
         {
             gemPackDiscountLevel = 5;
+            m_mainGemPackOfferSale.Hide();
             PopulateGemPack(m_mainGemPackOffer, 5, false);
         }
 
