@@ -61,8 +61,8 @@ public class SuperChargerPopup : Popup
 
 	/// <summary>
 	/// The values from Offline up to RespinMaxed index m_chargerStates, so their order must match
-	/// the table built in Awake. MAX sizes that table. RefreshIVIUI compares against PoweringUp, so
-	/// every state below it must be one where no bonus is being rewarded.
+	/// the table built in Awake. MAX sizes that table. RefreshIVIUI compares against PoweringUp and
+	/// Spinning, so every state outside that range must be one where no bonus is being rewarded.
 	/// </summary>
 	public enum State
 	{
@@ -263,7 +263,7 @@ public class SuperChargerPopup : Popup
             m_wheelAnimationController.ClearGlows();
 
 			// don't change state if rewarding a bonus
-            if(m_currentChargerState < State.PoweringUp)
+            if(m_currentChargerState < State.PoweringUp || m_currentChargerState > State.Spinning)
 			{
                 OnVideoStateChanged(m_advertisingManager.CurrentVideoAvailability);
 			}
