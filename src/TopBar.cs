@@ -188,7 +188,10 @@ public class TopBar : MonoBehaviour, IInitialised
     }
     public void HideDeliveryVignette()
     {
-        this.m_vignetteAnimator.SetBool("Delivery", false);
+        if(m_vignetteAnimator != null)
+        {
+            this.m_vignetteAnimator.SetBool("Delivery", false);
+        }
     }
 
     #endregion
@@ -239,7 +242,7 @@ public class TopBar : MonoBehaviour, IInitialised
             m_vignetteAnimator.SetBool("Vignette", m_onGameScreen && m_currentRaid != null);
             m_vignetteAnimator.SetBool("Delivery", m_onGameScreen && m_currentIVIPresent != null && m_currentRaid == null);
         }
-        else
+        else if(m_auditVignette != null)
         {
             m_auditVignette.SetActive(m_onGameScreen && (m_currentRaid != null || m_currentIVIPresent != null ));
         }
