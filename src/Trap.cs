@@ -846,9 +846,9 @@ public class Trap : IAnimatedUnit, IProfileDelegate, ICollectable, ISpellTarget,
 	public int CalculateTotalDuplicatesAcquired()
 	{
 		int num = Duplicates;
-		// This adds the level-up costs already paid for levels 1 through m_level to the duplicates
-		// still held.
-		int num2 = Mathf.Min(m_level + 1, m_manager.TrapLevelDatabase.Count);
+		// This adds the level-up costs already paid for levels 1 through m_level - 1 to the
+		// duplicates still held.
+		int num2 = Mathf.Min(m_level, m_manager.TrapLevelDatabase.Count);
 		for (int i = 1; i < num2; i++)
 		{
 			TrapLevelDefinition dataForLevel = m_manager.TrapLevelDatabase.GetDataForLevel(i);
