@@ -75,11 +75,11 @@ public class TrapCollection : ICollectableManager
                 trapItem = m_manager.CreateTrap(id, 1);
                 trapItem.SetLevel(level);
                 trapItem.Unlock();
-            }
 
-            m_trapLookup.Add(id, trapItem);
-            m_collectables.Add(trapItem);
-            m_traps.Add(trapItem);
+                m_trapLookup.Add(id, trapItem);
+                m_collectables.Add(trapItem);
+                m_traps.Add(trapItem);
+            }
         }
         return trapItem;
     }
@@ -141,9 +141,9 @@ public class TrapCollection : ICollectableManager
                 newTrap = AddTrap(id, trap.lvl);
             }
 
-            // The load stops at the first null result. Traps added before that point stay in the
+            // The load stops at the first trap that fails to add. Traps added before that point stay in the
             // collection.
-            if (newTrap == null)
+            if (newTrap == null && (userState.level == 0 || cloc == userState.dloc))
             {
                 valid = false;
                 break;
