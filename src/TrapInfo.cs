@@ -199,6 +199,7 @@ public class TrapInfo : MonoBehaviour {
 			m_needMoreDuplicates.SetActive(false);
 			return;
 		}
+		m_levelUpNA.SetActive(false);
 		if (m_trap.CanLevelUp()) {
 			m_maxButton.SetActive(false);
 			m_promoteButton.gameObject.SetActive(true);
