@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 using UnityEngine;
 
@@ -187,9 +188,9 @@ public static class TutorialActionFactory
 
             case TutorialActionTypes.WaitForSeconds:
             {
-                // float.Parse uses the current culture, so "1.5" can fail or misread on a device
+                // float.Parse uses the invariant culture, so "1.5" reads the same on a device
                 // whose decimal separator is a comma.
-                newCondition = new WaitForSecondsAction(float.Parse(values[0]));
+                newCondition = new WaitForSecondsAction(float.Parse(values[0], CultureInfo.InvariantCulture));
                 break;
             }
 
@@ -265,7 +266,7 @@ public static class TutorialActionFactory
 
             case TutorialActionTypes.NUFForceRaidTapToWin:
             {
-                newCondition = new NUFForceRaidTapToWin(int.Parse(values[0]), int.Parse(values[1]), float.Parse(values[2]));
+                newCondition = new NUFForceRaidTapToWin(int.Parse(values[0]), int.Parse(values[1]), float.Parse(values[2], CultureInfo.InvariantCulture));
                 break;
             }
 
@@ -332,8 +333,8 @@ public static class TutorialActionFactory
 
             case TutorialActionTypes.SetMinimumCurrency:
             {
-                // double.Parse is culture sensitive in the same way as the float parameters.
-                newCondition = new SetMinimumCurrencyAction((Currency)int.Parse(values[0]), double.Parse(values[1]));
+                // double.Parse uses the invariant culture in the same way as the float parameters.
+                newCondition = new SetMinimumCurrencyAction((Currency)int.Parse(values[0]), double.Parse(values[1], CultureInfo.InvariantCulture));
                 break;
             }
 
