@@ -22,12 +22,12 @@ public static class TutorialConditionFactory
         switch (type)
         {
             case TutorialConditionTypes.GoldAmount:
-                newCondition = new GoldCondition(double.Parse(paramSplit[0]));
+                newCondition = new GoldCondition(double.Parse(paramSplit[0], System.Globalization.CultureInfo.InvariantCulture));
                 break;
 
             case TutorialConditionTypes.CurrencyAmount:
                 // Two parameters: amount, then the integer currency id.
-                newCondition = new CurrencyCondition(double.Parse(paramSplit[0]), (Currency)int.Parse(paramSplit[1]));
+                newCondition = new CurrencyCondition(double.Parse(paramSplit[0], System.Globalization.CultureInfo.InvariantCulture), (Currency)int.Parse(paramSplit[1]));
                 break;
 
             case TutorialConditionTypes.TutorialCompleted:
@@ -84,7 +84,7 @@ public static class TutorialConditionFactory
 
             case TutorialConditionTypes.RaidPastPoint:
                 // Three parameters: two integers, then a float.
-                newCondition = new RaidPastPointCondition(int.Parse(paramSplit[0]), int.Parse(paramSplit[1]), float.Parse(paramSplit[2]));
+                newCondition = new RaidPastPointCondition(int.Parse(paramSplit[0]), int.Parse(paramSplit[1]), float.Parse(paramSplit[2], System.Globalization.CultureInfo.InvariantCulture));
                 break;
 
             case TutorialConditionTypes.OwnedMonsters:
@@ -134,7 +134,7 @@ public static class TutorialConditionFactory
 
             case TutorialConditionTypes.AfterTutorialCompleted:
                 // Two parameters: the tutorial id, then a number parsed as double.
-                newCondition = new AfterTutorialCompletedCondition(paramSplit[0], double.Parse(paramSplit[1]));
+                newCondition = new AfterTutorialCompletedCondition(paramSplit[0], double.Parse(paramSplit[1], System.Globalization.CultureInfo.InvariantCulture));
                 break;
 
             case TutorialConditionTypes.CanAffordChestCondition:
