@@ -42,6 +42,10 @@ public class TutorialTargets
 
     public static void RemoveTarget(TutorialVisualTarget target)
     {
-        s_instance.m_targets.Remove(target.TargetId);
+        TutorialVisualTarget registered;
+        if (s_instance.m_targets.TryGetValue(target.TargetId, out registered) && registered == target)
+        {
+            s_instance.m_targets.Remove(target.TargetId);
+        }
     }
 }
