@@ -124,6 +124,8 @@ public class UberButton : Button
     {
         SetText( m_normalState,         text );
         SetText( m_normalCTAState,      text );
+        SetText( m_highlightedState,    text );
+        SetText( m_highlightedCTAState, text );
         SetText( m_pressedState,        text );
         SetText( m_pressedCTAState,     text );
         SetText( m_disabledState,       text );
