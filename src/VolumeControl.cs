@@ -51,13 +51,13 @@ public class VolumeControl
     }
 
     /// <summary>
-    /// While muted, this still writes the new level to the mixer, which unmutes the sound audibly
-    /// even though m_isMute stays true.
+    /// While muted, this only stores the new level; the mixer stays silent until the channel is
+    /// unmuted.
     /// </summary>
     private void SetVolume(float value)
     {
         m_volume = value;
-        m_mixer.SetFloat(m_key, m_volume);
+        m_mixer.SetFloat(m_key, m_isMute ? ZERO_VOLUME : m_volume);
     }
 
     public float GetVolumePercent()
