@@ -16,7 +16,7 @@ public class WaitForPVPHubPageCondition : TutorialCondition
     {
         PVPHubPopupNew hub = ManagerCollection.Get<SceneTransitionManager>().GetCurrentPopup<PVPHubPopupNew>();
 
-        // hub is dereferenced without a null check.
-        return hub.CurrentPage != null && hub.CurrentPage.Type == m_page;
+        // hub is null when another popup is current.
+        return hub != null && hub.CurrentPage != null && hub.CurrentPage.Type == m_page;
     }
 }
