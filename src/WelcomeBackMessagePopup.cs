@@ -156,7 +156,7 @@ public class WelcomeBackMessagePopup : Popup
             ManagerCollection.Get<PresentManager>().UserWatchedIVI();
 
             // When the player actually get the reward and walk away, this goes.
-            CTAAnalyticGenerator.SendDoublerGoldIVICompletionEvent(CTAAnalyticGenerator.CountType.Impression);
+            CTAAnalyticGenerator.SendDoublerGoldIVICompletionEvent(CTAAnalyticGenerator.CountType.Conversion);
 
             Tracking.Instance.SendButtonActionEvent(FunnelData.FunnelType.IVI, Tracking.Button.ButtonActionSucceeds);
             // Switches the popup animator into its rewarded state. It is only reached when the
