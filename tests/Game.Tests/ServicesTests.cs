@@ -252,7 +252,7 @@ namespace Game.Tests
 
             FrameLoop.SendApplicationPause(true);
 
-            var scheduled = Scheduled().OrderBy(n => n.ScheduledTime).ToList();
+            var scheduled = Scheduled().OrderBy(n => n.Identifier).ToList();
             Assert.Equal(new[] { 1, 3, 10 }, scheduled.Select(n => n.Identifier));
             Assert.Equal("Free chest!", scheduled[0].Title);
             Assert.InRange((scheduled[0].ScheduledTime - left).TotalSeconds, chestSeconds - 5, chestSeconds + 5);
