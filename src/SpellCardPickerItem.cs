@@ -36,6 +36,7 @@ public class SpellCardPickerItem : APickerItem<SpellCard>
 
             if (m_item != null)
             {
+                UnRegisterEvents();
                 m_spellCard = m_item;
                 m_rarity.Populate(m_spellCard);
                 RegisterEvents();
