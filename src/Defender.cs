@@ -748,13 +748,13 @@ public class Defender : Character, ICollectable, IProfileDelegate
 	}
 
 	/// <summary>
-	/// Duplicates held plus those already spent on levels 1 up to the current one.
+	/// Duplicates held plus those already spent on levels 1 up to, but not including, the current one.
 	/// </summary>
 	public int CalculateTotalDuplicatesAcquired()
 	{
 		int total = m_duplicates;
 		CharacterLevelDatabase levelDatabase = m_manager.CharacterLevelDatabase;
-		int levels = Mathf.Min(m_level + 1, levelDatabase.Count);
+		int levels = Mathf.Min(m_level, levelDatabase.Count);
 		for (int i = 1; i < levels; i++)
 		{
 			CharacterLevelDefinition dataForLevel = levelDatabase.GetDataForLevel(i);
