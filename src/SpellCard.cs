@@ -275,9 +275,9 @@ public class SpellCard : ISpellCaster, IProfileDelegate, ICollectable, ISpellLoc
             Crashlytics.RecordCustomException("CalculateTotalDuplicatesAcquiredException", "Missing database", new StackTrace());
         }
         int totalDuplicates = Duplicates;
-        // Sums NextLevelCost for levels 1 through the current level, capped at Count - 1. Example:
-        // level 3 with Count 10 adds the costs of levels 1, 2 and 3 to the current duplicates.
-        int level = Mathf.Min(m_level + 1, m_manager.SpellCardLevelDatabase.Count);
+        // Sums NextLevelCost for levels 1 through the current level - 1, the levels already paid
+        // for. Example: level 3 adds the costs of levels 1 and 2 to the current duplicates.
+        int level = Mathf.Min(m_level, m_manager.SpellCardLevelDatabase.Count);
         for (int i = 1; i < level; ++i)
         {
             SpellCardLevelDefinition dataForLevel = m_manager.SpellCardLevelDatabase.GetDataForLevel(i);
