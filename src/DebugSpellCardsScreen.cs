@@ -86,7 +86,7 @@ public class DebugSpellCardsScreen : DebugMenuTab
 
 		// Clearing and re-adding options keeps the dropdown's current value; that value indexes
 		// m_spellCards below.
-		m_spellCardNameDropdown.ClearOptions();
+		m_spellCardNameDropdown.options.Clear();
 		m_spellCardNameDropdown.AddOptions(options);
 		
 		SpellCard card2 = CurrentSpellCard();
