@@ -43,6 +43,36 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void PrestigeClearsARoomWhoseSavedDefenderIsNoLongerInTheData()
+        {
+            Boot();
+            BuyRooms(0, 2);
+            GrantDefender("M000", 1);
+            var defender = ManagerCollection.Get<CharacterManager>().GetDefenderByStringId("M000");
+            ManagerCollection.Get<DefenseSetupManager>().GetCurrentDefenseSetup().AssignCharacter(defender, 0, 1);
+            RunFor(1);
+
+            // A save whose room holds a defender id that the data no longer has.
+            UnityEngine.Application.Quit();
+            CloseStorage();
+            var saved = MelriLor.Core.Storage.KeyValueStorage.GrabList("dojo:ownds");
+            var items = new List<string>();
+            for (int i = 0; i < saved.Count; i++) items.Add(saved[i].ToString().Replace("M000", "M999"));
+            saved.BulkClear();
+            foreach (var item in items) saved.BulkAdd(item);
+            saved.FinishBulk();
+            MelriLor.Core.Storage.KeyValueStorage.Flush();
+            CloseStorage();
+            UnityEngine.FrameLoop.Reset();
+            Boot();
+
+            var setup = ManagerCollection.Get<DefenseSetupManager>().GetCurrentDefenseSetup();
+            Assert.Equal("M999", setup.GetAssignedCharacterID(0, 1));
+            ManagerCollection.Get<PrestigeManager>().Prestige();
+            Assert.Equal(string.Empty, setup.GetAssignedCharacterID(0, 1));
+        }
+
+        [Fact]
         public void ATrapFiresOnARaiderSpendsAChargeAndRechargesOnTime()
         {
             Boot();
@@ -74,6 +104,12 @@ namespace Game.Tests
             int spent = maxCharges - trap.Charges;
             Assert.True(RunUntil(() => trap.Charges == maxCharges, trap.RechargeTimePerCharge * spent + 3), "the trap did not recharge");
             Assert.True((System.DateTime.UtcNow - firedAt).TotalSeconds >= trap.RechargeTimePerCharge * spent - 0.5, "the trap recharged early");
+
+            // Moved to another room, the trap's old object is destroyed and hears no more raids.
+            ManagerCollection.Get<DefenseSetupManager>().GetCurrentDefenseSetup().AssignTrap(trap.Definition.ID, 0, 2);
+            RunFor(0.5f);
+            var raidManager = ManagerCollection.Get<RaidManager>();
+            Assert.DoesNotContain(raidManager.OnRaidEnded.GetInvocationList(), handler => handler.Target is RaidTrap raidTrap && raidTrap == null);
         }
 
         [Fact]

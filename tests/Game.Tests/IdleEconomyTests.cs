@@ -203,6 +203,28 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AWheelSpinThatRunsOutWhileTheAppIsInTheBackgroundMultipliesTheTimeAwayThatItRan()
+        {
+            App app = Boot();
+            PressBuy(app, 0);
+            Profile profile = SingletonInstance<Profile>.Instance;
+            SuperChargerManager wheel = ManagerCollection.Get<SuperChargerManager>();
+            wheel.ForceNextMultiplierValue(10);
+            wheel.RollNewMultiplierBonus();
+            wheel.ActivateMultiplerBonus();
+            wheel.DebugSetShorterWheelTimer(2);
+
+            // Three seconds of the clock in the background; the x10 wheel runs for the first one or
+            // two (its start is kept in whole seconds).
+            UnityEngine.FrameLoop.SendApplicationPause(true);
+            double before = Gold.Value;
+            System.Threading.Thread.Sleep(3000);
+            UnityEngine.FrameLoop.SendApplicationPause(false);
+            Assert.InRange(profile.LastAwayEarnings.timeAway, 3, 3.5);
+            Assert.InRange(Gold.Value - before, 11, 23);
+        }
+
+        [Fact]
         public void ALocationWhoseRoomsAllReachSilverEarnsItsTrophyMultiplierUntilPrestigeTakesItAway()
         {
             App app = Boot();

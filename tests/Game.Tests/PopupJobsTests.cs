@@ -196,6 +196,7 @@ namespace Game.Tests
             RunFor(0.5f);
             Assert.Single(App.Get<ArtifactManager>().OwnedArtifacts);
             Assert.NotNull(Scenes.GetCurrentPopup<ArtifactConjuredPopup>());
+            Assert.Equal(PrestigeMenuScreen.State.Start, screen.CurrentState);   // prestige is open again
         }
     
 

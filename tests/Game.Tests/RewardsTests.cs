@@ -77,6 +77,12 @@ namespace Game.Tests
             RunFor(1);
             Assert.Equal(PopupType.None, Popups.CurrentPopupType);
             Assert.Equal(copies, Copies(App.Get<CharacterManager>().GetCollectableById("M000")));
+
+            // Made available at once (as the tutorial and debug do), a chest is ready to open.
+            freeChest.SetChestAvailable();
+            RunFor(1);
+            freeChest.OpenChest();
+            Assert.True(RunUntil(() => Popups.CurrentPopupType == PopupType.ChestSummary, 5));
         }
 
         [Fact]
@@ -104,6 +110,29 @@ namespace Game.Tests
             Assert.Equal(1, daily.NextRewardIndex);
             Assert.Equal(5, ClaimDailyReward());
             Assert.Equal(2, daily.NextRewardIndex);
+        }
+
+        [Fact]
+        public void ADailyRewardClaimedFromTheDebugMenuIsSavedAndReported()
+        {
+            var server = StartServer();
+            Boot(server.Url);
+            var daily = App.Get<DailyLoginManager>();
+            Assert.True(RunUntil(() => daily.EventIsActive, 10));
+            bool claimed = false;
+            daily.OnDailyLoginClaimed += () => claimed = true;
+
+            // The debug tab claims and closes the menu; no missions popup is open.
+            Popups.ShowPopup(PopupType.Debug);
+            RunFor(0.3f);
+            UnityEngine.Object.FindObjectOfType<DebugDailyLoginScreen>().ClaimReward();
+            RunUntil(() => claimed || Popups.CurrentPopupType == PopupType.ChestSummary, 1);
+            if (Popups.CurrentPopupType == PopupType.ChestSummary)
+            {
+                ClosePopup();
+            }
+            Assert.True(RunUntil(() => claimed, 5));
+            Assert.Equal(1, daily.NextRewardIndex);
         }
 
         [Fact]
@@ -157,6 +186,12 @@ namespace Game.Tests
 
             Assert.Equal(2, App.Get<PlayerLevel>().DetermineLevel());
             Assert.Equal(2 * rate, GoldPerSecond(), 6);
+
+            // Setting the level back (the inbox's SetPlayerLevel command) takes the perk away.
+            App.Get<PlayerLevel>().SetLevel(1, 0.5);
+            RunFor(1);
+            Assert.Equal(1, App.Get<PlayerLevel>().DetermineLevel());
+            Assert.Equal(rate, GoldPerSecond(), 6);
         }
 
         [Fact]

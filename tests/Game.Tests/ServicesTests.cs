@@ -242,6 +242,27 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ClaimingAllSkipsAGiftThatCannotBeClaimedAndPaysTheNext()
+        {
+            var server = StartServer();
+            Boot(server.Url);
+            Assert.True(RunUntil(Settled, 10), "not signed in");
+            long user = App.Get<PCubedManager>().UserService.CurrentUser.PCubedID;
+            string broken = AddGift(server, user, "CH_NONE", 10);
+            string good = AddGift(server, user, "0", 25);
+            RefreshUntilShown(good);
+            Assert.NotNull(Shown(broken));
+            double gems = Gems.Value;
+
+            Inbox.ClaimAllRewardMessages();
+            RunFor(1);
+
+            Assert.NotNull(Shown(broken));
+            Assert.Null(Shown(good));
+            Assert.Equal(gems + 25, Gems.Value);
+        }
+
+        [Fact]
         public void LeavingTheGameSchedulesTheExpectedNotificationsOnThePhoneAndComingBackClearsThem()
         {
             Boot();

@@ -57,5 +57,19 @@ namespace Game.Tests
             Assert.False(KeyValueStorage.Contains("after"));
             Assert.False(KeyValueStorage.Contains("later"));
         }
+
+        [Fact]
+        public void AListOfManyValuesAndWhatIsWrittenAfterItSurviveANewStore()
+        {
+            KeyValueStorage.SetList("many", Enumerable.Range(0, 200).Select(i => (Value)i).ToArray());
+            KeyValueStorage.SetValue("after", 7);
+            KeyValueStorage.Flush();
+            CloseStorage();
+
+            ListValue list;
+            Assert.True(KeyValueStorage.TryGetKeyValue("many", out list));
+            Assert.Equal(Enumerable.Range(0, 200), list.m_collection.Select(v => (int)v));
+            Assert.Equal(7, (int)KeyValueStorage.GetValue("after", 0));
+        }
     }
 }

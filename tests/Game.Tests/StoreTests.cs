@@ -163,6 +163,18 @@ namespace Game.Tests
             Assert.InRange(rolled, 2, 4);
             Assert.Equal(rolled, charger.RawMultiplierBonus);
             Assert.False(charger.HasFreeSpin());
+
+            // A spin that lands on the maximum shows the respin as maxed; once its bonus ends, the
+            // wheel offers a new spin.
+            charger.DebugSetShorterWheelTimer(1);
+            Assert.True(RunUntil(() => !charger.IsMultiplierBonusActive, 5));
+            charger.ForceNextMultiplierValue(4);
+            wheel.WatchVideo();
+            Assert.True(RunQuickly(40, () => wheel.transform.Find("RespinMaxedButton").gameObject.activeSelf));
+            charger.DebugSetShorterWheelTimer(1);
+            Assert.True(RunUntil(() => !charger.IsMultiplierBonusActive, 5));
+            Assert.True(wheel.transform.Find("WatchToSpinState").gameObject.activeSelf);
+            Assert.False(wheel.transform.Find("RespinMaxedButton").gameObject.activeSelf);
         }
 
         [Fact]
