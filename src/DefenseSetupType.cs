@@ -1,16 +1,10 @@
-public static class DefenseSetupTypeExtensions
+public enum DefenseSetupType
 {
-    /// <summary>
-    /// Both PvE and PvP own setups count as the player's own, so only OpponentPvPDefense is the
-    /// opponent's.
-    /// </summary>
-    public static bool IsOwnDungeon(this DefenseSetupType type)
-    {
-        return type == DefenseSetupType.OwnAuditDefense || type == DefenseSetupType.OwnPvPDefense;
-    }
-
-    public static bool IsOpponentDungeon(this DefenseSetupType type)
-    {
-        return type == DefenseSetupType.OpponentPvPDefense;
-    }
+	OwnAuditDefense = 0,
+	OwnPvPDefense,
+	OpponentPvPDefense,
+	/// <summary>
+	/// Num stays last, so it equals 3, the count of setup types.
+	/// </summary>
+	Num,
 }
