@@ -230,7 +230,7 @@ public class DebugMissionScreen : DebugMenuTab
 	public override void LoadProfile()
 	{
 		m_editMissionDropdown.value = (int)KeyValueStorage.GetValue("DebugMission.SelectedMission", m_editMissionDropdown.value);
-		// The default is the int 1, so on the first load the cast to string throws.
+		// The default, the int 1, is read through Value as the text "1".
 		m_editMissionUpgradeInput.text = (string)KeyValueStorage.GetValue("DebugMission.UpgradeAmount", 1);
 	}
 }

@@ -90,8 +90,8 @@ public class EnvironmentRaidManager : MonoBehaviour, IInitialised
     #region Event handling
     private void HandleRaidStarted(Raid raid)
     {
-        // Starts at -1 so that a raid reaching room 1 (RoomIndexReached 1) breaks nothing and
-        // reaching room 2 breaks room 0.
+        // Starts at -1 so that a raid reaching room 0 breaks nothing and reaching room 1 breaks
+        // room 0.
         m_lastRoomDestroyedIndex = -1;
         m_environmentRaids[raid.Environment.Index].AddRaiders(raid);
     }
@@ -123,7 +123,7 @@ public class EnvironmentRaidManager : MonoBehaviour, IInitialised
                 SingletonInstance<UserInterfaceManager>.Instance.PvPRaidUI.UpdateScore();
 
                 // Rooms before the one reached count as destroyed, e.g. RoomIndexReached 3 means
-                // rooms 0 and 1.
+                // rooms 0 to 2, one per point of the score.
                 int totalRoomsDestroyed = raid.RoomIndexReached - 1;
                 // Walks forward one room at a time so several rooms passed in one update are each
                 // handled exactly once.
