@@ -13,16 +13,16 @@ public static class DKCUserStateHelper
 	public static string CreateJSON()
 	{
 		// Total seconds are divided by 3600 to give hours, so 7200 seconds becomes 2.
-		string text = (SingletonInstance<LifetimeStats>.Instance.TotalSeconds / 3600.0).CurrencyToString() as string;
-		string text2 = SingletonInstance<LifetimeStats>.Instance.LifetimePrestigeCurrency.CurrencyToString() as string;
-		string text3 = SingletonInstance<LifetimeStats>.Instance.LifetimePremiumCurrency.CurrencyToString() as string;
-		string text4 = SingletonInstance<Profile>.Instance.GetWallet(Currency.PrestigeCurrency).Value.CurrencyToString() as string;
-		string text5 = SingletonInstance<Profile>.Instance.GetWallet(Currency.PremiumCurrency).Value.CurrencyToString() as string;
+		string hours = (SingletonInstance<LifetimeStats>.Instance.TotalSeconds / 3600.0).CurrencyToString();
+		string lifetimePrestigeCurrency = SingletonInstance<LifetimeStats>.Instance.LifetimePrestigeCurrency.CurrencyToString();
+		string lifetimePremiumCurrency = SingletonInstance<LifetimeStats>.Instance.LifetimePremiumCurrency.CurrencyToString();
+		string prestigeCurrency = SingletonInstance<Profile>.Instance.GetWallet(Currency.PrestigeCurrency).Value.CurrencyToString();
+		string premiumCurrency = SingletonInstance<Profile>.Instance.GetWallet(Currency.PremiumCurrency).Value.CurrencyToString();
 		Dictionary<string, object> json = new Dictionary<string, object>
 		{
 			{
 				"lt:Hours",
-				text
+				hours
 			},
 			{
 				"lt:Purchases",
@@ -30,11 +30,11 @@ public static class DKCUserStateHelper
 			},
 			{
 				"lt:PrestigeCurrency",
-				text2
+				lifetimePrestigeCurrency
 			},
 			{
 				"lt:PremiumCurrency",
-				text3
+				lifetimePremiumCurrency
 			},
 			{
 				"lt:PrestigeCount",
@@ -42,11 +42,11 @@ public static class DKCUserStateHelper
 			},
 			{
 				"PrestigeCurrency",
-				text4
+				prestigeCurrency
 			},
 			{
 				"PremiumCurrency",
-				text5
+				premiumCurrency
 			},
 			{
 				"Monsters",
@@ -66,49 +66,49 @@ public static class DKCUserStateHelper
 	/// </summary>
 	public static string CreateCSV()
 	{
-		string text = string.Empty;
+		string csv = string.Empty;
 		// "e2" with the invariant culture gives fixed scientific form, so 1234.5 becomes
 		// "1.23e+003" and no locale can insert a comma that would split a field.
-		text = text + (SingletonInstance<LifetimeStats>.Instance.TotalSeconds / 3600.0).ToString("e2", CultureInfo.InvariantCulture) + ",";
-		text = text + SingletonInstance<LifetimeStats>.Instance.LifetimePurchases + ",";
-		text = text + SingletonInstance<LifetimeStats>.Instance.LifetimePrestiges + ",";
-		text = text + SingletonInstance<LifetimeStats>.Instance.LifetimePremiumCurrency.ToString("e2", CultureInfo.InvariantCulture) + ",";
+		csv = csv + (SingletonInstance<LifetimeStats>.Instance.TotalSeconds / 3600.0).ToString("e2", CultureInfo.InvariantCulture) + ",";
+		csv = csv + SingletonInstance<LifetimeStats>.Instance.LifetimePurchases + ",";
+		csv = csv + SingletonInstance<LifetimeStats>.Instance.LifetimePrestiges + ",";
+		csv = csv + SingletonInstance<LifetimeStats>.Instance.LifetimePremiumCurrency.ToString("e2", CultureInfo.InvariantCulture) + ",";
 		// The gap between lifetime earnings and the current wallet, taken as absolute; for 500
 		// earned and 120 held it is 380.
-		double num = Math.Abs(SingletonInstance<LifetimeStats>.Instance.LifetimePremiumCurrency - SingletonInstance<Profile>.Instance.GetWallet(Currency.PremiumCurrency).Value);
-		text = text + num.ToString("e2", CultureInfo.InvariantCulture) + ",";
-		text = text + SingletonInstance<LifetimeStats>.Instance.LifetimePrestigeCurrency.ToString("e2", CultureInfo.InvariantCulture) + ",";
-		num = Math.Abs(SingletonInstance<LifetimeStats>.Instance.LifetimePrestigeCurrency - SingletonInstance<Profile>.Instance.GetWallet(Currency.PrestigeCurrency).Value);
-		text = text + num.ToString("e2", CultureInfo.InvariantCulture) + ",";
-		text += SingletonInstance<LifetimeStats>.Instance.TotalSecondsTravelledBackwards.ToString("e2", CultureInfo.InvariantCulture);
-		return text;
+		double gap = Math.Abs(SingletonInstance<LifetimeStats>.Instance.LifetimePremiumCurrency - SingletonInstance<Profile>.Instance.GetWallet(Currency.PremiumCurrency).Value);
+		csv = csv + gap.ToString("e2", CultureInfo.InvariantCulture) + ",";
+		csv = csv + SingletonInstance<LifetimeStats>.Instance.LifetimePrestigeCurrency.ToString("e2", CultureInfo.InvariantCulture) + ",";
+		gap = Math.Abs(SingletonInstance<LifetimeStats>.Instance.LifetimePrestigeCurrency - SingletonInstance<Profile>.Instance.GetWallet(Currency.PrestigeCurrency).Value);
+		csv = csv + gap.ToString("e2", CultureInfo.InvariantCulture) + ",";
+		csv += SingletonInstance<LifetimeStats>.Instance.TotalSecondsTravelledBackwards.ToString("e2", CultureInfo.InvariantCulture);
+		return csv;
 	}
 
 	private static List<Dictionary<string, object>> CreateMonsterData()
 	{
-		List<Dictionary<string, object>> list = new List<Dictionary<string, object>>();
+		List<Dictionary<string, object>> monsters = new List<Dictionary<string, object>>();
 		List<Defender> defenders = ManagerCollection.Get<CharacterManager>().Defenders;
 		for (int i = 0; i < defenders.Count; i++)
 		{
-			Dictionary<string, object> dictionary = new Dictionary<string, object>();
-			dictionary["Id"] = defenders[i].Definition.ID;
-			dictionary["Lv"] = defenders[i].Level;
-			list.Add(dictionary);
+			Dictionary<string, object> monster = new Dictionary<string, object>();
+			monster["Id"] = defenders[i].Definition.ID;
+			monster["Lv"] = defenders[i].Level;
+			monsters.Add(monster);
 		}
-		return list;
+		return monsters;
 	}
 
 	private static List<Dictionary<string, object>> CreateRelicData()
 	{
-		List<Dictionary<string, object>> list = new List<Dictionary<string, object>>();
+		List<Dictionary<string, object>> relics = new List<Dictionary<string, object>>();
 		List<Artifact> artifacts = ManagerCollection.Get<ArtifactManager>().Artifacts;
 		for (int i = 0; i < artifacts.Count; i++)
 		{
-			Dictionary<string, object> dictionary = new Dictionary<string, object>();
-			dictionary["Id"] = artifacts[i].Definition.ID;
-			dictionary["Lv"] = artifacts[i].Level;
-			list.Add(dictionary);
+			Dictionary<string, object> relic = new Dictionary<string, object>();
+			relic["Id"] = artifacts[i].Definition.ID;
+			relic["Lv"] = artifacts[i].Level;
+			relics.Add(relic);
 		}
-		return list;
+		return relics;
 	}
 }
