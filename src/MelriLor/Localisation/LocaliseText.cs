@@ -114,24 +114,24 @@ namespace MelriLor.Localisation
 
     public void GrabKeyFromTextComponent()
     {
-      DKCButton component = base.GetComponent<DKCButton>();
-      if ( component != null )
+      DKCButton button = base.GetComponent<DKCButton>();
+      if ( button != null )
       {
-        Key = component.LocalisationKey;
+        Key = button.LocalisationKey;
       }
       else
       {
-        var component2 = base.GetComponent<Text>();
-        if ( component2 != null )
+        var textComponent = base.GetComponent<Text>();
+        if ( textComponent != null )
         {
-          Key = component2.text;
+          Key = textComponent.text;
         }
         else
         {
-          var component3 = base.GetComponent<SmartText>();
-          if ( component3 != null )
+          var smartText = base.GetComponent<SmartText>();
+          if ( smartText != null )
           {
-            Key = component3.text;
+            Key = smartText.text;
           }
         }
       }
