@@ -44,20 +44,20 @@ public class InboxManagerHelpers
 		for (int i = 0; i < currencyGeneratorManager.GeneratorGroupsUnlocked; i++)
 		{
 			CurrencyGeneratorGroup currencyGeneratorGroup = currencyGeneratorManager.GetCurrencyGeneratorGroup(i);
-			string locationNamePrefix2 = Singleton<Localisation>.Instance.Translate(LocalisationStrings.GetLocationName(i));
-			AddDebugMultipliers(currencyGeneratorGroup.ValueMultipliers, currencyGeneratorGroup.SpeedMultipliers, locationNamePrefix2, timestamp, generatorInfo);
+			string locationName = Singleton<Localisation>.Instance.Translate(LocalisationStrings.GetLocationName(i));
+			AddDebugMultipliers(currencyGeneratorGroup.ValueMultipliers, currencyGeneratorGroup.SpeedMultipliers, locationName, timestamp, generatorInfo);
 			double trophyMultiplier = currencyGeneratorGroup.GetTrophyMultiplier();
 			// A trophy multiplier of 1.0 or less has no effect and is left out.
 			if (trophyMultiplier > 1.0)
 			{
-				string value = DebugMultiplierString(trophyMultiplier, trophyMultiplier, DKCTime.ToTimestamp(DateTime.MinValue), DKCTime.ToTimestamp(DateTime.MaxValue), timestamp, MultiplierTypes.Trophy, isDone: false);
-				generatorInfo.Add($"{locationNamePrefix2} Trophy ValueMultiplier", value);
+				string trophyDescription = DebugMultiplierString(trophyMultiplier, trophyMultiplier, DKCTime.ToTimestamp(DateTime.MinValue), DKCTime.ToTimestamp(DateTime.MaxValue), timestamp, MultiplierTypes.Trophy, isDone: false);
+				generatorInfo.Add($"{locationName} Trophy ValueMultiplier", trophyDescription);
 			}
 			for (int j = 0; j < currencyGeneratorGroup.CountUnlockedGenerators(); j++)
 			{
 				CurrencyGenerator generator = currencyGeneratorGroup.GetGenerator(j);
-				string locationNamePrefix3 = $"{Singleton<Localisation>.Instance.Translate(LocalisationStrings.GetLocationName(i))} @ {Singleton<Localisation>.Instance.Translate(LocalisationStrings.GetRoomName(i, j))}";
-				AddDebugMultipliers(generator.ValueMultipliers, generator.SpeedMultipliers, locationNamePrefix3, timestamp, generatorInfo);
+				string roomNamePrefix = $"{Singleton<Localisation>.Instance.Translate(LocalisationStrings.GetLocationName(i))} @ {Singleton<Localisation>.Instance.Translate(LocalisationStrings.GetRoomName(i, j))}";
+				AddDebugMultipliers(generator.ValueMultipliers, generator.SpeedMultipliers, roomNamePrefix, timestamp, generatorInfo);
 			}
 		}
 		return generatorInfo;
@@ -65,88 +65,88 @@ public class InboxManagerHelpers
 
 	private static string DebugMultiplierString(CurrencyGeneratorMultiplier multiplier, double now)
 	{
-		double value = multiplier.GetValue(multiplier.StartTime);
-		double value2 = multiplier.GetValue(now);
+		double startValue = multiplier.GetValue(multiplier.StartTime);
+		double valueNow = multiplier.GetValue(now);
 		bool isDone = multiplier.IsDone(now);
-		return DebugMultiplierString(value, value2, multiplier.StartTime, multiplier.EndTime, now, multiplier.Type, isDone);
+		return DebugMultiplierString(startValue, valueNow, multiplier.StartTime, multiplier.EndTime, now, multiplier.Type, isDone);
 	}
 
-	private static string DebugMultiplierString(double value, double valueNow, double startTimeStamp, double endTimeStamp, double now, MultiplierTypes multiplierType, bool isDone)
+	private static string DebugMultiplierString(double startValue, double valueNow, double startTimeStamp, double endTimeStamp, double now, MultiplierTypes multiplierType, bool isDone)
 	{
-		DateTime dateTime = DKCTime.ToDateTime(startTimeStamp);
-		DateTime dateTime2 = DKCTime.ToDateTime(endTimeStamp);
-		string text = string.Empty;
+		DateTime startDateTime = DKCTime.ToDateTime(startTimeStamp);
+		DateTime endDateTime = DKCTime.ToDateTime(endTimeStamp);
+		string timeRange = string.Empty;
 		// Trophy multipliers pass MinValue..MaxValue to mean a permanent range.
-		if (dateTime == DateTime.MinValue && dateTime2 == DateTime.MaxValue)
+		if (startDateTime == DateTime.MinValue && endDateTime == DateTime.MaxValue)
 		{
-			text = "Time Range: Forever/Permanent";
+			timeRange = "Time Range: Forever/Permanent";
 		}
 		else
 		{
-			double totalSeconds = (dateTime2 - dateTime).TotalSeconds;
-			text = $"Time Range: ({$"{dateTime.ToShortDateString()}@{dateTime.ToShortTimeString()}"} , {$"{dateTime2.ToShortDateString()}@{dateTime2.ToShortTimeString()}"})";
-			text += $"\nTime Stamp: ({startTimeStamp} , {endTimeStamp})";
-			text += $"\nTime Length: {totalSeconds.TimeToString(0)} ({totalSeconds}";
-			text += $"\nTime Remaining: {endTimeStamp - now}";
+			double totalSeconds = (endDateTime - startDateTime).TotalSeconds;
+			timeRange = $"Time Range: ({$"{startDateTime.ToShortDateString()}@{startDateTime.ToShortTimeString()}"} , {$"{endDateTime.ToShortDateString()}@{endDateTime.ToShortTimeString()}"})";
+			timeRange += $"\nTime Stamp: ({startTimeStamp} , {endTimeStamp})";
+			timeRange += $"\nTime Length: {totalSeconds.TimeToString(0)} ({totalSeconds}";
+			timeRange += $"\nTime Remaining: {endTimeStamp - now}";
 		}
 		// A type counts as Online or Offline only when all its flag bits fall inside that mask. It
 		// can be both, or neither.
-		bool flag = (multiplierType & MultiplierTypes.AllOnline) == multiplierType;
-		string arg = (flag ? "Online" : string.Empty);
-		bool flag2 = (multiplierType & MultiplierTypes.AllOffline) == multiplierType;
-		string arg2 = (flag2 ? "Offline" : string.Empty);
-		string text2 = $"Spell Type: {multiplierType}";
-		if (flag || flag2)
+		bool isOnline = (multiplierType & MultiplierTypes.AllOnline) == multiplierType;
+		string onlineText = (isOnline ? "Online" : string.Empty);
+		bool isOffline = (multiplierType & MultiplierTypes.AllOffline) == multiplierType;
+		string offlineText = (isOffline ? "Offline" : string.Empty);
+		string spellTypeText = $"Spell Type: {multiplierType}";
+		if (isOnline || isOffline)
 		{
-			text2 = text2 + " - " + arg + " " + arg2;
+			spellTypeText = spellTypeText + " - " + onlineText + " " + offlineText;
 		}
 		// Only {0}..{3} are format slots. The spell type text is interpolated into the format
 		// string beforehand, so it must not contain braces.
-		string text3 = "Multiplier: {0}\nMultiplier Now: {1}\n" + $"{text2}\n" + "{2}\n" + "IsDone: {3}";
-		object value3 = $"{value.CurrencyToString(3, false, false)} ({value:0.##})";
-		object value4 = $"{valueNow.CurrencyToString(3, false, false)} ({valueNow:0.##})";
-		return string.Format(text3, value3, value4, text, isDone);
+		string format = "Multiplier: {0}\nMultiplier Now: {1}\n" + $"{spellTypeText}\n" + "{2}\n" + "IsDone: {3}";
+		object multiplierText = $"{startValue.CurrencyToString(3, false, false)} ({startValue:0.##})";
+		object multiplierNowText = $"{valueNow.CurrencyToString(3, false, false)} ({valueNow:0.##})";
+		return string.Format(format, multiplierText, multiplierNowText, timeRange, isDone);
 	}
 
 	private static List<string> DebugMultipliersString(List<CurrencyGeneratorMultiplier> multipliers, double now)
 	{
-		List<string> list = new List<string>();
+		List<string> descriptions = new List<string>();
 		for (int i = 0; i < multipliers.Count; i++)
 		{
 			CurrencyGeneratorMultiplier multiplier = multipliers[i];
-			string item = DebugMultiplierString(multiplier, now);
-			list.Add(item);
+			string description = DebugMultiplierString(multiplier, now);
+			descriptions.Add(description);
 		}
-		return list;
+		return descriptions;
 	}
 
 	private static void AddDebugMultipliers(MultiplierCollection valueMultipliers, MultiplierCollection speedMultipliers, string prefix, double now, IDictionary<string, string> container)
 	{
-		List<string> list = DebugMultipliersString(valueMultipliers.TimedMultipliers, now);
-		for (int i = 0; i < list.Count; i++)
+		List<string> valueDescriptions = DebugMultipliersString(valueMultipliers.TimedMultipliers, now);
+		for (int i = 0; i < valueDescriptions.Count; i++)
 		{
-			string key = $"{prefix} ValueMultiplier {i + 1}/{list.Count}";
-			container.Add(key, list[i]);
+			string valueKey = $"{prefix} ValueMultiplier {i + 1}/{valueDescriptions.Count}";
+			container.Add(valueKey, valueDescriptions[i]);
 		}
-		List<string> list2 = DebugMultipliersString(speedMultipliers.TimedMultipliers, now);
-		for (int j = 0; j < list2.Count; j++)
+		List<string> speedDescriptions = DebugMultipliersString(speedMultipliers.TimedMultipliers, now);
+		for (int j = 0; j < speedDescriptions.Count; j++)
 		{
-			string key2 = $"{prefix} SpeedMultiplier {j + 1}/{list2.Count}";
-			container.Add(key2, list2[j]);
+			string speedKey = $"{prefix} SpeedMultiplier {j + 1}/{speedDescriptions.Count}";
+			container.Add(speedKey, speedDescriptions[j]);
 		}
 	}
 
 	public static void SaveGeneratorInfoLocally(string fileName)
 	{
 		GeneratorInfo currentGeneratorInfo = GetCurrentGeneratorInfo();
-		string text = GeneratorInfoSavePath(fileName);
+		string savePath = GeneratorInfoSavePath(fileName);
 		// The save path is stored in the snapshot itself, so a read-back shows where it was
 		// written.
-		currentGeneratorInfo.Add("Save Path", text);
+		currentGeneratorInfo.Add("Save Path", savePath);
 		// The text is encoded as ASCII, so any non-ASCII characters in the names become '?'.
 		byte[] bytes = Encoding.ASCII.GetBytes(JsonUtility.ToJson(currentGeneratorInfo));
-		File.WriteAllBytes(text, bytes);
-		UnityEngine.Debug.Log("Exported Generator Info to " + text);
+		File.WriteAllBytes(savePath, bytes);
+		UnityEngine.Debug.Log("Exported Generator Info to " + savePath);
 	}
 
 	public static string GeneratorInfoSavePath(string fileName)
@@ -158,10 +158,10 @@ public class InboxManagerHelpers
 	{
 		try
 		{
-			string text = UnityEngine.Application.persistentDataPath + "/" + fileName;
-			if (File.Exists(text))
+			string path = UnityEngine.Application.persistentDataPath + "/" + fileName;
+			if (File.Exists(path))
 			{
-				byte[] bytes = File.ReadAllBytes(text);
+				byte[] bytes = File.ReadAllBytes(path);
 				if (bytes != null)
 				{
 					string json = Encoding.ASCII.GetString(bytes);
@@ -179,45 +179,45 @@ public class InboxManagerHelpers
 
 	public static ClientOnlyInboxMessage FakeDefenceMessage(int defenceKeys)
 	{
-		IDictionary<string, object> dictionary = new Dictionary<string, object>();
-		dictionary.Add(InboxManager.Fields.Title, "Fake Defense Message");
-		dictionary.Add(InboxManager.Fields.RaidedScore, defenceKeys);
-		ClientOnlyInboxMessage clientOnlyInboxMessage = new ClientOnlyInboxMessage(Guid.NewGuid().ToString(), InboxMessageType.Raided, -1, dictionary);
+		IDictionary<string, object> fields = new Dictionary<string, object>();
+		fields.Add(InboxManager.Fields.Title, "Fake Defense Message");
+		fields.Add(InboxManager.Fields.RaidedScore, defenceKeys);
+		ClientOnlyInboxMessage clientOnlyInboxMessage = new ClientOnlyInboxMessage(Guid.NewGuid().ToString(), InboxMessageType.Raided, -1, fields);
 		clientOnlyInboxMessage.SetExpiryDate(DKCTime.UtcNow.AddDays(7.0));
 		return clientOnlyInboxMessage;
 	}
 
 	public static ClientOnlyInboxMessage FakeDailyLoginMessage(string type)
 	{
-		IDictionary<string, object> dictionary = new Dictionary<string, object>();
-		dictionary.Add(InboxManager.Fields.Title, "Fake DailyLogin Message");
-		dictionary.Add(InboxManager.Fields.DailyLoginEventType, type);
-		ClientOnlyInboxMessage clientOnlyInboxMessage = new ClientOnlyInboxMessage(Guid.NewGuid().ToString(), InboxMessageType.DailyLoginEvent, -1, dictionary);
+		IDictionary<string, object> fields = new Dictionary<string, object>();
+		fields.Add(InboxManager.Fields.Title, "Fake DailyLogin Message");
+		fields.Add(InboxManager.Fields.DailyLoginEventType, type);
+		ClientOnlyInboxMessage clientOnlyInboxMessage = new ClientOnlyInboxMessage(Guid.NewGuid().ToString(), InboxMessageType.DailyLoginEvent, -1, fields);
 		clientOnlyInboxMessage.SetExpiryDate(DKCTime.UtcNow.AddDays(7.0));
 		return clientOnlyInboxMessage;
 	}
 
 	public static ClientOnlyInboxMessage FakeDeepLinkMessage(string link)
 	{
-		IDictionary<string, object> dictionary = new Dictionary<string, object>();
-		dictionary.Add(InboxManager.Fields.Title, "Fake DeepLink Message");
-		dictionary.Add(InboxManager.Fields.DeepLink, link);
-		ClientOnlyInboxMessage clientOnlyInboxMessage = new ClientOnlyInboxMessage(Guid.NewGuid().ToString(), InboxMessageType.ExternalDeeplink, -1, dictionary);
+		IDictionary<string, object> fields = new Dictionary<string, object>();
+		fields.Add(InboxManager.Fields.Title, "Fake DeepLink Message");
+		fields.Add(InboxManager.Fields.DeepLink, link);
+		ClientOnlyInboxMessage clientOnlyInboxMessage = new ClientOnlyInboxMessage(Guid.NewGuid().ToString(), InboxMessageType.ExternalDeeplink, -1, fields);
 		clientOnlyInboxMessage.SetExpiryDate(DKCTime.UtcNow.AddDays(7.0));
 		return clientOnlyInboxMessage;
 	}
 
 	public static IInboxMessage FakeExportKVSLocallyMessage()
 	{
-		IDictionary<string, object> dictionary = new Dictionary<string, object>();
-		dictionary.Add(InboxManager.Fields.Title, "Fake Export KVS Message");
-		dictionary.Add(InboxManager.Fields.Command, 2);
-		dictionary.Add(InboxManager.Fields.AutoClaim, InboxManager.Fields.ToggleOn);
-		dictionary.Add(InboxManager.Fields.RemoveOnCollect, InboxManager.Fields.ToggleOff);
-		dictionary.Add(InboxManager.Fields.Body, "Press Collect to save Profile to device\nPress GO! to remove message from Inbox.\nSave Directory: " + UnityEngine.Application.persistentDataPath);
+		IDictionary<string, object> fields = new Dictionary<string, object>();
+		fields.Add(InboxManager.Fields.Title, "Fake Export KVS Message");
+		fields.Add(InboxManager.Fields.Command, (int)InboxManager.InboxMessageCommand.ExportKVS);
+		fields.Add(InboxManager.Fields.AutoClaim, InboxManager.Fields.ToggleOn);
+		fields.Add(InboxManager.Fields.RemoveOnCollect, InboxManager.Fields.ToggleOff);
+		fields.Add(InboxManager.Fields.Body, "Press Collect to save Profile to device\nPress GO! to remove message from Inbox.\nSave Directory: " + UnityEngine.Application.persistentDataPath);
 		// Command 2 is stored as a number and, going by this message's body text, exports the
 		// profile store when it is collected.
-		LocalInboxMessage localInboxMessage = new LocalInboxMessage(InboxMessageType.CommandMessage, 0, 0, dictionary);
+		LocalInboxMessage localInboxMessage = new LocalInboxMessage(InboxMessageType.CommandMessage, 0, 0, fields);
 		localInboxMessage.RecipientType = MessageRecipientType.User;
 		localInboxMessage.SetExpiryDate(DKCTime.UtcNow.AddHours(24.0));
 		localInboxMessage.GUID = Guid.NewGuid().ToString();
@@ -226,14 +226,14 @@ public class InboxManagerHelpers
 
 	public static IInboxMessage FakeExportGeneratorInfoLocallyMessage()
 	{
-		IDictionary<string, object> dictionary = new Dictionary<string, object>();
-		dictionary.Add(InboxManager.Fields.Title, "Fake Export Generator Info Message");
+		IDictionary<string, object> fields = new Dictionary<string, object>();
+		fields.Add(InboxManager.Fields.Title, "Fake Export Generator Info Message");
 		// Command 3 exports generator info on collect.
-		dictionary.Add(InboxManager.Fields.Command, 3);
-		dictionary.Add(InboxManager.Fields.AutoClaim, InboxManager.Fields.ToggleOn);
-		dictionary.Add(InboxManager.Fields.RemoveOnCollect, InboxManager.Fields.ToggleOff);
-		dictionary.Add(InboxManager.Fields.Body, "Press Collect to save Profile to device\nPress GO! to remove message from Inbox.\nSave Directory: " + UnityEngine.Application.persistentDataPath);
-		LocalInboxMessage localInboxMessage = new LocalInboxMessage(InboxMessageType.CommandMessage, 0, 0, dictionary);
+		fields.Add(InboxManager.Fields.Command, (int)InboxManager.InboxMessageCommand.ExportGeneratorInfo);
+		fields.Add(InboxManager.Fields.AutoClaim, InboxManager.Fields.ToggleOn);
+		fields.Add(InboxManager.Fields.RemoveOnCollect, InboxManager.Fields.ToggleOff);
+		fields.Add(InboxManager.Fields.Body, "Press Collect to save Profile to device\nPress GO! to remove message from Inbox.\nSave Directory: " + UnityEngine.Application.persistentDataPath);
+		LocalInboxMessage localInboxMessage = new LocalInboxMessage(InboxMessageType.CommandMessage, 0, 0, fields);
 		localInboxMessage.RecipientType = MessageRecipientType.User;
 		localInboxMessage.SetExpiryDate(DKCTime.UtcNow.AddHours(24.0));
 		localInboxMessage.GUID = Guid.NewGuid().ToString();
@@ -242,30 +242,30 @@ public class InboxManagerHelpers
 
 	public static ClientOnlyInboxMessage FakeCustomerMessageMessage(double softCurrencySeconds = 0.0, int premiumCurrency = 0, int prestigeCurrency = 0, int raidKeysCurrency = 0, string chestID = "0", string defenderIDs = "0", string defenderTypes = "0", string defenderLevels = "0", string defenderDupes = "0", string assignType = "Add")
 	{
-		IDictionary<string, object> dictionary = new Dictionary<string, object>();
-		dictionary.Add(InboxManager.Fields.Title, "Fake Customer Message");
-		dictionary.Add(InboxManager.Fields.SoftCurrency, softCurrencySeconds);
-		dictionary.Add(InboxManager.Fields.PremiumCurrency, premiumCurrency);
-		dictionary.Add(InboxManager.Fields.PrestigeCurrency, prestigeCurrency);
-		dictionary.Add(InboxManager.Fields.RaidKeyCurrency, raidKeysCurrency);
-		dictionary.Add(InboxManager.Fields.ChestID, chestID);
-		dictionary.Add(InboxManager.Fields.DefenderId, defenderIDs);
-		dictionary.Add(InboxManager.Fields.DefenderType, defenderTypes);
-		dictionary.Add(InboxManager.Fields.DefenderLevel, defenderLevels);
-		dictionary.Add(InboxManager.Fields.DefenderAssignType, assignType);
-		dictionary.Add(InboxManager.Fields.DefenderDuplicates, defenderDupes);
-		ClientOnlyInboxMessage clientOnlyInboxMessage = new ClientOnlyInboxMessage(Guid.NewGuid().ToString(), InboxMessageType.CustomerSupport, -1, dictionary);
+		IDictionary<string, object> fields = new Dictionary<string, object>();
+		fields.Add(InboxManager.Fields.Title, "Fake Customer Message");
+		fields.Add(InboxManager.Fields.SoftCurrency, softCurrencySeconds);
+		fields.Add(InboxManager.Fields.PremiumCurrency, premiumCurrency);
+		fields.Add(InboxManager.Fields.PrestigeCurrency, prestigeCurrency);
+		fields.Add(InboxManager.Fields.RaidKeyCurrency, raidKeysCurrency);
+		fields.Add(InboxManager.Fields.ChestID, chestID);
+		fields.Add(InboxManager.Fields.DefenderId, defenderIDs);
+		fields.Add(InboxManager.Fields.DefenderType, defenderTypes);
+		fields.Add(InboxManager.Fields.DefenderLevel, defenderLevels);
+		fields.Add(InboxManager.Fields.DefenderAssignType, assignType);
+		fields.Add(InboxManager.Fields.DefenderDuplicates, defenderDupes);
+		ClientOnlyInboxMessage clientOnlyInboxMessage = new ClientOnlyInboxMessage(Guid.NewGuid().ToString(), InboxMessageType.CustomerSupport, -1, fields);
 		clientOnlyInboxMessage.SetExpiryDate(DKCTime.UtcNow.AddDays(7.0));
 		return clientOnlyInboxMessage;
 	}
 
 	public static ClientOnlyInboxMessage MonthlyCardMessage(string title, string body, string chestId, int daysDurat)
 	{
-		IDictionary<string, object> dictionary = new Dictionary<string, object>();
-		dictionary.Add(InboxManager.Fields.Title, title);
-		dictionary.Add(InboxManager.Fields.Body, body);
-		dictionary.Add(InboxManager.Fields.MonthlyCardReward, InboxManager.Fields.ToggleOn);
-		ClientOnlyInboxMessage clientOnlyInboxMessage = new ClientOnlyInboxMessage(Guid.NewGuid().ToString(), InboxMessageType.CustomerSupport, -1, dictionary);
+		IDictionary<string, object> fields = new Dictionary<string, object>();
+		fields.Add(InboxManager.Fields.Title, title);
+		fields.Add(InboxManager.Fields.Body, body);
+		fields.Add(InboxManager.Fields.MonthlyCardReward, InboxManager.Fields.ToggleOn);
+		ClientOnlyInboxMessage clientOnlyInboxMessage = new ClientOnlyInboxMessage(Guid.NewGuid().ToString(), InboxMessageType.CustomerSupport, -1, fields);
 		clientOnlyInboxMessage.SetExpiryDate(DKCTime.UtcNow.AddDays(daysDurat));
 		clientOnlyInboxMessage.SetChest(chestId);
 		return clientOnlyInboxMessage;
@@ -273,25 +273,25 @@ public class InboxManagerHelpers
 
 	public static ClientOnlyInboxMessage FakeCommandMessage(InboxManager.InboxMessageCommand commandType, object parameter, bool autoClaim, bool removeOnCollect)
 	{
-		IDictionary<string, object> dictionary = new Dictionary<string, object>();
-		dictionary.Add(InboxManager.Fields.Title, "Fake Command Message");
-		dictionary.Add(InboxManager.Fields.Command, (int)commandType);
-		dictionary.Add(InboxManager.Fields.CommandParameter, parameter);
-		dictionary.Add(InboxManager.Fields.AutoClaim, autoClaim ? InboxManager.Fields.ToggleOn : InboxManager.Fields.ToggleOff);
-		dictionary.Add(InboxManager.Fields.RemoveOnCollect, removeOnCollect ? InboxManager.Fields.ToggleOn : InboxManager.Fields.ToggleOff);
-		ClientOnlyInboxMessage clientOnlyInboxMessage = new ClientOnlyInboxMessage(Guid.NewGuid().ToString(), InboxMessageType.CommandMessage, -1, dictionary);
+		IDictionary<string, object> fields = new Dictionary<string, object>();
+		fields.Add(InboxManager.Fields.Title, "Fake Command Message");
+		fields.Add(InboxManager.Fields.Command, (int)commandType);
+		fields.Add(InboxManager.Fields.CommandParameter, parameter);
+		fields.Add(InboxManager.Fields.AutoClaim, autoClaim ? InboxManager.Fields.ToggleOn : InboxManager.Fields.ToggleOff);
+		fields.Add(InboxManager.Fields.RemoveOnCollect, removeOnCollect ? InboxManager.Fields.ToggleOn : InboxManager.Fields.ToggleOff);
+		ClientOnlyInboxMessage clientOnlyInboxMessage = new ClientOnlyInboxMessage(Guid.NewGuid().ToString(), InboxMessageType.CommandMessage, -1, fields);
 		clientOnlyInboxMessage.SetExpiryDate(DKCTime.UtcNow.AddDays(7.0));
 		return clientOnlyInboxMessage;
 	}
 
 	public static ClientOnlyInboxMessage FakeLimitedTimeOfferMessage(DateTime endTime, string eventID, string productID)
 	{
-		IDictionary<string, object> dictionary = new Dictionary<string, object>();
-		dictionary.Add(InboxManager.Fields.Title, "Fake LimitedTimeOffer Message");
-		dictionary.Add(InboxManager.Fields.EventID, eventID);
-		dictionary.Add(InboxManager.Fields.ProductID, productID);
-		string text = Guid.NewGuid().ToString();
-		ClientOnlyInboxMessage clientOnlyInboxMessage = new ClientOnlyInboxMessage(text, InboxMessageType.LimitedTimeOffer, 0, dictionary);
+		IDictionary<string, object> fields = new Dictionary<string, object>();
+		fields.Add(InboxManager.Fields.Title, "Fake LimitedTimeOffer Message");
+		fields.Add(InboxManager.Fields.EventID, eventID);
+		fields.Add(InboxManager.Fields.ProductID, productID);
+		string guid = Guid.NewGuid().ToString();
+		ClientOnlyInboxMessage clientOnlyInboxMessage = new ClientOnlyInboxMessage(guid, InboxMessageType.LimitedTimeOffer, 0, fields);
 		clientOnlyInboxMessage.RecipientType = MessageRecipientType.ClientOnly;
 		clientOnlyInboxMessage.SetExpiryDate(endTime);
 		// This replaces the GUID that was passed to the constructor with a new one.
@@ -301,57 +301,57 @@ public class InboxManagerHelpers
 
 	public static bool AddPlayerXP(IInboxMessage message)
 	{
-		string text = message.Get(InboxManager.Fields.CommandParameter, string.Empty);
-		if (text.Length < 1)
+		string parameter = message.Get(InboxManager.Fields.CommandParameter, string.Empty);
+		if (parameter.Length < 1)
 		{
 			return false;
 		}
-		double result = 0.0;
+		double xp = 0.0;
 		// When parsing fails the value stays 0, and the command is still applied and reports
 		// success. The same holds in SetPlayerLevel and SetSoftCurrency.
-		if (!double.TryParse(text, out result))
+		if (!double.TryParse(parameter, out xp))
 		{
-			DKCLog.Error("Can not parse " + text + " to double");
+			DKCLog.Error("Can not parse " + parameter + " to double");
 		}
 		PlayerLevel playerLevel = ManagerCollection.Get<PlayerLevel>();
-		playerLevel.AddXP((int)result);
+		playerLevel.AddXP((int)xp);
 		return true;
 	}
 
 	public static bool SetPlayerLevel(IInboxMessage message)
 	{
-		string text = message.Get(InboxManager.Fields.CommandParameter, string.Empty);
-		if (text.Length < 1)
+		string parameter = message.Get(InboxManager.Fields.CommandParameter, string.Empty);
+		if (parameter.Length < 1)
 		{
 			return false;
 		}
-		double result = 0.0;
-		if (!double.TryParse(text, out result))
+		double levelWithProgress = 0.0;
+		if (!double.TryParse(parameter, out levelWithProgress))
 		{
-			DKCLog.Error("Can not parse " + text + " to double");
+			DKCLog.Error("Can not parse " + parameter + " to double");
 		}
 		PlayerLevel playerLevel = ManagerCollection.Get<PlayerLevel>();
 		// The integer part is the level and the fraction is the XP progress: 12.25 becomes level
 		// 12 at 0.25 progress.
-		int num = (int)result;
-		double xpProgress = result - (double)num;
-		playerLevel.SetLevel(num, xpProgress);
+		int level = (int)levelWithProgress;
+		double xpProgress = levelWithProgress - level;
+		playerLevel.SetLevel(level, xpProgress);
 		return true;
 	}
 
 	public static bool SetSoftCurrency(IInboxMessage message)
 	{
-		string text = message.Get(InboxManager.Fields.CommandParameter, string.Empty);
-		if (text.Length < 1)
+		string parameter = message.Get(InboxManager.Fields.CommandParameter, string.Empty);
+		if (parameter.Length < 1)
 		{
 			return false;
 		}
-		double result = 0.0;
-		if (!double.TryParse(text, out result))
+		double softCurrency = 0.0;
+		if (!double.TryParse(parameter, out softCurrency))
 		{
-			DKCLog.Error("Can not parse " + text + " to double");
+			DKCLog.Error("Can not parse " + parameter + " to double");
 		}
-		SingletonInstance<Profile>.Instance.GetWallet(Currency.SoftCurrency).Set(result);
+		SingletonInstance<Profile>.Instance.GetWallet(Currency.SoftCurrency).Set(softCurrency);
 		return true;
 	}
 
@@ -362,8 +362,8 @@ public class InboxManagerHelpers
 
 	public static void ExportKVS()
 	{
-		string text = UnityEngine.Application.persistentDataPath + "/KVS.data";
-		KeyValueStorage.Instance.ExportToFile(text);
+		string path = UnityEngine.Application.persistentDataPath + "/KVS.data";
+		KeyValueStorage.Instance.ExportToFile(path);
 		DKCLog.Error("Saved to external Storage");
 	}
 
@@ -394,8 +394,8 @@ public class InboxManagerHelpers
 		// Soft currency in the message counts seconds of income: 30 seconds at 200 per second of
 		// online output grants 6000.
 		RewardContent rewardContent = new RewardContent(0.0, 0, 0, 0, 0, null, null, null, null);
-		double num = SingletonInstance<CurrencyGeneratorManager>.Instance.CalculateTotalMultipliedOutputPerSecond(MultiplierTypes.AllOnline);
-		rewardContent.SoftCurrency = message.GetOrNull<double>(InboxManager.Fields.SoftCurrency) * num;
+		double onlineOutputPerSecond = SingletonInstance<CurrencyGeneratorManager>.Instance.CalculateTotalMultipliedOutputPerSecond(MultiplierTypes.AllOnline);
+		rewardContent.SoftCurrency = message.GetOrNull<double>(InboxManager.Fields.SoftCurrency) * onlineOutputPerSecond;
 		rewardContent.PremiumCurrency = message.GetOrNull<int>(InboxManager.Fields.PremiumCurrency);
 		rewardContent.PrestigeCurrency = message.GetOrNull<int>(InboxManager.Fields.PrestigeCurrency);
 		rewardContent.RaidKeysCurrency = message.GetOrNull<int>(InboxManager.Fields.RaidKeyCurrency);
@@ -426,10 +426,10 @@ public class InboxManagerHelpers
 				chestMode = chests[0].Definition.ChestMode;
 			}
 			MultiplierTypes desiredType = MultiplierTypes.OnlineSpellOrTrophy;
-			RewardContent rewardContent2 = ManagerCollection.Get<RewardManager>().CreateRewardContents(chests[i].Definition.RewardID, desiredType, null);
-			if (rewardContent2 != null)
+			RewardContent chestContents = ManagerCollection.Get<RewardManager>().CreateRewardContents(chests[i].Definition.RewardID, desiredType, null);
+			if (chestContents != null)
 			{
-				rewardContent.AddContents(rewardContent2);
+				rewardContent.AddContents(chestContents);
 			}
 		}
 		Chest chestToAdd = new FakeChest(rewardContent, type, message.GUID, chestMode);
@@ -439,89 +439,89 @@ public class InboxManagerHelpers
 
 	private static List<Chest> GetChests(string chestID)
 	{
-		List<Chest> list = new List<Chest>();
+		List<Chest> chests = new List<Chest>();
 		// A string of one character or fewer yields an empty list, so a single-character chest id
 		// is never made and the "0" default means no chest.
 		if (chestID.Length > 1)
 		{
 			// Ids may be separated by spaces, newlines, tabs, commas or pipes, and empty entries
 			// are dropped, so "a, b" yields two ids.
-			string[] array = chestID.Split(m_skipRegex, StringSplitOptions.RemoveEmptyEntries);
-			for (int i = 0; i < array.Length; i++)
+			string[] ids = chestID.Split(m_skipRegex, StringSplitOptions.RemoveEmptyEntries);
+			for (int i = 0; i < ids.Length; i++)
 			{
-				Chest chest = ManagerCollection.Get<ChestManager>().MakeChest(array[i]);
+				Chest chest = ManagerCollection.Get<ChestManager>().MakeChest(ids[i]);
 				if (chest == null)
 				{
-					Crashlytics.RecordCustomException("CanNotClaimMessageException", "Can not get chest with id: '" + array[i] + "'", new System.Diagnostics.StackTrace(fNeedFileInfo: true));
+					Crashlytics.RecordCustomException("CanNotClaimMessageException", "Can not get chest with id: '" + ids[i] + "'", new System.Diagnostics.StackTrace(fNeedFileInfo: true));
 					// One unknown id fails the whole claim: null tells the caller to abort rather
 					// than grant a partial set.
 					return null;
 				}
-				list.Add(chest);
+				chests.Add(chest);
 			}
 		}
-		return list;
+		return chests;
 	}
 
 	public static bool CreateCharacterRewards(IInboxMessage message, RewardContent rewardContent)
 	{
-		string text = message.Get(InboxManager.Fields.DefenderId, string.Empty).Trim();
+		string idsText = message.Get(InboxManager.Fields.DefenderId, string.Empty).Trim();
 		// As with chest ids, one character or fewer (including the "0" default) means there are no
 		// character rewards, which is not a failure.
-		if (text.Length <= 1)
+		if (idsText.Length <= 1)
 		{
 			return true;
 		}
-		string text2 = message.Get(InboxManager.Fields.DefenderLevel, "0").Trim();
-		string text3 = message.Get(InboxManager.Fields.DefenderDuplicates, "0").Trim();
-		string text4 = message.Get(InboxManager.Fields.DefenderType, InboxManager.Fields.DefenderTypeDefender).Trim();
-		string[] array = text.Split(m_skipRegex, StringSplitOptions.RemoveEmptyEntries);
-		string[] array2 = text2.Split(m_skipRegex, StringSplitOptions.RemoveEmptyEntries);
-		string[] array3 = text3.Split(m_skipRegex, StringSplitOptions.RemoveEmptyEntries);
-		string[] array4 = text4.Split(m_skipRegex, StringSplitOptions.RemoveEmptyEntries);
-		if (array4 == null || array4.Length == 0)
+		string levelsText = message.Get(InboxManager.Fields.DefenderLevel, "0").Trim();
+		string duplicatesText = message.Get(InboxManager.Fields.DefenderDuplicates, "0").Trim();
+		string typesText = message.Get(InboxManager.Fields.DefenderType, InboxManager.Fields.DefenderTypeDefender).Trim();
+		string[] ids = idsText.Split(m_skipRegex, StringSplitOptions.RemoveEmptyEntries);
+		string[] levels = levelsText.Split(m_skipRegex, StringSplitOptions.RemoveEmptyEntries);
+		string[] duplicates = duplicatesText.Split(m_skipRegex, StringSplitOptions.RemoveEmptyEntries);
+		string[] types = typesText.Split(m_skipRegex, StringSplitOptions.RemoveEmptyEntries);
+		if (types == null || types.Length == 0)
 		{
 			Crashlytics.RecordCustomException("CanNotClaimMessageException", "Must have at least 1 type to claim", new System.Diagnostics.StackTrace(fNeedFileInfo: true));
 			return false;
 		}
-		string left = message.Get(InboxManager.Fields.DefenderAssignType, InboxManager.Fields.AssignTypeAdd);
+		string assignTypeText = message.Get(InboxManager.Fields.DefenderAssignType, InboxManager.Fields.AssignTypeAdd);
 		// Enum.Parse throws on an assign type that does not name a RewardType member. The match is
 		// case-sensitive.
-		CharacterReward.RewardType type = (CharacterReward.RewardType)Enum.Parse(typeof(CharacterReward.RewardType), left);
-		for (int k = 0; k < array.Length; k++)
+		CharacterReward.RewardType type = (CharacterReward.RewardType)Enum.Parse(typeof(CharacterReward.RewardType), assignTypeText);
+		for (int k = 0; k < ids.Length; k++)
 		{
-			string typeText = array4[Mathf.Min(k, array4.Length - 1)];
+			string typeText = types[Mathf.Min(k, types.Length - 1)];
 			if (!IsKnownDefenderType(typeText))
 			{
 				Crashlytics.RecordCustomException("CanNotClaimMessageException", "Unknown Defender Type '" + typeText + "'", new System.Diagnostics.StackTrace(fNeedFileInfo: true));
 				return false;
 			}
 		}
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < ids.Length; i++)
 		{
-			CharacterReward characterReward = new CharacterReward(array[i].ToLower());
+			CharacterReward characterReward = new CharacterReward(ids[i].ToLower());
 			// Shorter level, duplicate and type lists reuse their last entry: ids "a,b,c" with
 			// levels "5" give every id level 5. An empty level or duplicate list throws here.
-			characterReward.Levels = int.Parse(array2[Mathf.Min(i, array2.Length - 1)]);
-			characterReward.Duplicates = int.Parse(array3[Mathf.Min(i, array3.Length - 1)]);
+			characterReward.Levels = int.Parse(levels[Mathf.Min(i, levels.Length - 1)]);
+			characterReward.Duplicates = int.Parse(duplicates[Mathf.Min(i, duplicates.Length - 1)]);
 			characterReward.Type = type;
-			string text5 = array4[Mathf.Min(i, array4.Length - 1)];
-			if (text5.Equals(InboxManager.Fields.DefenderTypeDefender, StringComparison.OrdinalIgnoreCase))
+			string typeText = types[Mathf.Min(i, types.Length - 1)];
+			if (typeText.Equals(InboxManager.Fields.DefenderTypeDefender, StringComparison.OrdinalIgnoreCase))
 			{
 				rewardContent.Characters.Add(characterReward);
 				continue;
 			}
-			if (text5.Equals(InboxManager.Fields.DefenderTypeSpellCard, StringComparison.OrdinalIgnoreCase))
+			if (typeText.Equals(InboxManager.Fields.DefenderTypeSpellCard, StringComparison.OrdinalIgnoreCase))
 			{
 				rewardContent.Spells.Add(characterReward);
 				continue;
 			}
-			if (text5.Equals(InboxManager.Fields.DefenderTypeTrap, StringComparison.OrdinalIgnoreCase))
+			if (typeText.Equals(InboxManager.Fields.DefenderTypeTrap, StringComparison.OrdinalIgnoreCase))
 			{
 				rewardContent.Traps.Add(characterReward);
 				continue;
 			}
-			if (text5.Equals(InboxManager.Fields.DefenderTypeRelic, StringComparison.OrdinalIgnoreCase))
+			if (typeText.Equals(InboxManager.Fields.DefenderTypeRelic, StringComparison.OrdinalIgnoreCase))
 			{
 				ArtifactManager artifactManager = ManagerCollection.Get<ArtifactManager>();
 				Artifact artifactByID = artifactManager.GetArtifactByID(characterReward.ID);
@@ -537,30 +537,30 @@ public class InboxManagerHelpers
 					continue;
 				}
 				int level = artifactByID.Level;
-				int num = characterReward.Levels;
+				int targetLevel = characterReward.Levels;
 				// Add raises the level by Levels: level 3 plus 2 targets 5. Any other assign type
 				// treats Levels as the target level itself.
 				if (type == CharacterReward.RewardType.Add)
 				{
-					num += level;
+					targetLevel += level;
 				}
 				if (!artifactByID.IsUnlocked)
 				{
 					artifactManager.UnlockArtifact(artifactByID);
 				}
-				while (artifactByID.Level < num)
+				while (artifactByID.Level < targetLevel)
 				{
 					// The loop stops when levelling fails, so it cannot spin forever.
 					if (!artifactManager.LevelArtifact(artifactByID))
 					{
-						DKCLog.Error($"Could not upgrade artifact from {level} to {num}. Currently at {artifactByID.Level}");
+						DKCLog.Error($"Could not upgrade artifact from {level} to {targetLevel}. Currently at {artifactByID.Level}");
 						break;
 					}
 				}
 			}
 			else
 			{
-				Crashlytics.RecordCustomException("CanNotClaimMessageException", "Unknown Defender Type '" + text5 + "'", new System.Diagnostics.StackTrace(fNeedFileInfo: true));
+				Crashlytics.RecordCustomException("CanNotClaimMessageException", "Unknown Defender Type '" + typeText + "'", new System.Diagnostics.StackTrace(fNeedFileInfo: true));
 				return false;
 			}
 		}
@@ -577,38 +577,38 @@ public class InboxManagerHelpers
 
 	public static bool MeetsRequiredVersion(IInboxMessage message)
 	{
-		string text = message.GetOrNull(InboxManager.Fields.RequiredVersion);
-		if (text == null)
+		string requiredVersion = message.GetOrNull(InboxManager.Fields.RequiredVersion);
+		if (requiredVersion == null)
 		{
 			return true;
 		}
 		// The comparison result is negative, zero or positive. The branches read positive as the
 		// running app being newer than the required version.
-		int num = SingletonBehaviour<global::MelriLor.Core.Application>.Instance.CompareApplicationVersion(text);
-		string text2 = message.GetOrNull(InboxManager.Fields.RequiredVersionParameter);
-		if (text2 == InboxManager.Fields.VersionTypeAny)
+		int versionComparison = SingletonBehaviour<global::MelriLor.Core.Application>.Instance.CompareApplicationVersion(requiredVersion);
+		string versionParameter = message.GetOrNull(InboxManager.Fields.RequiredVersionParameter);
+		if (versionParameter == InboxManager.Fields.VersionTypeAny)
 		{
 			return true;
 		}
-		if (text2 == InboxManager.Fields.VersionTypeEqual)
+		if (versionParameter == InboxManager.Fields.VersionTypeEqual)
 		{
-			return num == 0;
+			return versionComparison == 0;
 		}
-		if (text2 == InboxManager.Fields.VersionTypeEqualOrGreater)
+		if (versionParameter == InboxManager.Fields.VersionTypeEqualOrGreater)
 		{
-			return num >= 0;
+			return versionComparison >= 0;
 		}
-		if (text2 == InboxManager.Fields.VersionTypeEqualOrLower)
+		if (versionParameter == InboxManager.Fields.VersionTypeEqualOrLower)
 		{
-			return num <= 0;
+			return versionComparison <= 0;
 		}
-		if (text2 == InboxManager.Fields.VersionTypeGreater)
+		if (versionParameter == InboxManager.Fields.VersionTypeGreater)
 		{
-			return num > 0;
+			return versionComparison > 0;
 		}
-		if (text2 == InboxManager.Fields.VersionTypeLower)
+		if (versionParameter == InboxManager.Fields.VersionTypeLower)
 		{
-			return num < 0;
+			return versionComparison < 0;
 		}
 		// An absent or unrecognised version parameter lets the message through.
 		return true;
