@@ -142,8 +142,8 @@ public class Tracking : Singleton<Tracking>, IInitialised
 	{
 		if (raid is PVPRaid)
 		{
-			PVPRaid pVPRaid = raid as PVPRaid;
-			return TrackingHelper.GetFactionNames(pVPRaid.RaidSetup.OpponentFaction);
+			PVPRaid pvpRaid = raid as PVPRaid;
+			return TrackingHelper.GetFactionNames(pvpRaid.RaidSetup.OpponentFaction);
 		}
 		return TrackingHelper.GetFactionNames(Faction.Null);
 	}
@@ -169,8 +169,8 @@ public class Tracking : Singleton<Tracking>, IInitialised
 	{
 		if (raid is PVPRaid)
 		{
-			PVPRaid pVPRaid = raid as PVPRaid;
-			return pVPRaid.RaidSetup.OpponentPowerLevel;
+			PVPRaid pvpRaid = raid as PVPRaid;
+			return pvpRaid.RaidSetup.OpponentPowerLevel;
 		}
 		return ManagerCollection.Get<AuditManager>().GetRaidLeveloffset();
 	}
@@ -179,8 +179,8 @@ public class Tracking : Singleton<Tracking>, IInitialised
 	{
 		if (raid is PVPRaid)
 		{
-			PVPRaid pVPRaid = raid as PVPRaid;
-			return pVPRaid.RaidSetup.AttackerPowerLevel;
+			PVPRaid pvpRaid = raid as PVPRaid;
+			return pvpRaid.RaidSetup.AttackerPowerLevel;
 		}
 		return (int)PowerLevel.CalculateForLocation(DefenseSetupType.OwnAuditDefense, raid.Environment.Index, Character.Side.Defense);
 	}
@@ -209,7 +209,7 @@ public class Tracking : Singleton<Tracking>, IInitialised
 		// MonsterState lists every defender as "ID:state", separated by commas. State 0 means not
 		// owned, 1 means owned but in neither raider list, 2 means among the alive raiders, 3
 		// means among the dead raiders. Example: "a:0,b:2,c:1".
-		string str = string.Empty;
+		string monsterState = string.Empty;
 		if (raid.IsPvP())
 		{
 			List<Defender> defenders = ManagerCollection.Get<CharacterManager>().Defenders;
@@ -223,56 +223,56 @@ public class Tracking : Singleton<Tracking>, IInitialised
 					stringBuilder.AppendFormat(",", new object[0]);
 				}
 				bool isOwned = defenders[i].IsOwned;
-				bool flag = false;
+				bool isAliveRaider = false;
 				for (int j = 0; j < aliveRaiders.Count; j++)
 				{
 					if (defenders[i].Definition == aliveRaiders[j].Definition)
 					{
-						flag = true;
+						isAliveRaider = true;
 						break;
 					}
 				}
-				bool flag2 = false;
+				bool isDeadRaider = false;
 				// The dead list is only searched when the definition is not found among the alive
 				// raiders, so alive takes precedence if a definition is in both lists.
-				if (!flag)
+				if (!isAliveRaider)
 				{
 					for (int k = 0; k < deadRaiders.Count; k++)
 					{
 						if (defenders[i].Definition == deadRaiders[k].Definition)
 						{
-							flag2 = true;
+							isDeadRaider = true;
 							break;
 						}
 					}
 				}
-				bool flag3 = isOwned && !flag && !flag2;
-				int num;
+				bool isOwnedNotRaiding = isOwned && !isAliveRaider && !isDeadRaider;
+				int state;
 				if (!isOwned)
 				{
-					num = 0;
+					state = 0;
 				}
-				else if (flag3)
+				else if (isOwnedNotRaiding)
 				{
-					num = 1;
+					state = 1;
 				}
-				else if (flag)
+				else if (isAliveRaider)
 				{
-					num = 2;
+					state = 2;
 				}
 				else
 				{
-					num = 3;
+					state = 3;
 				}
-				stringBuilder.AppendFormat("{0}:{1}", defenders[i].Definition.ID, num);
+				stringBuilder.AppendFormat("{0}:{1}", defenders[i].Definition.ID, state);
 			}
-			str = stringBuilder.ToString();
-			analyticEvent.Add<string>("MonsterState", str);
-			PVPRaid pVPRaid = raid as PVPRaid;
-			if (pVPRaid != null)
+			monsterState = stringBuilder.ToString();
+			analyticEvent.Add<string>("MonsterState", monsterState);
+			PVPRaid pvpRaid = raid as PVPRaid;
+			if (pvpRaid != null)
 			{
-				analyticEvent.AddInt("EnemyLevel", pVPRaid.RaidSetup.OpponentLevel);
-				analyticEvent.AddInt("PlayerLevel", pVPRaid.RaidSetup.AttackerLevel);
+				analyticEvent.AddInt("EnemyLevel", pvpRaid.RaidSetup.OpponentLevel);
+				analyticEvent.AddInt("PlayerLevel", pvpRaid.RaidSetup.AttackerLevel);
 				FactionsManager factionsManager = ManagerCollection.Get<FactionsManager>();
 				SchoolRankManager schoolRankManager = ManagerCollection.Get<SchoolRankManager>();
 				analyticEvent.AddString("EnemyPvpFaction", TrackingHelper.GetFactionNames(factionsManager.GetRaidFaction()));
@@ -290,24 +290,24 @@ public class Tracking : Singleton<Tracking>, IInitialised
 		// Result codes differ by mode. PvP uses 1 for a win, 0 for a loss and 2 for a forfeit. PvE
 		// uses 0 for a win, 1 otherwise and 2 for WinState.Conflict. A forfeit or a Conflict
 		// overrides the win or loss value.
-		int num2 = 0;
+		int resultCode = 0;
 		if (raid.IsPvP())
 		{
-			num2 = ((!raid.IsVictorious()) ? 0 : 1);
+			resultCode = ((!raid.IsVictorious()) ? 0 : 1);
 			if (ManagerCollection.Get<OnlineServiceManager>().AttackRaidManager.DidForfeit)
 			{
-				num2 = 2;
+				resultCode = 2;
 			}
 		}
 		else
 		{
-			num2 = ((!raid.IsVictorious()) ? 1 : 0);
+			resultCode = ((!raid.IsVictorious()) ? 1 : 0);
 			if (raid.WinCondition == Raid.WinState.Conflict)
 			{
-				num2 = 2;
+				resultCode = 2;
 			}
 		}
-		analyticEvent.AddInt("Result", num2);
+		analyticEvent.AddInt("Result", resultCode);
 		if (!raid.IsPvP())
 		{
 			TrackingHelper.AddOveralls(analyticEvent, true);
@@ -508,8 +508,8 @@ public class Tracking : Singleton<Tracking>, IInitialised
 	{
 		AnalyticEvent analyticEvent = Analytics.Event("User Group");
 		// isMonthly is 1 while monthly gem card daily rewards remain, otherwise 0.
-		bool flag = ManagerCollection.Get<MonthlyGemCardManager>().DailyRewardsRemaining > 0;
-		analyticEvent.AddInt("isMonthly", flag ? 1 : 0);
+		bool isMonthly = ManagerCollection.Get<MonthlyGemCardManager>().DailyRewardsRemaining > 0;
+		analyticEvent.AddInt("isMonthly", isMonthly ? 1 : 0);
 		TrackingHelper.AddOveralls(analyticEvent, true);
 		Analytics.Send(analyticEvent);
 		TrackingHelper.LogEvent(analyticEvent);
@@ -534,15 +534,15 @@ public class Tracking : Singleton<Tracking>, IInitialised
 	public static void TrackRechargeTrapAnalytics(Trap trap, string cause = "NA")
 	{
 		AnalyticEvent analyticEvent = Analytics.Event("RechargeTrap");
-		int num = trap.CalculateRemainingSecondsToFullyRecharge();
-		analyticEvent.Add<int>("RemainingTime", num);
+		int remainingSeconds = trap.CalculateRemainingSecondsToFullyRecharge();
+		analyticEvent.Add<int>("RemainingTime", remainingSeconds);
 		analyticEvent.Add<int>("MaxTime", trap.CalculateMaxSecondsToFullyRecharge());
 		analyticEvent.Add<string>("TrapID", trap.Definition.ID);
 		analyticEvent.Add<int>("TrapLevel", trap.Level);
 		analyticEvent.Add<string>("Screen", cause);
 		// Same rule as for revives: at zero remaining seconds the maximum recharge price is
 		// reported.
-		analyticEvent.Add<int>("Cost", (num <= 0f) ? trap.CalculateMaxRechargePrice() : trap.CalculateTotalRechargePrice());
+		analyticEvent.Add<int>("Cost", (remainingSeconds <= 0f) ? trap.CalculateMaxRechargePrice() : trap.CalculateTotalRechargePrice());
 		TrackingHelper.AddOveralls(analyticEvent, true);
 		Analytics.Send(analyticEvent);
 		TrackingHelper.LogEvent(analyticEvent);
@@ -555,28 +555,28 @@ public class Tracking : Singleton<Tracking>, IInitialised
 	/// </summary>
 	public static void TrackCourierChoice(SpellDefinition[] spellChoices, int selection)
 	{
-		string text = string.Empty;
+		string optionStatuses = string.Empty;
 		PresentDatabase presentDatabase = ManagerCollection.Get<PresentManager>().PresentDatabase;
 		for (int i = 0; i < presentDatabase.Count; i++)
 		{
 			if (i > 0)
 			{
-				text += ",";
+				optionStatuses += ",";
 			}
 			if (spellChoices != null && spellChoices.Length > 0 && spellChoices[0] != null && spellChoices[0].ID == presentDatabase[i].IVISpellID)
 			{
-				text += ((selection != 0) ? 1 : 2);
+				optionStatuses += ((selection != 0) ? 1 : 2);
 			}
 			else if (spellChoices != null && spellChoices.Length > 1 && spellChoices[1] != null && spellChoices[1].ID == presentDatabase[i].IVISpellID)
 			{
-				text += ((selection != 1) ? 1 : 2);
+				optionStatuses += ((selection != 1) ? 1 : 2);
 			}
 			else
 			{
-				text += 0;
+				optionStatuses += 0;
 			}
 		}
-		Tracking.SendChoice("CourierChoice", string.Empty, text);
+		Tracking.SendChoice("CourierChoice", string.Empty, optionStatuses);
 	}
 
 	public static void TrackFactionChoice()
@@ -646,19 +646,19 @@ public class Tracking : Singleton<Tracking>, IInitialised
 		{
 			return;
 		}
-		string text = funnelDefinition.ID;
+		string funnelId = funnelDefinition.ID;
 		// LTE funnels append the additional info to the event name, so each LTE gets its own
 		// funnel ID.
 		if (type == FunnelData.FunnelType.LTEFOMO || type == FunnelData.FunnelType.LTEAcquire)
 		{
-			text = funnelDefinition.ID + (addtionalinfo ?? string.Empty);
+			funnelId = funnelDefinition.ID + (addtionalinfo ?? string.Empty);
 		}
-		AnalyticEvent analyticEvent = Analytics.Event("funnel." + text);
+		AnalyticEvent analyticEvent = Analytics.Event("funnel." + funnelId);
 		TrackingHelper.AddUserId(analyticEvent);
-		int num = (versionOverride != -1) ? versionOverride : this.m_funnelData.Version;
+		int version = (versionOverride != -1) ? versionOverride : this.m_funnelData.Version;
 		analyticEvent.AddInt("Progression", funnelIndex);
 		analyticEvent.AddInt("Branch", branch);
-		analyticEvent.AddInt("Version", num);
+		analyticEvent.AddInt("Version", version);
 		if (addtionalinfo != string.Empty)
 		{
 			analyticEvent.AddString("AdditionalInformation", addtionalinfo);
@@ -727,8 +727,7 @@ public class Tracking : Singleton<Tracking>, IInitialised
 		CharacterManager characterManager = ManagerCollection.Get<CharacterManager>();
 		TrapManager trapManager = ManagerCollection.Get<TrapManager>();
 		SpellCardManager spellCardManager = ManagerCollection.Get<SpellCardManager>();
-		int num = characterManager.Collectables.CountIf(new Predicate<ICollectable>((ICollectable entry) => entry.IsLimitedEdition)) + trapManager.Collectables.CountIf(new Predicate<ICollectable>((ICollectable entry) => entry.IsLimitedEdition)) + spellCardManager.Collectables.CountIf(new Predicate<ICollectable>((ICollectable entry) => entry.IsLimitedEdition));
-		return num;
+		return characterManager.Collectables.CountIf(new Predicate<ICollectable>((ICollectable entry) => entry.IsLimitedEdition)) + trapManager.Collectables.CountIf(new Predicate<ICollectable>((ICollectable entry) => entry.IsLimitedEdition)) + spellCardManager.Collectables.CountIf(new Predicate<ICollectable>((ICollectable entry) => entry.IsLimitedEdition));
 	}
 
 	public void OnAreaUnlocked(IGameAreaState area)
