@@ -260,16 +260,15 @@ public class Trap : IAnimatedUnit, IProfileDelegate, ICollectable, ISpellTarget,
 
 	public bool HasOngoingEffect(ulong id)
 	{
-		bool result = m_ongoingEffects.Contains(id);
-		return result;
+		return m_ongoingEffects.Contains(id);
 	}
 
 	public bool AddOngoingEffect(OngoingEffect ongoingEffect)
 	{
 		// Only the first add of an id takes effect. Multiplier effects are tracked separately so
 		// that damage and health scaling skip other kinds of effect.
-		bool num = m_ongoingEffects.Add(ongoingEffect.Id);
-		if (num)
+		bool added = m_ongoingEffects.Add(ongoingEffect.Id);
+		if (added)
 		{
 			if (ongoingEffect.IsMultiplier())
 			{
@@ -281,7 +280,7 @@ public class Trap : IAnimatedUnit, IProfileDelegate, ICollectable, ISpellTarget,
 				StopAllEffects();
 			}
 		}
-		return num;
+		return added;
 	}
 
 	public void ClearOngoingEffect(ulong id)
@@ -357,34 +356,34 @@ public class Trap : IAnimatedUnit, IProfileDelegate, ICollectable, ISpellTarget,
 	{
 		// Multipliers add together rather than compound. For example, +0.5 and +0.25 give a factor
 		// of 1.75. The result is floored at 0 in case the total is negative.
-		float num = 1f;
+		float multiplier = 1f;
 		for (int i = 0; i < m_ongoingMultiplierEffects.Count; i++)
 		{
 			OngoingEffect ongoingEffect = ManagerCollection.Get<CharacterEffectManager>().GetOngoingEffect(m_ongoingMultiplierEffects[i]);
 			if (ongoingEffect != null && ongoingEffect.IsActuallyOngoing())
 			{
-				float num2 = ongoingEffect.LevelledMultiply(ongoingEffect.Definition.AttackDamageMultiplier);
-				if (SpellHelper.IsValidMultiplier(num2))
+				float effectMultiplier = ongoingEffect.LevelledMultiply(ongoingEffect.Definition.AttackDamageMultiplier);
+				if (SpellHelper.IsValidMultiplier(effectMultiplier))
 				{
-					num += num2;
+					multiplier += effectMultiplier;
 				}
 			}
 		}
-		return Mathf.Max(0f, baseDamage * num);
+		return Mathf.Max(0f, baseDamage * multiplier);
 	}
 
 	public int DetermineMinDamage()
 	{
-		float num = m_definition.BaseSpellDamageMin;
-		num *= m_levelDefinition.SpellDamageMinMultiplier;
-		return Mathf.FloorToInt(num);
+		float damage = m_definition.BaseSpellDamageMin;
+		damage *= m_levelDefinition.SpellDamageMinMultiplier;
+		return Mathf.FloorToInt(damage);
 	}
 
 	public int DetermineMaxDamage()
 	{
-		float num = m_definition.BaseSpellDamageMax;
-		num *= m_levelDefinition.SpellDamageMaxMultiplier;
-		return Mathf.FloorToInt(num);
+		float damage = m_definition.BaseSpellDamageMax;
+		damage *= m_levelDefinition.SpellDamageMaxMultiplier;
+		return Mathf.FloorToInt(damage);
 	}
 
 	public void RecalculateMaxHealth()
@@ -394,20 +393,20 @@ public class Trap : IAnimatedUnit, IProfileDelegate, ICollectable, ISpellTarget,
 
 	private int DetermineMaxHealth(Character.DungeonOfInterest forDungeon = Character.DungeonOfInterest.Current)
 	{
-		int num = 0;
+		int health = 0;
 		if (m_levelDefinition != null)
 		{
-			num = Mathf.FloorToInt((float)m_definition.BaseSpellHealth * m_levelDefinition.SpellHealthMultipler);
-			float num2 = 1f;
+			health = Mathf.FloorToInt((float)m_definition.BaseSpellHealth * m_levelDefinition.SpellHealthMultipler);
+			float multiplier = 1f;
 			for (int i = 0; i < m_ongoingMultiplierEffects.Count; i++)
 			{
 				OngoingEffect ongoingEffect = ManagerCollection.Get<CharacterEffectManager>().GetOngoingEffect(m_ongoingMultiplierEffects[i]);
 				if (ongoingEffect != null && ongoingEffect.IsActuallyOngoing())
 				{
-					float num3 = ongoingEffect.LevelledMultiply(ongoingEffect.Definition.BaseHealthMultiplier);
-					if (SpellHelper.IsValidMultiplier(num3))
+					float effectMultiplier = ongoingEffect.LevelledMultiply(ongoingEffect.Definition.BaseHealthMultiplier);
+					if (SpellHelper.IsValidMultiplier(effectMultiplier))
 					{
-						num2 += num3;
+						multiplier += effectMultiplier;
 					}
 				}
 			}
@@ -416,26 +415,26 @@ public class Trap : IAnimatedUnit, IProfileDelegate, ICollectable, ISpellTarget,
 			{
 				DefenseSetupType setupType = ManagerCollection.Get<DefenseSetupManager>().SetupType;
 				bool shouldApplyGlobalMultiplier = Character.ShouldApplyGlobalMultiplierForOwnDungeon(setupType.IsOwnDungeon(), forDungeon);
-				float num4 = ManagerCollection.Get<CharacterEffectManager>().GlobalHealthMultiplierBonus(shouldApplyGlobalMultiplier, this);
-				num2 += num4;
+				float globalBonus = ManagerCollection.Get<CharacterEffectManager>().GlobalHealthMultiplierBonus(shouldApplyGlobalMultiplier, this);
+				multiplier += globalBonus;
 			}
 			// The scaled value is truncated. For example, 100 base times 1.3 gives 130, and 101
 			// times 1.3 gives 131.
-			num = (int)((float)num * num2);
+			health = (int)((float)health * multiplier);
 		}
-		return num;
+		return health;
 	}
 
 	public float GetRetriggerTime()
 	{
-		float num = 0f;
+		float retriggerTime = 0f;
 		// When the level has no retrigger entry, the retrigger time falls back to 0, which means
 		// no cooldown between triggers.
 		if (m_level - 1 < m_retriggerDefinition.RetriggerTimes.Count)
 		{
 			return m_retriggerDefinition.RetriggerTimes[m_level - 1];
 		}
-		return num;
+		return retriggerTime;
 	}
 
 	/// <summary>
@@ -462,8 +461,7 @@ public class Trap : IAnimatedUnit, IProfileDelegate, ICollectable, ISpellTarget,
 
 	public float DeterminePowerLevel()
 	{
-		float result = m_definition.BasePowerLevel * m_levelDefinition.PowerLevelMultiplier;
-		return result;
+		return m_definition.BasePowerLevel * m_levelDefinition.PowerLevelMultiplier;
 	}
 
 	public void LoadProfile()
@@ -479,10 +477,10 @@ public class Trap : IAnimatedUnit, IProfileDelegate, ICollectable, ISpellTarget,
 			// A saved level of 0 or below is clamped to 1 before it is used as a table index.
 			m_level = Mathf.Max(1, m_level);
 			m_levelDefinition = m_manager.TrapLevelDatabase[m_level - 1];
-			int b = m_chargeDefinition.ChargeAmounts[m_level - 1];
+			int fullCharges = m_chargeDefinition.ChargeAmounts[m_level - 1];
 			m_rechargeTimestamp = value.Get<double>("RechargeTimestamp");
 			// Older saves without ChargesRemaining fall back to full charges for the loaded level.
-			m_chargesRemaining = value.Get<int>("ChargesRemaining", b);
+			m_chargesRemaining = value.Get<int>("ChargesRemaining", fullCharges);
 			m_triggerCooldown = value.Get("CooldownRemaining", m_triggerCooldown);
 			m_spell.LoadProfile(value);
 		}
@@ -606,15 +604,13 @@ public class Trap : IAnimatedUnit, IProfileDelegate, ICollectable, ISpellTarget,
 
 	public bool IsLevelMaxed()
 	{
-		bool result = m_level >= MaxLevel;
-		return result;
+		return m_level >= MaxLevel;
 	}
 
 	public bool IsAssigned()
 	{
 		// -1 from FindTrapAssignment means the trap is not placed in any environment.
-		bool result = EnvironmentIndex != -1;
-		return result;
+		return EnvironmentIndex != -1;
 	}
 
 	public bool IsAlive()
@@ -684,16 +680,16 @@ public class Trap : IAnimatedUnit, IProfileDelegate, ICollectable, ISpellTarget,
 		}
 		int environmentIndex = EnvironmentIndex;
 		int roomIndex = RoomIndex;
-		float num = RoomPosition + m_visualsDefinition.TrapTriggerMin;
-		float num2 = RoomPosition + m_visualsDefinition.TrapTriggerMax;
+		float triggerMin = RoomPosition + m_visualsDefinition.TrapTriggerMin;
+		float triggerMax = RoomPosition + m_visualsDefinition.TrapTriggerMax;
 		// Raiders are pruned when they leave the zone (trigger range is > min and <= max) or
 		// change room, so that re-entering counts as a fresh trigger.
-		for (int num3 = m_raidersInTrigger.Count - 1; num3 >= 0; num3--)
+		for (int i = m_raidersInTrigger.Count - 1; i >= 0; i--)
 		{
-			ISpellTarget spellTarget = m_raidersInTrigger[num3];
-			if (spellTarget == null || spellTarget.RoomIndex != roomIndex || !(spellTarget.RoomPosition > num) || !(spellTarget.RoomPosition <= num2))
+			ISpellTarget spellTarget = m_raidersInTrigger[i];
+			if (spellTarget == null || spellTarget.RoomIndex != roomIndex || !(spellTarget.RoomPosition > triggerMin) || !(spellTarget.RoomPosition <= triggerMax))
 			{
-				m_raidersInTrigger.RemoveAt(num3);
+				m_raidersInTrigger.RemoveAt(i);
 			}
 		}
 		RaidManager raidManager = ManagerCollection.Get<RaidManager>();
@@ -705,15 +701,15 @@ public class Trap : IAnimatedUnit, IProfileDelegate, ICollectable, ISpellTarget,
 		List<Raider> aliveRaiders = raidInEnvironment.RaidingParty.AliveRaiders;
 		for (int i = 0; i < aliveRaiders.Count; i++)
 		{
-			ISpellTarget spellTarget2 = aliveRaiders[i];
+			ISpellTarget raider = aliveRaiders[i];
 			// Only the first alive raider in range is checked. If it is already inside, the trap
 			// waits instead of picking another.
-			if (spellTarget2.RoomIndex == roomIndex && spellTarget2.RoomPosition > num && spellTarget2.RoomPosition <= num2)
+			if (raider.RoomIndex == roomIndex && raider.RoomPosition > triggerMin && raider.RoomPosition <= triggerMax)
 			{
-				if (!m_raidersInTrigger.Contains(spellTarget2))
+				if (!m_raidersInTrigger.Contains(raider))
 				{
-					m_raidersInTrigger.Add(spellTarget2);
-					m_targetedRaiders.Add(spellTarget2);
+					m_raidersInTrigger.Add(raider);
+					m_targetedRaiders.Add(raider);
 					if (SpecialAttack != null)
 					{
 						SpecialAttack();
@@ -722,7 +718,7 @@ public class Trap : IAnimatedUnit, IProfileDelegate, ICollectable, ISpellTarget,
 					// when the charge count still allows firing.
 					m_triggerCooldown = GetRetriggerTime();
 					ConsumeCharge();
-					DKCLog.Debug($"Trap {m_definition.ID}: Triggered by {spellTarget2}");
+					DKCLog.Debug($"Trap {m_definition.ID}: Triggered by {raider}");
 				}
 				break;
 			}
@@ -744,12 +740,12 @@ public class Trap : IAnimatedUnit, IProfileDelegate, ICollectable, ISpellTarget,
 			if (utcNowTimestamp >= m_rechargeTimestamp)
 			{
 				// This counts the charges earned since the due time, including the one due at the
-				// timestamp. For example, with 60 s per charge and now 130 s past due: val is 190,
+				// timestamp. For example, with 60 s per charge and now 130 s past due: elapsed is 190,
 				// so 3 charges are added and the next charge is due in 60 - 10 = 50 s.
-				double val = utcNowTimestamp - m_rechargeTimestamp + (double)RechargeTimePerCharge;
-				int num = (int)Math.Max(0.0, val / (double)RechargeTimePerCharge);
-				m_chargesRemaining += num;
-				m_rechargeTimestamp = utcNowTimestamp + (double)RechargeTimePerCharge - val % (double)RechargeTimePerCharge;
+				double elapsed = utcNowTimestamp - m_rechargeTimestamp + (double)RechargeTimePerCharge;
+				int chargesEarned = (int)Math.Max(0.0, elapsed / (double)RechargeTimePerCharge);
+				m_chargesRemaining += chargesEarned;
+				m_rechargeTimestamp = utcNowTimestamp + (double)RechargeTimePerCharge - elapsed % (double)RechargeTimePerCharge;
 				// Reaching max stops the timer, so any leftover time is discarded.
 				if (m_chargesRemaining >= MaxCharges)
 				{
@@ -784,28 +780,27 @@ public class Trap : IAnimatedUnit, IProfileDelegate, ICollectable, ISpellTarget,
 
 	private int CalculateRemainingSecondsToFullyRecharge(int chargesRemaining, double nextRechargeTimestamp)
 	{
-		int num = MaxCharges - chargesRemaining;
-		if (num <= 0 || nextRechargeTimestamp == 0.0)
+		int missingCharges = MaxCharges - chargesRemaining;
+		if (missingCharges <= 0 || nextRechargeTimestamp == 0.0)
 		{
 			return 0;
 		}
 		// The first missing charge arrives at the timestamp and each further one takes
 		// RechargeTimePerCharge. For example, 3 missing at 60 s each with the next due in 20 s
 		// gives 20 + 120 = 140 s.
-		double num2 = nextRechargeTimestamp;
-		num--;
-		num2 += num * RechargeTimePerCharge;
-		return (int)Math.Max(0.0, num2 - DKCTime.UtcNowTimestamp);
+		double fullRechargeTimestamp = nextRechargeTimestamp;
+		missingCharges--;
+		fullRechargeTimestamp += missingCharges * RechargeTimePerCharge;
+		return (int)Math.Max(0.0, fullRechargeTimestamp - DKCTime.UtcNowTimestamp);
 	}
 
 	public float CalculateRechargeAmount()
 	{
 		// This returns the fraction of the current charge still to wait, from 0 to 1. The
 		// SafeDivideOr1 helper guards against a per-charge time of 0.
-		float val = Mathf.Max(0f, (float)(m_rechargeTimestamp - DKCTime.UtcNowTimestamp));
+		float secondsUntilNextCharge = Mathf.Max(0f, (float)(m_rechargeTimestamp - DKCTime.UtcNowTimestamp));
 		float time = RechargeTimePerCharge;
-		float result = MathsUtils.SafeDivideOr1(val, time);
-		return result;
+		return MathsUtils.SafeDivideOr1(secondsUntilNextCharge, time);
 	}
 
 	public int CalculateTotalRechargePrice()
@@ -815,10 +810,9 @@ public class Trap : IAnimatedUnit, IProfileDelegate, ICollectable, ISpellTarget,
 
 	private int CalculateTotalRechargePrice(int chargesRemaining, double nextRechargeTimestamp)
 	{
-		int num = CalculateRemainingSecondsToFullyRecharge(chargesRemaining, nextRechargeTimestamp);
-		double a = Math.Max(0, num);
-		int result = Mathf.FloorToInt((float)a * ManagerCollection.Get<MiscValuesManager>().TimerValues.TrapRechargeCostPerSecond);
-		return result;
+		int remainingSeconds = CalculateRemainingSecondsToFullyRecharge(chargesRemaining, nextRechargeTimestamp);
+		double seconds = Math.Max(0, remainingSeconds);
+		return Mathf.FloorToInt((float)seconds * ManagerCollection.Get<MiscValuesManager>().TimerValues.TrapRechargeCostPerSecond);
 	}
 
 	public int CalculateMaxSecondsToFullyRecharge()
@@ -845,27 +839,27 @@ public class Trap : IAnimatedUnit, IProfileDelegate, ICollectable, ISpellTarget,
 
 	public int CalculateTotalDuplicatesAcquired()
 	{
-		int num = Duplicates;
+		int total = Duplicates;
 		// This adds the level-up costs already paid for levels 1 through m_level - 1 to the
 		// duplicates still held.
-		int num2 = Mathf.Min(m_level, m_manager.TrapLevelDatabase.Count);
-		for (int i = 1; i < num2; i++)
+		int cappedLevel = Mathf.Min(m_level, m_manager.TrapLevelDatabase.Count);
+		for (int i = 1; i < cappedLevel; i++)
 		{
 			TrapLevelDefinition dataForLevel = m_manager.TrapLevelDatabase.GetDataForLevel(i);
 			switch (m_definition.Rarity)
 			{
 			case Rarity.Common:
-				num += dataForLevel.NextLevelCostCommon;
+				total += dataForLevel.NextLevelCostCommon;
 				break;
 			case Rarity.Rare:
-				num += dataForLevel.NextLevelCostRare;
+				total += dataForLevel.NextLevelCostRare;
 				break;
 			case Rarity.Epic:
-				num += dataForLevel.NextLevelCostEpic;
+				total += dataForLevel.NextLevelCostEpic;
 				break;
 			}
 		}
-		return num;
+		return total;
 	}
 
 	public int DuplicatesRequiredForNextLevel()
@@ -890,8 +884,8 @@ public class Trap : IAnimatedUnit, IProfileDelegate, ICollectable, ISpellTarget,
 	{
 		if (!IsLevelMaxed())
 		{
-			int num = DuplicatesRequiredForNextLevel();
-			if (m_duplicates >= num)
+			int required = DuplicatesRequiredForNextLevel();
+			if (m_duplicates >= required)
 			{
 				return true;
 			}
@@ -903,8 +897,8 @@ public class Trap : IAnimatedUnit, IProfileDelegate, ICollectable, ISpellTarget,
 	{
 		if (CanLevelUp())
 		{
-			int num = DuplicatesRequiredForNextLevel();
-			m_duplicates -= num;
+			int required = DuplicatesRequiredForNextLevel();
+			m_duplicates -= required;
 			m_level++;
 			m_levelDefinition = m_manager.TrapLevelDatabase[m_level - 1];
 			if (DuplicatesChanged != null)
