@@ -36,8 +36,7 @@ public class PVPMatchmakingPopup : Popup, IAnimationStateCompleteListener
 		/// </summary>
 		public void HideAllFactionsExcept(Faction faction)
 		{
-			FactionVisualElement.Pair[] array = factionBanners;
-			foreach (FactionVisualElement.Pair pair in array)
+			foreach (FactionVisualElement.Pair pair in factionBanners)
 			{
 				pair.element.SetActive(faction == pair.faction);
 			}
@@ -89,10 +88,10 @@ public class PVPMatchmakingPopup : Popup, IAnimationStateCompleteListener
 			this.opponent.nameText.SetText(opponent.alias);
 		}
 		player.nameText.SetText(KeyValueStorage.GetValue("dojo.pvp.name", MelriLor.Core.Singleton<Localisation>.Instance.Translate("NAME_MANAGER")));
-		long num = App.LoadedPCubedID;
-		if (num > 0)
+		long pCubedId = App.LoadedPCubedID;
+		if (pCubedId > 0)
 		{
-			player.melrilorId.text = "MelriLor Plus ID: " + num;
+			player.melrilorId.text = "MelriLor Plus ID: " + pCubedId;
 		}
 		else
 		{
@@ -108,10 +107,10 @@ public class PVPMatchmakingPopup : Popup, IAnimationStateCompleteListener
 		}
 		// The multiplier starts at 1 and adds the level bonus, so a bonus of 2 shows 300 power as
 		// 900. Only the local side is scaled; the opponent value is shown as given.
-		int num2 = 1;
+		int powerMultiplier = 1;
 		PlayerLevel playerLevel = ManagerCollection.Get<PlayerLevel>();
-		num2 += playerLevel.AttackDamageMultiplier;
-		player.powerLevel.text = string.Format("<img=power_level/> {0}", (setup.AttackerPowerLevel * num2).ToStringStandard());
+		powerMultiplier += playerLevel.AttackDamageMultiplier;
+		player.powerLevel.text = string.Format("<img=power_level/> {0}", (setup.AttackerPowerLevel * powerMultiplier).ToStringStandard());
 		this.opponent.powerLevel.text = string.Format("<img=power_level/> {0}", setup.OpponentPowerLevel.ToStringStandard());
 		// GetLocalPlayerCurrentRank returns the raw leaderboard rank, so -1 here only appears if
 		// the stored entry itself holds -1.
@@ -124,14 +123,14 @@ public class PVPMatchmakingPopup : Popup, IAnimationStateCompleteListener
 			player.rank.text = MelriLor.Core.Singleton<Localisation>.Instance.Translate("PVP_HUB_NORANK");
 		}
 		this.opponent.rank.text = string.Format("#{0}", opponent.rank.ToStringStandard());
-		int num3 = playerLevel.DetermineLevel();
+		int level = playerLevel.DetermineLevel();
 		// Levels start at 1 and emblems at index 0; clamping keeps level 0 or levels past the last
 		// emblem within the array. An empty emblem array would still fail here.
-		int num4 = Mathf.Clamp(num3 - 1, 0, m_levelEmblems.Length - 1);
-		player.badge.sprite = m_levelEmblems[num4];
-		int num5 = opponent.u.level - 1;
-		int num6 = Mathf.Clamp(num5, 0, m_levelEmblems.Length - 1);
-		this.opponent.badge.sprite = m_levelEmblems[num6];
+		int playerEmblemIndex = Mathf.Clamp(level - 1, 0, m_levelEmblems.Length - 1);
+		player.badge.sprite = m_levelEmblems[playerEmblemIndex];
+		int opponentLevelIndex = opponent.u.level - 1;
+		int opponentEmblemIndex = Mathf.Clamp(opponentLevelIndex, 0, m_levelEmblems.Length - 1);
+		this.opponent.badge.sprite = m_levelEmblems[opponentEmblemIndex];
 		StartCoroutine(TransitionToMatchMade());
 	}
 
