@@ -28,17 +28,17 @@ public class SpellVisualsManager : MonoBehaviour
 
 	private List<ISpellLocation> m_tempSpellLocation = new List<ISpellLocation>();
 
-	private void AddToDictionary<T>(Dictionary<T, List<LiveVisual>> dict, T key, SpellVisualTemplateData template, SpellVisual value)
+	private void AddToDictionary<T>(Dictionary<T, List<LiveVisual>> dict, T key, SpellVisualTemplateData template, SpellVisual spellVisual)
 	{
-		List<LiveVisual> value2 = null;
-		if (!dict.TryGetValue(key, out value2))
+		List<LiveVisual> visuals = null;
+		if (!dict.TryGetValue(key, out visuals))
 		{
-			value2 = new List<LiveVisual>();
-			dict[key] = value2;
+			visuals = new List<LiveVisual>();
+			dict[key] = visuals;
 		}
 		// Stores the template's prefab, not the template data, because the duplicate checks
 		// compare against templateData.Template.
-		value2.Add(new LiveVisual(template.Template, value));
+		visuals.Add(new LiveVisual(template.Template, spellVisual));
 	}
 
 	/// <summary>
@@ -46,14 +46,14 @@ public class SpellVisualsManager : MonoBehaviour
 	/// </summary>
 	private void KillFromDictionary<T>(Dictionary<T, List<LiveVisual>> dict, T key)
 	{
-		List<LiveVisual> value;
-		if (dict.TryGetValue(key, out value))
+		List<LiveVisual> visuals;
+		if (dict.TryGetValue(key, out visuals))
 		{
-			for (int i = 0; i < value.Count; i++)
+			for (int i = 0; i < visuals.Count; i++)
 			{
-				if (value[i].Instance != null)
+				if (visuals[i].Instance != null)
 				{
-					value[i].Instance.Kill();
+					visuals[i].Instance.Kill();
 				}
 			}
 			dict.Remove(key);
@@ -63,21 +63,21 @@ public class SpellVisualsManager : MonoBehaviour
 	private bool HasLiveVisualForCaster(ISpellCaster caster, SpellVisualTemplateData templateData)
 	{
 		bool result = false;
-		List<LiveVisual> value;
-		if (m_spawnedVisualsByCaster.TryGetValue(caster, out value))
+		List<LiveVisual> visuals;
+		if (m_spawnedVisualsByCaster.TryGetValue(caster, out visuals))
 		{
 			// Entries whose instance no longer exists are pruned first, so a destroyed visual no
 			// longer counts as live and does not block a new one.
-			for (int num = value.Count - 1; num >= 0; num--)
+			for (int i = visuals.Count - 1; i >= 0; i--)
 			{
-				if (value[num].Instance == null)
+				if (visuals[i].Instance == null)
 				{
-					value.RemoveAt(num);
+					visuals.RemoveAt(i);
 				}
 			}
-			for (int i = 0; i < value.Count; i++)
+			for (int i = 0; i < visuals.Count; i++)
 			{
-				if (value[i].Template == templateData.Template)
+				if (visuals[i].Template == templateData.Template)
 				{
 					result = true;
 					break;
@@ -90,20 +90,20 @@ public class SpellVisualsManager : MonoBehaviour
 	private bool HasLiveVisualForEffect(ulong id, SpellVisualTemplateData templateData)
 	{
 		bool result = false;
-		List<LiveVisual> value;
-		if (m_spawnedVisualsByEffect.TryGetValue(id, out value))
+		List<LiveVisual> visuals;
+		if (m_spawnedVisualsByEffect.TryGetValue(id, out visuals))
 		{
 			// Pruned in the same way as in HasLiveVisualForCaster, before matching on template.
-			for (int num = value.Count - 1; num >= 0; num--)
+			for (int i = visuals.Count - 1; i >= 0; i--)
 			{
-				if (value[num].Instance == null)
+				if (visuals[i].Instance == null)
 				{
-					value.RemoveAt(num);
+					visuals.RemoveAt(i);
 				}
 			}
-			for (int i = 0; i < value.Count; i++)
+			for (int i = 0; i < visuals.Count; i++)
 			{
-				if (value[i].Template == templateData.Template)
+				if (visuals[i].Template == templateData.Template)
 				{
 					result = true;
 					break;
@@ -125,18 +125,18 @@ public class SpellVisualsManager : MonoBehaviour
 
 	public void EndVisualsForTarget(OngoingEffect ongoingEffect, ISpellTarget target)
 	{
-		List<LiveVisual> value;
-		if (m_spawnedVisualsByEffect.TryGetValue(ongoingEffect.Id, out value))
+		List<LiveVisual> visuals;
+		if (m_spawnedVisualsByEffect.TryGetValue(ongoingEffect.Id, out visuals))
 		{
 			// Walks backwards so that RemoveAt does not skip the next entry. Only visuals for this
 			// target are killed, and the effect's entry stays in the dictionary.
-			for (int num = value.Count - 1; num >= 0; num--)
+			for (int i = visuals.Count - 1; i >= 0; i--)
 			{
-				LiveVisual liveVisual = value[num];
+				LiveVisual liveVisual = visuals[i];
 				if (liveVisual.Instance != null && liveVisual.Instance.Target == target)
 				{
 					liveVisual.Instance.Kill();
-					value.RemoveAt(num);
+					visuals.RemoveAt(i);
 				}
 			}
 		}
@@ -168,9 +168,9 @@ public class SpellVisualsManager : MonoBehaviour
 					m_tempSpellLocation.Clear();
 					List<ISpellLocation> tempSpellLocation = m_tempSpellLocation;
 					int maxGeneratorsPerGroup = ManagerCollection.Get<Clicker.Core.CurrencyGeneratorManager>().MaxGeneratorsPerGroup;
-					// num is -1 when the template is a UI visual and 0 otherwise, so UI visuals
+					// lowestRoomIndex is -1 when the template is a UI visual and 0 otherwise, so UI visuals
 					// may use room index -1 while world visuals start at room 0.
-					int num = (spellVisualTemplateData.UI ? 1 : 0) - 1;
+					int lowestRoomIndex = (spellVisualTemplateData.UI ? 1 : 0) - 1;
 					switch (spellVisualTemplateData.Target)
 					{
 					case SpellVisualTargets.Caster:
@@ -181,7 +181,7 @@ public class SpellVisualsManager : MonoBehaviour
 					case SpellVisualTargets.AdjacentAbove:
 					case SpellVisualTargets.AdjacentBoth:
 						tempSpellLocation.Add(FloorSpellLocations.GetLocation(ongoingEffect.CastEnvironmentIndex, ongoingEffect.CastRoomIndex));
-						if ((spellVisualTemplateData.Target == SpellVisualTargets.AdjacentBelow || spellVisualTemplateData.Target == SpellVisualTargets.AdjacentBoth) && ongoingEffect.CastRoomIndex - 1 >= num)
+						if ((spellVisualTemplateData.Target == SpellVisualTargets.AdjacentBelow || spellVisualTemplateData.Target == SpellVisualTargets.AdjacentBoth) && ongoingEffect.CastRoomIndex - 1 >= lowestRoomIndex)
 						{
 							tempSpellLocation.Add(FloorSpellLocations.GetLocation(ongoingEffect.CastEnvironmentIndex, ongoingEffect.CastRoomIndex - 1));
 						}
@@ -192,7 +192,7 @@ public class SpellVisualsManager : MonoBehaviour
 						}
 						break;
 					case SpellVisualTargets.RoomBelow:
-						if (ongoingEffect.CastRoomIndex - 1 >= num)
+						if (ongoingEffect.CastRoomIndex - 1 >= lowestRoomIndex)
 						{
 							tempSpellLocation.Add(FloorSpellLocations.GetLocation(ongoingEffect.CastEnvironmentIndex, ongoingEffect.CastRoomIndex - 1));
 						}
@@ -210,9 +210,9 @@ public class SpellVisualsManager : MonoBehaviour
 						tempSpellLocation.Add(target);
 						break;
 					case SpellVisualTargets.AllRooms:
-						for (int k = num; k < maxGeneratorsPerGroup; k++)
+						for (int roomIndex = lowestRoomIndex; roomIndex < maxGeneratorsPerGroup; roomIndex++)
 						{
-							tempSpellLocation.Add(FloorSpellLocations.GetLocation(ongoingEffect.CastEnvironmentIndex, k));
+							tempSpellLocation.Add(FloorSpellLocations.GetLocation(ongoingEffect.CastEnvironmentIndex, roomIndex));
 						}
 						break;
 					case SpellVisualTargets.AllDojosAllRooms:
@@ -223,24 +223,24 @@ public class SpellVisualsManager : MonoBehaviour
 						// visuals. With 2 groups and 5 generators unlocked, UI visuals get 5
 						// locations and world visuals get 7, filled group by group from the lowest
 						// room.
-						int num2 = generatorsUnlocked + generatorGroupsUnlocked;
-						int num3 = 0;
-						for (int l = 0; l < generatorGroupsUnlocked; l++)
+						int worldLocationLimit = generatorsUnlocked + generatorGroupsUnlocked;
+						int locationsAdded = 0;
+						for (int groupIndex = 0; groupIndex < generatorGroupsUnlocked; groupIndex++)
 						{
-							for (int m = num; m < maxGeneratorsPerGroup; m++)
+							for (int roomIndex = lowestRoomIndex; roomIndex < maxGeneratorsPerGroup; roomIndex++)
 							{
 								if (spellVisualTemplateData.UI)
 								{
-									if (generatorsUnlocked > num3)
+									if (generatorsUnlocked > locationsAdded)
 									{
-										tempSpellLocation.Add(FloorSpellLocations.GetLocation(l, m));
-										num3++;
+										tempSpellLocation.Add(FloorSpellLocations.GetLocation(groupIndex, roomIndex));
+										locationsAdded++;
 									}
 								}
-								else if (num2 > num3)
+								else if (worldLocationLimit > locationsAdded)
 								{
-									tempSpellLocation.Add(FloorSpellLocations.GetLocation(l, m));
-									num3++;
+									tempSpellLocation.Add(FloorSpellLocations.GetLocation(groupIndex, roomIndex));
+									locationsAdded++;
 								}
 							}
 						}
@@ -307,12 +307,12 @@ public class SpellVisualsManager : MonoBehaviour
 		}
 		else
 		{
-			Vector3 localPosition2 = floor.RaidLocators.StartLocator.localPosition;
-			Vector3 localPosition3 = floor.RaidLocators.EndLocator.localPosition;
+			Vector3 startPosition = floor.RaidLocators.StartLocator.localPosition;
+			Vector3 endPosition = floor.RaidLocators.EndLocator.localPosition;
 			parent = floor.RaidLocators.transform;
 			// RoomPosition blends from StartLocator (0) to EndLocator (1); at 0.5 the visual sits
 			// halfway between the two.
-			localPosition = Vector3.Lerp(localPosition2, localPosition3, location.RoomPosition);
+			localPosition = Vector3.Lerp(startPosition, endPosition, location.RoomPosition);
 		}
 		SpellVisual spellVisual = Object.Instantiate(data.Template);
 		spellVisual.transform.SetParent(parent, false);
@@ -323,10 +323,10 @@ public class SpellVisualsManager : MonoBehaviour
 	public Sprite GetSpellIcon(string spellId)
 	{
 		// Returns null when the spell has no visuals entry.
-		SpellVisualsData definitionByStringId = m_spellVisualsData.GetDefinitionByStringId(spellId, false);
-		if (definitionByStringId != null)
+		SpellVisualsData spellVisualsData = m_spellVisualsData.GetDefinitionByStringId(spellId, false);
+		if (spellVisualsData != null)
 		{
-			return definitionByStringId.SpellIcon;
+			return spellVisualsData.SpellIcon;
 		}
 		return null;
 	}
