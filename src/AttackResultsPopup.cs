@@ -103,33 +103,32 @@ public class AttackResultsPopup : Popup
 		int maxGeneratorsPerGroup = currencyGeneratorManager.MaxGeneratorsPerGroup;
 		// Integer halving: with an odd maximum such as 9, the midpoint is 4, and a score of
 		// exactly 4 picks the midpoint title.
-		int num = maxGeneratorsPerGroup / 2;
-		string empty = string.Empty;
+		int midpointScore = maxGeneratorsPerGroup / 2;
+		string resultTitleKey = string.Empty;
 		// The order matters: a full score is checked before "above half", and zero before the
 		// remaining "below half" case.
 		if (local.Score == maxGeneratorsPerGroup)
 		{
-			empty = "PVP_ATTACK_RESULT_1";
+			resultTitleKey = "PVP_ATTACK_RESULT_1";
 		}
-		else if (local.Score == num)
+		else if (local.Score == midpointScore)
 		{
-			empty = "PVP_ATTACK_RESULT_3";
+			resultTitleKey = "PVP_ATTACK_RESULT_3";
 		}
-		else if (local.Score > num)
+		else if (local.Score > midpointScore)
 		{
-			empty = "PVP_ATTACK_RESULT_2";
+			resultTitleKey = "PVP_ATTACK_RESULT_2";
 		}
 		else if (local.Score == 0)
 		{
-			empty = "PVP_ATTACK_RESULT_5";
+			resultTitleKey = "PVP_ATTACK_RESULT_5";
 		}
 		else
 		{
-			empty = "PVP_ATTACK_RESULT_4";
+			resultTitleKey = "PVP_ATTACK_RESULT_4";
 		}
-		m_resultTitle.SetLocalisedText(empty);
-		int location = remote.Location;
-		m_locationBanner.Initialise(location);
+		m_resultTitle.SetLocalisedText(resultTitleKey);
+		m_locationBanner.Initialise(remote.Location);
 		// A draw uses the defeat sound as well, so only a win plays the victory sound.
 		if (local.Score == remote.Score)
 		{
@@ -152,16 +151,16 @@ public class AttackResultsPopup : Popup
 			m_drawParent.Hide();
 			StartCoroutine(PlaySounds(SFXAudioKey.RaidAIDefeat));
 		}
-		bool num2 = ManagerCollection.Get<EnergyManager>().CanEarnMoreKeys();
-		m_withKeysParent.SetVisible(num2);
-		m_pointsOnlyParent.SetActive(!num2);
-		bool flag = local.Score > 0;
-		m_continueWithoutKeysButton.SetVisible(!flag);
-		m_continueWithKeysButton.SetVisible(flag);
+		bool canEarnMoreKeys = ManagerCollection.Get<EnergyManager>().CanEarnMoreKeys();
+		m_withKeysParent.SetVisible(canEarnMoreKeys);
+		m_pointsOnlyParent.SetActive(!canEarnMoreKeys);
+		bool hasScore = local.Score > 0;
+		m_continueWithoutKeysButton.SetVisible(!hasScore);
+		m_continueWithKeysButton.SetVisible(hasScore);
 		double lastPVPRaidPrestigeEarnAmount = ManagerCollection.Get<PrestigeManager>().GetLastPVPRaidPrestigeEarnAmount();
 		// Prestige is shown only for a win that earned at least 1 prestige while more keys could
 		// still be earned; otherwise the payoff panel is shown.
-		if (local.Score <= remote.Score || lastPVPRaidPrestigeEarnAmount < 1.0 || !num2)
+		if (local.Score <= remote.Score || lastPVPRaidPrestigeEarnAmount < 1.0 || !canEarnMoreKeys)
 		{
 			m_prestigeGainedText.Hide();
 			m_prestigeEarnedParent.Hide();
@@ -192,10 +191,10 @@ public class AttackResultsPopup : Popup
 		{
 			return;
 		}
-		int num3 = local.TotalSent - local.Casualties;
+		int survivors = local.TotalSent - local.Casualties;
 		// Zero survivors hides the survivor rows only when parent objects are set; otherwise the
 		// labels read "0" with the plural key.
-		if (num3 == 0 && m_employeesSurvivedParents != null && m_employeesSurvivedParents.Length > 0)
+		if (survivors == 0 && m_employeesSurvivedParents != null && m_employeesSurvivedParents.Length > 0)
 		{
 			for (int i = 0; i < m_employeesSurvivedParents.Length; i++)
 			{
@@ -203,12 +202,12 @@ public class AttackResultsPopup : Popup
 			}
 			return;
 		}
-		string stringStandard = num3.ToStringStandard();
-		string key = (num3 != 1) ? "PVP_POINT_MULTIPLE" : "PVP_POINT_SINGULAR";
-		string text = MelriLor.Core.Singleton<Localisation>.Instance.TranslateWithParameter(key, stringStandard);
+		string survivorsText = survivors.ToStringStandard();
+		string key = (survivors != 1) ? "PVP_POINT_MULTIPLE" : "PVP_POINT_SINGULAR";
+		string survivorsLabel = MelriLor.Core.Singleton<Localisation>.Instance.TranslateWithParameter(key, survivorsText);
 		for (int j = 0; j < m_employeesSurvived.Length; j++)
 		{
-			m_employeesSurvived[j].SetText(text);
+			m_employeesSurvived[j].SetText(survivorsLabel);
 		}
 	}
 
