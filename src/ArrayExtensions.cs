@@ -16,11 +16,11 @@ public static class ArrayExtensions {
 	/// </summary>
 	public static T[] Cast<T>(this Array values) {
 		// Each unboxing cast throws InvalidCastException when an item is not a T.
-		var array = new T[values.Length];
+		var result = new T[values.Length];
 		for (int i = 0; i < values.Length; ++i) {
-			array[i] = (T)values.GetValue(i);
+			result[i] = (T)values.GetValue(i);
 		}
-		return array;
+		return result;
 	}
 
 	/// <summary>
@@ -130,16 +130,16 @@ public static class ArrayExtensions {
 	/// </summary>
 	public static List<T> RemoveIf<T>(this List<T> list, Predicate<T> pred) {
 		// Matches are collected first so the list is not changed while it is walked by index.
-		var list2 = new List<T>();
+		var removed = new List<T>();
 		for (int i = 0; i < list.Count; ++i) {
 			var item = list[i];
 			if (pred.Invoke(item)) {
-				list2.Add(item);
+				removed.Add(item);
 			}
 		}
-		list.RemoveRange(list2);
+		list.RemoveRange(removed);
 		// The caller gets back exactly the items that were removed.
-		return list2;
+		return removed;
 	}
 
 	/// <summary>
