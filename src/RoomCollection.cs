@@ -110,19 +110,19 @@ public class RoomCollection : MonoBehaviour
     private void Update()
     {
         Camera environmentCamera = SingletonInstance<Cameras>.Instance.EnvironmentCamera;
-        float y = environmentCamera.transform.position.y;
+        float cameraY = environmentCamera.transform.position.y;
         // The visibility band is 2.35 times the room spacing either side of the camera, so spacing
         // 4 gives 9.4 units.
-        float num = m_roomSpacing * 2.35f;
+        float bandHalfHeight = m_roomSpacing * 2.35f;
         // In your own dungeon, every room is hidden while the generator list is missing or not yet
         // bought.
-        bool flag = EnvironmentManager.IsInOwnDungeon && (EnvironmentManager.CurrencyGeneratorList == null || !EnvironmentManager.CurrencyGeneratorList.IsPurchased);
+        bool hideAllRooms = EnvironmentManager.IsInOwnDungeon && (EnvironmentManager.CurrencyGeneratorList == null || !EnvironmentManager.CurrencyGeneratorList.IsPurchased);
         for (int i = 0; i < m_allRooms.Count; i++)
         {
             RoomUI roomUI = m_allRooms[i];
-            float y2 = roomUI.transform.position.y;
-            bool flag2 = y2 < y - num && y2 > y + num;
-            roomUI.gameObject.SetActive(flag2 && !flag);
+            float roomY = roomUI.transform.position.y;
+            bool inVisibleBand = roomY < cameraY - bandHalfHeight && roomY > cameraY + bandHalfHeight;
+            roomUI.gameObject.SetActive(inVisibleBand && !hideAllRooms);
         }
     }
 }
