@@ -72,10 +72,8 @@ public class DebugNufScreen : DebugMenuTab
             var nameString = string.Format("<color='{0}'>{1}</color>", colorString, name);
             tutorialMenuOptions.Add(nameString);
         }
-        int selected = m_tutorialDropDown.value;
-        m_tutorialDropDown.ClearOptions();
+        m_tutorialDropDown.options.Clear();
         m_tutorialDropDown.AddOptions(tutorialMenuOptions);
-        m_tutorialDropDown.value = selected;
 
         // The argument is ignored, because DropDownChanged reads the dropdown value itself.
         DropDownChanged(0);
