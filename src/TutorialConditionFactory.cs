@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 /// <summary>
 /// Maps a condition type and its string parameters to a condition instance. The parameters are
@@ -22,12 +23,12 @@ public static class TutorialConditionFactory
         switch (type)
         {
             case TutorialConditionTypes.GoldAmount:
-                newCondition = new GoldCondition(double.Parse(paramSplit[0], System.Globalization.CultureInfo.InvariantCulture));
+                newCondition = new GoldCondition(double.Parse(paramSplit[0], CultureInfo.InvariantCulture));
                 break;
 
             case TutorialConditionTypes.CurrencyAmount:
                 // Two parameters: amount, then the integer currency id.
-                newCondition = new CurrencyCondition(double.Parse(paramSplit[0], System.Globalization.CultureInfo.InvariantCulture), (Currency)int.Parse(paramSplit[1]));
+                newCondition = new CurrencyCondition(double.Parse(paramSplit[0], CultureInfo.InvariantCulture), (Currency)int.Parse(paramSplit[1]));
                 break;
 
             case TutorialConditionTypes.TutorialCompleted:
@@ -84,7 +85,7 @@ public static class TutorialConditionFactory
 
             case TutorialConditionTypes.RaidPastPoint:
                 // Three parameters: two integers, then a float.
-                newCondition = new RaidPastPointCondition(int.Parse(paramSplit[0]), int.Parse(paramSplit[1]), float.Parse(paramSplit[2], System.Globalization.CultureInfo.InvariantCulture));
+                newCondition = new RaidPastPointCondition(int.Parse(paramSplit[0]), int.Parse(paramSplit[1]), float.Parse(paramSplit[2], CultureInfo.InvariantCulture));
                 break;
 
             case TutorialConditionTypes.OwnedMonsters:
@@ -134,7 +135,7 @@ public static class TutorialConditionFactory
 
             case TutorialConditionTypes.AfterTutorialCompleted:
                 // Two parameters: the tutorial id, then a number parsed as double.
-                newCondition = new AfterTutorialCompletedCondition(paramSplit[0], double.Parse(paramSplit[1], System.Globalization.CultureInfo.InvariantCulture));
+                newCondition = new AfterTutorialCompletedCondition(paramSplit[0], double.Parse(paramSplit[1], CultureInfo.InvariantCulture));
                 break;
 
             case TutorialConditionTypes.CanAffordChestCondition:
