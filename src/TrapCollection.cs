@@ -141,8 +141,8 @@ public class TrapCollection : ICollectableManager
                 newTrap = AddTrap(id, trap.lvl);
             }
 
-            // The load stops at the first trap that fails to add. Traps added before that point stay in the
-            // collection.
+            // The load stops at the first trap it tries to add that fails. Traps
+            // added before that point stay in the collection.
             if (newTrap == null && (userState.level == 0 || cloc == userState.dloc))
             {
                 valid = false;
