@@ -794,6 +794,11 @@ public sealed class SceneTransitionManager : SingletonInstance<SceneTransitionMa
 
     public void ClosePopup(string screenName) {
 
+        // A target already on top is closed alone, with focus moving to the scene below.
+        if (m_popUpStack.Count > 0 && m_popUpStack[m_popUpStack.Count - 1].name == screenName) {
+            CloseTopPopupAndLoadNextSceneDown();
+            return;
+        }
         ClosePopupsUntilSpecificPopupIsFound(screenName);
         // After the target reaches the top, this closes the target itself.
         CloseTopPopup();

@@ -43,6 +43,13 @@ namespace Game.Tests
             Assert.Same(settings, Scenes.PreviousPopup);
             Assert.True(languages.PopupCanvas.sortingOrder > settings.PopupCanvas.sortingOrder);
 
+            Scenes.ClosePopupOrSection(PopupType.LanguageSelection);    // closed by its type, only the top one goes
+            RunFor(0.2f);
+            Assert.Same(settings, Scenes.CurrentPopup);
+            Find<SettingsTab>("SettingsContent").OnLanguage();
+            RunFor(0.2f);
+            languages = Scenes.GetCurrentPopup<LanguageSelectionPopup>();
+
             Back();
             Assert.Equal(PopupType.Settings, Scenes.CurrentPopupType);
             Assert.Same(settings, Scenes.CurrentPopup);
