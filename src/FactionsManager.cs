@@ -242,10 +242,9 @@ public class FactionsManager : SingletonInstance<FactionsManager>, IProfileDeleg
     }
 
     /// <summary>
-    /// The last match wins in both loops. A faction replaces the result for every range it meets,
-    /// so with ranges ordered ascending it ends on its highest qualifying modifier. Across
-    /// factions, the one iterated last that qualifies is chosen, not the one with the highest
-    /// count. Dictionary order decides ties.
+    /// A faction replaces the result for every range it meets, so with ranges ordered ascending it
+    /// ends on its highest qualifying modifier. Across factions, the qualifying one with the
+    /// highest count is chosen; dictionary order decides ties.
     /// </summary>
     public DominantFaction IdentifyDominantFaction(Dictionary<Faction, int> dict, List<ModifierRange> modifierList)
     {
@@ -255,7 +254,7 @@ public class FactionsManager : SingletonInstance<FactionsManager>, IProfileDeleg
         {
             foreach(ModifierRange range in modifierList)
             {
-                if(dict[faction] >= range.range)
+                if(dict[faction] >= range.range && dict[faction] >= dominantFaction.factionCount)
                 {
                     dominantFaction = new DominantFaction(faction, dict[faction], range.modifier);
                 }

@@ -398,6 +398,11 @@ namespace Game.Tests
             Restart(server.Url);
 
             Assert.Equal(Faction.Crane, App.Get<FactionsManager>().GetFaction());
+
+            // Of two factions over a buff's range, the one with more members gets it, whatever their order.
+            var ranges = new List<FactionsManager.ModifierRange> { new FactionsManager.ModifierRange { range = 2, modifier = 1.2f } };
+            var counts = new Dictionary<Faction, int> { { Faction.Tiger, 3 }, { Faction.Crane, 2 } };
+            Assert.Equal(Faction.Tiger, App.Get<FactionsManager>().IdentifyDominantFaction(counts, ranges).dominantFaction);
         }
 
         [Fact]
