@@ -412,7 +412,7 @@ namespace AppServer
 		private string CreateRequestHash(string body, Dictionary<string, string> headers, Request.Type requestType)
 		{
 			string nonce;
-			if(!headers.TryGetValue("cf-n", out nonce))
+			if(!headers.TryGetValue("dojo-n", out nonce))
 			{
 				nonce = string.Empty;
 			}
@@ -423,8 +423,8 @@ namespace AppServer
 				sessionId = string.Empty;
 			}
 			
-			// Input is body or URI, then session id, then the value under "cf-n"; headers here use
-			// "dojo-n", so that part is empty.
+			// Input is body or URI, then session id, then the POST nonce header; a GET carries its
+			// nonce in the URI instead.
 			string hashBytes = body + sessionId + nonce;
 			
 			byte[] hashInput = Encoding.UTF8.GetBytes(hashBytes);
