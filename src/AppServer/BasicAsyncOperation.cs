@@ -66,6 +66,15 @@ namespace AppServer
             IsComplete = true;
         }
 
+        /// <summary>
+        /// Sends the same request again; the operation is incomplete until that answer arrives.
+        /// </summary>
+        public void Resend()
+        {
+            IsComplete = false;
+            m_requestManager.SendRequest(m_request);
+        }
+
         public IEnumerator Wait()
         {
             while (!IsComplete)

@@ -44,8 +44,7 @@ namespace DKC.Online
         }
 
         /// <summary>
-        /// Attempts count down from three; each pass waits for the current request and does not
-        /// send it again.
+        /// Attempts count down from three; after a timeout's delay the same request is sent again.
         /// </summary>
         public IEnumerator Run()
         {
@@ -74,6 +73,7 @@ namespace DKC.Online
                         // 15.
                         retryDelay = Mathf.Min(c_retryDelayMax, UnityEngine.Random.Range(c_retryDelayBase, retryDelay * 3));
                         yield return new WaitForSeconds(retryDelay);
+                        m_request.Resend();
                     }
                     else if (m_showPopup)
                     {
