@@ -54,8 +54,8 @@ public class LTOPopupControlller : MonoBehaviour, IProfileDelegate
 			switch(offer.DisplayFrequency)
 			{
 				case PopupDisplayFrequency.EverySession:
-					// m_bootLoad is cleared after the first queued offer, so only that first one
-					// bypasses the already shown check this session.
+					// m_bootLoad is cleared after the first batch that queues an offer, so only
+					// that batch bypasses the already shown check this session.
 					allowDisplay = m_bootLoad || !hasBeenShown;
 					break;
 					
@@ -85,7 +85,6 @@ public class LTOPopupControlller : MonoBehaviour, IProfileDelegate
 		}
 
 		QueueToDisplay(offer, origin);
-		m_bootLoad = false;
 
 		if (forceShow)
 		{
@@ -230,6 +229,10 @@ public class LTOPopupControlller : MonoBehaviour, IProfileDelegate
 		for (int i = 0; i < m_availableOffers.Count; ++i)
 		{
 			QueueToDisplayOfferPopup(m_availableOffers[i], origin, forceShow);
+		}
+		if (OfferPopupQueued)
+		{
+			m_bootLoad = false;
 		}
 	}
 
