@@ -71,20 +71,20 @@ public class LimitedTimeOfferDisplaySpawner : MonoBehaviour
 
             updatersUsed++;
 
+            // Existing updaters are reused; new ones are created only when there are more
+            // offers than before.
+            if (updaterIndex < m_updaters.Count)
+            {
+                updater = m_updaters[updaterIndex];
+            }
+            else
+            {
+                updater = Instantiate(m_updaterTemplate, m_updaterContainer);
+                m_updaters.Add(updater);
+            }
+
             if (offer.BundleData != null)
             {
-                // Existing updaters are reused; new ones are created only when there are more
-                // offers than before.
-                if (updaterIndex < m_updaters.Count)
-                {
-                    updater = m_updaters[updaterIndex];
-                }
-                else
-                {
-                    updater = Instantiate(m_updaterTemplate, m_updaterContainer);
-                    m_updaters.Add(updater);
-                }
-
                 string iconID = null;
                 // The bundle's icon wins; the event's icon is the fallback.
                 if (!string.IsNullOrEmpty(offer.BundleData.IconID))
