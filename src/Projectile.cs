@@ -223,10 +223,9 @@ public sealed class Projectile : Character
         m_currentState = state;
         if (oldState != state)
         {
+            m_elapsedTime = 0;
             if (null != OnStateChanged)
             {
-                // The state timer is reset only when a listener is attached.
-                m_elapsedTime = 0;
                 OnStateChanged();
             }
         }
