@@ -196,9 +196,6 @@ public sealed class Raider : Character
 				}
 				else
 				{
-					// Cooldown advances twice per frame while stunned, so attacks come sooner
-					// after the stun.
-					m_cooldownTimeElapsed += deltaTime;
 					UpdateStunned();
 				}
 				break;
