@@ -249,16 +249,12 @@ public class SpellCardManager : MonoBehaviour, IProfileDelegate, IDataLoadable, 
         return collectables;
     }
 
-    /// <summary>
-    /// The name doesn't match the filter: this returns cards that are still locked and not at max
-    /// level.
-    /// </summary>
     public List<ICollectable> GetUnlockedCollectables()
     {
         List<ICollectable> collectables = new List<ICollectable>();
         for (int i = 0; i < m_spellCards.Count; i++)
         {
-            if (!m_spellCards[i].IsUnlocked && !m_spellCards[i].IsLevelMaxed())
+            if (m_spellCards[i].IsUnlocked && !m_spellCards[i].IsLevelMaxed())
             {
                 collectables.Add(m_spellCards[i]);
             }

@@ -279,8 +279,7 @@ public class TrapManager : MonoBehaviour, IInitialised, IProfileDelegate, IUpdat
         List<ICollectable> returnValue = new List<ICollectable>();
         for (int i = 0; i < m_traps.Count; i++)
         {
-            // Despite the name, this collects traps that are still locked and not at max level.
-            if (!m_traps[i].IsUnlocked && !m_traps[i].IsLevelMaxed())
+            if (m_traps[i].IsUnlocked && !m_traps[i].IsLevelMaxed())
             {
                 returnValue.Add(m_traps[i]);
             }
