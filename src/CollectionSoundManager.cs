@@ -246,6 +246,13 @@ public class CollectionSoundManager : SingletonInstance<CollectionSoundManager>,
             return;
         }
 
+        // Without a source of its own, the sound plays from a pooled 3D source moved to the point.
+        if(source == null) {
+            SoundManager.PlaySoundAtPoint playAtPoint = m_soundManager.Get3DAudioSource();
+            playAtPoint.WorldObject.transform.position = position;
+            source = playAtPoint.Source;
+        }
+
         // If this group just wants to use a sound from the SFX database, then redirect this audio request to that database instead
         if(group.RedirectSoundKey != SFXAudioKey.None) {
             m_soundManager.Play3DSoundType(group.RedirectSoundKey, source);
