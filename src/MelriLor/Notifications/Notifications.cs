@@ -130,7 +130,7 @@ namespace MelriLor.Notifications {
 		#region Singleton
 
 		private LocalNotifications() {
-			#if (UNITY_ANDROID || UNITY_EDITOR)
+			#if UNITY_ANDROID
 			m_localNotifications = new Platform.LocalNotificationsPlatform_Android();
 			#else
 			m_localNotifications = new Platform.NullLocalNotificationsPlatform();
