@@ -109,6 +109,16 @@ namespace Game.Tests
             Assert.Equal(start, gems.Value);
             Assert.False(ManagerCollection.Get<SubscriptionManager>().IsActive("InvestmentScheme"));
             Assert.Same(store, ManagerCollection.Get<SceneTransitionManager>().GetCurrentPopup<StorePopup>());   // no chest opened
+
+            // Once bought, the offer has no bundle left: when the pet offer comes, the top bar shows only the pet's icon (no timer).
+            BillingClient.SucceedNextPurchase();
+            offer._Purchase();
+            RunOpeningChests(() => false, 3);
+            ManagerCollection.Get<LimitedTimeOfferManager>().ActivatePetOffer();     // as the tutorial's pet step does
+            store._Close();
+            Assert.True(RunUntil(() => popup() != null && popup().Offer != null, 5));
+            Assert.Equal("PetPigOffer", popup().Offer.ProductId);
+            Assert.False(UnityEngine.Object.FindObjectsOfType<LimitedTimeOfferDisplayVisuals>().Single().m_timerParent.activeSelf);
         }
 
         [Fact]
