@@ -131,9 +131,11 @@ public class LTOPopupControlller : MonoBehaviour, IProfileDelegate
 	
 	private IEnumerator DisplayOfferPopup(LimitedTimeOffer offer, LimitedTimeOfferPopup.Origin origin)
 	{
-		if(offer == null || offer.IsExpired)
+		// An offer without bundle data (a Once offer already bought) has nothing to show, as in
+		// LimitedTimeOfferPopup.
+		if(offer == null || offer.IsExpired || offer.BundleData == null)
 		{
-			DKCLog.Warning("**LTO** Offer expired");
+			DKCLog.Warning("**LTO** Offer expired or not valid");
 			yield break;
 		}
 
